@@ -1,0 +1,499 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace RTLSLib
+{
+    public partial class RTLSLibDotNet : IDisposable
+    {
+        /// <summary>
+        /// Called from the native library when the acceleration sensitivity command completes. It
+        /// maps the native relay and result flag to managed types before invoking the client's
+        /// delegate, if one is set.
+        /// </summary>
+        private unsafe void ResultHandlerACCSetSensitivityLevelNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)   //Native Method for Result of "SYRATOLib_Acceleration_SetSensitivityLevel":
+                                                                                                                                                        //Wird von nativer C++-Welt aufgerufen und soll in dieser Function integrierte C#-Methode des C#-Clients auslösen
+        {
+            if (_pResultHandlerACCSetSensitivityLevel != null) _pResultHandlerACCSetSensitivityLevel(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);        //Call delegate
+            // Keeps this instance reachable until the delegate returns, so it cannot be finalized
+            // while native code is still calling into it.
+            GC.KeepAlive(this);                                                                                                                     //Avoid premature finalization (may be Bug in Microsoft .net framework)
+        }
+
+
+
+        /// <summary>
+        /// Only queues the request and returns at once. The role arrives later through
+        /// ResultHandlerAT86GetRoleNative. KSREC_NoError means the native call returned 0, and any
+        /// other value becomes KSREC_CommandError. A null relay is passed through
+        /// ManagedRelayToNativeRelay unchanged in meaning.
+        /// </summary>
+        public unsafe tSYRATOErrorCode AT86GetRole(tRelay pstRelay = null)
+        {
+            // Without a port, no native call or allocation takes place.
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((AT86GetRole2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            // The native copy of the relay belongs to this method. It is released right after the
+            // call, so native code must not keep the pointer beyond the call.
+            free(pstManagedRelayToNativeRelay);
+            // Keeps this instance alive across the native call that uses _pPort.
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        /// <summary>
+        /// Replaces any earlier handler. Passing null turns the callback off, since each native
+        /// handler checks for null before invoking it.
+        /// </summary>
+        public void SetResultHandlerAT86GetRole(tDelegateResultHandlerAT86GetRole pResultHandlerAT86GetRole)
+        {
+            _pResultHandlerAT86GetRole = pResultHandlerAT86GetRole;
+        }
+        private unsafe void ResultHandlerAT86GetRoleNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tBackboneRole enBackboneRole, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerAT86GetRole != null) _pResultHandlerAT86GetRole(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, (tBackboneRole)enBackboneRole);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Sends the new backbone role. The outcome arrives in ResultHandlerAT86SetRoleNative. The
+        /// return value only tells whether the command could be issued.
+        /// </summary>
+        public unsafe tSYRATOErrorCode AT86SetRole(tBackboneRole enBackboneRole, tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((AT86SetRole2(this._pPort, (global::tBackboneRole)enBackboneRole, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerAT86SetRole(tDelegateResultHandlerAT86SetRole pResultHandlerAT86SetRole)
+        {
+            _pResultHandlerAT86SetRole = pResultHandlerAT86SetRole;
+        }
+        private unsafe void ResultHandlerAT86SetRoleNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerAT86SetRole != null) _pResultHandlerAT86SetRole(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);
+            GC.KeepAlive(this);
+        }
+
+        public unsafe tSYRATOErrorCode AT86GetBeacon(tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((AT86GetBeacon2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerAT86GetBeacon(tDelegateResultHandlerAT86GetBeacon pResultHandlerAT86GetBeacon)
+        {
+            _pResultHandlerAT86GetBeacon = pResultHandlerAT86GetBeacon;
+        }
+        /// <summary>
+        /// The managed array always has udwBeaconLength elements. If the pointer is null, the array
+        /// is left zero-filled instead of being read. With a length of 0, the client receives an
+        /// empty array, never null.
+        /// </summary>
+        private unsafe void ResultHandlerAT86GetBeaconNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubBeacon, uint udwBeaconLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            // Copies the data into a managed array, so the client may keep it after the native
+            // buffer is gone.
+            byte[] array = new byte[udwBeaconLength];
+            if (pubBeacon != null && udwBeaconLength != 0) Marshal.Copy((IntPtr)(void*)pubBeacon, array, 0, (int)udwBeaconLength);
+            if (_pResultHandlerAT86GetBeacon != null) _pResultHandlerAT86GetBeacon(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, array);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// uwDuration is passed through to native code unchanged. Its unit and range are decided
+        /// there.
+        /// </summary>
+        public unsafe tSYRATOErrorCode AT86StartContinuousFrame(ushort uwDuration, tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((AT86StartContinuousFrame2(this._pPort, uwDuration, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerAT86StartContinuousFrame(tDelegateResultHandlerAT86StartContinuousFrame pResultHandlerAT86StartContinuousFrame)
+        {
+            _pResultHandlerAT86StartContinuousFrame = pResultHandlerAT86StartContinuousFrame;
+        }
+        private unsafe void ResultHandlerAT86StartContinuousFrameNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerAT86StartContinuousFrame != null) _pResultHandlerAT86StartContinuousFrame(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);
+            GC.KeepAlive(this);
+        }
+
+        public unsafe tSYRATOErrorCode GetBackboneNodeStates(tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((GetBackboneNodeStates2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerGetBackboneNodeStates(tDelegateResultHandlerGetBackboneNodeStates pResultHandlerGetBackboneNodeStates)
+        {
+            _pResultHandlerGetBackboneNodeStates = pResultHandlerGetBackboneNodeStates;
+        }
+        /// <summary>
+        /// Receives the node states as a native linked list ending in a null pNext. The list is
+        /// walked twice: first to size the array, then to fill it. With a null head, the client
+        /// gets an empty array.
+        /// </summary>
+        private unsafe void ResultHandlerGetBackboneNodeStatesNative(global::tSYRATOResultFlag enSYRATOResultFlag, stBackboneNodes* pstBackboneNodes, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            // The node count is held in a byte, and the copy loop uses a byte index to match it.
+            byte b = 0;
+            stBackboneNodes* ptr = pstBackboneNodes;
+            if (pstBackboneNodes != null)
+            {
+                do
+                {
+                    b = (byte)(b + 1);
+                    ptr = ptr->pNext;
+                }
+                while (ptr != null);
+            }
+            // tBackboneNodes is used as a value-type array, so each element is written in place
+            // through array[b2].
+            tBackboneNodes[] array = new tBackboneNodes[b];
+            for (byte b2 = 0; b2 < b; b2++)
+            {
+                array[b2].enBackboneNodeState = (tBackboneNodeState)pstBackboneNodes->enBackboneNodeState;
+                array[b2].stMAC64 = new tMAC64();
+                Marshal.Copy((IntPtr)(void*)pstBackboneNodes, array[b2].stMAC64.rgubMAC64, 0, (int)tMAC64.MAC64LENGTH);
+                // Advances the head parameter itself. After the loop it no longer points to the
+                // first node.
+                pstBackboneNodes = pstBackboneNodes->pNext;
+            }
+            if (_pResultHandlerGetBackboneNodeStates != null) _pResultHandlerGetBackboneNodeStates(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, array);
+            GC.KeepAlive(this);
+        }
+
+        public unsafe tSYRATOErrorCode GetBackboneTxPower(tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((GetBackboneTxPower2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerGetBackboneTxPower(tDelegateResultHandlerGetBackboneTxPower pResultHandlerGetBackboneTxPower)
+        {
+            _pResultHandlerGetBackboneTxPower = pResultHandlerGetBackboneTxPower;
+        }
+        private unsafe void ResultHandlerGetBackboneTxPowerNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte ubTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerGetBackboneTxPower != null) _pResultHandlerGetBackboneTxPower(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, ubTxPower);
+            GC.KeepAlive(this);
+        }
+
+        public unsafe tSYRATOErrorCode GetTemperature(tTemperatureSensor enTemperatureSensor, tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((GetTemperature2(this._pPort, (global::tTemperatureSensor)enTemperatureSensor, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerGetTemperature(tDelegateResultHandlerGetTemperature pResultHandlerGetTemperature)
+        {
+            _pResultHandlerGetTemperature = pResultHandlerGetTemperature;
+        }
+        private unsafe void ResultHandlerGetTemperatureNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tTemperatureSensor enTemperatureSensor, short swTemperature, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerGetTemperature != null) _pResultHandlerGetTemperature(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, (tTemperatureSensor)enTemperatureSensor, swTemperature);
+            GC.KeepAlive(this);
+        }
+
+        public unsafe tSYRATOErrorCode RFIDReadMemory(byte ubMemoryBank, ushort uwMemoryAddress, ushort uwMemoryLength, tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((RFIDReadMemory2(this._pPort, ubMemoryBank, uwMemoryAddress, uwMemoryLength, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerRFIDReadMemory(tDelegateResultHandlerRFIDReadMemory pResultHandlerRFIDReadMemory)
+        {
+            _pResultHandlerRFIDReadMemory = pResultHandlerRFIDReadMemory;
+        }
+        /// <summary>
+        /// The copy is only made when a handler is registered, so an unhandled result costs no
+        /// allocation.
+        /// </summary>
+        private unsafe void ResultHandlerRFIDReadMemoryNative(global::tSYRATOResultFlag enSYRATOResultFlag, ushort* puwData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerRFIDReadMemory != null)
+            {
+                ushort[] array = new ushort[udwDataLength];
+                // The CLR lets a ushort[] be viewed as a short[] through an object cast. This
+                // allows the short overload of Marshal.Copy to fill the ushort array bit for bit.
+                // udwDataLength counts 16-bit words, not bytes. For example, 4 words copy 8 bytes.
+                if (puwData != null && udwDataLength != 0) Marshal.Copy((IntPtr)(void*)puwData, (short[])(object)array, 0, (int)udwDataLength);
+                _pResultHandlerRFIDReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, array);
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// The block address and length are passed through as given. Any limits are checked by the
+        /// native library.
+        /// </summary>
+        public unsafe tSYRATOErrorCode NFCReadMemory(ushort uwBlockAddress, ushort uwBlockLength, tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((NFCReadMemory2(this._pPort, uwBlockAddress, uwBlockLength, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerNFCReadMemory(tDelegateResultHandlerNFCReadMemory pResultHandlerNFCReadMemory)
+        {
+            _pResultHandlerNFCReadMemory = pResultHandlerNFCReadMemory;
+        }
+        /// <summary>
+        /// udwDataLength counts bytes here, unlike the RFID read, which counts 16-bit words.
+        /// </summary>
+        private unsafe void ResultHandlerNFCReadMemoryNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerNFCReadMemory != null)
+            {
+                byte[] array = new byte[udwDataLength];
+                if (pubData != null && udwDataLength != 0) Marshal.Copy((IntPtr)(void*)pubData, array, 0, (int)udwDataLength);
+                _pResultHandlerNFCReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, array);
+            }
+            GC.KeepAlive(this);
+        }
+
+        public unsafe tSYRATOErrorCode UWBGetPhaseCorrection(tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((UWBGetPhaseCorrection2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerUWBGetPhaseCorrection(tDelegateResultHandlerUWBGetPhaseCorrection pResultHandlerUWBGetPhaseCorrection)
+        {
+            _pResultHandlerUWBGetPhaseCorrection = pResultHandlerUWBGetPhaseCorrection;
+        }
+        /// <summary>
+        /// The phase correction is signed and passed to the client as sbyte, so negative values
+        /// keep their sign.
+        /// </summary>
+        private unsafe void ResultHandlerUWBGetPhaseCorrectionNative(global::tSYRATOResultFlag enSYRATOResultFlag, sbyte sbPhaseCorrection, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerUWBGetPhaseCorrection != null) _pResultHandlerUWBGetPhaseCorrection(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, sbPhaseCorrection);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// The sbyte value is sent unchanged. Its valid range is enforced natively.
+        /// </summary>
+        public unsafe tSYRATOErrorCode UWBSetPhaseCorrection(sbyte sbPhaseCorrection, tRelay pstRelay = null)
+        {
+            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+            tSYRATOErrorCode tSYRATOErrorCode = ((UWBSetPhaseCorrection2(this._pPort, sbPhaseCorrection, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            free(pstManagedRelayToNativeRelay);
+            GC.KeepAlive(this);
+            return tSYRATOErrorCode;
+        }
+        public void SetResultHandlerUWBSetPhaseCorrection(tDelegateResultHandlerUWBSetPhaseCorrection pResultHandlerUWBSetPhaseCorrection)
+        {
+            _pResultHandlerUWBSetPhaseCorrection = pResultHandlerUWBSetPhaseCorrection;
+        }
+        private unsafe void ResultHandlerUWBSetPhaseCorrectionNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        {
+            if (_pResultHandlerUWBSetPhaseCorrection != null) _pResultHandlerUWBSetPhaseCorrection(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);
+            GC.KeepAlive(this);
+        }
+
+        //EventHandlerPortClosed:
+        public void SetEventHandlerPortClosed(tDelegateEventHandlerPortClosed pEventHandlerPortClosed)
+        {
+            _pEventHandlerPortClosed = pEventHandlerPortClosed;
+        }
+        /// <summary>
+        /// The delegate is read into a local once, so a concurrent Set call to null between the
+        /// check and the call cannot cause a NullReferenceException.
+        /// </summary>
+        private unsafe void EventHandlerPortClosedNative(void* pRTLS, void* pTag)
+        {
+            tDelegateEventHandlerPortClosed pEventHandlerPortClosed = _pEventHandlerPortClosed;
+            if (pEventHandlerPortClosed != null) pEventHandlerPortClosed(this);
+        }
+
+        //EventHandlerRangingData:
+        public void SetEventHandlerRangingData(tDelegateEventHandlerRangingData pEventHandlerRangingData)
+        {
+            _pEventHandlerRangingData = pEventHandlerRangingData;
+        }
+        /// <summary>
+        /// Reads the native ranging record field by field at fixed byte offsets instead of
+        /// marshalling a struct. These offsets must match the native layout exactly. Any change
+        /// there has to be mirrored here.
+        /// </summary>
+        private unsafe void EventHandlerRangingDataNative(global::tRangingData* pstRangingData, void* pRTLS, void* pTag)
+        {
+            if (_pEventHandlerRangingData != null)
+            {
+                if (pstRangingData != null)
+                {
+                    tRangingData tRangingData = new tRangingData();
+                    // Offset 0 holds the message format (4 bytes). It is followed by the 8-byte
+                    // anchor ID at 4 to 11 and the 8-byte tag ID at 12 to 19.
+                    tRangingData.udwMessageFormat = *(uint*)pstRangingData;
+                    tRangingData.rgubAnchorID = new byte[8];
+                    tRangingData.rgubTagID = new byte[8];
+                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 4), tRangingData.rgubAnchorID, 0, tRangingData.rgubAnchorID.Length);
+                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 12), tRangingData.rgubTagID, 0, tRangingData.rgubTagID.Length);
+                    // The time of flight is at 20, the ranging ID at 24 and the date/time at 28,
+                    // each 4 bytes.
+                    tRangingData.udwTimeOfFlight = *(uint*)((byte*)pstRangingData + 20);
+                    tRangingData.udwRangingID = *(uint*)((byte*)pstRangingData + 24);
+                    tRangingData.udwDateTime = *(uint*)((byte*)pstRangingData + 28);
+                    // The battery voltage takes bytes 32 and 33. Bytes 34 and 35 are not read, and
+                    // the firmware version starts at 36, on a 4-byte boundary.
+                    tRangingData.uwBatteryVoltage = *(ushort*)((byte*)pstRangingData + 32);
+                    tRangingData.udwFirmwareVersion = *(uint*)((byte*)pstRangingData + 36);
+                    tRangingData.rgubSynchronisedAnchorID = new byte[8];
+                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 40), tRangingData.rgubSynchronisedAnchorID, 0, tRangingData.rgubSynchronisedAnchorID.Length);
+                    // The time of arrival is an 8-byte value at 48, directly after the 8-byte
+                    // synchronised anchor ID at 40 to 47.
+                    tRangingData.ulwTimeOfArrival = *(ulong*)((byte*)pstRangingData + 48);
+                    tRangingData.swReceiveSignalPower = *(short*)((byte*)pstRangingData + 56);
+                    tRangingData.swDW1000ADirectPathQIRatio = *(short*)((byte*)pstRangingData + 58);
+                    // The single-byte fields at 60 and 64 are each followed by one unread byte, so
+                    // the next 2-byte field starts on an even offset (62, 66). The last field read
+                    // is at 68.
+                    tRangingData.sbDW1000ASHRPhase = *((sbyte*)pstRangingData + 60);
+                    tRangingData.swDW1000BDirectPathQIRatio = *(short*)((byte*)pstRangingData + 62);
+                    tRangingData.sbDW1000BSHRPhase = *((sbyte*)pstRangingData + 64);
+                    tRangingData.uwDW1000ADW1000BDistance = *(ushort*)((byte*)pstRangingData + 66);
+                    tRangingData.ubAntennaType = *((byte*)pstRangingData + 68);
+                    _pEventHandlerRangingData(this, tRangingData);
+                }
+                else if (IsDebuggerPresent() != 0) DebugBreak();
+            }
+            GC.KeepAlive(this);
+        }
+
+        //EventHandlerSnifferDataUWB:
+        public void SetEventHandlerSnifferDataUWB(tDelegateEventHandlerSnifferDataUWB pEventHandlerSnifferDataUWB)
+        {
+            _pEventHandlerSnifferDataUWB = pEventHandlerSnifferDataUWB;
+        }
+
+        /// <summary>
+        /// The raw frame bytes and the decoded fields are delivered together. The raw array is
+        /// always created, so the client gets an empty array, not null, when there is no data. The
+        /// decoded object is always created too, but it keeps its defaults when pstSnifferDataUWB
+        /// is null.
+        /// </summary>
+        private unsafe void EventHandlerSnifferDataUWBNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubSnifferDataUWB, uint udwDataLength, global::tSnifferDataUWB* pstSnifferDataUWB, void* pRTLS, void* pTag)
+        {
+            if (_pEventHandlerSnifferDataUWB != null)
+            {
+                tSnifferDataUWB tSnifferDataUWB = new tSnifferDataUWB();
+                byte[] array = new byte[udwDataLength];
+                if (pubSnifferDataUWB != null && udwDataLength != 0)
+                {
+                    Marshal.Copy((IntPtr)(void*)pubSnifferDataUWB, array, 0, (int)udwDataLength);
+                    // The IEEE frame is copied only inside the raw-data branch, and only when its
+                    // length is nonzero. Otherwise rgubIEEEFrame stays unset.
+                    ushort uwIEEEFrameLength = pstSnifferDataUWB->uwIEEEFrameLength;
+                    if (uwIEEEFrameLength != 0)
+                    {
+                        tSnifferDataUWB.rgubIEEEFrame = new byte[uwIEEEFrameLength];
+                        Marshal.Copy((IntPtr)pstSnifferDataUWB->pubIEEEFrame, tSnifferDataUWB.rgubIEEEFrame, 0, pstSnifferDataUWB->uwIEEEFrameLength);
+                    }
+                }
+
+                if (pstSnifferDataUWB != null)
+                {
+                    tSnifferDataUWB.enFrameId = (tFrameId)pstSnifferDataUWB->enFrameId;
+                    tSnifferDataUWB.ubSequenceNumber = pstSnifferDataUWB->ubSequenceNumber;
+                    tSnifferDataUWB.uwSourcePanID = pstSnifferDataUWB->uwSourcePanID;
+                    tSnifferDataUWB.uwDestinationPanID = pstSnifferDataUWB->uwDestinationPanID;
+                    tSnifferDataUWB.ulwDateTime = pstSnifferDataUWB->ulwDateTime;
+                    tSnifferDataUWB.swReceiveSignalPower = pstSnifferDataUWB->swReceiveSignalPower;
+                    tSnifferDataUWB.ulwDestinationAddress = pstSnifferDataUWB->ulwDestinationAddress;
+                    tSnifferDataUWB.ulwSourceAddress = pstSnifferDataUWB->ulwSourceAddress;
+                    tSnifferDataUWB.enDataFunction = (tDataFunction)pstSnifferDataUWB->enDataFunction;
+                    // Every variant of the range-init, poll, response and final sub-structures is
+                    // copied, whatever enDataFunction says. The client decides which variant
+                    // applies.
+                    tSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.uwPollDelay = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.uwPollDelay;
+                    tSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubBlinkRepetitions = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubBlinkRepetitions;
+                    tSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubRangeRepetitions = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubRangeRepetitions;
+                    tSnifferDataUWB.stPoll.stBRILAVEL_PollWithDataChannelMode.ubChannelModeIndex = pstSnifferDataUWB->stPoll.stBRILAVEL_PollWithDataChannelMode.ubChannelModeIndex;
+                    tSnifferDataUWB.stResponse.stBRILAVEL_SimpleResponse.ubActivityID = pstSnifferDataUWB->stResponse.stBRILAVEL_SimpleResponse.ubActivityID;
+                    tSnifferDataUWB.stResponse.stBRILAVEL_SimpleResponse.uwActivityParameter = pstSnifferDataUWB->stResponse.stBRILAVEL_SimpleResponse.uwActivityParameter;
+                    tSnifferDataUWB.stResponse.stBRILAVEL_StartDataLink.ubChannelModeIndex = pstSnifferDataUWB->stResponse.stBRILAVEL_StartDataLink.ubChannelModeIndex;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwLocalisationCounter = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwLocalisationCounter;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwPollTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwPollTxTimestamp;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwFinalTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwFinalTxTimestamp;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount;
+                    // The timestamp array is sized from the native anchor count, and the loop
+                    // reads exactly that many entries. For example, an anchor count of 3 gives a
+                    // 3-element array filled from native indexes 0 to 2.
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp = new uint[pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount];
+                    for (byte b = 0; b < tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount; b++)
+                    {
+                        tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp[b] = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp[b];
+                    }
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubChannelModeIndex = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubChannelModeIndex;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwLocalisationCounter = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwLocalisationCounter;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwPollTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwPollTxTimestamp;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwFinalTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwFinalTxTimestamp;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount;
+                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp = new uint[pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount];
+                    for (byte b2 = 0; b2 < tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount; b2++)
+                    {
+                        tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp[b2] = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp[b2];
+                    }
+                    tSnifferDataUWB.stBlink.uwBatteryIdleVoltageTag = pstSnifferDataUWB->stBlink.uwBatteryIdleVoltageTag;
+                    tSnifferDataUWB.stBlink.uwBatteryLoadVoltageTag = pstSnifferDataUWB->stBlink.uwBatteryLoadVoltageTag;
+                    tSnifferDataUWB.stBlink.ubBatteryCapacityTag = pstSnifferDataUWB->stBlink.ubBatteryCapacityTag;
+                    tSnifferDataUWB.stBlink.udwFirmwareVersionTag = pstSnifferDataUWB->stBlink.udwFirmwareVersionTag;
+                    tSnifferDataUWB.stBlink.ubBuildnumberLOW = pstSnifferDataUWB->stBlink.ubBuildnumberLOW;
+                    tSnifferDataUWB.stBlink.udwLocalisationCounter = pstSnifferDataUWB->stBlink.udwLocalisationCounter;
+                    tSnifferDataUWB.stBlink.ubRepetitionCounter = pstSnifferDataUWB->stBlink.ubRepetitionCounter;
+                    tSnifferDataUWB.stBlink.swAccelerationSensorX = pstSnifferDataUWB->stBlink.swAccelerationSensorX;
+                    tSnifferDataUWB.stBlink.swAccelerationSensorY = pstSnifferDataUWB->stBlink.swAccelerationSensorY;
+                    tSnifferDataUWB.stBlink.swAccelerationSensorZ = pstSnifferDataUWB->stBlink.swAccelerationSensorZ;
+                    // Additional data is copied only when its length is nonzero. With a length of
+                    // 0, rgubAdditionalData is left unset rather than empty.
+                    uint uwAdditionalDataLength = (uint)pstSnifferDataUWB->uwAdditionalDataLength;
+                    if (uwAdditionalDataLength != 0)
+                    {
+                        tSnifferDataUWB.rgubAdditionalData = new byte[uwAdditionalDataLength];
+                        Marshal.Copy((IntPtr)pstSnifferDataUWB->pubAdditionalData, tSnifferDataUWB.rgubAdditionalData, 0, (int)pstSnifferDataUWB->uwAdditionalDataLength);
+                    }
+                }
+                // Unlike the other native handlers, this one does not call GC.KeepAlive after the
+                // client delegate returns.
+                _pEventHandlerSnifferDataUWB(this, (tSYRATOResultFlag)enSYRATOResultFlag, array, tSnifferDataUWB);
+            }
+        }
+
+        //EventHandlerSnifferDataBB:
+        public void SetEventHandlerSnifferDataBB(tDelegateEventHandlerSnifferDataBB pEventHandlerSnifferDataBB)
+        {
+            _pEventHandlerSnifferDataBB = pEventHandlerSnifferDataBB;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.ComponentModel.Composition;
+using System.Windows;
+
+using Caliburn.Micro;
+
+using MahApps.Metro.Controls;
+
+using TDOALib = TDOALibDotNet.TDOALib;
+
+
+namespace RTLSStart.ViewModels
+{
+    /// <summary>
+    /// The transponder tab view model class.
+    /// </summary>
+    [Export(typeof(Classes.TabViewModelClass))]
+    partial class TabTransponderViewModel : Classes.TabViewModelClass, IHandle<Classes.MessageClass>, Interfaces.IDeactivateViewModel
+    {
+    }
+}
