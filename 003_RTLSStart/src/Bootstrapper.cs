@@ -53,7 +53,7 @@ namespace RTLSStart {
             // Registered by interface type so imports of these interfaces resolve to these single
             // instances.
             AttributedModelServices.AddExportedValue(batch, (IDialogCoordinator)new DialogCoordinator());
-            AttributedModelServices.AddExportedValue(batch, (IDialogManager)new DialogManager());
+            AttributedModelServices.AddExportedValue(batch, (IDialogManager)new Classes.DialogManager());
             AttributedModelServices.AddExportedValue(batch, (IEventAggregator)new EventAggregator());
             AttributedModelServices.AddExportedValue(batch, (IWindowManager)new WindowManager());
             _compositionContainer.Compose(batch);

@@ -14,7 +14,6 @@ using Caliburn.Micro;
 using MahApps.Metro.IconPacks;
 using RTLSStart.Interfaces;
 using RTLSStart.Log;
-using RTLSStart.Resources;
 
 namespace RTLSStart.Classes
 {

@@ -600,7 +600,7 @@ namespace RTLSStart.Classes
 		/// </summary>
 		/// <param name="connectionType">The type of connection to use with the device.</param>
 		/// <param name="parent">The ScanClass parent object to which this subnodes belongs, null if top-level.</param>
-		public ScanClass(EnumConnectionType connectionType, ScanClass parent)
+		public ScanClass(EnumConnectionType connectionType, ScanClass parent = null)
 		{
 			// Save the parameters.
 			ConnectionType = connectionType;

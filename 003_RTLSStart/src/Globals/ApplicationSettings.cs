@@ -339,7 +339,7 @@ namespace RTLSStart.Globals
 
             try
             {
-                const string pathApplicationSettings = GlobalStrings.PathApplicationSettings;
+                var pathApplicationSettings = GlobalStrings.PathApplicationSettings;
                 FileInfo file = new FileInfo(pathApplicationSettings);
 
                 if (!file.Directory.Exists)
@@ -411,7 +411,7 @@ namespace RTLSStart.Globals
 
             try
             {
-                const string pathApplicationSettings = GlobalStrings.PathApplicationSettings;
+                var pathApplicationSettings = GlobalStrings.PathApplicationSettings;
                 FileInfo file = new FileInfo(pathApplicationSettings);
 
                 if (!file.Directory.Exists)
@@ -478,7 +478,7 @@ namespace RTLSStart.Globals
             _inLoading = true;
             try
             {
-                const string pathApplicationSettings = GlobalStrings.PathApplicationSettings;
+                var pathApplicationSettings = GlobalStrings.PathApplicationSettings;
                 FileInfo file = new FileInfo(pathApplicationSettings);
 
                 if (!file.Directory.Exists)

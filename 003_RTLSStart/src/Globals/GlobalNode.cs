@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System.Threading;
 using Caliburn.Micro;
-using RTLSStart.Models;
 using System.ComponentModel.Composition;
 using RTLSStart.Classes;
 

@@ -1,5 +1,4 @@
 using RTLSLib;
-using RTLSStart.Models;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

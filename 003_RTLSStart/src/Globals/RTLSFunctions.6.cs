@@ -1,6 +1,5 @@
 using System;
 using RTLSLib;
-using RTLSLibDotNet.HelperClasses;
 using System.Windows;
 using TOFLib;
 

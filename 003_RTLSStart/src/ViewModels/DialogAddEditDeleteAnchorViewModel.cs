@@ -153,6 +153,7 @@ namespace RTLSStart.ViewModels
             }
         }
         public bool CanRefreshNodes => !_isSearchBusy;
+        public bool CanApplyNode => _foundNode != null;
 
 
         public SearchNodeClass FoundNode

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml;
 using Caliburn.Micro;
-using Effects.GlowBehavior;
+using static Effects.GlowBehavior;
 using MahApps.Metro.Controls.Dialogs;
 using RTLSLib;
 using RTLSStart.Classes;
@@ -1236,11 +1236,11 @@ namespace RTLSStart.ViewModels
 
                     // Green means the file was read and processed, not that every setting was
                     // accepted. Check ErrorList for individual failures.
-                    LoadGlowState = GlowState.GlowGreen;
+                    LoadGlowState = GlowState.Success;
                 }
                 else
                 {
-                    LoadGlowState = GlowState.GlowRed;
+                    LoadGlowState = GlowState.Error;
                 }
 
             }
@@ -1259,7 +1259,7 @@ namespace RTLSStart.ViewModels
                 ErrorList.Add(exception.Message);
                 await _dialogCoordinator.ShowMessageAsync(this, "Load configuration from file",
                     $"Error: {exception.Message}");
-                LoadGlowState = GlowState.GlowRed;
+                LoadGlowState = GlowState.Error;
             }
 
             // This line is outside the try, so busy is cleared on both the success and the
@@ -1277,7 +1277,7 @@ namespace RTLSStart.ViewModels
             LoadingIsCanceled = true;
             // The cancel glow is set as soon as the request is recorded, not when loading actually
             // stops.
-            CancelGlowState = GlowState.GlowGreen;
+            CancelGlowState = GlowState.Success;
         }
     }
 }

@@ -465,7 +465,7 @@ namespace RTLSStart.ViewModels
 
                     // This glow is reached only when nothing threw, including when the run was
                     // cancelled.
-                    SaveGlowState = GlowBehavior.GlowState.Show;
+                    SaveGlowState = GlowBehavior.GlowState.Success;
                     await _dialogCoordinator.ShowMessageAsync(this, "Save configuration to file", "Successful");
                 }
             }
@@ -481,7 +481,7 @@ namespace RTLSStart.ViewModels
             {
                 // On failure, the save glow is cleared so it does not show success from an earlier
                 // run.
-                SaveGlowState = GlowBehavior.GlowState.Clear;
+                SaveGlowState = GlowBehavior.GlowState.Stop;
             }
 
             // This runs on both paths, after the message dialog has closed. It re-enables Save and
@@ -494,7 +494,7 @@ namespace RTLSStart.ViewModels
             // This only sets the flag. Save stops at its next check, and the file is still closed
             // with a valid root element.
             SavingIsCanceled = true;
-            CancelGlowState = GlowBehavior.GlowState.Show;
+            CancelGlowState = GlowBehavior.GlowState.Success;
         }
 
         #endregion

@@ -414,7 +414,7 @@ namespace RTLSStart.ViewModels
                         if (taskResultReboot.Result.KSRResultFlag == tKSRResultFlag.KSR_RESULT_FLAG_OK)
                         {
                             UpdateStatus = $"Reboot: Successful";
-                            RebootGlowState = GlowBehavior.GlowState.Okay;
+                            RebootGlowState = GlowBehavior.GlowState.Success;
                         }
                         else
                         {
@@ -702,7 +702,7 @@ namespace RTLSStart.ViewModels
                             if (taskResultFirmwareUpdateFlash.Result.KSRResultFlag == tKSRResultFlag.KSR_RESULT_FLAG_OK)
                             {
                                 UpdateStatus = "Firmware update ... successful";
-                                UpdateGlowState = GlowBehavior.GlowState.Okay;
+                                UpdateGlowState = GlowBehavior.GlowState.Success;
 
                                 await _dialogCoordinator.ShowMessageAsync(this,
                                                                           "Firmware update",
@@ -712,7 +712,7 @@ namespace RTLSStart.ViewModels
 
                                 // Pulsing the reboot button prompts the reboot that the message
                                 // above asks for; the new firmware is not applied until then.
-                                RebootGlowState = GlowBehavior.GlowState.Pulsating;
+                                RebootGlowState = GlowBehavior.GlowState.Anim;
                             }
                             else
                             {

@@ -524,7 +524,7 @@ namespace RTLSStart.ViewModels
                         {
                             RangingRole = dw1000Result.Result.RangingRole;
 
-                            GetRangingRoleGlowState = GlowState.OK;
+                            GetRangingRoleGlowState = GlowState.Success;
 
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetRangingRole: Successful", StatusClass.EnumType.Info));
                         }
@@ -595,7 +595,7 @@ namespace RTLSStart.ViewModels
                 {
                     if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
                     {
-                        SetRangingRoleGlowState = GlowState.OK;
+                        SetRangingRoleGlowState = GlowState.Success;
 
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetRangingRole: Successful", StatusClass.EnumType.Info));
                     }
@@ -661,7 +661,7 @@ namespace RTLSStart.ViewModels
                 {
                     if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
                     {
-                        SetRangingEventGlowState = GlowState.OK;
+                        SetRangingEventGlowState = GlowState.Success;
 
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetRangingEvent: Successful", StatusClass.EnumType.Info));
                     }
@@ -740,7 +740,7 @@ namespace RTLSStart.ViewModels
                             // The mask keeps the result within ushort range.
                             ResponderGroupID = (ushort)((dw1000Result.Result.ResponderNumber >> 16) & 0xFFFF);
 
-                            GetResponderNumberGlowState = GlowState.OK;
+                            GetResponderNumberGlowState = GlowState.Success;
 
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetResponderNumber: Successful", StatusClass.EnumType.Info));
                         }
@@ -815,7 +815,7 @@ namespace RTLSStart.ViewModels
                 {
                     if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
                     {
-                        SetResponderNumberGlowState = GlowState.OK;
+                        SetResponderNumberGlowState = GlowState.Success;
 
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetResponderNumber: Successful", StatusClass.EnumType.Info));
                     }
@@ -899,7 +899,7 @@ namespace RTLSStart.ViewModels
                             ActivityParameter = dw1000Result.Result.ActivityParameter;
                             AnchorCount = dw1000Result.Result.AnchorCount;
 
-                            GetRangeConfigurationGlowState = GlowState.OK;
+                            GetRangeConfigurationGlowState = GlowState.Success;
 
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetRangeConfiguration: Successful", StatusClass.EnumType.Info));
                         }

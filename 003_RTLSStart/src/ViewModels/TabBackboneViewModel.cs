@@ -77,7 +77,7 @@ namespace RTLSStart.ViewModels
                             ChannelNumber = result.Result.ChannelNumber;
                             TimeoutToPoll = result.Result.TimeoutToPoll;
 
-                            GetBackboneConfigurationGlowState = GlowState.Good;
+                            GetBackboneConfigurationGlowState = GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetBackboneConfiguration: Successful", EnumType.Info));
                         }
                     }
@@ -123,7 +123,7 @@ namespace RTLSStart.ViewModels
                 {
                     if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
                     {
-                        SetBackboneConfigurationGlowState = GlowState.Good;
+                        SetBackboneConfigurationGlowState = GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetBackboneConfiguration: Successful", EnumType.Info));
                     }
                     else
@@ -169,7 +169,7 @@ namespace RTLSStart.ViewModels
                             // is null. That clears the selection and disables AT86SetRole.
                             BackboneRole = BackboneRoleClass.BackboneRoles.FirstOrDefault(c => c.Value == taskResult.Result.BackboneRole);
 
-                            AT86GetRoleGlowState = GlowState.Good;
+                            AT86GetRoleGlowState = GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86GetRole: Successful", EnumType.Info));
                         }
                     }
@@ -214,7 +214,7 @@ namespace RTLSStart.ViewModels
                 {
                     if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
                     {
-                        AT86SetRoleGlowState = GlowState.Good;
+                        AT86SetRoleGlowState = GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86SetRole: Successful", EnumType.Info));
                     }
                     else
@@ -258,7 +258,7 @@ namespace RTLSStart.ViewModels
                         {
                             AT86Beacon = result.Result.Beacon;
 
-                            AT86GetBeaconGlowState = GlowState.Good;
+                            AT86GetBeaconGlowState = GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86GetBeacon: Successful", EnumType.Info));
                         }
                     }
@@ -301,7 +301,7 @@ namespace RTLSStart.ViewModels
                         if (_globalRelay.IsRelay && result.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64) ||
                            !_globalRelay.IsRelay && result.Result.Relay == null)
                         {
-                            AT86StartContinuousFrameGlowState = GlowState.Good;
+                            AT86StartContinuousFrameGlowState = GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86StartContinuousFrame: Successful", EnumType.Info));
                         }
                     }
@@ -386,7 +386,7 @@ namespace RTLSStart.ViewModels
                                     }
                                 }
 
-                                GetBackboneNodeTableGlowState = GlowState.Good;
+                                GetBackboneNodeTableGlowState = GlowState.Success;
                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetBackboneNodeStates: Successful", EnumType.Info));
                             }
                         }
@@ -419,7 +419,7 @@ namespace RTLSStart.ViewModels
                                                 }
                                             }
 
-                                            GetBackboneNodeTableGlowState = GlowState.Good;
+                                            GetBackboneNodeTableGlowState = GlowState.Success;
                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetBackboneNodeTable: Successful", EnumType.Info));
                                         }
                                     }
@@ -489,7 +489,7 @@ namespace RTLSStart.ViewModels
                 {
                     if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
                     {
-                        SetBackboneNodeTableGlowState = GlowState.Good;
+                        SetBackboneNodeTableGlowState = GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetBackboneNodeTable: Successful", EnumType.Info));
                     }
                     else

@@ -395,7 +395,7 @@ namespace RTLSStart.ViewModels
         {
             TryToConnect = true;
 
-            (var kSRErrorCode, var win32ErrorCode)= await RTLSFunctions.ConnectNodeEx(communicationConfig);
+            (var kSRErrorCode, var win32ErrorCode)= await RTLSFunctions.ConnectNodeExAsync(communicationConfig);
             
             if(kSRErrorCode == tKSRErrorCode.KSR_OK)
             {
@@ -429,14 +429,14 @@ namespace RTLSStart.ViewModels
                         });
                     }
 
-                    ConnectGlowState = GlowBehavior.GlowState.Green;
+                    ConnectGlowState = GlowBehavior.GlowState.Success;
 
                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Connected to " + _ipAddressAsString, StatusClass.EnumType.Info));
                 }
             }
             else if(communicationConfig.enConnectionType == tConnectionType.ENC_Ethernet)
             {
-                ConnectGlowState = GlowBehavior.GlowState.Red;
+                ConnectGlowState = GlowBehavior.GlowState.Error;
 
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Can't connect to " +_ipAddressAsString + ": " + new System.ComponentModel.Win32Exception(win32ErrorCode).Message, StatusClass.EnumType.Error));
             }
@@ -463,14 +463,14 @@ namespace RTLSStart.ViewModels
 
                 if (_connectionType == tConnectionType.ENC_Ethernet)
                 {
-                    DisconnectGlowState = GlowBehavior.GlowState.Green;
+                    DisconnectGlowState = GlowBehavior.GlowState.Success;
 
                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Disconnected from " + _ipAddressAsString, StatusClass.EnumType.Info));
                 }
             }
             else if(_connectionType == tConnectionType.ENC_Ethernet)
             {
-                DisconnectGlowState = GlowBehavior.GlowState.Red;
+                DisconnectGlowState = GlowBehavior.GlowState.Error;
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Can't disconnect from " + _ipAddressAsString, StatusClass.EnumType.Error));
             }
         }
@@ -1125,7 +1125,7 @@ namespace RTLSStart.ViewModels
         {
             IPAddressAsString = message.IPAddressAsString;
             Hostname = message.HostnameAsString;
-            IPAddressAsStringGlowState = GlowBehavior.GlowState.Green;
+            IPAddressAsStringGlowState = GlowBehavior.GlowState.Success;
 
             return Task.CompletedTask;
         }

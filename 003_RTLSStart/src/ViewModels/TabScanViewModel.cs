@@ -278,7 +278,7 @@ namespace RTLSStart.ViewModels
                     await xmlWriter.WriteEndElementAsync();
                     await xmlWriter.FlushAsync();
                 }
-                ExportXMLGlowState = Effects.GlowBehavior.GlowState.Flashing;
+                ExportXMLGlowState = Effects.GlowBehavior.GlowState.Success;
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("ExportXML ... successful", StatusClass.EnumType.Info));
             }
             catch (Exception e)
@@ -370,7 +370,7 @@ namespace RTLSStart.ViewModels
                     }
                     await streamWriter.FlushAsync();
                 }
-                ExportCSVGlowState = Effects.GlowBehavior.GlowState.Flashing;
+                ExportCSVGlowState = Effects.GlowBehavior.GlowState.Success;
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("ExportCSV ... successful", StatusClass.EnumType.Info));
             }
             catch (Exception e)
@@ -389,7 +389,7 @@ namespace RTLSStart.ViewModels
         public void Clear()
         {
             ScanResults.Clear();
-            ClearGlowState = Effects.GlowBehavior.GlowState.Flashing;
+            ClearGlowState = Effects.GlowBehavior.GlowState.Success;
         }
         #endregion
         #endregion
@@ -403,7 +403,7 @@ namespace RTLSStart.ViewModels
         private async Task ScanTask(IReadOnlyCollection<ScanClass> scanResults)
         {
             ScanIsBusy = true;
-            StartGlowState = Effects.GlowBehavior.GlowState.Flashing;
+            StartGlowState = Effects.GlowBehavior.GlowState.Active;
 
             await Task.Run(() =>
             {

@@ -99,7 +99,7 @@ namespace RTLSStart.ViewModels
             if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && resultOpenTransponderDataChannelSync.Timeout == false && resultOpenTransponderDataChannelSync.Result.KSRResultFlag == 0)
             {
                 this.LoadConfigurationFromFileStatus = "Started";
-                this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.on;
+                this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.Active;
                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... successful", StatusClass.EnumType.Info));
 
                 // Polls the answer queue every 100 ms until the run is cancelled. For a
@@ -131,7 +131,7 @@ namespace RTLSStart.ViewModels
                                 if (!this.LoadConfigurationFromFileIsCanceled)
                                 {
                                     // SetDW1000Configuration
-                                    foreach (var (channelMode, calibrationTxPowerKSR1, calibrationTxPowerKSR2, pLLockWarningCounter, gpioSystemSetting, gpioUserSetting, powerManageSetting, (preambleOverlap, preambleLength, preambleCodeId, dataRate, pHRMode, sFDCountLimit)) in transponderInfo.DW1000Configurations.TakeWhile(item => !this.LoadConfigurationFromFileIsCanceled && !error))
+                                    foreach (var (channelMode, calibrationTxPowerKSR1, calibrationTxPowerKSR2, pLLockWarningCounter, gpioSystemSetting, gpioUserSetting, powerManageSetting, preambleOverlap, preambleLength, preambleCodeId, dataRate, pHRMode, sFDCountLimit) in transponderInfo.DW1000Configurations.TakeWhile(item => !this.LoadConfigurationFromFileIsCanceled && !error))
                                     {
                                         // The calibration power for DW1 is written only when the
                                         // file gives one for this channel mode.
@@ -162,9 +162,8 @@ namespace RTLSStart.ViewModels
                                             }
                                         }
 
-                                        // The calibration power for DW2 is sent at most once per
-                                        // run, because it is cleared to null at the end of the
-                                        // first iteration.
+                                        // The calibration power for DW2 is written only when the
+                                        // file gives one for this channel mode.
                                         if (calibrationTxPowerKSR2.HasValue)
                                         {
                                             ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> statusDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.KSR_DW2, (tChannelMode)channelMode, calibrationTxPowerKSR2.Value, transponderRelay);
@@ -219,9 +218,6 @@ namespace RTLSStart.ViewModels
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
 
-                                        // Clearing the loop copy makes sure the DW2 calibration is
-                                        // written only alongside the first DW1000 entry.
-                                        calibrationTxPowerKSR2 = null;
                                     }
                                 }
 
@@ -231,7 +227,7 @@ namespace RTLSStart.ViewModels
                                 if (!this.LoadConfigurationFromFileIsCanceled && transponderInfo.RangeConfiguration.HasValue)
                                 {
                                     // SetRangeConfiguration
-                                    var (rangeChannelMode, rangeCalibrationPercent, rangeTimeoutUs, rangeMeasurePeriodUs, rangeRequestAmount, fusionCode, rangingCounterDiv, (lCRCDelay, ruleCodeWithout, ruleCodeWith, frameSeqNumber, relayFilter, calibrationValue)) = transponderInfo.RangeConfiguration.Value;
+                                    var (rangeChannelMode, rangeCalibrationPercent, rangeTimeoutUs, rangeMeasurePeriodUs, rangeRequestAmount, fusionCode, rangingCounterDiv, lCRCDelay, ruleCodeWithout, ruleCodeWith, frameSeqNumber, relayFilter, calibrationValue) = transponderInfo.RangeConfiguration.Value;
                                     ResultClass<RTLSFunctions.StructSetRangeConfiguration> statusSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)rangeChannelMode, rangeCalibrationPercent, rangeTimeoutUs, rangeMeasurePeriodUs, rangeRequestAmount, fusionCode, rangingCounterDiv, lCRCDelay, ruleCodeWithout, ruleCodeWith, frameSeqNumber, relayFilter, calibrationValue, transponderRelay);
 
                                     if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetRangeConfiguration.Timeout == false && statusSetRangeConfiguration.Result.KSRResultFlag == 0)
@@ -497,17 +493,17 @@ namespace RTLSStart.ViewModels
             }
             else if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && resultOpenTransponderDataChannelSync.Timeout == false)
             {
-                this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.off;
+                this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.Stop;
                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... error (" + resultOpenTransponderDataChannelSync.Result.KSRResultFlag + ")", StatusClass.EnumType.Error));
             }
             else if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
             {
-                this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.off;
+                this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.Stop;
                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... timeout", StatusClass.EnumType.Error));
             }
             else
             {
-                this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.off;
+                this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.Stop;
                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... error (" + resultOpenTransponderDataChannelSync.KSRErrorCode + ")", StatusClass.EnumType.Error));
             }
         }

@@ -69,7 +69,7 @@ namespace RTLSStart.ViewModels
                 return;
             }
 
-            this.StartSaveConfigurationToFileGlowState = GlowBehavior.GlowState.On;
+            this.StartSaveConfigurationToFileGlowState = GlowBehavior.GlowState.Active;
             this.SaveConfigurationToFileStatus = "Started";
             await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( "OpenTransponderDataChannel ... successful", Classes.StatusClass.EnumType.Info ) );
 

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Windows;
 using Microsoft.Win32;
 using NLog;
-using RTLSLibDotNet;
 using Effects;
 
 namespace RTLSStart.ViewModels
@@ -1175,7 +1174,7 @@ namespace RTLSStart.ViewModels
         // rather than staying false from a previous cancel.
         SaveConfigurationToFileIsCanceled = false;
         SaveConfigurationToFileIsRunning = true;
-        await StartSaveConfigurationToFileTask(saveFileDialog.FileName);
+        await SaveConfigurationToFileTask(saveFileDialog.FileName);
         // These resets follow the await only, so an exception from the task leaves AnyIsRunning
         // true and every action stays disabled.
         AnyIsRunning = false;
@@ -1218,7 +1217,7 @@ namespace RTLSStart.ViewModels
       AnyIsRunning = true;
       LoadConfigurationFromFileIsCanceled = false;
       LoadConfigurationFromFileIsRunning = true;
-      await StartLoadConfigurationFromFileTask();
+      await LoadConfigurationFromFile();
       // Running is cleared before AnyIsRunning here, the reverse of the save path; both end with
       // all flags false.
       LoadConfigurationFromFileIsRunning = false;
@@ -1246,7 +1245,7 @@ namespace RTLSStart.ViewModels
       // The Can properties depend on FirmwareUpdateIsRunning and FirmwareUpdateIsCanceled
       // together, so both are set before the task starts.
       FirmwareUpdateIsRunning = true;
-      await StartFirmwareUpdateTask();
+      await LoadConfigurationFromFileTask();
       FirmwareUpdateIsRunning = false;
       AnyIsRunning = false;
     }

@@ -45,7 +45,7 @@ namespace RTLSStart.ViewModels
                     if (resultOpenTransponderDataChannelDW1000A.Result.KSRResultFlag == tKSRResultFlag.SUCCESS)
                     {
                         GetSetConfigurationStatus = "Started";
-                        StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.GlowingOk;
+                        StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.Active;
                         await _eventAggregator.PublishOnUIThreadAsync(new RTLSStart.Classes.StatusClass("OpenTransponderDataChannel ... successful", StatusClass.EnumType.Info));
                         // Poll the async result queue until the operation is canceled. Each
                         // dequeued item is one transponder that opened its data channel, and it is
@@ -263,7 +263,7 @@ namespace RTLSStart.ViewModels
             // Only sets the flag. The running task checks it and stops on its own, so the stop is
             // not immediate.
             GetSetStatusIsCanceled = true;
-            StopGetSetStatusGlowState = Effects.GlowBehavior.GlowState.GlowingOk;
+            StopGetSetStatusGlowState = Effects.GlowBehavior.GlowState.Active;
         }
 
         public async void GetStatus()

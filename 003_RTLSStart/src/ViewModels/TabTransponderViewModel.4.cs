@@ -53,7 +53,7 @@ namespace RTLSStart.ViewModels
                         // The loop only begins after the channel has opened without error code,
                         // timeout or error flag.
                         GetSetStatusStatus = $"Started";
-                        StartGetSetStatusGlowState = Effects.GlowBehavior.GlowState.Running;
+                        StartGetSetStatusGlowState = Effects.GlowBehavior.GlowState.Active;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... successful", StatusClass.EnumType.Info));
 
                         // Starte asynchrones Process zum Empfang des DECARRX-Inhalts
@@ -574,7 +574,7 @@ namespace RTLSStart.ViewModels
             // finishes the current steps first.
             GetSetVoltageLevelIsCanceled = true;           
             // The stop glow shows Running until the task has actually wound down.
-            StopGetSetVoltageLevelGlowState = Effects.GlowBehavior.GlowState.Running;
+            StopGetSetVoltageLevelGlowState = Effects.GlowBehavior.GlowState.Active;
         }
         // ---------------------------------------------------------
 

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using Effects;
 using RTLSLib;
-using RTLSStart.Attributes;
 using RTLSStart.Classes;
 using RTLSStart.Globals;
 using RTLSStart.Interfaces;
@@ -50,7 +49,7 @@ namespace RTLSStart.ViewModels
                     if (resultOpenTransponderDataChannel.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
                     {
                         GetSetVoltageLevelStatus = "Started";
-                        StartGetSetVoltageLevelGlowState = GlowBehavior.GlowState.Start;
+                        StartGetSetVoltageLevelGlowState = GlowBehavior.GlowState.Active;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... successful", StatusClass.EnumType.Info));
                         // Polls the answer queue. When it is empty the loop waits 100 ms, so
                         // cancelling takes effect within about one poll interval once the current
@@ -396,7 +395,7 @@ namespace RTLSStart.ViewModels
             // Only sets the flag that the running acceleration task checks, so stopping takes
             // effect the next time the task looks at it, not right away.
             GetSetAccelerationIsCanceled = true;
-            StopGetSetAccelerationGlowState = GlowBehavior.GlowState.Start;
+            StopGetSetAccelerationGlowState = GlowBehavior.GlowState.Active;
         }
 
 

@@ -49,7 +49,7 @@ namespace RTLSStart.ViewModels
                     // The glow starts only after the channel is really open. Both failure branches
                     // below set it to Stop instead.
                     GetSetAccelerationStatus = "Started";
-                    StartGetSetAccelerationGlowState = GlowBehavior.GlowState.Start;
+                    StartGetSetAccelerationGlowState = GlowBehavior.GlowState.Active;
 
                     // Information
                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... successful", StatusClass.EnumType.Info));

@@ -108,8 +108,6 @@ namespace RTLSStart.ViewModels {
                               if (byte.TryParse(dw1000ConfigurationNode.SelectSingleNode(GlobalStrings.DataRate)?.InnerText, out var dataRate))
                                 if (byte.TryParse(dw1000ConfigurationNode.SelectSingleNode(GlobalStrings.PHRMode)?.InnerText, out var pHRMode))
                                   if (ushort.TryParse(dw1000ConfigurationNode.SelectSingleNode(GlobalStrings.SFDTimeout)?.InnerText, out var sFDTimeout)) {
-                                    // The second group is packed into a nested tuple because a
-                                    // single tuple literal would hold more than seven elements.
                                     transponderInfo.DW1000Configurations.Add((
                                       (byte)index,
                                       calibrationTxPower_PCG0,
@@ -118,14 +116,13 @@ namespace RTLSStart.ViewModels {
                                       pulseRepetitionFrequency,
                                       txPreambleLength,
                                       preambleAcquisitionChunkSize,
-                                      (
                                         txPreambleCode,
                                         rxPreambleCode,
                                         sfd,
                                         dataRate,
                                         pHRMode,
                                         sFDTimeout
-                                    )));
+                                    ));
                                   } else {
                                     parseError = true;
                                     message = "DW1000Configuration ... parse error (" + GlobalStrings.SFDTimeout + ")";
@@ -201,14 +198,13 @@ namespace RTLSStart.ViewModels {
                                           rangeRepetitions,
                                           blinkRepetitions,
                                           pollTxToRxDelay,
-                                          (
                                             blinkTxToRxDelay,
                                             responseRxToTxDelay,
                                             antennaDelay,
                                             activityCode,
                                             activityParameter,
                                             anchorCount
-                                          ));
+                                          );
                                       } else {
                                         parseError = true;
                                         message = "RangeConfiguration ... parse error (" + GlobalStrings.AnchorCount + ")";

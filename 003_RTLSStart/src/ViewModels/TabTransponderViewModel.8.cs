@@ -5,7 +5,6 @@ using Caliburn.Micro;
 
 using MahApps.Metro.Controls;
 
-using TDOALib = TDOALibDotNet.TDOALib;
 
 
 namespace RTLSStart.ViewModels

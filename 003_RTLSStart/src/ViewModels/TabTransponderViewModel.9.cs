@@ -153,7 +153,7 @@ namespace RTLSStart.ViewModels
                         if (resultSync.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
                         {
                             FirmwareUpdateStatus = "Started";
-                            StartFirmwareUpdateGlowState = GlowBehavior.GlowState.HighLight;
+                            StartFirmwareUpdateGlowState = GlowBehavior.GlowState.Active;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... successful", StatusClass.EnumType.Info));
 
                             // Polling loop. Each pass handles at most one queued transponder

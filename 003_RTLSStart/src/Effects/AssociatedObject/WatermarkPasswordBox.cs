@@ -6,10 +6,10 @@ using MahApps.Metro.Controls;
 namespace RTLSStart.Effects.AssociatedObject
 {
     /// <summary>
-    /// PasswordBox with the same focus handling as WatermarkTextBox, plus a fixed border width and
-    /// font size.
+    /// PasswordBox (its content, since PasswordBox is sealed) with the same focus handling as
+    /// WatermarkTextBox, plus a fixed border width and font size.
     /// </summary>
-    public class WatermarkPasswordBox : PasswordBox
+    public class WatermarkPasswordBox : ContentControl
     {
 
         #region Constructors
@@ -25,6 +25,7 @@ namespace RTLSStart.Effects.AssociatedObject
             // size.
             BorderThickness = new Thickness(2);
             FontSize = 17;
+            Content = new PasswordBox();
         }
 
         #endregion
