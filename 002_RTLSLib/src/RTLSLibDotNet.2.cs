@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Reflection;
 using System.Threading;
 
 namespace RTLSLib
@@ -15,7 +16,7 @@ namespace RTLSLib
             _semOpenAndClose = new Semaphore(1, 1);
             // A zero port is the "not connected" state that every request method checks before
             // calling native code.
-            _pPort = IntPtr.Zero;
+            _pPort = null;
 
             // clear private members
             _pResultHandlerGetNetworkInformation = null;
@@ -272,12 +273,84 @@ namespace RTLSLib
         }
 
         // establish a connection between the host pc and a localisation node
-        public tSYRATOErrorCode ConnectNode(tCommunicationConfig pstCommunicationConfig)
+        public tKSRErrorCode ConnectNode(tCommunicationConfig pstCommunicationConfig)
         {
             // The extended error code from ConnectNodeEx is thrown away here; call ConnectNodeEx
             // directly when that detail is needed.
             Int32 piSYRATOErrorCode = 0;
             return ConnectNodeEx(pstCommunicationConfig, ref piSYRATOErrorCode);
+        }
+
+        // establish a connection and report the extended (socket) error of a failed connect
+        public unsafe tKSRErrorCode ConnectNodeEx(tCommunicationConfig pstCommunicationConfig, ref Int32 piErrorCode)
+        {
+            tKSRErrorCode enSYRATOErrorCode = tKSRErrorCode.KSREC_WrongParameters;
+
+            _semOpenAndClose.WaitOne();
+            // One instance has one port: a port still open is closed first.
+            ClosePort();
+            if (pstCommunicationConfig != null && pstCommunicationConfig.enConnectionType == tConnectionType.ENC_Ethernet && pstCommunicationConfig.stEthernet.sIPAddress != null)
+            {
+                CPort* pPort = RTLS.newCPort();
+
+                // Every *Native result and event delegate is handed to the port under its name
+                // ("GetTime", "PortClosed", ...), so that replies and events reach this instance.
+                // The delegates stay referenced by their fields while the port is open.
+                foreach (FieldInfo fieldInfo in typeof(RTLSLibDotNet).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                {
+                    if (fieldInfo.Name.EndsWith("Native") && fieldInfo.GetValue(this) is Delegate pNative)
+                    {
+                        IntPtr pcName = Marshal.StringToHGlobalAnsi(fieldInfo.Name.Replace("_pResultHandler", "").Replace("_pEventHandler", "").Replace("Native", ""));
+                        RTLS.setCallback(pPort, (sbyte*)pcName, (void*)Marshal.GetFunctionPointerForDelegate(pNative));
+                        Marshal.FreeHGlobal(pcName);
+                    }
+                }
+
+                IntPtr pcIPAddress = Marshal.StringToHGlobalAnsi(pstCommunicationConfig.stEthernet.sIPAddress);
+                Int32 iErrorCode = 0;
+                if (RTLS.openEthernet(pPort, (sbyte*)pcIPAddress, &iErrorCode) == 0)
+                {
+                    _pPort = pPort;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_NoError;
+                }
+                else
+                {
+                    RTLS.deleteCPort(pPort);
+                    RTLS.delete(pPort);
+                    piErrorCode = iErrorCode;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_CommandError;
+                }
+                Marshal.FreeHGlobal(pcIPAddress);
+            }
+            _semOpenAndClose.Release();
+
+            GC.KeepAlive(this);
+            return enSYRATOErrorCode;
+        }
+
+        // close the connection; the port then raises the port closed event
+        public unsafe tKSRErrorCode DisconnectNode()
+        {
+            _semOpenAndClose.WaitOne();
+            tKSRErrorCode enSYRATOErrorCode = _pPort != null ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_NotInitialized;
+            ClosePort();
+            _semOpenAndClose.Release();
+
+            GC.KeepAlive(this);
+            return enSYRATOErrorCode;
+        }
+
+        // Requests see the port gone before it is released; replies still queued are delivered
+        // first, then port closed.
+        private unsafe void ClosePort()
+        {
+            CPort* pPort = _pPort;
+            if (pPort != null)
+            {
+                _pPort = null;
+                RTLS.deleteCPort(pPort);
+                RTLS.delete(pPort);
+            }
         }
 
 
@@ -290,13 +363,13 @@ namespace RTLSLib
         // if there is an unmanaged data structure in there, it has to be converted to a managed data structure
 
         // query ethernet-Settings
-        public unsafe tSYRATOErrorCode GetNetworkInformation([Optional] tRelay pstRelay)
+        public unsafe tKSRErrorCode GetNetworkInformation([Optional] tRelay pstRelay)
         {
-            tSYRATOErrorCode enSYRATOErrorCode;
+            tKSRErrorCode enSYRATOErrorCode;
 
             // A null port means ConnectNode has not succeeded yet, or the node was disconnected;
             // no native call is made then and KSREC_NotInitialized is returned.
-            if (_pPort.ToPointer() != null)
+            if (_pPort != null)
             {
                 // The optional relay is converted into a native struct that is owned here and
                 // released below whatever the command returns; with no relay given, the request
@@ -308,11 +381,11 @@ namespace RTLSLib
                 // value.
                 if (RTLS.getNetworkInformation(_pPort, pstNativeRelay) != 0)
                 {
-                    enSYRATOErrorCode = tSYRATOErrorCode.KSREC_CommandError;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_CommandError;
                 }
                 else
                 {
-                    enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NoError;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_NoError;
                 }
 
                 // Released on both the success and the error path, so the native library must not
@@ -321,7 +394,7 @@ namespace RTLSLib
             }
             else
             {
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             }
 
             // Keeps the object, and with it the port, alive until the native call has returned.
@@ -343,7 +416,7 @@ namespace RTLSLib
         /// null pointer leaves the matching array all zero instead of failing; for example, a
         /// missing gateway is passed on as four zero bytes.
         /// </summary>
-        unsafe private void ResultHandlerGetNetworkInformationNative(global::tSYRATOResultFlag enSYRATOResultFlag, Byte* rgubIPAddress, Byte* rgubSubnetMask, Byte* rgubGateway, Byte* rgubMAC, SByte* pcHostname, Byte bDHCP, UInt32 udwKeepAliveTime, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        unsafe private void ResultHandlerGetNetworkInformationNative(global::tKSRResultFlag enSYRATOResultFlag, Byte* rgubIPAddress, Byte* rgubSubnetMask, Byte* rgubGateway, Byte* rgubMAC, SByte* pcHostname, Byte bDHCP, UInt32 udwKeepAliveTime, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             if (_pResultHandlerGetNetworkInformation != null)
             {
@@ -379,7 +452,7 @@ namespace RTLSLib
 
                 // The native relay is converted to a managed value here, while the pointer is
                 // still valid, because the managed handler may keep it after the callback returns.
-                _pResultHandlerGetNetworkInformation(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, _rgubIPAddress, _rgubSubnetMask, _rgubGateway, _rgubMAC, pHostname, bDHCP, udwKeepAliveTime);
+                _pResultHandlerGetNetworkInformation(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, _rgubIPAddress, _rgubSubnetMask, _rgubGateway, _rgubMAC, pHostname, bDHCP, udwKeepAliveTime);
             }
 
             // Holds this object alive across the callback, because the native side reaches it only
@@ -388,17 +461,57 @@ namespace RTLSLib
         }
 
         // set Ethernet-Settings
+        public unsafe tKSRErrorCode SetNetworkInformation(byte[] rgubIPAddress, byte[] rgubSubnetMask, byte[] rgubGateway, string pcHostname, byte bDHCP, uint udwKeepAliveTime, [Optional] tRelay pstRelay)
+        {
+            tKSRErrorCode enSYRATOErrorCode;
+
+            if (_pPort != null)
+            {
+                // The addresses are 4 bytes each, as the reply of GetNetworkInformation gives them.
+                if (rgubIPAddress == null || rgubIPAddress.Length != 4 || rgubSubnetMask == null || rgubSubnetMask.Length != 4 || rgubGateway == null || rgubGateway.Length != 4 || pcHostname == null)
+                {
+                    return tKSRErrorCode.KSREC_WrongParameters;
+                }
+
+                global::tRelay* pstNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+                IntPtr pcNativeHostname = Marshal.StringToHGlobalAnsi(pcHostname);
+
+                fixed (byte* pubIPAddress = rgubIPAddress, pubSubnetMask = rgubSubnetMask, pubGateway = rgubGateway)
+                {
+                    if (RTLS.setNetworkInformation(_pPort, pubIPAddress, pubSubnetMask, pubGateway, (sbyte*)pcNativeHostname, bDHCP, udwKeepAliveTime, pstNativeRelay) != 0)
+                    {
+                        enSYRATOErrorCode = tKSRErrorCode.KSREC_CommandError;
+                    }
+                    else
+                    {
+                        enSYRATOErrorCode = tKSRErrorCode.KSREC_NoError;
+                    }
+                }
+
+                Marshal.FreeHGlobal(pcNativeHostname);
+                RTLS.free(pstNativeRelay);
+            }
+            else
+            {
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
+            }
+
+            GC.KeepAlive(this);
+
+            return enSYRATOErrorCode;
+        }
+
         public void SetResultHandlerSetNetworkInformation(tDelegateResultHandlerSetNetworkInformation pResultHandlerSetNetworkInformation)
         {
             _pResultHandlerSetNetworkInformation = pResultHandlerSetNetworkInformation;
         }
 
-        unsafe private void ResultHandlerSetNetworkInformationNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        unsafe private void ResultHandlerSetNetworkInformationNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             // Only the result flag and the relay are passed on; a null handler drops the reply.
             if (_pResultHandlerSetNetworkInformation != null)
             {
-                _pResultHandlerSetNetworkInformation(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);
+                _pResultHandlerSetNetworkInformation(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             }
 
             GC.KeepAlive(this);
@@ -407,11 +520,11 @@ namespace RTLSLib
 
         // query SNTP-Server
 
-        public unsafe tSYRATOErrorCode GetSNTPServer([Optional] tRelay pstRelay)
+        public unsafe tKSRErrorCode GetSNTPServer([Optional] tRelay pstRelay)
         {
-            tSYRATOErrorCode enSYRATOErrorCode;
+            tKSRErrorCode enSYRATOErrorCode;
 
-            if (_pPort.ToPointer() != null)
+            if (_pPort != null)
             {
                 // Same ownership as in GetNetworkInformation: the native relay exists only for
                 // this call and is freed below.
@@ -421,18 +534,18 @@ namespace RTLSLib
                 // in ResultHandlerGetSNTPServerNative.
                 if (RTLS.getSNTPServer(_pPort, pstNativeRelay) != 0)
                 {
-                    enSYRATOErrorCode = tSYRATOErrorCode.KSREC_CommandError;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_CommandError;
                 }
                 else
                 {
-                    enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NoError;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_NoError;
                 }
 
                 RTLS.free(pstNativeRelay);
             }
             else
             {
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             }
 
             GC.KeepAlive(this);
@@ -444,7 +557,7 @@ namespace RTLSLib
             _pResultHandlerGetSNTPServer = pResultHandlerGetSNTPServer;
         }
 
-        unsafe private void ResultHandlerGetSNTPServerNative(global::tSYRATOResultFlag enSYRATOResultFlag, Byte* rgubSNTPServer, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        unsafe private void ResultHandlerGetSNTPServerNative(global::tKSRResultFlag enSYRATOResultFlag, Byte* rgubSNTPServer, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             if (_pResultHandlerGetSNTPServer != null)
             {
@@ -457,7 +570,7 @@ namespace RTLSLib
                     Marshal.Copy((IntPtr)rgubSNTPServer, _rgubSNTPServer, 0, 4);
                 }
 
-                _pResultHandlerGetSNTPServer(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, _rgubSNTPServer);
+                _pResultHandlerGetSNTPServer(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, _rgubSNTPServer);
             }
 
             GC.KeepAlive(this);
@@ -465,16 +578,54 @@ namespace RTLSLib
 
 
         // set SNTP-Server
+        public unsafe tKSRErrorCode SetSNTPServer(byte[] rgubSNTPServer, [Optional] tRelay pstRelay)
+        {
+            tKSRErrorCode enSYRATOErrorCode;
+
+            if (_pPort != null)
+            {
+                // An IPv4 address of 4 bytes, as GetSNTPServer reports it.
+                if (rgubSNTPServer == null || rgubSNTPServer.Length != 4)
+                {
+                    return tKSRErrorCode.KSREC_WrongParameters;
+                }
+
+                global::tRelay* pstNativeRelay = ManagedRelayToNativeRelay(pstRelay);
+
+                fixed (byte* pubSNTPServer = rgubSNTPServer)
+                {
+                    if (RTLS.setSNTPServer(_pPort, pubSNTPServer, pstNativeRelay) != 0)
+                    {
+                        enSYRATOErrorCode = tKSRErrorCode.KSREC_CommandError;
+                    }
+                    else
+                    {
+                        enSYRATOErrorCode = tKSRErrorCode.KSREC_NoError;
+                    }
+                }
+
+                RTLS.free(pstNativeRelay);
+            }
+            else
+            {
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
+            }
+
+            GC.KeepAlive(this);
+
+            return enSYRATOErrorCode;
+        }
+
         public void SetResultHandlerSetSNTPServer(tDelegateResultHandlerSetSNTPServer pResultHandlerSetSNTPServer)
         {
             _pResultHandlerSetSNTPServer = pResultHandlerSetSNTPServer;
         }
 
-        unsafe private void ResultHandlerSetSNTPServerNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        unsafe private void ResultHandlerSetSNTPServerNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             if (_pResultHandlerSetSNTPServer != null)
             {
-                _pResultHandlerSetSNTPServer(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);
+                _pResultHandlerSetSNTPServer(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             }
 
             GC.KeepAlive(this);
@@ -485,11 +636,11 @@ namespace RTLSLib
 
         // query Systemtime
 
-        public unsafe tSYRATOErrorCode GetTime([Optional] tRelay pstRelay)
+        public unsafe tKSRErrorCode GetTime([Optional] tRelay pstRelay)
         {
-            tSYRATOErrorCode enSYRATOErrorCode;
+            tKSRErrorCode enSYRATOErrorCode;
 
-            if (_pPort.ToPointer() != null)
+            if (_pPort != null)
             {
                 // Same ownership as in GetNetworkInformation: the native relay exists only for
                 // this call and is freed below.
@@ -499,18 +650,18 @@ namespace RTLSLib
                 // ResultHandlerGetTimeNative.
                 if (RTLS.getTime(_pPort, pstNativeRelay) != 0)
                 {
-                    enSYRATOErrorCode = tSYRATOErrorCode.KSREC_CommandError;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_CommandError;
                 }
                 else
                 {
-                    enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NoError;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_NoError;
                 }
 
                 RTLS.free(pstNativeRelay);
             }
             else
             {
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             }
 
             GC.KeepAlive(this);
@@ -527,11 +678,11 @@ namespace RTLSLib
         /// The time comes as a plain 32-bit value, so nothing has to be copied; it is passed on
         /// unchanged.
         /// </summary>
-        unsafe private void ResultHandlerGetTimeNative(global::tSYRATOResultFlag enSYRATOResultFlag, uint udwTime, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        unsafe private void ResultHandlerGetTimeNative(global::tKSRResultFlag enSYRATOResultFlag, uint udwTime, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             if (_pResultHandlerGetTime != null)
             {
-                _pResultHandlerGetTime(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, udwTime);
+                _pResultHandlerGetTime(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, udwTime);
             }
 
             GC.KeepAlive(this);

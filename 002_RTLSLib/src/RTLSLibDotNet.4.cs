@@ -3,19 +3,19 @@ using System.Runtime.InteropServices;
 
 namespace RTLSLib
 {
-    public partial class RTLSLibDotNet : IDisposable
+    public unsafe partial class RTLSLibDotNet : IDisposable
     {
         /// <summary>GetRangeConfigurationDW1000A() result message handler
         /// </summary>
-        void ResultHandlerGetRangeConfigurationDW1000ANative(tKSRResultFlag enKSRResultFlag, tChannelMode enChannelMode, UInt16 uwDiscoveryTimeout, UInt32 udwRangeInitToPollDelay, UInt32 udwFinalToPollDelay, byte ubRangeRepetitions, byte ubBlinkRepetitions, UInt32 udwPollTxToRxDelay, UInt32 udwBlinkTxToRxDelay, UInt32 udwResponseRxToTxDelay, UInt16 uwAntennaDelay, byte ubActivityCode, UInt16 uwActivityParameter, byte ubAnchorCount,
-                                                        IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetRangeConfigurationDW1000ANative(global::tKSRResultFlag enKSRResultFlag, global::tChannelMode enChannelMode, UInt16 uwDiscoveryTimeout, UInt32 udwRangeInitToPollDelay, UInt32 udwFinalToPollDelay, byte ubRangeRepetitions, byte ubBlinkRepetitions, UInt32 udwPollTxToRxDelay, UInt32 udwBlinkTxToRxDelay, UInt32 udwResponseRxToTxDelay, UInt16 uwAntennaDelay, byte ubActivityCode, UInt16 uwActivityParameter, byte ubAnchorCount,
+                                                        void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             // Results with no registered handler are silently discarded.
             if (_pResultHandlerGetRangeConfigurationDW1000A != null)
             {
                 // The native relay pointer is converted to a managed tRelay before the handler
                 // sees it. A null pRelay means the device answered directly.
-                _pResultHandlerGetRangeConfigurationDW1000A(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, enChannelMode, uwDiscoveryTimeout, udwRangeInitToPollDelay, udwFinalToPollDelay, ubRangeRepetitions, ubBlinkRepetitions, udwPollTxToRxDelay, udwBlinkTxToRxDelay, udwResponseRxToTxDelay, uwAntennaDelay, ubActivityCode, uwActivityParameter, ubAnchorCount);
+                _pResultHandlerGetRangeConfigurationDW1000A(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, (tChannelMode)enChannelMode, uwDiscoveryTimeout, udwRangeInitToPollDelay, udwFinalToPollDelay, ubRangeRepetitions, ubBlinkRepetitions, udwPollTxToRxDelay, udwBlinkTxToRxDelay, udwResponseRxToTxDelay, uwAntennaDelay, ubActivityCode, uwActivityParameter, ubAnchorCount);
             }
             // Keeps this instance reachable until the callback has finished, so it cannot be
             // collected while native code is still calling into it.
@@ -35,16 +35,15 @@ namespace RTLSLib
             {
                 // The relay is converted to native form for the duration of the call. A null
                 // pstRelay addresses the device directly.
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
-                // The channel mode is narrowed to a byte because the native call takes one byte.
-                // Only the low 8 bits of the enum value are sent.
-                if (0 == SetRangeConfigurationDW1000AManaged(_pPort, (Byte)enChannelMode, uwDiscoveryTimeout, udwRangeInitToPollDelay, udwFinalToPollDelay, ubRangeRepetitions, ubBlinkRepetitions, udwPollTxToRxDelay, udwBlinkTxToRxDelay, udwResponseRxToTxDelay, uwAntennaDelay, ubActivityCode, uwActivityParameter, ubAnchorCount, pRelay))
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
+                // The channel mode goes to the native call as the native enum of the same value.
+                if (0 == RTLS.setRangeConfigurationDW1000A(_pPort, (global::tChannelMode)enChannelMode, uwDiscoveryTimeout, udwRangeInitToPollDelay, udwFinalToPollDelay, ubRangeRepetitions, ubBlinkRepetitions, udwPollTxToRxDelay, udwBlinkTxToRxDelay, udwResponseRxToTxDelay, uwAntennaDelay, ubActivityCode, uwActivityParameter, ubAnchorCount, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
                 // The native relay is released only after the native call has used it. It is freed
                 // on both the success path and the error path.
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -65,12 +64,12 @@ namespace RTLSLib
 
         /// <summary>SetRangeConfigurationDW1000A() result message handler
         /// </summary>
-        void ResultHandlerSetRangeConfigurationDW1000ANative(tKSRResultFlag enKSRResultFlag,
-                                                        IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerSetRangeConfigurationDW1000ANative(global::tKSRResultFlag enKSRResultFlag,
+                                                        void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerSetRangeConfigurationDW1000A != null)
             {
-                _pResultHandlerSetRangeConfigurationDW1000A(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag);
+                _pResultHandlerSetRangeConfigurationDW1000A(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag);
             }
             GC.KeepAlive(this);
         }
@@ -83,14 +82,14 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                 // A zero return only means the command was accepted for sending. The device's
                 // values arrive through the GetRangeConfigurationDW1000B result handler.
-                if (0 == GetRangeConfigurationDW1000BManaged(_pPort, pRelay))
+                if (0 == RTLS.getRangeConfigurationDW1000B(_pPort, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -107,12 +106,12 @@ namespace RTLSLib
 
         /// <summary>GetRangeConfigurationDW1000B() result message handler
         /// </summary>
-        void ResultHandlerGetRangeConfigurationDW1000BNative(tKSRResultFlag enKSRResultFlag, tChannelMode enChannelMode, UInt16 uwDiscoveryTimeout, UInt32 udwRangeInitToPollDelay, UInt32 udwFinalToPollDelay, byte ubRangeRepetitions, byte ubBlinkRepetitions, UInt32 udwPollTxToRxDelay, UInt32 udwBlinkTxToRxDelay, UInt32 udwResponseRxToTxDelay, UInt16 uwAntennaDelay, byte ubActivityCode, UInt16 uwActivityParameter, byte ubAnchorCount,
-                                                        IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetRangeConfigurationDW1000BNative(global::tKSRResultFlag enKSRResultFlag, global::tChannelMode enChannelMode, UInt16 uwDiscoveryTimeout, UInt32 udwRangeInitToPollDelay, UInt32 udwFinalToPollDelay, byte ubRangeRepetitions, byte ubBlinkRepetitions, UInt32 udwPollTxToRxDelay, UInt32 udwBlinkTxToRxDelay, UInt32 udwResponseRxToTxDelay, UInt16 uwAntennaDelay, byte ubActivityCode, UInt16 uwActivityParameter, byte ubAnchorCount,
+                                                        void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerGetRangeConfigurationDW1000B != null)
             {
-                _pResultHandlerGetRangeConfigurationDW1000B(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, enChannelMode, uwDiscoveryTimeout, udwRangeInitToPollDelay, udwFinalToPollDelay, ubRangeRepetitions, ubBlinkRepetitions, udwPollTxToRxDelay, udwBlinkTxToRxDelay, udwResponseRxToTxDelay, uwAntennaDelay, ubActivityCode, uwActivityParameter, ubAnchorCount);
+                _pResultHandlerGetRangeConfigurationDW1000B(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, (tChannelMode)enChannelMode, uwDiscoveryTimeout, udwRangeInitToPollDelay, udwFinalToPollDelay, ubRangeRepetitions, ubBlinkRepetitions, udwPollTxToRxDelay, udwBlinkTxToRxDelay, udwResponseRxToTxDelay, uwAntennaDelay, ubActivityCode, uwActivityParameter, ubAnchorCount);
             }
             GC.KeepAlive(this);
         }
@@ -126,14 +125,14 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                 // Every non-zero native return is collapsed into KSREC_CommandError, so the
                 // specific native code is not passed on.
-                if (0 == SetRangeConfigurationDW1000BManaged(_pPort, (Byte)enChannelMode, uwDiscoveryTimeout, udwRangeInitToPollDelay, udwFinalToPollDelay, ubRangeRepetitions, ubBlinkRepetitions, udwPollTxToRxDelay, udwBlinkTxToRxDelay, udwResponseRxToTxDelay, uwAntennaDelay, ubActivityCode, uwActivityParameter, ubAnchorCount, pRelay))
+                if (0 == RTLS.setRangeConfigurationDW1000B(_pPort, (global::tChannelMode)enChannelMode, uwDiscoveryTimeout, udwRangeInitToPollDelay, udwFinalToPollDelay, ubRangeRepetitions, ubBlinkRepetitions, udwPollTxToRxDelay, udwBlinkTxToRxDelay, udwResponseRxToTxDelay, uwAntennaDelay, ubActivityCode, uwActivityParameter, ubAnchorCount, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -150,12 +149,12 @@ namespace RTLSLib
 
         /// <summary>SetRangeConfigurationDW1000B() result message handler
         /// </summary>
-        void ResultHandlerSetRangeConfigurationDW1000BNative(tKSRResultFlag enKSRResultFlag,
-                                                        IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerSetRangeConfigurationDW1000BNative(global::tKSRResultFlag enKSRResultFlag,
+                                                        void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerSetRangeConfigurationDW1000B != null)
             {
-                _pResultHandlerSetRangeConfigurationDW1000B(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag);
+                _pResultHandlerSetRangeConfigurationDW1000B(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag);
             }
             GC.KeepAlive(this);
         }
@@ -169,14 +168,14 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                 // The colour values are not returned here. They arrive through the GetColor result
                 // handler together with the index they belong to.
-                if (0 == GetColorManaged(_pPort, ubColorIndex, pRelay))
+                if (0 == RTLS.getColor(_pPort, ubColorIndex, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -193,12 +192,12 @@ namespace RTLSLib
 
         /// <summary>GetColor() result message handler
         /// </summary>
-        void ResultHandlerGetColorNative(tKSRResultFlag enKSRResultFlag, byte ubColorIndex, byte ubColorR, byte ubColorG, byte ubColorB,
-                                         IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetColorNative(global::tKSRResultFlag enKSRResultFlag, byte ubColorIndex, byte ubColorR, byte ubColorG, byte ubColorB,
+                                         void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerGetColor != null)
             {
-                _pResultHandlerGetColor(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, ubColorIndex, ubColorR, ubColorG, ubColorB);
+                _pResultHandlerGetColor(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, ubColorIndex, ubColorR, ubColorG, ubColorB);
             }
             GC.KeepAlive(this);
         }
@@ -212,14 +211,14 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                 // The colour index and the R, G and B bytes are passed through unchecked. Any
                 // range limits are left to the native library and the device.
-                if (0 == SetColorManaged(_pPort, ubColorIndex, ubColorR, ubColorG, ubColorB, pRelay))
+                if (0 == RTLS.setColor(_pPort, ubColorIndex, ubColorR, ubColorG, ubColorB, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -236,12 +235,12 @@ namespace RTLSLib
 
         /// <summary>SetColor() result message handler
         /// </summary>
-        void ResultHandlerSetColorNative(tKSRResultFlag enKSRResultFlag, byte ubColorIndex,
-                                         IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerSetColorNative(global::tKSRResultFlag enKSRResultFlag, byte ubColorIndex,
+                                         void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerSetColor != null)
             {
-                _pResultHandlerSetColor(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, ubColorIndex);
+                _pResultHandlerSetColor(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, ubColorIndex);
             }
             GC.KeepAlive(this);
         }
@@ -255,12 +254,12 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
-                if (0 == GetPatternManaged(_pPort, ubPatternIndex, pRelay))
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
+                if (0 == RTLS.getPattern(_pPort, ubPatternIndex, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -277,12 +276,12 @@ namespace RTLSLib
 
         /// <summary>GetPattern() result message handler
         /// </summary>
-        void ResultHandlerGetPatternNative(tKSRResultFlag enKSRResultFlag, byte ubPatternIndex, byte ubRiseDuration, byte ubOnHoldDuration, byte ubFallDuration, byte ubOffDuration, byte ubLuminosity, byte ubIterations,
-                                           IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetPatternNative(global::tKSRResultFlag enKSRResultFlag, byte ubPatternIndex, byte ubRiseDuration, byte ubOnHoldDuration, byte ubFallDuration, byte ubOffDuration, byte ubLuminosity, byte ubIterations,
+                                           void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerGetPattern != null)
             {
-                _pResultHandlerGetPattern(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, ubPatternIndex, ubRiseDuration, ubOnHoldDuration, ubFallDuration, ubOffDuration, ubLuminosity, ubIterations);
+                _pResultHandlerGetPattern(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, ubPatternIndex, ubRiseDuration, ubOnHoldDuration, ubFallDuration, ubOffDuration, ubLuminosity, ubIterations);
             }
             GC.KeepAlive(this);
         }
@@ -296,13 +295,13 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                 // The pattern fields are forwarded as given, with no validation on this side.
-                if (0 == SetPatternManaged(_pPort, ubPatternIndex, ubRiseDuration, ubOnHoldDuration, ubFallDuration, ubOffDuration, ubLuminosity, ubIterations, pRelay))
+                if (0 == RTLS.setPattern(_pPort, ubPatternIndex, ubRiseDuration, ubOnHoldDuration, ubFallDuration, ubOffDuration, ubLuminosity, ubIterations, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -319,12 +318,12 @@ namespace RTLSLib
 
         /// <summary>SetPattern() result message handler
         /// </summary>
-        void ResultHandlerSetPatternNative(tKSRResultFlag enKSRResultFlag, byte ubPatternIndex,
-                                           IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerSetPatternNative(global::tKSRResultFlag enKSRResultFlag, byte ubPatternIndex,
+                                           void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerSetPattern != null)
             {
-                _pResultHandlerSetPattern(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, ubPatternIndex);
+                _pResultHandlerSetPattern(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, ubPatternIndex);
             }
             GC.KeepAlive(this);
         }
@@ -337,12 +336,12 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
-                if (0 == GetLEDOutputFunctionManaged(_pPort, pRelay))
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
+                if (0 == RTLS.getLEDOutputFunction(_pPort, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -359,14 +358,14 @@ namespace RTLSLib
 
         /// <summary>GetLEDOutputFunction() result message handler
         /// </summary>
-        void ResultHandlerGetLEDOutputFunctionNative(tKSRResultFlag enKSRResultFlag, tLEDOutputFunction enLEDOutputFunction, byte ubColorIndex, byte ubPatternIndex,
-                                                     IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetLEDOutputFunctionNative(global::tKSRResultFlag enKSRResultFlag, global::tLEDOutputFunction enLEDOutputFunction, byte ubColorIndex, byte ubPatternIndex,
+                                                     void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerGetLEDOutputFunction != null)
             {
                 // The LED output function arrives already typed as the enum and is forwarded
                 // together with its colour and pattern indices.
-                _pResultHandlerGetLEDOutputFunction(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, enLEDOutputFunction, ubColorIndex, ubPatternIndex);
+                _pResultHandlerGetLEDOutputFunction(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, (tLEDOutputFunction)enLEDOutputFunction, ubColorIndex, ubPatternIndex);
             }
             GC.KeepAlive(this);
         }
@@ -380,14 +379,14 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
-                // The LED output function enum is narrowed to a byte for the native call, in the
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
+                // The LED output function goes to the native call as the native enum, in the
                 // same way as the channel mode.
-                if (0 == SetLEDOutputFunctionManaged(_pPort, (Byte)enLEDOutputFunction, ubColorIndex, ubPatternIndex, pRelay))
+                if (0 == RTLS.setLEDOutputFunction(_pPort, (global::tLEDOutputFunction)enLEDOutputFunction, ubColorIndex, ubPatternIndex, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -404,12 +403,12 @@ namespace RTLSLib
 
         /// <summary>SetLEDOutputFunction() result message handler
         /// </summary>
-        void ResultHandlerSetLEDOutputFunctionNative(tKSRResultFlag enKSRResultFlag,
-                                                     IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerSetLEDOutputFunctionNative(global::tKSRResultFlag enKSRResultFlag,
+                                                     void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerSetLEDOutputFunction != null)
             {
-                _pResultHandlerSetLEDOutputFunction(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag);
+                _pResultHandlerSetLEDOutputFunction(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag);
             }
             GC.KeepAlive(this);
         }
@@ -422,12 +421,12 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
-                if (0 == GetBackboneConfigurationManaged(_pPort, pRelay))
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
+                if (0 == RTLS.getBackboneConfiguration(_pPort, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -444,13 +443,13 @@ namespace RTLSLib
 
         /// <summary>GetBackboneConfiguration() result message handler
         /// </summary>
-        void ResultHandlerGetBackboneConfigurationNative(tKSRResultFlag enKSRResultFlag, byte bEnabled, UInt16 uwChannelNumber, UInt16 uwTimeoutToPoll,
-                                                         IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetBackboneConfigurationNative(global::tKSRResultFlag enKSRResultFlag, byte bEnabled, UInt16 uwChannelNumber, UInt16 uwTimeoutToPoll,
+                                                         void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerGetBackboneConfiguration != null)
             {
                 // bEnabled is forwarded as the raw byte received, not converted to a bool.
-                _pResultHandlerGetBackboneConfiguration(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, bEnabled, uwChannelNumber, uwTimeoutToPoll);
+                _pResultHandlerGetBackboneConfiguration(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, bEnabled, uwChannelNumber, uwTimeoutToPoll);
             }
             GC.KeepAlive(this);
         }
@@ -464,14 +463,14 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                 // bEnabled is sent as a raw byte, not a bool, so any non-zero value reaches the
                 // device as given.
-                if (0 == SetBackboneConfigurationManaged(_pPort, bEnabled, uwChannelNumber, uwTimeoutToPoll, pRelay))
+                if (0 == RTLS.setBackboneConfiguration(_pPort, bEnabled, uwChannelNumber, uwTimeoutToPoll, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -488,12 +487,12 @@ namespace RTLSLib
 
         /// <summary>SetBackboneConfiguration() result message handler
         /// </summary>
-        void ResultHandlerSetBackboneConfigurationNative(tKSRResultFlag enKSRResultFlag,
-                                                         IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerSetBackboneConfigurationNative(global::tKSRResultFlag enKSRResultFlag,
+                                                         void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerSetBackboneConfiguration != null)
             {
-                _pResultHandlerSetBackboneConfiguration(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag);
+                _pResultHandlerSetBackboneConfiguration(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag);
             }
             GC.KeepAlive(this);
         }
@@ -506,12 +505,12 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
-                if (0 == GetBackboneNodeTableManaged(_pPort, pRelay))
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
+                if (0 == RTLS.getBackboneNodeTable(_pPort, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -528,8 +527,8 @@ namespace RTLSLib
 
         /// <summary>GetBackboneNodeTable() result message handler
         /// </summary>
-        unsafe void ResultHandlerGetBackboneNodeTableNative(tKSRResultFlag enKSRResultFlag, IntPtr rgstMAC64, byte ubCount,
-                                                     IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        unsafe void ResultHandlerGetBackboneNodeTableNative(global::tKSRResultFlag enKSRResultFlag, global::tMAC64* rgstMAC64, byte ubCount,
+                                                     void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             // The native table is only read when a handler is registered. Without one, the result
             // is dropped.
@@ -548,7 +547,7 @@ namespace RTLSLib
                 }
                 // The handler receives the relay that carried the answer, so replies routed
                 // through different relays can be told apart.
-                _pResultHandlerGetBackboneNodeTable(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, sgstMAC64);
+                _pResultHandlerGetBackboneNodeTable(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, sgstMAC64);
             }
             GC.KeepAlive(this);
         }
@@ -623,14 +622,14 @@ namespace RTLSLib
                 // Otherwise the earlier error code is returned unchanged.
                 if (tKSRErrorCode.KSREC_NoError == enReturnValue)
                 {
-                    IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                    global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                     // The table and its count are passed together. The native side reads ubCount
                     // entries of 8 bytes from rgMAC.
-                    if (0 == SetBackboneNodeTableManaged(_pPort, rgMAC, ubCount, pRelay))
+                    if (0 == RTLS.setBackboneNodeTable(_pPort, (global::tMAC64*)rgMAC, ubCount, pRelay))
                      enReturnValue = tKSRErrorCode.KSREC_NoError;
                     else
                      enReturnValue = tKSRErrorCode.KSREC_CommandError;
-                    FreeManagedRelay(pRelay, pstRelay);
+                    RTLS.free(pRelay);
                 }
                 // The unmanaged buffer is released only after the native call has returned, so the
                 // library never reads freed memory during the call. It is freed whether or not the
@@ -655,12 +654,12 @@ namespace RTLSLib
 
         /// <summary>SetBackboneNodeTable() result message handler
         /// </summary>
-        void ResultHandlerSetBackboneNodeTableNative(tKSRResultFlag enKSRResultFlag,
-                                                     IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerSetBackboneNodeTableNative(global::tKSRResultFlag enKSRResultFlag,
+                                                     void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerSetBackboneNodeTable != null)
             {
-                _pResultHandlerSetBackboneNodeTable(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag);
+                _pResultHandlerSetBackboneNodeTable(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag);
             }
             GC.KeepAlive(this);
         }
@@ -673,14 +672,14 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                 // The hardware ID comes back only through the GetHardwareID result handler. There
                 // is no setter for it in this class.
-                if (0 == GetHardwareIDManaged(_pPort, pRelay))
+                if (0 == RTLS.getHardwareID(_pPort, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -697,12 +696,12 @@ namespace RTLSLib
 
         /// <summary>GetHardwareID() Result Message handler
         /// </summary>
-        void ResultHandlerGetHardwareIDNative(tKSRResultFlag enKSRResultFlag, UInt32 udwHardwareID,
-                                              IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetHardwareIDNative(global::tKSRResultFlag enKSRResultFlag, UInt32 udwHardwareID,
+                                              void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerGetHardwareID != null)
             {
-                _pResultHandlerGetHardwareID(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, udwHardwareID);
+                _pResultHandlerGetHardwareID(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, udwHardwareID);
             }
             GC.KeepAlive(this);
         }
@@ -715,12 +714,12 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
-                if (0 == GetVoltageManaged(_pPort, pRelay))
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
+                if (0 == RTLS.getVoltage(_pPort, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -737,14 +736,14 @@ namespace RTLSLib
 
         /// <summary>GetVoltage() result message handler
         /// </summary>
-        void ResultHandlerGetVoltageNative(tKSRResultFlag enKSRResultFlag, UInt16 uwVoltage,
-                                           IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetVoltageNative(global::tKSRResultFlag enKSRResultFlag, UInt16 uwVoltage,
+                                           void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerGetVoltage != null)
             {
                 // The voltage is forwarded as the raw 16-bit value from the native callback. No
                 // unit conversion is applied here.
-                _pResultHandlerGetVoltage(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, uwVoltage);
+                _pResultHandlerGetVoltage(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, uwVoltage);
             }
             GC.KeepAlive(this);
         }
@@ -757,12 +756,12 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
-                if (0 == GetLocalisationCounterManaged(_pPort, pRelay))
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
+                if (0 == RTLS.getLocalisationCounter(_pPort, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -779,14 +778,14 @@ namespace RTLSLib
 
         /// <summary>GetLocalisationCounter() result message handler
         /// </summary>
-        void ResultHandlerGetLocalisationCounterNative(tKSRResultFlag enKSRResultFlag, UInt32 udwLocalisationCounter,
-                                                       IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerGetLocalisationCounterNative(global::tKSRResultFlag enKSRResultFlag, UInt32 udwLocalisationCounter,
+                                                       void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerGetLocalisationCounter != null)
             {
                 // The counter is passed to the handler unchanged, as the 32-bit value delivered by
                 // the native callback.
-                _pResultHandlerGetLocalisationCounter(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag, udwLocalisationCounter);
+                _pResultHandlerGetLocalisationCounter(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, udwLocalisationCounter);
             }
             GC.KeepAlive(this);
         }
@@ -800,13 +799,13 @@ namespace RTLSLib
             tKSRErrorCode returnValue;
             if (_pPort != null)
             {
-                IntPtr pRelay = ManagedRelayToNativeRelay(pstRelay);
+                global::tRelay* pRelay = ManagedRelayToNativeRelay(pstRelay);
                 // The counter is sent as a full 32-bit value, with no range check on this side.
-                if (0 == SetLocalisationCounterManaged(_pPort, udwLocalisationCounter, pRelay))
+                if (0 == RTLS.setLocalisationCounter(_pPort, udwLocalisationCounter, pRelay))
                  returnValue = tKSRErrorCode.KSREC_NoError;
                 else
                  returnValue = tKSRErrorCode.KSREC_CommandError;
-                FreeManagedRelay(pRelay, pstRelay);
+                RTLS.free(pRelay);
             }
             else
              returnValue = tKSRErrorCode.KSREC_NotInitialized;
@@ -823,12 +822,12 @@ namespace RTLSLib
 
         /// <summary>SetLocalisationCounter() result message handler
         /// </summary>
-        void ResultHandlerSetLocalisationCounterNative(tKSRResultFlag enKSRResultFlag,
-                                                       IntPtr pRTLS, /* Optional */ IntPtr pRelay, /* Optional */ IntPtr pTag)
+        void ResultHandlerSetLocalisationCounterNative(global::tKSRResultFlag enKSRResultFlag,
+                                                       void* pRTLS, /* Optional */ global::tRelay* pRelay, /* Optional */ void* pTag)
         {
             if (_pResultHandlerSetLocalisationCounter != null)
             {
-                _pResultHandlerSetLocalisationCounter(this, NativeRelayToManagedRelay(pRelay), enKSRResultFlag);
+                _pResultHandlerSetLocalisationCounter(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag);
             }
             GC.KeepAlive(this);
         }

@@ -18,10 +18,10 @@ namespace RTLSLib
                 // The default tRelay goes through the same conversion as an explicit one, so the
                 // native side always gets a relay pointer built here.
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.ii(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                result = RTLS.getRangingCounter(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
                 // The native relay copy lives only for the duration of this call and is released
                 // here, after the call has returned.
-                Module1.free(pstRelayNative);
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -64,8 +64,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.ik(_pPort, udwRangingCounter, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.setRangingCounter(_pPort, udwRangingCounter, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -93,8 +93,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.im(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.getAccelerationMaxHold(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -123,8 +123,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.ip(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.resetAccelerationMaxHold(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -153,8 +153,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.ir(_pPort, (global::tVoltageLevel)enVoltageLevel, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.getVoltageLevel(_pPort, (global::tVoltageLevel)enVoltageLevel, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -186,8 +186,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.iu(_pPort, (global::tVoltageLevel)enVoltageLevel, uwVoltageLevelValue, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.setVoltageLevel(_pPort, (global::tVoltageLevel)enVoltageLevel, uwVoltageLevelValue, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -226,7 +226,7 @@ namespace RTLSLib
                 // Allocation is skipped for zero length, so pubDataNative stays null in that case.
                 if (pubDataNativeLength != 0)
                 {
-                    pubDataNative = (byte*)Module1.malloc((uint)pubDataNativeLength);
+                    pubDataNative = (byte*)RTLS.malloc((uint)pubDataNativeLength);
                     if (pubDataNative != null)
                     {
                         var pubDataNativeIntPtr = (IntPtr)pubDataNative;
@@ -241,11 +241,11 @@ namespace RTLSLib
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // The length is passed as uint. Array lengths are never negative, so the cast
                 // keeps the value.
-                result = Module1.iw(_pPort, pubDataNative, (uint)pubDataNativeLength, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.firmwareUpdatePrepare(_pPort, pubDataNative, (uint)pubDataNativeLength, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
                 // The data buffer is released only after the native call has returned, and in the
                 // reverse order of allocation relative to the relay.
-                Module1.free(pubDataNative);
+                RTLS.free(pubDataNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -286,7 +286,7 @@ namespace RTLSLib
 
                 if (pubDataNativeLength != 0)
                 {
-                    pubDataNative = (byte*)Module1.malloc((uint)pubDataNativeLength);
+                    pubDataNative = (byte*)RTLS.malloc((uint)pubDataNativeLength);
                     if (pubDataNative != null)
                     {
                         var pubDataNativeIntPtr = (IntPtr)pubDataNative;
@@ -297,9 +297,9 @@ namespace RTLSLib
                 }
 
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.iy(_pPort, pubDataNative, (uint)pubDataNativeLength, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
-                Module1.free(pubDataNative);
+                result = RTLS.firmwareUpdateTransmitData(_pPort, pubDataNative, (uint)pubDataNativeLength, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
+                RTLS.free(pubDataNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -327,8 +327,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.ja(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.firmwareUpdateFlash(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -345,6 +345,30 @@ namespace RTLSLib
         {
             _pResultHandlerFirmwareUpdateFlash?.Invoke(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enKSRResultFlag);
             GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// <summary>
+        /// Opens the data channel of one DW1000 to the transponder with this MAC; an all-zero MAC
+        /// closes it. The Sync handler gets the answer of the node, the ASync handler one answer
+        /// per transponder, with the relay that reaches it.
+        /// </summary>
+        public unsafe tKSRErrorCode OpenTransponderDataChannel(tDW1000Number enDW1000Number, tMAC64 stMAC64, tRelay pstRelay = default(tRelay))
+        {
+            tKSRErrorCode result;
+            if (_pPort != null)
+            {
+                if (stMAC64 == null)
+                    return tKSRErrorCode.KSREC_WrongParameters;
+                var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+                fixed (byte* pubMAC64 = stMAC64.rgubMAC64)
+                    result = RTLS.openTransponderDataChannel(_pPort, (global::tDW1000Number)enDW1000Number, (global::tMAC64*)pubMAC64, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
+            }
+            else
+                result = tKSRErrorCode.KSREC_NotInitialized;
+            GC.KeepAlive(this);
+            return result;
         }
 
         /// <summary>
@@ -379,8 +403,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.je(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.getTransponderConfiguration(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -413,8 +437,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.jg(_pPort, ubZoneNumber, ubRangingTrigger, ubSensitivity, ubAccelerationMinimumMovementEvents, uwAccelerationMinimumNoMovementDuration, udwTimerValue, bHeartbeatEnabled, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.setTransponderConfiguration(_pPort, ubZoneNumber, ubRangingTrigger, ubSensitivity, ubAccelerationMinimumMovementEvents, uwAccelerationMinimumNoMovementDuration, udwTimerValue, bHeartbeatEnabled, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -439,8 +463,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.ji(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.getSerialNumber(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -476,8 +500,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.jk(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.getTypeNumber(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -531,7 +555,7 @@ namespace RTLSLib
                 // A null or empty payload sends a null pointer with length 0.
                 if (rgubDataNativeLength != 0)
                 {
-                    rgubDataNative = (byte*)Module1.malloc(rgubDataNativeLength);
+                    rgubDataNative = (byte*)RTLS.malloc(rgubDataNativeLength);
                     if (rgubDataNative != null)
                     {
                         var rgubDataNativeIntPtr = (IntPtr)rgubDataNative;
@@ -542,9 +566,9 @@ namespace RTLSLib
                 }
 
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.jm(_pPort, ubCommandId, rgubDataNative, rgubDataNativeLength, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
-                Module1.free(rgubDataNative);
+                result = RTLS.customCommand(_pPort, ubCommandId, rgubDataNative, rgubDataNativeLength, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
+                RTLS.free(rgubDataNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;
@@ -572,6 +596,27 @@ namespace RTLSLib
             GC.KeepAlive(this);
         }
 
+        /// <summary>
+        /// Writes a new Ethernet MAC into the node; the node checks its length (6 bytes).
+        /// </summary>
+        public unsafe tKSRErrorCode SetMACEthernet(byte[] rgubMAC, tRelay pstRelay = default(tRelay))
+        {
+            tKSRErrorCode result;
+            if (_pPort != null)
+            {
+                if (rgubMAC == null || rgubMAC.Length > byte.MaxValue)
+                    return tKSRErrorCode.KSREC_WrongParameters;
+                var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+                fixed (byte* pubMAC = rgubMAC)
+                    result = RTLS.setMACEthernet(_pPort, pubMAC, (byte)rgubMAC.Length, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
+            }
+            else
+                result = tKSRErrorCode.KSREC_NotInitialized;
+            GC.KeepAlive(this);
+            return result;
+        }
+
         public void SetResultHandlerSetMACEthernet(tDelegateResultHandlerSetMACEthernet pResultHandlerSetMACEthernet)
         {
             _pResultHandlerSetMACEthernet = pResultHandlerSetMACEthernet;
@@ -581,6 +626,27 @@ namespace RTLSLib
         {
             _pResultHandlerSetMACEthernet?.Invoke(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enKSRResultFlag);
             GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Writes a new DW1000A MAC into the node; the node checks its length (8 bytes).
+        /// </summary>
+        public unsafe tKSRErrorCode SetMACDW1000A(byte[] rgubMAC, tRelay pstRelay = default(tRelay))
+        {
+            tKSRErrorCode result;
+            if (_pPort != null)
+            {
+                if (rgubMAC == null || rgubMAC.Length > byte.MaxValue)
+                    return tKSRErrorCode.KSREC_WrongParameters;
+                var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+                fixed (byte* pubMAC = rgubMAC)
+                    result = RTLS.setMACDW1000A(_pPort, pubMAC, (byte)rgubMAC.Length, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
+            }
+            else
+                result = tKSRErrorCode.KSREC_NotInitialized;
+            GC.KeepAlive(this);
+            return result;
         }
 
         public void SetResultHandlerSetMACDW1000A(tDelegateResultHandlerSetMACDW1000A pResultHandlerSetMACDW1000A)
@@ -594,6 +660,27 @@ namespace RTLSLib
             GC.KeepAlive(this);
         }
 
+        /// <summary>
+        /// Writes a new DW1000B MAC into the node; the node checks its length (8 bytes).
+        /// </summary>
+        public unsafe tKSRErrorCode SetMACDW1000B(byte[] rgubMAC, tRelay pstRelay = default(tRelay))
+        {
+            tKSRErrorCode result;
+            if (_pPort != null)
+            {
+                if (rgubMAC == null || rgubMAC.Length > byte.MaxValue)
+                    return tKSRErrorCode.KSREC_WrongParameters;
+                var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+                fixed (byte* pubMAC = rgubMAC)
+                    result = RTLS.setMACDW1000B(_pPort, pubMAC, (byte)rgubMAC.Length, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
+            }
+            else
+                result = tKSRErrorCode.KSREC_NotInitialized;
+            GC.KeepAlive(this);
+            return result;
+        }
+
         public void SetResultHandlerSetMACDW1000B(tDelegateResultHandlerSetMACDW1000B pResultHandlerSetMACDW1000B)
         {
             _pResultHandlerSetMACDW1000B = pResultHandlerSetMACDW1000B;
@@ -603,6 +690,27 @@ namespace RTLSLib
         {
             _pResultHandlerSetMACDW1000B?.Invoke(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enKSRResultFlag);
             GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Writes a new AT86 MAC into the node; the node checks its length (8 bytes).
+        /// </summary>
+        public unsafe tKSRErrorCode SetMACAT86(byte[] rgubMAC, tRelay pstRelay = default(tRelay))
+        {
+            tKSRErrorCode result;
+            if (_pPort != null)
+            {
+                if (rgubMAC == null || rgubMAC.Length > byte.MaxValue)
+                    return tKSRErrorCode.KSREC_WrongParameters;
+                var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+                fixed (byte* pubMAC = rgubMAC)
+                    result = RTLS.setMACAT86(_pPort, pubMAC, (byte)rgubMAC.Length, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
+            }
+            else
+                result = tKSRErrorCode.KSREC_NotInitialized;
+            GC.KeepAlive(this);
+            return result;
         }
 
         public void SetResultHandlerSetMACAT86(tDelegateResultHandlerSetMACAT86 pResultHandlerSetMACAT86)
@@ -633,12 +741,12 @@ namespace RTLSLib
                     var sSerialNumberNativeIntPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(sSerialNumber);
                     sSerialNumberNativeSbyte = (sbyte*)sSerialNumberNativeIntPtr.ToPointer();
                     var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                    result = Module1.jw(_pPort, sSerialNumberNativeSbyte, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                    result = RTLS.setSerialNumber(_pPort, sSerialNumberNativeSbyte, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
                     sSerialNumberNativePointer = new IntPtr(sSerialNumberNativeSbyte);
                     // This memory came from StringToHGlobalAnsi, so it must be released with
-                    // FreeHGlobal and not with Module1.free.
+                    // FreeHGlobal and not with RTLS.free.
                     System.Runtime.InteropServices.Marshal.FreeHGlobal(sSerialNumberNativePointer);
-                    Module1.free(pstRelayNative);
+                    RTLS.free(pstRelayNative);
                 }
                 else
                     result = tKSRErrorCode.KSREC_WrongParameters;
@@ -670,8 +778,8 @@ namespace RTLSLib
             if (_pPort != null)
             {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                result = Module1.ka(_pPort, (global::tDW1000Number)enDW1000Number, ubFrequency, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                Module1.free(pstRelayNative);
+                result = RTLS.dw1000SetCalibrationFrequency(_pPort, (global::tDW1000Number)enDW1000Number, ubFrequency, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+                RTLS.free(pstRelayNative);
             }
             else
                 result = tKSRErrorCode.KSREC_NotInitialized;

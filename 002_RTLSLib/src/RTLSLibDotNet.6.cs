@@ -15,13 +15,13 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000SetCalibrationFrequency Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000SetCalibrationFrequencyNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000SetCalibrationFrequencyNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             // Result callbacks arrive here from native code. Nothing is forwarded unless a managed
             // handler is registered, and the native relay is converted to a managed relay for each
             // call.
             if (_pResultHandlerDW1000SetCalibrationFrequency != null)
-                _pResultHandlerDW1000SetCalibrationFrequency(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number);
+                _pResultHandlerDW1000SetCalibrationFrequency(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number);
             
             // Keeps this instance reachable until the callback has finished using its fields.
             GC.KeepAlive(this);
@@ -30,21 +30,21 @@ namespace RTLSLib {
         /// <summary>
         /// DW1000 Set Calibration TX Power
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000SetCalibrationTxPower(tDW1000Number enDW1000Number, tChannelMode enChannelMode, uint udwTxPower, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000SetCalibrationTxPower(tDW1000Number enDW1000Number, tChannelMode enChannelMode, uint udwTxPower, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             // Without a port nothing is sent and KSREC_NotInitialized is returned. The same guard
             // opens every command method in this class.
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // A nonzero native return maps to KSREC_CommandError. This code only reports
                 // whether the command was issued; the device's result comes later through the
-                // registered result handler. The channel mode goes to native code as a byte.
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000SetCalibrationTxPower(_pPort, enDW1000Number, (byte)enChannelMode, udwTxPower, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+                // registered result handler. The channel mode goes to native code as the native enum.
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000SetCalibrationTxPower(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, udwTxPower, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
                 // The native relay copy is built for this call only and is released right after
                 // it, so it is never reused across commands.
-                StdlibMarshal.free(pstRelayNative);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             // Keeps the instance alive across the native call, so its port field and callbacks
             // stay valid until the call returns.
@@ -63,10 +63,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000SetCalibrationTxPower Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000SetCalibrationTxPowerNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, tChannelMode enChannelMode, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000SetCalibrationTxPowerNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, global::tChannelMode enChannelMode, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerDW1000SetCalibrationTxPower != null)
-                _pResultHandlerDW1000SetCalibrationTxPower(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number, enChannelMode);
+                _pResultHandlerDW1000SetCalibrationTxPower(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number, (tChannelMode)enChannelMode);
             
             GC.KeepAlive(this);
         }
@@ -74,16 +74,16 @@ namespace RTLSLib {
         /// <summary>
         /// Enable/Disable Firmware power saving routines
         /// </summary>
-        public unsafe tSYRATOErrorCode SleepControl(byte ubControl, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode SleepControl(byte ubControl, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // The meaning of ubControl's values is left to the firmware; the byte is passed
                 // through unchanged.
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperSleepControl(_pPort, ubControl, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.sleepControl(_pPort, ubControl, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -99,10 +99,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerSleepControl Callback function.
         /// </summary>
-        private unsafe void ResultHandlerSleepControlNative(tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerSleepControlNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerSleepControl != null)
-                _pResultHandlerSleepControl(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag);
+                _pResultHandlerSleepControl(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             
             GC.KeepAlive(this);
         }
@@ -110,14 +110,14 @@ namespace RTLSLib {
         /// <summary>
         /// Set HardwareID
         /// </summary>
-        public unsafe tSYRATOErrorCode SetHardwareID(uint udwHardwareID, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode SetHardwareID(uint udwHardwareID, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperSetHardwareID(_pPort, udwHardwareID, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.setHardwareID(_pPort, udwHardwareID, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -133,10 +133,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerSetHardwareID Callback function.
         /// </summary>
-        private unsafe void ResultHandlerSetHardwareIDNative(tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerSetHardwareIDNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerSetHardwareID != null)
-                _pResultHandlerSetHardwareID(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag);
+                _pResultHandlerSetHardwareID(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             
             GC.KeepAlive(this);
         }
@@ -144,14 +144,14 @@ namespace RTLSLib {
         /// <summary>
         /// Set Backbone TxPower
         /// </summary>
-        public unsafe tSYRATOErrorCode SetBackboneTxPower(byte ubTxPower, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode SetBackboneTxPower(byte ubTxPower, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperSetBackboneTxPower(_pPort, ubTxPower, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.setBackboneTxPower(_pPort, ubTxPower, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -167,10 +167,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerSetBackboneTxPower Callback function.
         /// </summary>
-        private unsafe void ResultHandlerSetBackboneTxPowerNative(tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerSetBackboneTxPowerNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerSetBackboneTxPower != null)
-                _pResultHandlerSetBackboneTxPower(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag);
+                _pResultHandlerSetBackboneTxPower(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             
             GC.KeepAlive(this);
         }
@@ -178,8 +178,8 @@ namespace RTLSLib {
         /// <summary>
         /// Set Type Number
         /// </summary>
-        public unsafe tSYRATOErrorCode SetTypeNumber(string sTypeNumber, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode SetTypeNumber(string sTypeNumber, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 // A null type number is rejected with KSREC_WrongParameters before any native
                 // memory is allocated or any command is sent.
@@ -189,15 +189,15 @@ namespace RTLSLib {
                     // unchanged.
                     var pTypeNumberNative = Marshal.StringToHGlobalAnsi(sTypeNumber);
                     var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                    enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperSetTypeNumber(_pPort, (sbyte*)pTypeNumberNative.ToPointer(), pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+                    enSYRATOErrorCode = (tKSRErrorCode)(RTLS.setTypeNumber(_pPort, (sbyte*)pTypeNumberNative.ToPointer(), pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
                     // The string buffer is needed only for the length of the native call and is
                     // freed straight after it.
                     Marshal.FreeHGlobal(pTypeNumberNative);
-                    StdlibMarshal.free(pstRelayNative);
+                    RTLS.free(pstRelayNative);
                 } else
-                    enSYRATOErrorCode = tSYRATOErrorCode.KSREC_WrongParameters;
+                    enSYRATOErrorCode = tKSRErrorCode.KSREC_WrongParameters;
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -213,10 +213,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerSetTypeNumber Callback function.
         /// </summary>
-        private unsafe void ResultHandlerSetTypeNumberNative(tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerSetTypeNumberNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerSetTypeNumber != null)
-                _pResultHandlerSetTypeNumber(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag);
+                _pResultHandlerSetTypeNumber(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             
             GC.KeepAlive(this);
         }
@@ -224,16 +224,16 @@ namespace RTLSLib {
         /// <summary>
         /// Read DW1000 Register
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000ReadRegister(tDW1000Number enDW1000Number, byte ubAddress, ushort uwOffset, ushort uwLength, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000ReadRegister(tDW1000Number enDW1000Number, byte ubAddress, ushort uwOffset, ushort uwLength, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // Offset and length are 16-bit values and are passed through unchecked; the
                 // register bytes arrive later through the result handler.
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000ReadRegister(_pPort, enDW1000Number, ubAddress, uwOffset, uwLength, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000ReadRegister(_pPort, (global::tDW1000Number)enDW1000Number, ubAddress, uwOffset, uwLength, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -249,7 +249,7 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000ReadRegister Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000ReadRegisterNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000ReadRegisterNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             // The array is only built when a handler exists, so results with no listener cost no
             // copy.
@@ -264,7 +264,7 @@ namespace RTLSLib {
                         Marshal.Copy(new IntPtr((void*)pubData), pubDataManaged, 0, (int)udwDataLength);
 
                 // The handler receives the copied array, never the native pointer.
-                _pResultHandlerDW1000ReadRegister(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number, pubDataManaged);
+                _pResultHandlerDW1000ReadRegister(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number, pubDataManaged);
             }
             GC.KeepAlive(this);
         }
@@ -272,16 +272,16 @@ namespace RTLSLib {
         /// <summary>
         /// Start Continuous Wave mode for DW1000
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000StartContinuousWave(tDW1000Number enDW1000Number, tChannelMode enChannelMode, ushort uwTimeoutMilliseconds, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000StartContinuousWave(tDW1000Number enDW1000Number, tChannelMode enChannelMode, ushort uwTimeoutMilliseconds, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // uwTimeoutMilliseconds is 16-bit, so the longest timeout that can be requested is
                 // 65535 ms.
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000StartContinuousWave(_pPort, enDW1000Number, (byte)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartContinuousWave(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -297,10 +297,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000StartContinuousWave Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000StartContinuousWaveNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000StartContinuousWaveNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerDW1000StartContinuousWave != null)
-                _pResultHandlerDW1000StartContinuousWave(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number);
+                _pResultHandlerDW1000StartContinuousWave(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number);
             
             GC.KeepAlive(this);
         }
@@ -308,14 +308,14 @@ namespace RTLSLib {
         /// <summary>
         /// Start Continuous Frame mode for DW1000
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000StartContinuousFrame(tDW1000Number enDW1000Number, tChannelMode enChannelMode, ushort uwTimeoutMilliseconds, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000StartContinuousFrame(tDW1000Number enDW1000Number, tChannelMode enChannelMode, ushort uwTimeoutMilliseconds, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000StartContinuousFrame(_pPort, enDW1000Number, (byte)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartContinuousFrame(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -331,10 +331,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000StartContinuousFrame Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000StartContinuousFrameNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000StartContinuousFrameNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerDW1000StartContinuousFrame != null)
-                _pResultHandlerDW1000StartContinuousFrame(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number);
+                _pResultHandlerDW1000StartContinuousFrame(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number);
             
             GC.KeepAlive(this);
         }
@@ -342,14 +342,14 @@ namespace RTLSLib {
         /// <summary>
         /// Start RX mode for DW1000  Frame Data is Not Sent Back to the ECARD After Reception!
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000StartRx(tDW1000Number enDW1000Number, tChannelMode enChannelMode, ushort uwTimeoutMilliseconds, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000StartRx(tDW1000Number enDW1000Number, tChannelMode enChannelMode, ushort uwTimeoutMilliseconds, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000StartRx(_pPort, enDW1000Number, (byte)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartRx(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -365,7 +365,7 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000StartRx Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000StartRxNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000StartRxNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             // Same copy rule as for register reads: the handler always gets a non-null array of
             // the reported length, zero-filled if the native pointer is null.
@@ -374,7 +374,7 @@ namespace RTLSLib {
                     if (pubData != null && udwDataLength != 0)
                         Marshal.Copy(new IntPtr((void*)pubData), pubDataManaged, 0, (int)udwDataLength);
 
-                _pResultHandlerDW1000StartRx(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number, pubDataManaged);
+                _pResultHandlerDW1000StartRx(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number, pubDataManaged);
             }
             GC.KeepAlive(this);
         }
@@ -382,14 +382,14 @@ namespace RTLSLib {
         /// <summary>
         /// Sends given frame with DW1000. 
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000StartTx(tDW1000Number enDW1000Number, tChannelMode enChannelMode, byte[] rgubData, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000StartTx(tDW1000Number enDW1000Number, tChannelMode enChannelMode, byte[] rgubData, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 // A null or empty frame is sent as a null pointer with length 0 rather than being
                 // rejected.
                 ushort uwDataLength = 0;
                 byte* pubData = null;
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NoError;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NoError;
         
                 // The native length parameter is 16-bit, so frames longer than 65535 bytes are
                 // refused with KSREC_WrongParameters instead of being truncated. For example,
@@ -399,32 +399,32 @@ namespace RTLSLib {
                     if (0xFFFF >= dwDataLength)
                         uwDataLength = (ushort)dwDataLength;
                     else
-                        enSYRATOErrorCode = tSYRATOErrorCode.KSREC_WrongParameters;
+                        enSYRATOErrorCode = tKSRErrorCode.KSREC_WrongParameters;
                 }
                 // The frame is copied into unmanaged memory so the native call gets a stable
                 // pointer that does not depend on the managed array staying in place.
-                if (enSYRATOErrorCode == tSYRATOErrorCode.KSREC_NoError && uwDataLength != 0) {
-                    pubData = (byte*)StdlibMarshal.malloc(uwDataLength);
+                if (enSYRATOErrorCode == tKSRErrorCode.KSREC_NoError && uwDataLength != 0) {
+                    pubData = (byte*)RTLS.malloc(uwDataLength);
                     // A failed allocation is reported as KSREC_NoMemory, and no command is sent.
                     if (pubData != null)
                         Marshal.Copy(rgubData, 0, new IntPtr((void*)pubData), uwDataLength);
                     else
-                        enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NoMemory;
+                        enSYRATOErrorCode = tKSRErrorCode.KSREC_NoMemory;
                 }
                 
                 // The relay is converted only when the frame is ready, so on an earlier error no
                 // relay memory is allocated.
-                if (enSYRATOErrorCode == tSYRATOErrorCode.KSREC_NoError) {
+                if (enSYRATOErrorCode == tKSRErrorCode.KSREC_NoError) {
                     var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                    enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000StartTx(_pPort, enDW1000Number, (byte)enChannelMode, pubData, uwDataLength, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                    StdlibMarshal.free(pstRelayNative);
+                    enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartTx(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pubData, uwDataLength, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                    RTLS.free(pstRelayNative);
                 }
                 // Runs on every path after the port check, so the frame buffer is released whether
                 // the send succeeded, failed or was never attempted. On those other paths pubData
                 // may still be null.
-                StdlibMarshal.free(pubData);
+                RTLS.free(pubData);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -433,16 +433,16 @@ namespace RTLSLib {
         /// <summary>
         /// Sends Blink Frame with DW1000
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000StartTxBlink(tDW1000Number enDW1000Number, tChannelMode enChannelMode, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000StartTxBlink(tDW1000Number enDW1000Number, tChannelMode enChannelMode, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // Unlike DW1000StartTx, no payload is passed; the blink frame content is built on
                 // the native side.
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000StartTxBlink(_pPort, enDW1000Number, (byte)enChannelMode, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartTxBlink(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -458,10 +458,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000StartTx Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000StartTxNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000StartTxNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerDW1000StartTx != null)
-                _pResultHandlerDW1000StartTx(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number);
+                _pResultHandlerDW1000StartTx(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number);
             
             GC.KeepAlive(this);
         }
@@ -469,14 +469,14 @@ namespace RTLSLib {
         /// <summary>
         /// DW1000 Get Calibration Frequency
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000GetCalibrationFrequency(tDW1000Number enDW1000Number, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000GetCalibrationFrequency(tDW1000Number enDW1000Number, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000GetCalibrationFrequency(_pPort, enDW1000Number, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000GetCalibrationFrequency(_pPort, (global::tDW1000Number)enDW1000Number, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -492,11 +492,11 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000GetCalibrationFrequency Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000GetCalibrationFrequencyNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte ubFrequency, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000GetCalibrationFrequencyNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte ubFrequency, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             // ubFrequency is passed to the handler as the raw byte reported by the device.
             if (_pResultHandlerDW1000GetCalibrationFrequency != null)
-                _pResultHandlerDW1000GetCalibrationFrequency(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number, ubFrequency);
+                _pResultHandlerDW1000GetCalibrationFrequency(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number, ubFrequency);
             
             GC.KeepAlive(this);
         }
@@ -504,14 +504,14 @@ namespace RTLSLib {
         /// <summary>
         /// DW1000 Get Calibration TX Power
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000GetCalibrationTxPower(tDW1000Number enDW1000Number, tChannelMode enChannelMode, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000GetCalibrationTxPower(tDW1000Number enDW1000Number, tChannelMode enChannelMode, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000GetCalibrationTxPower(_pPort, enDW1000Number, (byte)enChannelMode, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000GetCalibrationTxPower(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -527,10 +527,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000GetCalibrationTxPower Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000GetCalibrationTxPowerNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, tChannelMode enChannelMode, uint udwTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000GetCalibrationTxPowerNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, global::tChannelMode enChannelMode, uint udwTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerDW1000GetCalibrationTxPower != null)
-                _pResultHandlerDW1000GetCalibrationTxPower(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number, enChannelMode, udwTxPower);
+                _pResultHandlerDW1000GetCalibrationTxPower(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number, (tChannelMode)enChannelMode, udwTxPower);
             
             GC.KeepAlive(this);
         }
@@ -538,16 +538,16 @@ namespace RTLSLib {
         /// <summary>
         /// Enables DW1000 Diagnostics (Aoa and Frame Rate)
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000EnableDiagnostics(tDW1000Number enDW1000Number, byte ubEnable, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000EnableDiagnostics(tDW1000Number enDW1000Number, byte ubEnable, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // ubEnable is passed through as a raw byte; no mapping to true or false is done
                 // here.
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000EnableDiagnostics(_pPort, enDW1000Number, ubEnable, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000EnableDiagnostics(_pPort, (global::tDW1000Number)enDW1000Number, ubEnable, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -563,10 +563,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000EnableDiagnostics Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000EnableDiagnosticsNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000EnableDiagnosticsNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerDW1000EnableDiagnostics != null)
-                _pResultHandlerDW1000EnableDiagnostics(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number);
+                _pResultHandlerDW1000EnableDiagnostics(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number);
             
             GC.KeepAlive(this);
         }
@@ -574,14 +574,14 @@ namespace RTLSLib {
         /// <summary>
         /// Retrieves DW1000 Diagnostics (Aoa and Frame Rate)
         /// </summary>
-        public unsafe tSYRATOErrorCode DW1000GetDiagnostics(tDW1000Number enDW1000Number, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode DW1000GetDiagnostics(tDW1000Number enDW1000Number, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperDW1000GetDiagnostics(_pPort, enDW1000Number, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000GetDiagnostics(_pPort, (global::tDW1000Number)enDW1000Number, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -597,26 +597,26 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerDW1000GetDiagnostics Callback function.
         /// </summary>
-        private unsafe void ResultHandlerDW1000GetDiagnosticsNative(tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, ushort uwMaxNoise, ushort uwFirstPath, ushort uwFirstPathAmp1, ushort uwStdNoise, ushort uwFirstPathAmp2, ushort uwFirstPathAmp3, ushort uwMaxGrowthCIR, ushort uwRxPreamCount, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerDW1000GetDiagnosticsNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, ushort uwMaxNoise, ushort uwFirstPath, ushort uwFirstPathAmp1, ushort uwStdNoise, ushort uwFirstPathAmp2, ushort uwFirstPathAmp3, ushort uwMaxGrowthCIR, ushort uwRxPreamCount, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             // The eight diagnostic values are forwarded unchanged, in the same order as the native
             // parameters.
             if (_pResultHandlerDW1000GetDiagnostics != null)
-                _pResultHandlerDW1000GetDiagnostics(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, enDW1000Number, uwMaxNoise, uwFirstPath, uwFirstPathAmp1, uwStdNoise, uwFirstPathAmp2, uwFirstPathAmp3, uwMaxGrowthCIR, uwRxPreamCount);
+                _pResultHandlerDW1000GetDiagnostics(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tDW1000Number)enDW1000Number, uwMaxNoise, uwFirstPath, uwFirstPathAmp1, uwStdNoise, uwFirstPathAmp2, uwFirstPathAmp3, uwMaxGrowthCIR, uwRxPreamCount);
             
             GC.KeepAlive(this);
         }
         /// <summary>
         /// Starts internal self-test for the built-in accelerometer
         /// </summary>
-        public unsafe tSYRATOErrorCode ACCStartAutoTest([Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode ACCStartAutoTest([Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperACCStartAutoTest(_pPort, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.accStartAutoTest(_pPort, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -632,11 +632,11 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerACCStartAutoTest Callback function.
         /// </summary>
-        private unsafe void ResultHandlerACCStartAutoTestNative(tSYRATOResultFlag enSYRATOResultFlag, short swX, short swY, short swZ, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerACCStartAutoTestNative(global::tKSRResultFlag enSYRATOResultFlag, short swX, short swY, short swZ, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             // The three axis readings are signed 16-bit values and are forwarded without scaling.
             if (_pResultHandlerACCStartAutoTest != null)
-                _pResultHandlerACCStartAutoTest(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, swX, swY, swZ);
+                _pResultHandlerACCStartAutoTest(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, swX, swY, swZ);
             
             GC.KeepAlive(this);
         }
@@ -644,14 +644,14 @@ namespace RTLSLib {
         /// <summary>
         /// Retrieves the current sensitivity setting for the built-in accelerometer
         /// </summary>
-        public unsafe tSYRATOErrorCode ACCGetSensitivityLevel([Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode ACCGetSensitivityLevel([Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperACCGetSensitivityLevel(_pPort, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.accGetSensitivityLevel(_pPort, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -667,10 +667,10 @@ namespace RTLSLib {
         /// <summary>
         /// Native to Managed pResultHandlerACCGetSensitivityLevel Callback function.
         /// </summary>
-        private unsafe void ResultHandlerACCGetSensitivityLevelNative(tSYRATOResultFlag enSYRATOResultFlag, byte ubSensitivityLevel, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
+        private unsafe void ResultHandlerACCGetSensitivityLevelNative(global::tKSRResultFlag enSYRATOResultFlag, byte ubSensitivityLevel, void* pRTLS, global::tRelay* pstRelay, void* pTag) {
         
             if (_pResultHandlerACCGetSensitivityLevel != null)
-                _pResultHandlerACCGetSensitivityLevel(this, NativeRelayToManagedRelay(pstRelay), enSYRATOResultFlag, ubSensitivityLevel);
+                _pResultHandlerACCGetSensitivityLevel(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, ubSensitivityLevel);
             
             GC.KeepAlive(this);
         }
@@ -678,16 +678,16 @@ namespace RTLSLib {
         /// <summary>
         /// Sets the sensitivity level for the built-in accelerometer
         /// </summary>
-        public unsafe tSYRATOErrorCode ACCSetSensitivityLevel(byte ubSensitivityLevel, [Optional] tRelay pstRelay) {
-            tSYRATOErrorCode enSYRATOErrorCode;
+        public unsafe tKSRErrorCode ACCSetSensitivityLevel(byte ubSensitivityLevel, [Optional] tRelay pstRelay) {
+            tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // The sensitivity level is not range-checked here; invalid values are left to the
                 // device, which reports on them through the result callback.
-                enSYRATOErrorCode = (tSYRATOErrorCode)(RTLSLibWrapperACCSetSensitivityLevel(_pPort, ubSensitivityLevel, pstRelayNative)!=0 ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-                StdlibMarshal.free(pstRelayNative);
+                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.accSetSensitivityLevel(_pPort, ubSensitivityLevel, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                RTLS.free(pstRelayNative);
             } else
-                enSYRATOErrorCode = tSYRATOErrorCode.KSREC_NotInitialized;
+                enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
             
             GC.KeepAlive(this);
             return enSYRATOErrorCode;

@@ -10,10 +10,10 @@ namespace RTLSLib
         /// maps the native relay and result flag to managed types before invoking the client's
         /// delegate, if one is set.
         /// </summary>
-        private unsafe void ResultHandlerACCSetSensitivityLevelNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)   //Native Method for Result of "SYRATOLib_Acceleration_SetSensitivityLevel":
+        private unsafe void ResultHandlerACCSetSensitivityLevelNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)   //Native Method for Result of "SYRATOLib_Acceleration_SetSensitivityLevel":
                                                                                                                                                         //Wird von nativer C++-Welt aufgerufen und soll in dieser Function integrierte C#-Methode des C#-Clients auslösen
         {
-            if (_pResultHandlerACCSetSensitivityLevel != null) _pResultHandlerACCSetSensitivityLevel(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);        //Call delegate
+            if (_pResultHandlerACCSetSensitivityLevel != null) _pResultHandlerACCSetSensitivityLevel(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);        //Call delegate
             // Keeps this instance reachable until the delegate returns, so it cannot be finalized
             // while native code is still calling into it.
             GC.KeepAlive(this);                                                                                                                     //Avoid premature finalization (may be Bug in Microsoft .net framework)
@@ -27,18 +27,18 @@ namespace RTLSLib
         /// other value becomes KSREC_CommandError. A null relay is passed through
         /// ManagedRelayToNativeRelay unchanged in meaning.
         /// </summary>
-        public unsafe tSYRATOErrorCode AT86GetRole(tRelay pstRelay = null)
+        public unsafe tKSRErrorCode AT86GetRole(tRelay pstRelay = null)
         {
             // Without a port, no native call or allocation takes place.
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((AT86GetRole2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86GetRole(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
             // The native copy of the relay belongs to this method. It is released right after the
             // call, so native code must not keep the pointer beyond the call.
-            free(pstManagedRelayToNativeRelay);
+            RTLS.free(pstManagedRelayToNativeRelay);
             // Keeps this instance alive across the native call that uses _pPort.
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         /// <summary>
         /// Replaces any earlier handler. Passing null turns the callback off, since each native
@@ -48,9 +48,9 @@ namespace RTLSLib
         {
             _pResultHandlerAT86GetRole = pResultHandlerAT86GetRole;
         }
-        private unsafe void ResultHandlerAT86GetRoleNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tBackboneRole enBackboneRole, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerAT86GetRoleNative(global::tKSRResultFlag enSYRATOResultFlag, global::tBackboneRole enBackboneRole, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
-            if (_pResultHandlerAT86GetRole != null) _pResultHandlerAT86GetRole(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, (tBackboneRole)enBackboneRole);
+            if (_pResultHandlerAT86GetRole != null) _pResultHandlerAT86GetRole(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tBackboneRole)enBackboneRole);
             GC.KeepAlive(this);
         }
 
@@ -58,33 +58,33 @@ namespace RTLSLib
         /// Sends the new backbone role. The outcome arrives in ResultHandlerAT86SetRoleNative. The
         /// return value only tells whether the command could be issued.
         /// </summary>
-        public unsafe tSYRATOErrorCode AT86SetRole(tBackboneRole enBackboneRole, tRelay pstRelay = null)
+        public unsafe tKSRErrorCode AT86SetRole(tBackboneRole enBackboneRole, tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((AT86SetRole2(this._pPort, (global::tBackboneRole)enBackboneRole, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86SetRole(this._pPort, (global::tBackboneRole)enBackboneRole, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerAT86SetRole(tDelegateResultHandlerAT86SetRole pResultHandlerAT86SetRole)
         {
             _pResultHandlerAT86SetRole = pResultHandlerAT86SetRole;
         }
-        private unsafe void ResultHandlerAT86SetRoleNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerAT86SetRoleNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
-            if (_pResultHandlerAT86SetRole != null) _pResultHandlerAT86SetRole(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);
+            if (_pResultHandlerAT86SetRole != null) _pResultHandlerAT86SetRole(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             GC.KeepAlive(this);
         }
 
-        public unsafe tSYRATOErrorCode AT86GetBeacon(tRelay pstRelay = null)
+        public unsafe tKSRErrorCode AT86GetBeacon(tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((AT86GetBeacon2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86GetBeacon(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerAT86GetBeacon(tDelegateResultHandlerAT86GetBeacon pResultHandlerAT86GetBeacon)
         {
@@ -95,13 +95,13 @@ namespace RTLSLib
         /// is left zero-filled instead of being read. With a length of 0, the client receives an
         /// empty array, never null.
         /// </summary>
-        private unsafe void ResultHandlerAT86GetBeaconNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubBeacon, uint udwBeaconLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerAT86GetBeaconNative(global::tKSRResultFlag enSYRATOResultFlag, byte* pubBeacon, uint udwBeaconLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             // Copies the data into a managed array, so the client may keep it after the native
             // buffer is gone.
             byte[] array = new byte[udwBeaconLength];
             if (pubBeacon != null && udwBeaconLength != 0) Marshal.Copy((IntPtr)(void*)pubBeacon, array, 0, (int)udwBeaconLength);
-            if (_pResultHandlerAT86GetBeacon != null) _pResultHandlerAT86GetBeacon(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, array);
+            if (_pResultHandlerAT86GetBeacon != null) _pResultHandlerAT86GetBeacon(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, array);
             GC.KeepAlive(this);
         }
 
@@ -109,33 +109,33 @@ namespace RTLSLib
         /// uwDuration is passed through to native code unchanged. Its unit and range are decided
         /// there.
         /// </summary>
-        public unsafe tSYRATOErrorCode AT86StartContinuousFrame(ushort uwDuration, tRelay pstRelay = null)
+        public unsafe tKSRErrorCode AT86StartContinuousFrame(ushort uwDuration, tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((AT86StartContinuousFrame2(this._pPort, uwDuration, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86StartContinuousFrame(this._pPort, uwDuration, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerAT86StartContinuousFrame(tDelegateResultHandlerAT86StartContinuousFrame pResultHandlerAT86StartContinuousFrame)
         {
             _pResultHandlerAT86StartContinuousFrame = pResultHandlerAT86StartContinuousFrame;
         }
-        private unsafe void ResultHandlerAT86StartContinuousFrameNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerAT86StartContinuousFrameNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
-            if (_pResultHandlerAT86StartContinuousFrame != null) _pResultHandlerAT86StartContinuousFrame(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);
+            if (_pResultHandlerAT86StartContinuousFrame != null) _pResultHandlerAT86StartContinuousFrame(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             GC.KeepAlive(this);
         }
 
-        public unsafe tSYRATOErrorCode GetBackboneNodeStates(tRelay pstRelay = null)
+        public unsafe tKSRErrorCode GetBackboneNodeStates(tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((GetBackboneNodeStates2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getBackboneNodeStates(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerGetBackboneNodeStates(tDelegateResultHandlerGetBackboneNodeStates pResultHandlerGetBackboneNodeStates)
         {
@@ -146,7 +146,7 @@ namespace RTLSLib
         /// walked twice: first to size the array, then to fill it. With a null head, the client
         /// gets an empty array.
         /// </summary>
-        private unsafe void ResultHandlerGetBackboneNodeStatesNative(global::tSYRATOResultFlag enSYRATOResultFlag, stBackboneNodes* pstBackboneNodes, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerGetBackboneNodeStatesNative(global::tKSRResultFlag enSYRATOResultFlag, stBackboneNodes* pstBackboneNodes, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             // The node count is held in a byte, and the copy loop uses a byte index to match it.
             byte b = 0;
@@ -172,56 +172,56 @@ namespace RTLSLib
                 // first node.
                 pstBackboneNodes = pstBackboneNodes->pNext;
             }
-            if (_pResultHandlerGetBackboneNodeStates != null) _pResultHandlerGetBackboneNodeStates(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, array);
+            if (_pResultHandlerGetBackboneNodeStates != null) _pResultHandlerGetBackboneNodeStates(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, array);
             GC.KeepAlive(this);
         }
 
-        public unsafe tSYRATOErrorCode GetBackboneTxPower(tRelay pstRelay = null)
+        public unsafe tKSRErrorCode GetBackboneTxPower(tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((GetBackboneTxPower2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getBackboneTxPower(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerGetBackboneTxPower(tDelegateResultHandlerGetBackboneTxPower pResultHandlerGetBackboneTxPower)
         {
             _pResultHandlerGetBackboneTxPower = pResultHandlerGetBackboneTxPower;
         }
-        private unsafe void ResultHandlerGetBackboneTxPowerNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte ubTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerGetBackboneTxPowerNative(global::tKSRResultFlag enSYRATOResultFlag, byte ubTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
-            if (_pResultHandlerGetBackboneTxPower != null) _pResultHandlerGetBackboneTxPower(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, ubTxPower);
+            if (_pResultHandlerGetBackboneTxPower != null) _pResultHandlerGetBackboneTxPower(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, ubTxPower);
             GC.KeepAlive(this);
         }
 
-        public unsafe tSYRATOErrorCode GetTemperature(tTemperatureSensor enTemperatureSensor, tRelay pstRelay = null)
+        public unsafe tKSRErrorCode GetTemperature(tTemperatureSensor enTemperatureSensor, tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((GetTemperature2(this._pPort, (global::tTemperatureSensor)enTemperatureSensor, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getTemperature(this._pPort, (global::tTemperatureSensor)enTemperatureSensor, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerGetTemperature(tDelegateResultHandlerGetTemperature pResultHandlerGetTemperature)
         {
             _pResultHandlerGetTemperature = pResultHandlerGetTemperature;
         }
-        private unsafe void ResultHandlerGetTemperatureNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tTemperatureSensor enTemperatureSensor, short swTemperature, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerGetTemperatureNative(global::tKSRResultFlag enSYRATOResultFlag, global::tTemperatureSensor enTemperatureSensor, short swTemperature, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
-            if (_pResultHandlerGetTemperature != null) _pResultHandlerGetTemperature(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, (tTemperatureSensor)enTemperatureSensor, swTemperature);
+            if (_pResultHandlerGetTemperature != null) _pResultHandlerGetTemperature(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, (tTemperatureSensor)enTemperatureSensor, swTemperature);
             GC.KeepAlive(this);
         }
 
-        public unsafe tSYRATOErrorCode RFIDReadMemory(byte ubMemoryBank, ushort uwMemoryAddress, ushort uwMemoryLength, tRelay pstRelay = null)
+        public unsafe tKSRErrorCode RFIDReadMemory(byte ubMemoryBank, ushort uwMemoryAddress, ushort uwMemoryLength, tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((RFIDReadMemory2(this._pPort, ubMemoryBank, uwMemoryAddress, uwMemoryLength, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.rfidReadMemory(this._pPort, ubMemoryBank, uwMemoryAddress, uwMemoryLength, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerRFIDReadMemory(tDelegateResultHandlerRFIDReadMemory pResultHandlerRFIDReadMemory)
         {
@@ -231,7 +231,7 @@ namespace RTLSLib
         /// The copy is only made when a handler is registered, so an unhandled result costs no
         /// allocation.
         /// </summary>
-        private unsafe void ResultHandlerRFIDReadMemoryNative(global::tSYRATOResultFlag enSYRATOResultFlag, ushort* puwData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerRFIDReadMemoryNative(global::tKSRResultFlag enSYRATOResultFlag, ushort* puwData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             if (_pResultHandlerRFIDReadMemory != null)
             {
@@ -240,7 +240,7 @@ namespace RTLSLib
                 // allows the short overload of Marshal.Copy to fill the ushort array bit for bit.
                 // udwDataLength counts 16-bit words, not bytes. For example, 4 words copy 8 bytes.
                 if (puwData != null && udwDataLength != 0) Marshal.Copy((IntPtr)(void*)puwData, (short[])(object)array, 0, (int)udwDataLength);
-                _pResultHandlerRFIDReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, array);
+                _pResultHandlerRFIDReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, array);
             }
             GC.KeepAlive(this);
         }
@@ -249,14 +249,14 @@ namespace RTLSLib
         /// The block address and length are passed through as given. Any limits are checked by the
         /// native library.
         /// </summary>
-        public unsafe tSYRATOErrorCode NFCReadMemory(ushort uwBlockAddress, ushort uwBlockLength, tRelay pstRelay = null)
+        public unsafe tKSRErrorCode NFCReadMemory(ushort uwBlockAddress, ushort uwBlockLength, tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((NFCReadMemory2(this._pPort, uwBlockAddress, uwBlockLength, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.nfcReadMemory(this._pPort, uwBlockAddress, uwBlockLength, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerNFCReadMemory(tDelegateResultHandlerNFCReadMemory pResultHandlerNFCReadMemory)
         {
@@ -265,25 +265,25 @@ namespace RTLSLib
         /// <summary>
         /// udwDataLength counts bytes here, unlike the RFID read, which counts 16-bit words.
         /// </summary>
-        private unsafe void ResultHandlerNFCReadMemoryNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerNFCReadMemoryNative(global::tKSRResultFlag enSYRATOResultFlag, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             if (_pResultHandlerNFCReadMemory != null)
             {
                 byte[] array = new byte[udwDataLength];
                 if (pubData != null && udwDataLength != 0) Marshal.Copy((IntPtr)(void*)pubData, array, 0, (int)udwDataLength);
-                _pResultHandlerNFCReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, array);
+                _pResultHandlerNFCReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, array);
             }
             GC.KeepAlive(this);
         }
 
-        public unsafe tSYRATOErrorCode UWBGetPhaseCorrection(tRelay pstRelay = null)
+        public unsafe tKSRErrorCode UWBGetPhaseCorrection(tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((UWBGetPhaseCorrection2(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.uwbGetPhaseCorrection(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerUWBGetPhaseCorrection(tDelegateResultHandlerUWBGetPhaseCorrection pResultHandlerUWBGetPhaseCorrection)
         {
@@ -293,31 +293,31 @@ namespace RTLSLib
         /// The phase correction is signed and passed to the client as sbyte, so negative values
         /// keep their sign.
         /// </summary>
-        private unsafe void ResultHandlerUWBGetPhaseCorrectionNative(global::tSYRATOResultFlag enSYRATOResultFlag, sbyte sbPhaseCorrection, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerUWBGetPhaseCorrectionNative(global::tKSRResultFlag enSYRATOResultFlag, sbyte sbPhaseCorrection, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
-            if (_pResultHandlerUWBGetPhaseCorrection != null) _pResultHandlerUWBGetPhaseCorrection(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag, sbPhaseCorrection);
+            if (_pResultHandlerUWBGetPhaseCorrection != null) _pResultHandlerUWBGetPhaseCorrection(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, sbPhaseCorrection);
             GC.KeepAlive(this);
         }
 
         /// <summary>
         /// The sbyte value is sent unchanged. Its valid range is enforced natively.
         /// </summary>
-        public unsafe tSYRATOErrorCode UWBSetPhaseCorrection(sbyte sbPhaseCorrection, tRelay pstRelay = null)
+        public unsafe tKSRErrorCode UWBSetPhaseCorrection(sbyte sbPhaseCorrection, tRelay pstRelay = null)
         {
-            if (_pPort == null) return tSYRATOErrorCode.KSREC_NotInitialized;
+            if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
             global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tSYRATOErrorCode tSYRATOErrorCode = ((UWBSetPhaseCorrection2(this._pPort, sbPhaseCorrection, pstManagedRelayToNativeRelay) != 0) ? tSYRATOErrorCode.KSREC_CommandError : tSYRATOErrorCode.KSREC_NoError);
-            free(pstManagedRelayToNativeRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.uwbSetPhaseCorrection(this._pPort, sbPhaseCorrection, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstManagedRelayToNativeRelay);
             GC.KeepAlive(this);
-            return tSYRATOErrorCode;
+            return enSYRATOErrorCode;
         }
         public void SetResultHandlerUWBSetPhaseCorrection(tDelegateResultHandlerUWBSetPhaseCorrection pResultHandlerUWBSetPhaseCorrection)
         {
             _pResultHandlerUWBSetPhaseCorrection = pResultHandlerUWBSetPhaseCorrection;
         }
-        private unsafe void ResultHandlerUWBSetPhaseCorrectionNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
+        private unsafe void ResultHandlerUWBSetPhaseCorrectionNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
-            if (_pResultHandlerUWBSetPhaseCorrection != null) _pResultHandlerUWBSetPhaseCorrection(this, NativeRelayToManagedRelay(pstRelay), (tSYRATOResultFlag)enSYRATOResultFlag);
+            if (_pResultHandlerUWBSetPhaseCorrection != null) _pResultHandlerUWBSetPhaseCorrection(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag);
             GC.KeepAlive(this);
         }
 
@@ -386,7 +386,7 @@ namespace RTLSLib
                     tRangingData.ubAntennaType = *((byte*)pstRangingData + 68);
                     _pEventHandlerRangingData(this, tRangingData);
                 }
-                else if (IsDebuggerPresent() != 0) DebugBreak();
+                else if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
             }
             GC.KeepAlive(this);
         }
@@ -403,7 +403,7 @@ namespace RTLSLib
         /// decoded object is always created too, but it keeps its defaults when pstSnifferDataUWB
         /// is null.
         /// </summary>
-        private unsafe void EventHandlerSnifferDataUWBNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubSnifferDataUWB, uint udwDataLength, global::tSnifferDataUWB* pstSnifferDataUWB, void* pRTLS, void* pTag)
+        private unsafe void EventHandlerSnifferDataUWBNative(global::tKSRResultFlag enSYRATOResultFlag, byte* pubSnifferDataUWB, uint udwDataLength, global::tSnifferDataUWB* pstSnifferDataUWB, void* pRTLS, void* pTag)
         {
             if (_pEventHandlerSnifferDataUWB != null)
             {
@@ -414,7 +414,7 @@ namespace RTLSLib
                     Marshal.Copy((IntPtr)(void*)pubSnifferDataUWB, array, 0, (int)udwDataLength);
                     // The IEEE frame is copied only inside the raw-data branch, and only when its
                     // length is nonzero. Otherwise rgubIEEEFrame stays unset.
-                    ushort uwIEEEFrameLength = pstSnifferDataUWB->uwIEEEFrameLength;
+                    ushort uwIEEEFrameLength = pstSnifferDataUWB != null ? pstSnifferDataUWB->uwIEEEFrameLength : (ushort)0;
                     if (uwIEEEFrameLength != 0)
                     {
                         tSnifferDataUWB.rgubIEEEFrame = new byte[uwIEEEFrameLength];
@@ -486,7 +486,7 @@ namespace RTLSLib
                 }
                 // Unlike the other native handlers, this one does not call GC.KeepAlive after the
                 // client delegate returns.
-                _pEventHandlerSnifferDataUWB(this, (tSYRATOResultFlag)enSYRATOResultFlag, array, tSnifferDataUWB);
+                _pEventHandlerSnifferDataUWB(this, (tKSRResultFlag)enSYRATOResultFlag, array, tSnifferDataUWB);
             }
         }
 

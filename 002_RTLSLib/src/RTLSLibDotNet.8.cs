@@ -13,7 +13,7 @@ namespace RTLSLib
         /// into a managed array before the handler runs, so the handler never holds the native
         /// pointer and may keep the array after this method returns.
         /// </summary>
-        private unsafe void EventHandlerSnifferDataBBNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubSnifferDataBB, uint udwDataLength, void* pRTLS, void* pTag)
+        private unsafe void EventHandlerSnifferDataBBNative(global::tKSRResultFlag enSYRATOResultFlag, byte* pubSnifferDataBB, uint udwDataLength, void* pRTLS, void* pTag)
         {
             if (_pEventHandlerSnifferDataBB != null)
             {
@@ -31,18 +31,69 @@ namespace RTLSLib
 
                 // The native flag is converted to the managed enum by its numeric value, so both
                 // enums must keep the same numbering.
-                _pEventHandlerSnifferDataBB(this, (tSYRATOResultFlag)enSYRATOResultFlag, bufferSnifferDataBB);
+                _pEventHandlerSnifferDataBB(this, (tKSRResultFlag)enSYRATOResultFlag, bufferSnifferDataBB);
             }
         }
 
         #region Functions
 
         /// <summary>
+        /// <summary>
+        /// Starts the node search; each node found is reported to the handler set with
+        /// SetResultHandlerFoundNode. A search still running is stopped first.
+        /// </summary>
+        public static unsafe tKSRErrorCode StartSearchNode()
+        {
+            lock (_csSearchNode)
+            {
+                if (_pSearchNode != null)
+                {
+                    RTLS.stopSearch(_pSearchNode);
+                    RTLS.delete((void*)_pSearchNode);
+                }
+                _pSearchNode = RTLS.newCSearchNode((void*)Marshal.GetFunctionPointerForDelegate(_pResultHandlerFoundNodeNative));
+
+                return _pSearchNode != null ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
+            }
+        }
+
+        /// <summary>
+        /// Lets the node with this Ethernet MAC (6 bytes) blink ubCount times, so that it can be
+        /// found on site.
+        /// </summary>
+        public static unsafe tKSRErrorCode BlinkNode(byte[] rgubMACAddress, byte ubCount)
+        {
+            if (rgubMACAddress == null || rgubMACAddress.Length != 6) return tKSRErrorCode.KSREC_WrongParameters;
+
+            lock (_csBlinkNode)
+            {
+                if (_pBlinkNode == null) _pBlinkNode = RTLS.newCBlinkNode();
+
+                fixed (byte* pubMACAddress = rgubMACAddress)
+                    return RTLS.blinkNode(_pBlinkNode, pubMACAddress, ubCount) != 0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
+            }
+        }
+
+        /// <summary>
+        /// The version of the native library.
+        /// </summary>
+        public static unsafe void GetLibraryVersion(ref ushort uwMajor, ref ushort uwMinor, ref ushort uwSub, ref uint udwBuild)
+        {
+            ushort uwNativeMajor, uwNativeMinor, uwNativeSub;
+            uint udwNativeBuild;
+            RTLS.getLibraryVersion(&uwNativeMajor, &uwNativeMinor, &uwNativeSub, &udwNativeBuild);
+            uwMajor = uwNativeMajor;
+            uwMinor = uwNativeMinor;
+            uwSub = uwNativeSub;
+            udwBuild = udwNativeBuild;
+        }
+
+        /// <summary>
         /// This is static, so there is one node search per process and not one per instance. It
         /// returns KSREC_NoError whether or not a search was running, so calling it twice, or with
         /// no search started, is harmless.
         /// </summary>
-        public static unsafe tSYRATOErrorCode StopSearchNode()
+        public static unsafe tKSRErrorCode StopSearchNode()
         {
             // The lock serializes this with every other user of _pSearchNode, so two callers
             // cannot delete the same native object.
@@ -55,8 +106,8 @@ namespace RTLSLib
                 // The search is stopped before the object is deleted, so native code no longer
                 // reports found nodes through an object that is being freed. Reversing these two
                 // calls would leave a running search on deleted memory.
-                KSRLIB_Module1.CSearchNode_StopSearch(pSearchNode);
-                KSRLIB_Module1.CSearchNode_delete((void*)pSearchNode);
+                RTLS.stopSearch(pSearchNode);
+                RTLS.delete((void*)pSearchNode);
             }
 
             // Clearing the pointer while still holding the lock means a later call sees null and
@@ -64,7 +115,7 @@ namespace RTLSLib
             _pSearchNode = null;
             Monitor.Exit(_csSearchNode);
 
-            return tSYRATOErrorCode.KSREC_NoError;
+            return tKSRErrorCode.KSREC_NoError;
         }
 
         #endregion
@@ -161,41 +212,41 @@ namespace RTLSLib
         /// The managed sniffer data is a byte array whose length comes from the native length
         /// argument.
         /// </summary>
-        public delegate void tDelegateEventHandlerSnifferDataBB(RTLSLibDotNet pRTLS, tSYRATOResultFlag enSYRATOResultFlag, byte[] rgubSnifferDataBB);
+        public delegate void tDelegateEventHandlerSnifferDataBB(RTLSLibDotNet pRTLS, tKSRResultFlag enSYRATOResultFlag, byte[] rgubSnifferDataBB);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateEventHandlerSnifferDataBBNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubSnifferDataBB, uint udwSnifferDataBBLength, void* pRTLS, void* pTag);
+        private unsafe delegate void tDelegateEventHandlerSnifferDataBBNative(global::tKSRResultFlag enSYRATOResultFlag, byte* pubSnifferDataBB, uint udwSnifferDataBBLength, void* pRTLS, void* pTag);
 
-        public delegate void tDelegateEventHandlerSnifferDataUWB(RTLSLibDotNet pRTLS, tSYRATOResultFlag enSYRATOResultFlag, byte[] rgubSnifferDataUWB, tSnifferDataUWB pstSnifferDataUWB);
+        public delegate void tDelegateEventHandlerSnifferDataUWB(RTLSLibDotNet pRTLS, tKSRResultFlag enSYRATOResultFlag, byte[] rgubSnifferDataUWB, tSnifferDataUWB pstSnifferDataUWB);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateEventHandlerSnifferDataUWBNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubSnifferDataUWB, uint udwSnifferDataUWBLength, global::tSnifferDataUWB* pstSnifferDataUWB, void* pRTLS, void* pTag);
+        private unsafe delegate void tDelegateEventHandlerSnifferDataUWBNative(global::tKSRResultFlag enSYRATOResultFlag, byte* pubSnifferDataUWB, uint udwSnifferDataUWBLength, global::tSnifferDataUWB* pstSnifferDataUWB, void* pRTLS, void* pTag);
 
-        public delegate void tDelegateResultHandlerACCGetSensitivityLevel(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte ubSensitivityLevel);
+        public delegate void tDelegateResultHandlerACCGetSensitivityLevel(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte ubSensitivityLevel);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerACCGetSensitivityLevelNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte ubSensitivityLevel, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerACCGetSensitivityLevelNative(global::tKSRResultFlag enSYRATOResultFlag, byte ubSensitivityLevel, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerACCSetSensitivityLevel(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag);
+        public delegate void tDelegateResultHandlerACCSetSensitivityLevel(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerACCSetSensitivityLevelNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerACCSetSensitivityLevelNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerACCStartAutoTest(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, short swX, short swY, short swZ);
+        public delegate void tDelegateResultHandlerACCStartAutoTest(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, short swX, short swY, short swZ);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerACCStartAutoTestNative(global::tSYRATOResultFlag enSYRATOResultFlag, short swX, short swY, short swZ, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerACCStartAutoTestNative(global::tKSRResultFlag enSYRATOResultFlag, short swX, short swY, short swZ, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerAT86GetBeacon(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte[] rgubBeacon);
+        public delegate void tDelegateResultHandlerAT86GetBeacon(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte[] rgubBeacon);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerAT86GetBeaconNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* pubBeacon, uint udwBeaconLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerAT86GetBeaconNative(global::tKSRResultFlag enSYRATOResultFlag, byte* pubBeacon, uint udwBeaconLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerAT86GetRole(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tBackboneRole enBackboneRole);
+        public delegate void tDelegateResultHandlerAT86GetRole(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tBackboneRole enBackboneRole);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerAT86GetRoleNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tBackboneRole enBackboneRole, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerAT86GetRoleNative(global::tKSRResultFlag enSYRATOResultFlag, global::tBackboneRole enBackboneRole, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerAT86SetRole(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag);
+        public delegate void tDelegateResultHandlerAT86SetRole(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerAT86SetRoleNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerAT86SetRoleNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerAT86StartContinuousFrame(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag);
+        public delegate void tDelegateResultHandlerAT86StartContinuousFrame(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerAT86StartContinuousFrameNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerAT86StartContinuousFrameNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
         /// <summary>
         /// Unlike the other replies, a custom command reply has no result flag, and its native data
@@ -205,140 +256,140 @@ namespace RTLSLib
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private unsafe delegate void tDelegateResultHandlerCustomCommandNative(byte ubResultCommandId, byte* pubData, ushort uwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000EnableDiagnostics(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
+        public delegate void tDelegateResultHandlerDW1000EnableDiagnostics(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000EnableDiagnosticsNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000EnableDiagnosticsNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000GetCalibrationFrequency(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte ubFrequency);
+        public delegate void tDelegateResultHandlerDW1000GetCalibrationFrequency(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte ubFrequency);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000GetCalibrationFrequencyNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte ubFrequency, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000GetCalibrationFrequencyNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte ubFrequency, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000GetCalibrationTxPower(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, tChannelMode enChannelMode, uint udwTxPower);
+        public delegate void tDelegateResultHandlerDW1000GetCalibrationTxPower(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, tChannelMode enChannelMode, uint udwTxPower);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000GetCalibrationTxPowerNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, global::tChannelMode enChannelMode, uint udwTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000GetCalibrationTxPowerNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, global::tChannelMode enChannelMode, uint udwTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000GetDiagnostics(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, ushort uwMaxNoise, ushort uwFirstPath, ushort uwFirstPathAmp1, ushort uwStdNoise, ushort uwFirstPathAmp2, ushort uwFirstPathAmp3, ushort uwMaxGrowthCIR, ushort uwRxPreamCount);
+        public delegate void tDelegateResultHandlerDW1000GetDiagnostics(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, ushort uwMaxNoise, ushort uwFirstPath, ushort uwFirstPathAmp1, ushort uwStdNoise, ushort uwFirstPathAmp2, ushort uwFirstPathAmp3, ushort uwMaxGrowthCIR, ushort uwRxPreamCount);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000GetDiagnosticsNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, ushort uwMaxNoise, ushort uwFirstPath, ushort uwFirstPathAmp1, ushort uwStdNoise, ushort uwFirstPathAmp2, ushort uwFirstPathAmp3, ushort uwMaxGrowthCIR, ushort uwRxPreamCount, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000GetDiagnosticsNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, ushort uwMaxNoise, ushort uwFirstPath, ushort uwFirstPathAmp1, ushort uwStdNoise, ushort uwFirstPathAmp2, ushort uwFirstPathAmp3, ushort uwMaxGrowthCIR, ushort uwRxPreamCount, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000ReadRegister(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte[] rgubData);
+        public delegate void tDelegateResultHandlerDW1000ReadRegister(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte[] rgubData);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000ReadRegisterNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000ReadRegisterNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000SetCalibrationFrequency(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
+        public delegate void tDelegateResultHandlerDW1000SetCalibrationFrequency(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000SetCalibrationFrequencyNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000SetCalibrationFrequencyNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000SetCalibrationTxPower(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, tChannelMode enChannelMode);
+        public delegate void tDelegateResultHandlerDW1000SetCalibrationTxPower(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, tChannelMode enChannelMode);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000SetCalibrationTxPowerNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, global::tChannelMode enChannelMode, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000SetCalibrationTxPowerNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, global::tChannelMode enChannelMode, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000StartContinuousFrame(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
+        public delegate void tDelegateResultHandlerDW1000StartContinuousFrame(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000StartContinuousFrameNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000StartContinuousFrameNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000StartContinuousWave(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
+        public delegate void tDelegateResultHandlerDW1000StartContinuousWave(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000StartContinuousWaveNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000StartContinuousWaveNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000StartRx(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte[] pubRxData);
+        public delegate void tDelegateResultHandlerDW1000StartRx(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number, byte[] pubRxData);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000StartRxNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000StartRxNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, byte* pubData, uint udwDataLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerDW1000StartTx(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
+        public delegate void tDelegateResultHandlerDW1000StartTx(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tDW1000Number enDW1000Number);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerDW1000StartTxNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerDW1000StartTxNative(global::tKSRResultFlag enSYRATOResultFlag, global::tDW1000Number enDW1000Number, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerFirmwareUpdateFlash(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag);
+        public delegate void tDelegateResultHandlerFirmwareUpdateFlash(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerFirmwareUpdateFlashNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerFirmwareUpdateFlashNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerFirmwareUpdatePrepare(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, uint udwMaxDataSize, uint udwOffset, uint udwLength);
+        public delegate void tDelegateResultHandlerFirmwareUpdatePrepare(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, uint udwMaxDataSize, uint udwOffset, uint udwLength);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerFirmwareUpdatePrepareNative(global::tSYRATOResultFlag enSYRATOResultFlag, uint udwMaxDataSize, uint udwOffset, uint udwLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerFirmwareUpdatePrepareNative(global::tKSRResultFlag enSYRATOResultFlag, uint udwMaxDataSize, uint udwOffset, uint udwLength, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerFirmwareUpdateTransmitData(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag);
+        public delegate void tDelegateResultHandlerFirmwareUpdateTransmitData(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerFirmwareUpdateTransmitDataNative(global::tSYRATOResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerFirmwareUpdateTransmitDataNative(global::tKSRResultFlag enSYRATOResultFlag, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetAT86MAC(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte[] rgubMAC);
+        public delegate void tDelegateResultHandlerGetAT86MAC(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte[] rgubMAC);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetAT86MACNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* rgubMAC, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetAT86MACNative(global::tKSRResultFlag enSYRATOResultFlag, byte* rgubMAC, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetAccelerationMaxHold(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, short swX, short swY, short swZ);
+        public delegate void tDelegateResultHandlerGetAccelerationMaxHold(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, short swX, short swY, short swZ);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetAccelerationMaxHoldNative(global::tSYRATOResultFlag enSYRATOResultFlag, short swX, short swY, short swZ, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetAccelerationMaxHoldNative(global::tKSRResultFlag enSYRATOResultFlag, short swX, short swY, short swZ, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetBackboneConfiguration(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte bEnabled, ushort uwChannelNumber, ushort uwTimeoutToPoll);
+        public delegate void tDelegateResultHandlerGetBackboneConfiguration(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte bEnabled, ushort uwChannelNumber, ushort uwTimeoutToPoll);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetBackboneConfigurationNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte bEnabled, ushort uwChannelNumber, ushort uwTimeoutToPoll, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetBackboneConfigurationNative(global::tKSRResultFlag enSYRATOResultFlag, byte bEnabled, ushort uwChannelNumber, ushort uwTimeoutToPoll, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
         /// <summary>
         /// The node states arrive natively as one struct pointer and are handed to the caller as an
         /// array.
         /// </summary>
-        public delegate void tDelegateResultHandlerGetBackboneNodeStates(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tBackboneNodes[] rgubBackboneNodes);
+        public delegate void tDelegateResultHandlerGetBackboneNodeStates(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tBackboneNodes[] rgubBackboneNodes);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetBackboneNodeStatesNative(global::tSYRATOResultFlag enSYRATOResultFlag, stBackboneNodes* pstBackboneNodes, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetBackboneNodeStatesNative(global::tKSRResultFlag enSYRATOResultFlag, stBackboneNodes* pstBackboneNodes, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
         /// <summary>
         /// The native node table has a byte count, so it holds at most 255 MAC entries.
         /// </summary>
-        public delegate void tDelegateResultHandlerGetBackboneNodeTable(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tMAC64[] rgstMAC64);
+        public delegate void tDelegateResultHandlerGetBackboneNodeTable(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tMAC64[] rgstMAC64);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetBackboneNodeTableNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tMAC64* rgstMAC64, byte ubCount, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetBackboneNodeTableNative(global::tKSRResultFlag enSYRATOResultFlag, global::tMAC64* rgstMAC64, byte ubCount, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetBackboneTxPower(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte ubTxPower);
+        public delegate void tDelegateResultHandlerGetBackboneTxPower(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte ubTxPower);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetBackboneTxPowerNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte ubTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetBackboneTxPowerNative(global::tKSRResultFlag enSYRATOResultFlag, byte ubTxPower, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetColor(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte ubColorIndex, byte ubColorR, byte ubColorG, byte ubColorB);
+        public delegate void tDelegateResultHandlerGetColor(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte ubColorIndex, byte ubColorR, byte ubColorG, byte ubColorB);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetColorNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte ubColorIndex, byte ubColorR, byte ubColorG, byte ubColorB, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetColorNative(global::tKSRResultFlag enSYRATOResultFlag, byte ubColorIndex, byte ubColorR, byte ubColorG, byte ubColorB, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetDW1000AMAC(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte[] rgubMAC);
+        public delegate void tDelegateResultHandlerGetDW1000AMAC(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte[] rgubMAC);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetDW1000AMACNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* rgubMAC, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetDW1000AMACNative(global::tKSRResultFlag enSYRATOResultFlag, byte* rgubMAC, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetDW1000BMAC(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte[] rgubMAC);
+        public delegate void tDelegateResultHandlerGetDW1000BMAC(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte[] rgubMAC);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetDW1000BMACNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* rgubMAC, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetDW1000BMACNative(global::tKSRResultFlag enSYRATOResultFlag, byte* rgubMAC, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetDW1000Configuration(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tChannelMode enChannelMode, byte ubChannelNumber, byte ubPulseRepetitionFrequency, byte ubTxPreambleLength, byte ubPreambleAcquisitionChunkSize, byte ubTxPreambleCode, byte ubRxPreambleCode, byte ubSFD, byte ubDataRate, byte ubPHRMode, ushort uwSFDTimeout);
+        public delegate void tDelegateResultHandlerGetDW1000Configuration(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tChannelMode enChannelMode, byte ubChannelNumber, byte ubPulseRepetitionFrequency, byte ubTxPreambleLength, byte ubPreambleAcquisitionChunkSize, byte ubTxPreambleCode, byte ubRxPreambleCode, byte ubSFD, byte ubDataRate, byte ubPHRMode, ushort uwSFDTimeout);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetDW1000ConfigurationNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tChannelMode enChannelMode, byte ubChannelNumber, byte ubPulseRepetitionFrequency, byte ubTxPreambleLength, byte ubPreambleAcquisitionChunkSize, byte ubTxPreambleCode, byte ubRxPreambleCode, byte ubSFD, byte ubDataRate, byte ubPHRMode, ushort uwSFDTimeout, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetDW1000ConfigurationNative(global::tKSRResultFlag enSYRATOResultFlag, global::tChannelMode enChannelMode, byte ubChannelNumber, byte ubPulseRepetitionFrequency, byte ubTxPreambleLength, byte ubPreambleAcquisitionChunkSize, byte ubTxPreambleCode, byte ubRxPreambleCode, byte ubSFD, byte ubDataRate, byte ubPHRMode, ushort uwSFDTimeout, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetHardwareID(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, uint udwHardwareID);
+        public delegate void tDelegateResultHandlerGetHardwareID(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, uint udwHardwareID);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetHardwareIDNative(global::tSYRATOResultFlag enSYRATOResultFlag, uint udwHardwareID, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetHardwareIDNative(global::tKSRResultFlag enSYRATOResultFlag, uint udwHardwareID, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetInfo(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, uint udwFirmwareVersionHighLowSub, uint udwFirmwareVersionBuild);
+        public delegate void tDelegateResultHandlerGetInfo(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, uint udwFirmwareVersionHighLowSub, uint udwFirmwareVersionBuild);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetInfoNative(global::tSYRATOResultFlag enSYRATOResultFlag, uint udwFirmwareVersionHighLowSub, uint udwFirmwareVersionBuild, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetInfoNative(global::tKSRResultFlag enSYRATOResultFlag, uint udwFirmwareVersionHighLowSub, uint udwFirmwareVersionBuild, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetLEDOutputFunction(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tLEDOutputFunction enLEDOutputFunction, byte ubColorIndex, byte ubPatternIndex);
+        public delegate void tDelegateResultHandlerGetLEDOutputFunction(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tLEDOutputFunction enLEDOutputFunction, byte ubColorIndex, byte ubPatternIndex);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetLEDOutputFunctionNative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tLEDOutputFunction enLEDOutputFunction, byte ubColorIndex, byte ubPatternIndex, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetLEDOutputFunctionNative(global::tKSRResultFlag enSYRATOResultFlag, global::tLEDOutputFunction enLEDOutputFunction, byte ubColorIndex, byte ubPatternIndex, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetLocalisationCounter(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, uint udwLocalisationCounter);
+        public delegate void tDelegateResultHandlerGetLocalisationCounter(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, uint udwLocalisationCounter);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetLocalisationCounterNative(global::tSYRATOResultFlag enSYRATOResultFlag, uint udwLocalisationCounter, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetLocalisationCounterNative(global::tKSRResultFlag enSYRATOResultFlag, uint udwLocalisationCounter, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
         /// <summary>
         /// The native network information arrives as separate byte pointers and a host name
         /// pointer, the same fields that a found node carries.
         /// </summary>
-        public delegate void tDelegateResultHandlerGetNetworkInformation(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte[] rgubIPAddress, byte[] rgubSubnetMask, byte[] rgubGateway, byte[] rgubMAC, string pcHostname, byte bDHCP, uint udwKeepAliveTime);
+        public delegate void tDelegateResultHandlerGetNetworkInformation(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte[] rgubIPAddress, byte[] rgubSubnetMask, byte[] rgubGateway, byte[] rgubMAC, string pcHostname, byte bDHCP, uint udwKeepAliveTime);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetNetworkInformationNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte* rgubIPAddress, byte* rgubSubnetMask, byte* rgubGateway, byte* rgubMAC, sbyte* pcHostname, byte bDHCP, uint udwKeepAliveTime, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetNetworkInformationNative(global::tKSRResultFlag enSYRATOResultFlag, byte* rgubIPAddress, byte* rgubSubnetMask, byte* rgubGateway, byte* rgubMAC, sbyte* pcHostname, byte bDHCP, uint udwKeepAliveTime, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetPattern(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, byte ubPatternIndex, byte ubRiseDuration, byte ubOnHoldDuration, byte ubFallDuration, byte ubOffDuration, byte ubLuminosity, byte ubIterations);
+        public delegate void tDelegateResultHandlerGetPattern(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, byte ubPatternIndex, byte ubRiseDuration, byte ubOnHoldDuration, byte ubFallDuration, byte ubOffDuration, byte ubLuminosity, byte ubIterations);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetPatternNative(global::tSYRATOResultFlag enSYRATOResultFlag, byte ubPatternIndex, byte ubRiseDuration, byte ubOnHoldDuration, byte ubFallDuration, byte ubOffDuration, byte ubLuminosity, byte ubIterations, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetPatternNative(global::tKSRResultFlag enSYRATOResultFlag, byte ubPatternIndex, byte ubRiseDuration, byte ubOnHoldDuration, byte ubFallDuration, byte ubOffDuration, byte ubLuminosity, byte ubIterations, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
-        public delegate void tDelegateResultHandlerGetRangeConfigurationDW1000A(RTLSLibDotNet pRTLS, tRelay pstRelay, tSYRATOResultFlag enSYRATOResultFlag, tChannelMode enChannelMode, ushort uwDiscoveryTimeout, uint udwRangeInitToPollDelay, uint udwFinalToPollDelay, byte ubRangeRepetitions, byte ubBlinkRepetitions, uint udwPollTxToRxDelay, uint udwBlinkTxToRxDelay, uint udwResponseRxToTxDelay, ushort uwAntennaDelay, byte ubActivityCode, ushort uwActivityParameter, byte ubAnchorCount);
+        public delegate void tDelegateResultHandlerGetRangeConfigurationDW1000A(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enSYRATOResultFlag, tChannelMode enChannelMode, ushort uwDiscoveryTimeout, uint udwRangeInitToPollDelay, uint udwFinalToPollDelay, byte ubRangeRepetitions, byte ubBlinkRepetitions, uint udwPollTxToRxDelay, uint udwBlinkTxToRxDelay, uint udwResponseRxToTxDelay, ushort uwAntennaDelay, byte ubActivityCode, ushort uwActivityParameter, byte ubAnchorCount);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate void tDelegateResultHandlerGetRangeConfigurationDW1000ANative(global::tSYRATOResultFlag enSYRATOResultFlag, global::tChannelMode enChannelMode, ushort uwDiscoveryTimeout, uint udwRangeInitToPollDelay, uint udwFinalToPollDelay, byte ubRangeRepetitions, byte ubBlinkRepetitions, uint udwPollTxToRxDelay, uint udwBlinkTxToRxDelay, uint udwResponseRxToTxDelay, ushort uwAntennaDelay, byte ubActivityCode, ushort uwActivityParameter, byte ubAnchorCount, void* pRTLS, global::tRelay* pstRelay, void* pTag);
+        private unsafe delegate void tDelegateResultHandlerGetRangeConfigurationDW1000ANative(global::tKSRResultFlag enSYRATOResultFlag, global::tChannelMode enChannelMode, ushort uwDiscoveryTimeout, uint udwRangeInitToPollDelay, uint udwFinalToPollDelay, byte ubRangeRepetitions, byte ubBlinkRepetitions, uint udwPollTxToRxDelay, uint udwBlinkTxToRxDelay, uint udwResponseRxToTxDelay, ushort uwAntennaDelay, byte ubActivityCode, ushort uwActivityParameter, byte ubAnchorCount, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
         #endregion
 
@@ -357,6 +408,12 @@ namespace RTLSLib
             {
                 Release();
             }
+        }
+
+        // Release of the instance: closes its port and frees the search and blink objects.
+        private void Release()
+        {
+            Destroy();
         }
 
         public void Dispose()

@@ -135,6 +135,7 @@ namespace RTLSLib
         /// Here the native form carries two relay pointers, pstTransponder in the payload and
         /// pstRelay near the end, and they must not be swapped when converting.
         /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private unsafe delegate void tDelegateResultHandlerOpenTransponderDataChannelASyncNative(global::tKSRResultFlag enKSRResultFlag, global::tRelay* pstTransponder, void* pRTLS, global::tRelay* pstRelay, void* pTag);
 
         public delegate void tDelegateResultHandlerOpenTransponderDataChannelSync(RTLSLibDotNet pRTLS, tRelay pstRelay, tKSRResultFlag enKSRResultFlag, tDW1000Number enDW1000Number);

@@ -305,7 +305,7 @@ namespace RTLSLib
         /// native code may still call it. If it were created as a temporary instead, the callback
         /// target could be collected while native code still holds it.
         /// </summary>
-        private static tDelegateResultHandlerFoundNodeNative _pResultHandlerFoundNodeNative = new tDelegateResultHandlerFoundNodeNative(ResultHandlerFoundNodeNative);
+        private static unsafe tDelegateResultHandlerFoundNodeNative _pResultHandlerFoundNodeNative = new tDelegateResultHandlerFoundNodeNative(ResultHandlerFoundNodeNative);
 
         #endregion
 
@@ -347,6 +347,27 @@ namespace RTLSLib
             // The result is either null or a record whose three addresses have all been copied. No
             // partly filled record is returned.
             return stManagedRelay;
+        }
+
+        /// <summary>
+        /// Converts a managed tRelay into a native relay record (source, relay and destination
+        /// address back to back, 8 bytes each) in memory from RTLS.malloc, which the caller
+        /// releases with RTLS.free once the request has returned. A null relay gives a null
+        /// pointer, and the request then goes to the directly connected node.
+        /// </summary>
+        private static unsafe global::tRelay* ManagedRelayToNativeRelay(tRelay stManagedRelay)
+        {
+            global::tRelay* pstRelay = null;
+
+            if (stManagedRelay != null)
+            {
+                pstRelay = (global::tRelay*)RTLS.malloc((nuint)sizeof(global::tRelay));
+                Marshal.Copy(stManagedRelay.stSourceAddress.rgubMAC64, 0, (IntPtr)pstRelay, (int)tMAC64.MAC64LENGTH);
+                Marshal.Copy(stManagedRelay.stRelayAddress.rgubMAC64, 0, (IntPtr)(((byte*)pstRelay) + 8), (int)tMAC64.MAC64LENGTH);
+                Marshal.Copy(stManagedRelay.stDestinationAddress.rgubMAC64, 0, (IntPtr)(((byte*)pstRelay) + 16), (int)tMAC64.MAC64LENGTH);
+            }
+
+            return pstRelay;
         }
 
         #endregion

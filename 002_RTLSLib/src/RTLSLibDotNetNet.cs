@@ -339,4 +339,62 @@ namespace RTLSLib
         public tBlink stBlink;
         #endregion
     }
+
+    /// <summary>
+    /// What a request method returns: whether the request could be sent. The node's own answer
+    /// comes later, as a tKSRResultFlag, through the result handler.
+    /// </summary>
+    public enum tKSRErrorCode
+    {
+        KSREC_NoError = 0,
+        KSREC_CommandError,
+        KSREC_NotInitialized,
+        KSREC_WrongParameters,
+        KSREC_NoMemory,
+    }
+    /// <summary>
+    /// The node's answer to a request. The values equal those of the native enum of the same name,
+    /// because the result handlers cast between the two.
+    /// </summary>
+    public enum tKSRResultFlag
+    {
+        NoError = 0,
+        ReceiverOff,
+        ERRR_UNKNOWN_DCMD,
+        KSR_REJECTED,
+        ResponseTimeout,
+        KSR_R_NOT_AVAILABLE,
+        KR_TC_FLASH_VERSION,
+        RES_OK_WITHOUT_DATA,
+    }
+    public enum tDW1000Number { DW1000A = 0, DW1000B = 1 }
+    public enum tChannelMode { ChannelMode0 = 0, ChannelMode1, ChannelMode2, ChannelMode3, ChannelMode4, ChannelMode5, ChannelMode6, ChannelMode7, undefined }
+    public enum tVoltageLevel { KSR_VOLTAGE_LEVEL_EMPTY = 0, KSR_VOLTAGE_LEVEL_WARNING = 1, KSR_VOLTAGE_LEVEL_FULL = 2 }
+    public enum tRangingRole { Anchor = 0, Tag = 1, Listener = 2, Direct = 3 }
+    public enum tTemperatureSensor { TEMPERATURE_DW1000_A = 0, TEMPERATURE_DW1000_B = 1 }
+    public enum tBackboneRole { CAP = 0 }
+    public enum tLEDOutputFunction { }
+    public enum tConnectable { }
+    public enum tFrameId { }
+    public enum tDataFunction { }
+    public enum tConnectionType { ENC_Ethernet = 0, ENC_Serial = 1 }
+    public enum tBackboneNodeState { Inactive = 0, Active = 1 }
+    /// <summary>
+    /// A struct, so that the address can be written straight into a new tCommunicationConfig.
+    /// </summary>
+    public struct tEthernet
+    {
+        public string sIPAddress;
+    }
+    public struct tSerial
+    {
+    }
+    /// <summary>
+    /// A struct: the array that GetBackboneNodeStates hands out is filled in place.
+    /// </summary>
+    public struct tBackboneNodes
+    {
+        public tBackboneNodeState enBackboneNodeState;
+        public tMAC64 stMAC64;
+    }
 }

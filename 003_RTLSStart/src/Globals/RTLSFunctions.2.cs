@@ -164,7 +164,7 @@ namespace RTLSStart.Globals
 
             // Any other error code is returned as is, with Timeout false and no Result, because no
             // reply will be signalled for a request that was not sent.
-            if(result.KSRErrorCode == tKSRErrorCode.eKSR_ERR_OK)
+            if(result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 // The library only queues the request; the reply arrives later through
                 // ResultHandlerFirmwareUpdatePrepare, which is expected to store
@@ -206,7 +206,7 @@ namespace RTLSStart.Globals
 
             // Same rule as for prepare: only a successfully sent block waits for its reply;
             // failures return the library's error code without waiting.
-            if (result.KSRErrorCode == tKSRErrorCode.eKSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimFirmwareUpdateTransmitData.WaitAsync(_timeout))
                 {

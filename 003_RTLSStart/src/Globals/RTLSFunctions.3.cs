@@ -23,7 +23,7 @@ namespace RTLSStart.Globals
             result.KSRErrorCode = await Task.Run(() => _rtls.FirmwareUpdateFlash(relay));
             // On any error other than NO_ERROR nothing is awaited: Result stays unset and Timeout
             // stays false, so callers must check KSRErrorCode before Timeout or Result.
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 // A flash operation takes longer than an ordinary command, so the caller's
                 // additionalTimeout in milliseconds is added to the shared _timeout. For example,
@@ -59,7 +59,7 @@ namespace RTLSStart.Globals
             ResultClass<StructOpenTransponderDataChannelSync> result = new ResultClass<StructOpenTransponderDataChannelSync>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.OpenTransponderDataChannel(dw1000Number, mac64, relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimOpenTransponderDataChannelSync.WaitAsync(_timeout))
                 {
@@ -86,7 +86,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetNetworkInformation> result = new ResultClass<StructGetNetworkInformation>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetNetworkInformation(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetNetworkInformation.WaitAsync(_timeout))
                 {
@@ -115,7 +115,7 @@ namespace RTLSStart.Globals
             // The bool is converted here so callers never handle the wire encoding of the DHCP
             // flag.
             result.KSRErrorCode = await Task.Run(() => _rtls.SetNetworkInformation(ipAddress, subnetMask, gateway, hostname, (byte)(dhcp ? 0xFF : 0x00), keepAliveTime, relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetNetworkInformation.WaitAsync(_timeout))
                 {
@@ -141,7 +141,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetSNTPServer> result = new ResultClass<StructGetSNTPServer>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetSNTPServer(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetSNTPServer.WaitAsync(_timeout))
                 {
@@ -167,7 +167,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetSNTPServer> result = new ResultClass<StructSetSNTPServer>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetSNTPServer(sntpServer, relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetSNTPServer.WaitAsync(_timeout))
                 {
@@ -189,7 +189,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetTime> result = new ResultClass<StructGetTime>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetTime(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetTime.WaitAsync(_timeout))
                 {
@@ -215,7 +215,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetTime> result = new ResultClass<StructSetTime>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetTime(time, relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetTime.WaitAsync(_timeout))
                 {
@@ -241,7 +241,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetRangingRole> result = new ResultClass<StructGetRangingRole>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetRangingRoleDW1000A(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetRangingRoleDW1000A.WaitAsync(_timeout))
                 {
@@ -267,7 +267,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetRangingRole> result = new ResultClass<StructSetRangingRole>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetRangingRoleDW1000A(rangingRole, relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetRangingRoleDW1000A.WaitAsync(_timeout))
                 {
@@ -289,7 +289,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetRangingRole> result = new ResultClass<StructGetRangingRole>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetRangingRoleDW1000B(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetRangingRoleDW1000B.WaitAsync(_timeout))
                 {
@@ -311,7 +311,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetRangingRole> result = new ResultClass<StructSetRangingRole>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetRangingRoleDW1000B(rangingRole, relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetRangingRoleDW1000B.WaitAsync(_timeout))
                 {
@@ -337,7 +337,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetRangingEvent> result = new ResultClass<StructSetRangingEvent>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetRangingEventDW1000A(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetRangingEventDW1000A.WaitAsync(_timeout))
                 {
@@ -359,7 +359,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetRangingEvent> result = new ResultClass<StructSetRangingEvent>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetRangingEventDW1000B(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetRangingEventDW1000B.WaitAsync(_timeout))
                 {
@@ -385,7 +385,7 @@ namespace RTLSStart.Globals
             ResultClass<StructReboot> result = new ResultClass<StructReboot>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.Reboot(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimReboot.WaitAsync(_timeout))
                 {
@@ -411,7 +411,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetResponderNumber> result = new ResultClass<StructGetResponderNumber>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetResponderNumberDW1000A(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetResponderNumberDW1000A.WaitAsync(_timeout))
                 {
@@ -437,7 +437,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetResponderNumber> result = new ResultClass<StructSetResponderNumber>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetResponderNumberDW1000A(responderNumber, relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetResponderNumberDW1000A.WaitAsync(_timeout))
                 {
@@ -459,7 +459,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetResponderNumber> result = new ResultClass<StructGetResponderNumber>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetResponderNumberDW1000B(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetResponderNumberDW1000B.WaitAsync(_timeout))
                 {
@@ -481,7 +481,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetResponderNumber> result = new ResultClass<StructSetResponderNumber>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetResponderNumberDW1000B(responderNumber, relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetResponderNumberDW1000B.WaitAsync(_timeout))
                 {
@@ -507,7 +507,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetDW1000AMAC> result = new ResultClass<StructGetDW1000AMAC>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetDW1000AMAC(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetDW1000AMAC.WaitAsync(_timeout))
                 {
@@ -529,7 +529,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetDW1000BMAC> result = new ResultClass<StructGetDW1000BMAC>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetDW1000BMAC(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetDW1000BMAC.WaitAsync(_timeout))
                 {
@@ -551,7 +551,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetAT86MAC> result = new ResultClass<StructGetAT86MAC>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetAT86MAC(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetAT86MAC.WaitAsync(_timeout))
                 {
@@ -577,7 +577,7 @@ namespace RTLSStart.Globals
             ResultClass<StructGetInfo> result = new ResultClass<StructGetInfo>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.GetInfo(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetInfo.WaitAsync(_timeout))
                 {
@@ -604,7 +604,7 @@ namespace RTLSStart.Globals
             ResultClass<StructSetFactoryDefault> result = new ResultClass<StructSetFactoryDefault>();
 
             result.KSRErrorCode = await Task.Run(() => _rtls.SetFactoryDefault(relay));
-            if (result.KSRErrorCode == tKSRErrorCode.NO_ERROR)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetFactoryDefault.WaitAsync(_timeout))
                 {

@@ -23,7 +23,7 @@ namespace RTLSStart.Globals
             // Only a request that was sent successfully is waited for. On any other error code the
             // result stays unset, Timeout stays false, and the caller must read KSRErrorCode to
             // tell the two failures apart.
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 // The handler for the device's answer is expected to fill _structGetHardwareID
                 // before it releases this semaphore, so the field is read only after a successful
@@ -55,7 +55,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetHardwareID);
             var res = new ResultClass<StructSetHardwareID>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetHardwareID(hardwareID, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetHardwareID.WaitAsync(_timeout))
                 {
@@ -78,7 +78,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetVoltage);
             var res = new ResultClass<StructGetVoltage>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.GetVoltage(relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetVoltage.WaitAsync(_timeout))
                 {
@@ -101,7 +101,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetLocalisationCounter);
             var res = new ResultClass<StructGetLocalisationCounter>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.GetLocalisationCounter(relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetLocalisationCounter.WaitAsync(_timeout))
                 {
@@ -124,7 +124,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetLocalisationCounter);
             var res = new ResultClass<StructSetLocalisationCounter>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetLocalisationCounter(localisationCounter, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetLocalisationCounter.WaitAsync(_timeout))
                 {
@@ -147,7 +147,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetRangingCounter);
             var res = new ResultClass<StructGetRangingCounter>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.GetRangingCounter(relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetRangingCounter.WaitAsync(_timeout))
                 {
@@ -170,7 +170,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetRangingCounter);
             var res = new ResultClass<StructSetRangingCounter>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetRangingCounter(rangingCounter, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetRangingCounter.WaitAsync(_timeout))
                 {
@@ -193,7 +193,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetAccelerationMaxHold);
             var res = new ResultClass<StructGetAccelerationMaxHold>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.GetAccelerationMaxHold(relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetAccelerationMaxHold.WaitAsync(_timeout))
                 {
@@ -216,7 +216,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimResetAccelerationMaxHold);
             var res = new ResultClass<StructResetAccelerationMaxHold>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.ResetAccelerationMaxHold(relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimResetAccelerationMaxHold.WaitAsync(_timeout))
                 {
@@ -239,7 +239,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetVoltageLevel);
             var res = new ResultClass<StructGetVoltageLevel>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.GetVoltageLevel(voltageLevel, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetVoltageLevel.WaitAsync(_timeout))
                 {
@@ -262,7 +262,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetVoltageLevel);
             var res = new ResultClass<StructSetVoltageLevel>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetVoltageLevel(voltageLevel, voltageLevelValue, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetVoltageLevel.WaitAsync(_timeout))
                 {
@@ -282,7 +282,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetSerialNumber);
             var res = new ResultClass<StructGetSerialNumber>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.GetSerialNumber(relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetSerialNumber.WaitAsync(_timeout))
                 {
@@ -302,7 +302,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetTypeNumber);
             var res = new ResultClass<StructGetTypeNumber>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.GetTypeNumber(relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetTypeNumber.WaitAsync(_timeout))
                 {
@@ -326,7 +326,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetMACEthernet);
             var res = new ResultClass<StructSetMACEthernet>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetMACEthernet(mac, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetMACEthernet.WaitAsync(_timeout))
                 {
@@ -349,7 +349,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetDW1000AMAC);
             var res = new ResultClass<StructSetDW1000AMAC>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetMACDW1000A(mac, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetDW1000AMAC.WaitAsync(_timeout))
                 {
@@ -371,7 +371,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetDW1000BMAC);
             var res = new ResultClass<StructSetDW1000BMAC>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetMACDW1000B(mac, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetDW1000BMAC.WaitAsync(_timeout))
                 {
@@ -393,7 +393,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetAT86MAC);
             var res = new ResultClass<StructSetAT86MAC>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetMACAT86(mac, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetAT86MAC.WaitAsync(_timeout))
                 {
@@ -417,7 +417,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetSerialNumber);
             var res = new ResultClass<StructSetSerialNumber>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetSerialNumber(serialNumber, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetSerialNumber.WaitAsync(_timeout))
                 {
@@ -440,7 +440,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetTypeNumber);
             var res = new ResultClass<StructSetTypeNumber>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.SetTypeNumber(typeNumber, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetTypeNumber.WaitAsync(_timeout))
                 {
@@ -464,7 +464,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimDW1000SetCalibrationFrequency);
             var res = new ResultClass<StructDW1000SetCalibrationFrequency>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.DW1000SetCalibrationFrequency(dw1000Number, frequency, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimDW1000SetCalibrationFrequency.WaitAsync(_timeout))
                 {
@@ -487,7 +487,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimDW1000SetCalibrationTxPower);
             var res = new ResultClass<StructDW1000SetCalibrationTxPower>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.DW1000SetCalibrationTxPower(dw1000Number, channelMode, txPower, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimDW1000SetCalibrationTxPower.WaitAsync(_timeout))
                 {
@@ -511,7 +511,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimDW1000ReadRegister);
             var res = new ResultClass<StructDW1000ReadRegister>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.DW1000ReadRegister(dw1000Number, address, offset, length, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimDW1000ReadRegister.WaitAsync(_timeout))
                 {
@@ -535,7 +535,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimDW1000StartContinuousWave);
             var res = new ResultClass<StructDW1000StartContinuousWave>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.DW1000StartContinuousWave(dw1000Number, channelMode, timeout, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 // The wait is the general reply timeout plus the requested wave duration, so a
                 // wave that runs its full time still counts as answered rather than timed out. If
@@ -560,7 +560,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimDW1000StartContinuousFrame);
             var res = new ResultClass<StructDW1000StartContinuousFrame>() { KSRErrorCode = await Task<RTLSLib.tKSRErrorCode>.Run(() => _rtls.DW1000StartContinuousFrame(dw1000Number, channelMode, timeout, relay)) };
-            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.OK)
+            if (res.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 // As with the continuous wave, the wait adds the requested frame duration to the
                 // general reply timeout, because the device answers only after the frames end.

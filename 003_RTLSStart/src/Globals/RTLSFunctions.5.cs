@@ -32,7 +32,7 @@ namespace RTLSStart.Globals
 
             // On a send error no answer is awaited: Result stays unset and Timeout stays false, so
             // callers must check KSRErrorCode first.
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 // The device listens for up to the requested timeout before it answers, so the
                 // wait is the general reply timeout plus that listening time; with only _timeout a
@@ -57,7 +57,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.DW1000StartTx(dw1000Number, channelMode, data, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimDW1000StartTx.WaitAsync(_timeout))
                     result.Result = _structDW1000StartTx;
@@ -82,7 +82,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.DW1000StartTxBlink(dw1000Number, channelMode, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimDW1000StartTx.WaitAsync(_timeout))
                     result.Result = _structDW1000StartTx;
@@ -105,7 +105,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.DW1000GetCalibrationFrequency(dw1000Number, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimDW1000GetCalibrationFrequency.WaitAsync(_timeout))
                     result.Result = _structDW1000GetCalibrationFrequency;
@@ -127,7 +127,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.DW1000GetCalibrationTxPower(dw1000Number, channelMode, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimDW1000GetCalibrationTxPower.WaitAsync(_timeout))
                     result.Result = _structDW1000GetCalibrationTxPower;
@@ -154,7 +154,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.ACCStartAutoTest(relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimACCStartAutoTest.WaitAsync(_timeout))
                     result.Result = _structACCStartAutoTest;
@@ -176,7 +176,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.ACCGetSensitivityLevel(relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimACCGetSensitivityLevel.WaitAsync(_timeout))
                     result.Result = _structACCGetSensitivityLevel;
@@ -199,7 +199,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.ACCSetSensitivityLevel(sensitivityLevel, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimACCSetSensitivityLevel.WaitAsync(_timeout))
                     result.Result = _structACCSetSensitivityLevel;
@@ -225,7 +225,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.AT86GetRole(relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimAT86GetRole.WaitAsync(_timeout))
                     result.Result = _structAT86GetRole;
@@ -247,7 +247,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.AT86SetRole(backboneRole, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimAT86SetRole.WaitAsync(_timeout))
                     result.Result = _structAT86SetRole;
@@ -269,7 +269,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.AT86GetBeacon(relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimAT86GetBeacon.WaitAsync(_timeout))
                     result.Result = _structAT86GetBeacon;
@@ -292,7 +292,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.AT86StartContinuousFrame(duration, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimAT86StartContinuousFrame.WaitAsync(_timeout))
                     result.Result = _structAT86StartContinuousFrame;
@@ -319,7 +319,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.RFIDReadMemory(memoryBank, memoryAddress, memoryLength, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimRFIDReadMemory.WaitAsync(_timeout))
                     result.Result = _structRFIDReadMemory;
@@ -341,7 +341,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.NFCReadMemory(blockAddress, blockLength, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimNFCReadMemory.WaitAsync(_timeout))
                     result.Result = _structNFCReadMemory;
@@ -367,7 +367,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.UWBGetPhaseCorrection(relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimUWBGetPhaseCorrection.WaitAsync(_timeout))
                     result.Result = _structUWBGetPhaseCorrection;
@@ -389,7 +389,7 @@ namespace RTLSStart.Globals
 
             result.KSRErrorCode = await Task.Run(() => _rtls.UWBSetPhaseCorrection(phaseCorrection, relay));
 
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimUWBSetPhaseCorrection.WaitAsync(_timeout))
                     result.Result = _structUWBSetPhaseCorrection;

@@ -660,7 +660,7 @@ namespace RTLSStart.Globals
             /// This defaults to KSR_OK. Callers that only set Timeout still return an OK error
             /// code.
             /// </summary>
-            public tKSRErrorCode KSRErrorCode { get; set; } = tKSRErrorCode.KSR_OK;
+            public tKSRErrorCode KSRErrorCode { get; set; } = tKSRErrorCode.KSREC_NoError;
         }
 
         #region TDOA

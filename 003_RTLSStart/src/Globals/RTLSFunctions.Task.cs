@@ -25,7 +25,7 @@ namespace RTLSStart.Globals
             // The reply is awaited only when the send itself succeeded. On any other error code,
             // Timeout stays false and Result keeps its default, so the error code alone tells the
             // caller why.
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 // Result is taken from the shared field only after the semaphore is released
                 // within _timeout. Two overlapping calls of the same method share this semaphore
@@ -50,7 +50,7 @@ namespace RTLSStart.Globals
             // not pass for this reply.
             ClearSemaphore(_semaphoreSlimGetRangeConfigurationDW1000A);
             var result = new ResultClass<StructGetRangeConfiguration> { KSRErrorCode = await Task.Run(() => _rtls.GetRangeConfigurationDW1000A(relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetRangeConfigurationDW1000A.WaitAsync(_timeout))
                     result.Result = _structGetRangeConfigurationDW1000A;
@@ -67,7 +67,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetRangeConfigurationDW1000B);
             var result = new ResultClass<StructGetRangeConfiguration> { KSRErrorCode = await Task.Run(() => _rtls.GetRangeConfigurationDW1000B(relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetRangeConfigurationDW1000B.WaitAsync(_timeout))
                     result.Result = _structGetRangeConfigurationDW1000B;
@@ -85,7 +85,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetColor);
             var result = new ResultClass<StructGetColor> { KSRErrorCode = await Task.Run(() => _rtls.GetColor(colorIndex, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetColor.WaitAsync(_timeout))
                     result.Result = _structGetColor;
@@ -102,7 +102,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetPattern);
             var result = new ResultClass<StructGetPattern> { KSRErrorCode = await Task.Run(() => _rtls.GetPattern(patternIndex, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetPattern.WaitAsync(_timeout))
                     result.Result = _structGetPattern;
@@ -123,7 +123,7 @@ namespace RTLSStart.Globals
             // The argument order here must match the library signature exactly. Most parameters
             // are byte, so the compiler cannot catch a transposition.
             var result = new ResultClass<StructSetDW1000Configuration> { KSRErrorCode = await Task.Run(() => _rtls.SetDW1000Configuration(channelMode, channelNumber, pulseRepetitionFrequency, txPreambleLength, preambleAcquisitionChunkSize, txPreambleCode, rxPreambleCode, sfd, dataRate, phrMode, sfdTimeout, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetDW1000Configuration.WaitAsync(_timeout))
                     result.Result = _structSetDW1000Configuration;
@@ -141,7 +141,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetRangeConfigurationDW1000A);
             var result = new ResultClass<StructSetRangeConfiguration> { KSRErrorCode = await Task.Run(() => _rtls.SetRangeConfigurationDW1000A(channelMode, discoveryTimeout, rangeInitToPollDelay, finalToPollDelay, rangeRepetitions, blinkRepetitions, pollTxToRxDelay, blinkTxToRxDelay, responseRxToTxDelay, antennaDelay, activityCode, activityParameter, anchorCount, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetRangeConfigurationDW1000A.WaitAsync(_timeout))
                     result.Result = _structSetRangeConfigurationDW1000A;
@@ -157,7 +157,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetRangeConfigurationDW1000B);
             var result = new ResultClass<StructSetRangeConfiguration> { KSRErrorCode = await Task.Run(() => _rtls.SetRangeConfigurationDW1000B(channelMode, discoveryTimeout, rangeInitToPollDelay, finalToPollDelay, rangeRepetitions, blinkRepetitions, pollTxToRxDelay, blinkTxToRxDelay, responseRxToTxDelay, antennaDelay, activityCode, activityParameter, anchorCount, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetRangeConfigurationDW1000B.WaitAsync(_timeout))
                     result.Result = _structSetRangeConfigurationDW1000B;
@@ -175,7 +175,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetColor);
             var result = new ResultClass<StructSetColor> { KSRErrorCode = await Task.Run(() => _rtls.SetColor(colorIndex, colorR, colorG, colorB, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetColor.WaitAsync(_timeout))
                     result.Result = _structSetColor;
@@ -193,7 +193,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetPattern);
             var result = new ResultClass<StructSetPattern> { KSRErrorCode = await Task.Run(() => _rtls.SetPattern(patternIndex, riseDuration, onHoldDuration, fallDuration, offDuration, luminosity, iterations, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetPattern.WaitAsync(_timeout))
                     result.Result = _structSetPattern;
@@ -207,7 +207,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetLEDOutputFunction);
             var result = new ResultClass<StructGetLEDOutputFunction> { KSRErrorCode = await Task.Run(() => _rtls.GetLEDOutputFunction(relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetLEDOutputFunction.WaitAsync(_timeout))
                     result.Result = _structGetLEDOutputFunction;
@@ -225,7 +225,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetLEDOutputFunction);
             var result = new ResultClass<StructSetLEDOutputFunction> { KSRErrorCode = await Task.Run(() => _rtls.SetLEDOutputFunction(ledOutputFunction, ledOutputFunctionColorIndex, ledOutputFunctionPatternIndex, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetLEDOutputFunction.WaitAsync(_timeout))
                     result.Result = _structSetLEDOutputFunction;
@@ -239,7 +239,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetBackboneConfiguration);
             var result = new ResultClass<StructGetBackboneConfiguration> { KSRErrorCode = await Task.Run(() => _rtls.GetBackboneConfiguration(relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetBackboneConfiguration.WaitAsync(_timeout))
                     result.Result = _structGetBackboneConfiguration;
@@ -258,7 +258,7 @@ namespace RTLSStart.Globals
             // true becomes 0xFF and false becomes 0x00, with no other values sent. For example,
             // enabled = true sends 0xFF.
             var result = new ResultClass<StructSetBackboneConfiguration> { KSRErrorCode = await Task.Run(() => _rtls.SetBackboneConfiguration((byte)(enabled ? 0xFF : 0x00), channelNumber, timeoutToPoll, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetBackboneConfiguration.WaitAsync(_timeout))
                     result.Result = _structSetBackboneConfiguration;
@@ -276,7 +276,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetBackboneNodeTable);
             var result = new ResultClass<StructGetBackboneNodeTable> { KSRErrorCode = await Task.Run(() => _rtls.GetBackboneNodeTable(relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetBackboneNodeTable.WaitAsync(_timeout))
                     result.Result = _structGetBackboneNodeTable;
@@ -295,7 +295,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetBackboneNodeTable);
             var result = new ResultClass<StructSetBackboneNodeTable> { KSRErrorCode = await Task.Run(() => _rtls.SetBackboneNodeTable(mac64, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetBackboneNodeTable.WaitAsync(_timeout))
                     result.Result = _structSetBackboneNodeTable;
@@ -313,7 +313,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetBackboneNodeStates);
             var result = new ResultClass<StructGetBackboneNodeStates> { KSRErrorCode = await Task.Run(() => _rtls.GetBackboneNodeStates(relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetBackboneNodeStates.WaitAsync(_timeout))
                     result.Result = _structGetBackboneNodeStates;
@@ -327,7 +327,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetBackboneTxPower);
             var result = new ResultClass<StructGetBackboneTxPower> { KSRErrorCode = await Task.Run(() => _rtls.GetBackboneTxPower(relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetBackboneTxPower.WaitAsync(_timeout))
                     result.Result = _structGetBackboneTxPower;
@@ -344,7 +344,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimSetBackboneTxPower);
             var result = new ResultClass<StructSetBackboneTxPower> { KSRErrorCode = await Task.Run(() => _rtls.SetBackboneTxPower(txPower, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetBackboneTxPower.WaitAsync(_timeout))
                     result.Result = _structSetBackboneTxPower;
@@ -363,7 +363,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetTemperature);
             var result = new ResultClass<StructGetTemperature> { KSRErrorCode = await Task.Run(() => _rtls.GetTemperature(temperatureSensor, relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetTemperature.WaitAsync(_timeout))
                     result.Result = _structGetTemperature;
@@ -381,7 +381,7 @@ namespace RTLSStart.Globals
         {
             ClearSemaphore(_semaphoreSlimGetTransponderConfiguration);
             var result = new ResultClass<StructGetTransponderConfiguration> { KSRErrorCode = await Task.Run(() => _rtls.GetTransponderConfiguration(relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimGetTransponderConfiguration.WaitAsync(_timeout))
                     result.Result = _structGetTransponderConfiguration;
@@ -400,7 +400,7 @@ namespace RTLSStart.Globals
             ClearSemaphore(_semaphoreSlimSetTransponderConfiguration);
             // The heartbeat flag is sent as 0xFF for true and 0x00 for false.
             var result = new ResultClass<StructSetTransponderConfiguration> { KSRErrorCode = await Task.Run(() => _rtls.SetTransponderConfiguration(zoneNumber, rangingTrigger, sensitivity, accelerationMinimumMovementEvents, accelerationMinimumNoMovementDuration, timerValue, (byte)(heartbeatEnabled ? 0xFF : 0x00), relay)) };
-            if (result.KSRErrorCode == tKSRErrorCode.NoError)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (await _semaphoreSlimSetTransponderConfiguration.WaitAsync(_timeout))
                     result.Result = _structSetTransponderConfiguration;

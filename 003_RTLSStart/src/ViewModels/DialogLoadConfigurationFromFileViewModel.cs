@@ -259,12 +259,12 @@ namespace RTLSStart.ViewModels
                                                     // timeout, and only then the result flag inside the
                                                     // reply. Result is read only after the first two
                                                     // checks pass.
-                                                    if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                                    if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                     {
                                                         if (!result.Timeout)
                                                         {
                                                             if (result.Result.KSRResultFlag !=
-                                                                tKSRResultFlag.RESULT_OK)
+                                                                tKSRResultFlag.NoError)
                                                             {
                                                                 ErrorList.Add(
                                                                     $@"DW1000SetCalibrationTxPower({dw1000Number}, {
@@ -372,7 +372,7 @@ namespace RTLSStart.ViewModels
                                                                                         sfdTimeout,
                                                                                         _globalRelay.Relay);
                                                                             if (result.KSRErrorCode ==
-                                                                                tKSRErrorCode.OK)
+                                                                                tKSRErrorCode.KSREC_NoError)
                                                                             {
                                                                                 if (!result.Timeout)
                                                                                 {
@@ -512,11 +512,11 @@ namespace RTLSStart.ViewModels
                                         // matching command, not that a device call failed.
                                         if (result != null)
                                         {
-                                            if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (!result.Timeout)
                                                 {
-                                                    if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                                    if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                                     {
                                                         ErrorList.Add(
                                                             $@"SetResponderNumber({dw1000Number}): {
@@ -597,11 +597,11 @@ namespace RTLSStart.ViewModels
                                         };
                                         if (result != null)
                                         {
-                                            if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (!result.Timeout)
                                                 {
-                                                    if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                                    if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                                     {
                                                         ErrorList.Add(
                                                             $@"SetRangingRole({dw1000Number}): {
@@ -769,7 +769,7 @@ namespace RTLSStart.ViewModels
                                                                                         if (result != null)
                                                                                         {
                                                                                             if (result.KSRErrorCode ==
-                                                                                                tKSRErrorCode.OK)
+                                                                                                tKSRErrorCode.KSREC_NoError)
                                                                                             {
                                                                                                 if (!result.Timeout)
                                                                                                 {
@@ -907,11 +907,11 @@ namespace RTLSStart.ViewModels
                                 // This is a single command with no per-transceiver dispatch, so
                                 // its result is never null and is checked directly.
                                 var result = await RTLSFunctions.AT86SetRoleTask(backboneRole, _globalRelay.Relay);
-                                if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                 {
                                     if (!result.Timeout)
                                     {
-                                        if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                        if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                         {
                                             ErrorList.Add($"SetBackboneRole: {result.Result.KSRResultFlag}");
                                         }
@@ -962,11 +962,11 @@ namespace RTLSStart.ViewModels
                                     {
                                         var result = await RTLSFunctions.SetBackboneConfigurationTask(enabled, channelNumber,
                                             timeoutToPoll, _globalRelay.Relay);
-                                        if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                        if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (!result.Timeout)
                                             {
-                                                if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                                if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                                 {
                                                     ErrorList.Add(
                                                         $"SetBackboneConfiguration: {result.Result.KSRResultFlag}");
@@ -1046,11 +1046,11 @@ namespace RTLSStart.ViewModels
                                                 // three channels parsed.
                                                 var result = await RTLSFunctions.SetColorTask(index,
                                                     r, g, b, _globalRelay.Relay);
-                                                if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                                if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                 {
                                                     if (!result.Timeout)
                                                     {
-                                                        if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                                        if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                                         {
                                                             ErrorList.Add(
                                                                 $"SetColor({index}): {result.Result.KSRResultFlag}");
@@ -1151,12 +1151,12 @@ namespace RTLSStart.ViewModels
                                                                     riseDuration, onHoldDuration, fallDuration,
                                                                     offDuration, luminosity, iterations,
                                                                     _globalRelay.Relay);
-                                                            if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                                            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                             {
                                                                 if (!result.Timeout)
                                                                 {
                                                                     if (result.Result.KSRResultFlag !=
-                                                                        tKSRResultFlag.RESULT_OK)
+                                                                        tKSRResultFlag.NoError)
                                                                     {
                                                                         ErrorList.Add(
                                                                             $"SetPattern({index}): {result.Result.KSRResultFlag}");

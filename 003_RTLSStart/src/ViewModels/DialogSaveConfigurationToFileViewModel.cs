@@ -188,7 +188,7 @@ namespace RTLSStart.ViewModels
                     // Every read in this method uses the same four-part test: a non-null reply, a
                     // success code, no timeout and an information result. If any part fails, that
                     // element is left out of the file without notice, and the save goes on.
-                    if (getInfoResult != null && getInfoResult.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getInfoResult.Timeout && getInfoResult.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                    if (getInfoResult != null && getInfoResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getInfoResult.Timeout && getInfoResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         // The packed value holds the major version in bits 31 to 24, the minor in
                         // bits 23 to 16 and the build in the low 16 bits. The byte and ushort
@@ -220,8 +220,8 @@ namespace RTLSStart.ViewModels
                             await writer.WriteAttributeStringAsync(null, GlobalStrings.Index, null, ((int)channelMode).ToString());
 
                             //calibration TX power
-                            var calibrationTxPowerUWB1 = await RTLSFunctions.DW1000GetCalibrationTxPowerTask(tDW1000Number.RTLS_DW1000_1, channelMode, _globalRelay.Relay);
-                            if (calibrationTxPowerUWB1 != null && calibrationTxPowerUWB1.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !calibrationTxPowerUWB1.Timeout && calibrationTxPowerUWB1.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                            var calibrationTxPowerUWB1 = await RTLSFunctions.DW1000GetCalibrationTxPowerTask(tDW1000Number.DW1000A, channelMode, _globalRelay.Relay);
+                            if (calibrationTxPowerUWB1 != null && calibrationTxPowerUWB1.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !calibrationTxPowerUWB1.Timeout && calibrationTxPowerUWB1.Result.KSRResultFlag == tKSRResultFlag.NoError)
                             {
                                 await writer.WriteStartElementAsync(null, GlobalStrings.CalibrationTxPower, null);
                                 // The transceiver attribute uses 0 for the first transceiver and 1
@@ -232,8 +232,8 @@ namespace RTLSStart.ViewModels
                                 await writer.WriteEndElementAsync();
                             }
 
-                            var calibrationTxPowerUWB2 = await RTLSFunctions.DW1000GetCalibrationTxPowerTask(tDW1000Number.RTLS_DW1000_2, channelMode, _globalRelay.Relay);
-                            if (calibrationTxPowerUWB2 != null && calibrationTxPowerUWB2.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !calibrationTxPowerUWB2.Timeout && calibrationTxPowerUWB2.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                            var calibrationTxPowerUWB2 = await RTLSFunctions.DW1000GetCalibrationTxPowerTask(tDW1000Number.DW1000B, channelMode, _globalRelay.Relay);
+                            if (calibrationTxPowerUWB2 != null && calibrationTxPowerUWB2.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !calibrationTxPowerUWB2.Timeout && calibrationTxPowerUWB2.Result.KSRResultFlag == tKSRResultFlag.NoError)
                             {
                                 await writer.WriteStartElementAsync(null, GlobalStrings.CalibrationTxPower, null);
                                 await writer.WriteAttributeStringAsync(null, GlobalStrings.UWBTransceiver, null, "1");
@@ -243,7 +243,7 @@ namespace RTLSStart.ViewModels
 
                             //dw1000 configuration
                             var dw1000Configuration = await RTLSFunctions.GetDW1000ConfigurationTask(channelMode, _globalRelay.Relay);
-                            if (dw1000Configuration != null && dw1000Configuration.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !dw1000Configuration.Timeout && dw1000Configuration.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                            if (dw1000Configuration != null && dw1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !dw1000Configuration.Timeout && dw1000Configuration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                             {
                                 // These fields sit directly under the per-mode element, next to
                                 // the calibration power entries, with no wrapper of their own.
@@ -273,7 +273,7 @@ namespace RTLSStart.ViewModels
                     {
                         //save responder number UWB 1
                         var getResponderNumberUWB1 = await RTLSFunctions.GetResponderNumberDW1000ATask(_globalRelay.Relay);
-                        if (getResponderNumberUWB1 != null && getResponderNumberUWB1.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getResponderNumberUWB1.Timeout && getResponderNumberUWB1.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                        if (getResponderNumberUWB1 != null && getResponderNumberUWB1.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getResponderNumberUWB1.Timeout && getResponderNumberUWB1.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             await writer.WriteStartElementAsync(null, GlobalStrings.ResponderNumber, null);
                             await writer.WriteAttributeStringAsync(null, GlobalStrings.UWBTransceiver, null, "0");
@@ -286,7 +286,7 @@ namespace RTLSStart.ViewModels
                     {
                         //save responder number UWB 2
                         var getResponderNumberUWB2 = await RTLSFunctions.GetResponderNumberDW1000BTask(_globalRelay.Relay);
-                        if (getResponderNumberUWB2 != null && getResponderNumberUWB2.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getResponderNumberUWB2.Timeout && getResponderNumberUWB2.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                        if (getResponderNumberUWB2 != null && getResponderNumberUWB2.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getResponderNumberUWB2.Timeout && getResponderNumberUWB2.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             await writer.WriteStartElementAsync(null, GlobalStrings.ResponderNumber, null);
                             await writer.WriteAttributeStringAsync(null, GlobalStrings.UWBTransceiver, null, "1");
@@ -299,7 +299,7 @@ namespace RTLSStart.ViewModels
                     {
                         //save ranging role UWB 1
                         var getRangingRoleUWB1 = await RTLSFunctions.GetRangingRoleDW1000ATask(_globalRelay.Relay);
-                        if (getRangingRoleUWB1 != null && getRangingRoleUWB1.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getRangingRoleUWB1.Timeout && getRangingRoleUWB1.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                        if (getRangingRoleUWB1 != null && getRangingRoleUWB1.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getRangingRoleUWB1.Timeout && getRangingRoleUWB1.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             await writer.WriteStartElementAsync(null, GlobalStrings.RangingRole, null);
                             await writer.WriteAttributeStringAsync(null, GlobalStrings.UWBTransceiver, null, "0");
@@ -315,7 +315,7 @@ namespace RTLSStart.ViewModels
                     {
                         //save ranging configuration UWB 1
                         var getRangeConfigurationUWB1 = await RTLSFunctions.GetRangeConfigurationDW1000ATask(_globalRelay.Relay);
-                        if (getRangeConfigurationUWB1 != null && getRangeConfigurationUWB1.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getRangeConfigurationUWB1.Timeout && getRangeConfigurationUWB1.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                        if (getRangeConfigurationUWB1 != null && getRangeConfigurationUWB1.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getRangeConfigurationUWB1.Timeout && getRangeConfigurationUWB1.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             await writer.WriteStartElementAsync(null, GlobalStrings.RangeConfiguration, null);
                             await writer.WriteAttributeStringAsync(null, GlobalStrings.UWBTransceiver, null, "0");
@@ -342,7 +342,7 @@ namespace RTLSStart.ViewModels
                     {
                         //save ranging role UWB 2
                         var getRangingRoleUWB2 = await RTLSFunctions.GetRangingRoleDW1000BTask(_globalRelay.Relay);
-                        if (getRangingRoleUWB2 != null && getRangingRoleUWB2.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getRangingRoleUWB2.Timeout && getRangingRoleUWB2.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                        if (getRangingRoleUWB2 != null && getRangingRoleUWB2.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getRangingRoleUWB2.Timeout && getRangingRoleUWB2.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             await writer.WriteStartElementAsync(null, GlobalStrings.RangingRole, null);
                             await writer.WriteAttributeStringAsync(null, GlobalStrings.UWBTransceiver, null, "1");
@@ -355,7 +355,7 @@ namespace RTLSStart.ViewModels
                     {
                         //save ranging configuration UWB 2
                         var getRangeConfigurationUWB2 = await RTLSFunctions.GetRangeConfigurationDW1000BTask(_globalRelay.Relay);
-                        if (getRangeConfigurationUWB2 != null && getRangeConfigurationUWB2.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getRangeConfigurationUWB2.Timeout && getRangeConfigurationUWB2.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                        if (getRangeConfigurationUWB2 != null && getRangeConfigurationUWB2.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getRangeConfigurationUWB2.Timeout && getRangeConfigurationUWB2.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             await writer.WriteStartElementAsync(null, GlobalStrings.RangeConfiguration, null);
                             await writer.WriteAttributeStringAsync(null, GlobalStrings.UWBTransceiver, null, "1");
@@ -380,7 +380,7 @@ namespace RTLSStart.ViewModels
                     {
                         //save AT86 role
                         var getAT86RoleUWB1 = await RTLSFunctions.AT86GetRoleTask(_globalRelay.Relay);
-                        if (getAT86RoleUWB1 != null && getAT86RoleUWB1.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getAT86RoleUWB1.Timeout && getAT86RoleUWB1.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                        if (getAT86RoleUWB1 != null && getAT86RoleUWB1.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getAT86RoleUWB1.Timeout && getAT86RoleUWB1.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             // The backbone role has no transceiver attribute, unlike the ranging
                             // entries.
@@ -393,7 +393,7 @@ namespace RTLSStart.ViewModels
                     if (!_savingIsCanceled)
                     {
                         var getBackboneConfiguration = await RTLSFunctions.GetBackboneConfigurationTask(_globalRelay.Relay);
-                        if (getBackboneConfiguration != null && getBackboneConfiguration.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getBackboneConfiguration.Timeout && getBackboneConfiguration.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                        if (getBackboneConfiguration != null && getBackboneConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getBackboneConfiguration.Timeout && getBackboneConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             await writer.WriteStartElementAsync(null, GlobalStrings.BackboneConfiguration, null);
                             await writer.WriteElementStringAsync(null, GlobalStrings.Enabled, null, getBackboneConfiguration.Result.Enabled.ToString());
@@ -412,7 +412,7 @@ namespace RTLSStart.ViewModels
                         for (byte i = 0; i < 8 && !_savingIsCanceled; i++)
                         {
                             var getColor = await RTLSFunctions.GetColorTask(i, _globalRelay.Relay);
-                            if (getColor != null && getColor.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getColor.Timeout && getColor.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                            if (getColor != null && getColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getColor.Timeout && getColor.Result.KSRResultFlag == tKSRResultFlag.NoError)
                             {
                                 await writer.WriteStartElementAsync(null, GlobalStrings.Color, null);
                                 await writer.WriteAttributeStringAsync(null, GlobalStrings.Index, null, i.ToString());
@@ -437,7 +437,7 @@ namespace RTLSStart.ViewModels
                         for (byte i = 0; i < 8 && !_savingIsCanceled; i++)
                         {
                             var getPattern = await RTLSFunctions.GetPatternTask(i, _globalRelay.Relay);
-                            if (getPattern != null && getPattern.KSRErrorCode == tKSRErrorCode.RTLS_KSR_SUCCESS && !getPattern.Timeout && getPattern.Result.KSRResultFlag == tKSRResultFlag.RTLS_RESULT_INFORMATION)
+                            if (getPattern != null && getPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getPattern.Timeout && getPattern.Result.KSRResultFlag == tKSRResultFlag.NoError)
                             {
                                 await writer.WriteStartElementAsync(null, GlobalStrings.Pattern, null);
                                 await writer.WriteAttributeStringAsync(null, GlobalStrings.Index, null, i.ToString());

@@ -407,11 +407,11 @@ namespace RTLSStart.ViewModels
 
                 // Results are checked in three levels: transport error code, then timeout, then
                 // the device's own result flag; each level gets its own status text.
-                if (taskResultReboot.KSRErrorCode == tKSRErrorCode.KSR_ERROR_CODE_OK)
+                if (taskResultReboot.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                 {
                     if (taskResultReboot.Timeout == false)
                     {
-                        if (taskResultReboot.Result.KSRResultFlag == tKSRResultFlag.KSR_RESULT_FLAG_OK)
+                        if (taskResultReboot.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             UpdateStatus = $"Reboot: Successful";
                             RebootGlowState = GlowBehavior.GlowState.Okay;
@@ -559,11 +559,11 @@ namespace RTLSStart.ViewModels
                                     RTLSFunctions.ResultClass<RTLSFunctions.StructFirmwareUpdatePrepare> taskResultFirmwareUpdatePrepare = await RTLSFunctions
                                                                                                                                                   .FirmwareUpdatePrepareTask(header, _globalRelay.Relay);
 
-                                    if (taskResultFirmwareUpdatePrepare.KSRErrorCode == tKSRErrorCode.KSR_ERROR_CODE_OK)
+                                    if (taskResultFirmwareUpdatePrepare.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                     {
                                         if (taskResultFirmwareUpdatePrepare.Timeout == false)
                                         {
-                                            if (taskResultFirmwareUpdatePrepare.Result.KSRResultFlag == tKSRResultFlag.KSR_RESULT_FLAG_OK)
+                                            if (taskResultFirmwareUpdatePrepare.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                             {
                                                 UpdateStatus = "Firmware update prepare ... successful";
 
@@ -624,11 +624,11 @@ namespace RTLSStart.ViewModels
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructFirmwareUpdateTransmitData> taskResultFirmwareUpdateTransmitData = await RTLSFunctions
                                                                                                                                                                               .FirmwareUpdateTransmitDataTask(bytesToSend, _globalRelay.Relay);
 
-                                                        if (taskResultFirmwareUpdateTransmitData.KSRErrorCode == tKSRErrorCode.KSR_ERROR_CODE_OK)
+                                                        if (taskResultFirmwareUpdateTransmitData.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (taskResultFirmwareUpdateTransmitData.Timeout == false)
                                                             {
-                                                                if (taskResultFirmwareUpdateTransmitData.Result.KSRResultFlag == tKSRResultFlag.KSR_RESULT_FLAG_OK)
+                                                                if (taskResultFirmwareUpdateTransmitData.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     UpdateStatus = $"Firmware update transmit data ... {bytesSent} of {taskResultFirmwareUpdatePrepare.Result.Length} bytes";
                                                                     UpdateProgress = bytesSent;
@@ -695,11 +695,11 @@ namespace RTLSStart.ViewModels
                     RTLSFunctions.ResultClass<RTLSFunctions.StructFirmwareUpdateFlash> taskResultFirmwareUpdateFlash = await RTLSFunctions
                                                                                                                             .FirmwareUpdateFlashTask(_flashTimeout, _globalRelay.Relay);
 
-                    if (taskResultFirmwareUpdateFlash.KSRErrorCode == tKSRErrorCode.KSR_ERROR_CODE_OK)
+                    if (taskResultFirmwareUpdateFlash.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                     {
                         if (taskResultFirmwareUpdateFlash.Timeout == false)
                         {
-                            if (taskResultFirmwareUpdateFlash.Result.KSRResultFlag == tKSRResultFlag.KSR_RESULT_FLAG_OK)
+                            if (taskResultFirmwareUpdateFlash.Result.KSRResultFlag == tKSRResultFlag.NoError)
                             {
                                 UpdateStatus = "Firmware update ... successful";
                                 UpdateGlowState = GlowBehavior.GlowState.Okay;

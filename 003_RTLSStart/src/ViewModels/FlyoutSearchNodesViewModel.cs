@@ -176,7 +176,7 @@ namespace RTLSStart.ViewModels
 
         public void Blink()
         {
-            BlinkGlowState = RTLSLibDotNet.BlinkNode(_node.MACAddress, 5) == tKSRErrorCode.KSR_ERROR_CODE_OK ? GlowBehavior.GlowState.Okay : GlowBehavior.GlowState.Error;
+            BlinkGlowState = RTLSLibDotNet.BlinkNode(_node.MACAddress, 5) == tKSRErrorCode.KSREC_NoError ? GlowBehavior.GlowState.Okay : GlowBehavior.GlowState.Error;
         }
         #endregion
 
@@ -190,7 +190,7 @@ namespace RTLSStart.ViewModels
             _dispatcherTimerStop.Stop();
             _dispatcherTimerStop.Start();
 
-            SearchGlowState = RTLSLibDotNet.StartSearchNode() == tKSRErrorCode.KSR_ERROR_CODE_OK ? GlowBehavior.GlowState.Okay : GlowBehavior.GlowState.Error;
+            SearchGlowState = RTLSLibDotNet.StartSearchNode() == tKSRErrorCode.KSREC_NoError ? GlowBehavior.GlowState.Okay : GlowBehavior.GlowState.Error;
         }
 
         private void HighlightNode()

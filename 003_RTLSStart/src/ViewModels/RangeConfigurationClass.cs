@@ -506,13 +506,13 @@ namespace RTLSStart.ViewModels
 
             // When the error code is not None, Result is not read at all. Only the error code is
             // shown in the status.
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 // On a timeout no result flag is inspected, and the status says only that the
                 // request timed out.
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         // A reply only counts when it came from the expected path. In relay mode
                         // it must carry relay data whose source MAC matches the configured
@@ -589,11 +589,11 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         SetRangingRoleGlowState = GlowState.OK;
 
@@ -655,11 +655,11 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         SetRangingEventGlowState = GlowState.OK;
 
@@ -720,11 +720,11 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         // The same source check applies here. A reply from another relay, or one
                         // of the wrong mode, is dropped silently and the displayed number and
@@ -809,11 +809,11 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         SetResponderNumberGlowState = GlowState.OK;
 
@@ -874,11 +874,11 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         // The same source check applies here. If it fails, none of the thirteen
                         // configuration fields is updated and no status is published.

@@ -59,11 +59,11 @@ namespace RTLSStart.ViewModels
         {
             var result = await RTLSFunctions.GetBackboneConfigurationTask(_globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         // A reply is only applied if it matches the current routing. In relay mode
                         // it must carry a relay header whose source MAC equals the destination
@@ -117,11 +117,11 @@ namespace RTLSStart.ViewModels
             // have already replaced null with a default.
             var result = await RTLSFunctions.SetBackboneConfigurationTask(_enabled, _channelNumber, _timeoutToPoll, _globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         SetBackboneConfigurationGlowState = GlowState.Good;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetBackboneConfiguration: Successful", EnumType.Info));
@@ -156,11 +156,11 @@ namespace RTLSStart.ViewModels
         {
             var taskResult = await RTLSFunctions.AT86GetRoleTask(_globalRelay.Relay);
 
-            if (taskResult.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (taskResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!taskResult.Timeout)
                 {
-                    if (taskResult.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (taskResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && taskResult.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(taskResult.Result.Relay.stSourceAddress.rgubMAC64) ||
                            !_globalRelay.IsRelay && taskResult.Result.Relay == null)
@@ -208,11 +208,11 @@ namespace RTLSStart.ViewModels
             // command runs through the UI.
             var result = await RTLSFunctions.AT86SetRoleTask(_backboneRole.Value, _globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         AT86SetRoleGlowState = GlowState.Good;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86SetRole: Successful", EnumType.Info));
@@ -247,11 +247,11 @@ namespace RTLSStart.ViewModels
         {
             var result = await RTLSFunctions.AT86GetBeaconTask(_globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && result.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64) ||
                            !_globalRelay.IsRelay && result.Result.Relay == null)
@@ -292,11 +292,11 @@ namespace RTLSStart.ViewModels
         {
             var result = await RTLSFunctions.AT86StartContinuousFrameTask(_continuousFrameDuration, _globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && result.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64) ||
                            !_globalRelay.IsRelay && result.Result.Relay == null)
@@ -353,13 +353,13 @@ namespace RTLSStart.ViewModels
         {
             var taskResultSTM2 = await GetBackboneNodeStatesTask(_globalRelay.Relay);
 
-            if (taskResultSTM2.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (taskResultSTM2.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!taskResultSTM2.Timeout)
                 {
                     // RES_OK_WITHOUT_DATA counts as success here so that an empty state list
                     // reaches the fallback request instead of being reported as an error.
-                    if (taskResultSTM2.Result.KSRResultFlag == tKSRResultFlag.RES_OK ||
+                    if (taskResultSTM2.Result.KSRResultFlag == tKSRResultFlag.NoError ||
                         taskResultSTM2.Result.KSRResultFlag == tKSRResultFlag.RES_OK_WITHOUT_DATA)
                     {
                         // The node states request is tried first. If it returns an empty node
@@ -398,11 +398,11 @@ namespace RTLSStart.ViewModels
                             // GetBackboneNodeStates.
                             var taskResultSTM1 = await RTLSFunctions.GetBackboneNodeTableTask(_globalRelay.Relay);
 
-                            if (taskResultSTM1.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+                            if (taskResultSTM1.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                             {
                                 if (!taskResultSTM1.Timeout)
                                 {
-                                    if (taskResultSTM1.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                                    if (taskResultSTM1.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         if (_globalRelay.IsRelay && taskResultSTM1.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(taskResultSTM1.Result.Relay.stSourceAddress.rgubMAC64) ||
                                            !_globalRelay.IsRelay && taskResultSTM1.Result.Relay == null)
@@ -483,11 +483,11 @@ namespace RTLSStart.ViewModels
 
             var result = await RTLSFunctions.SetBackboneNodeTableTask(_backboneNodesMAC64s, _globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         SetBackboneNodeTableGlowState = GlowState.Good;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetBackboneNodeTable: Successful", EnumType.Info));

@@ -1281,11 +1281,11 @@ namespace RTLSStart.ViewModels
         private async Task GetNetworkInformationTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetNetworkInformationTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         // A response is accepted only if it matches the current mode. In relay
                         // mode it must carry a relay header whose source MAC equals the
@@ -1352,11 +1352,11 @@ namespace RTLSStart.ViewModels
                                                                                        NetworkInformation.DHCP, 
                                                                                        NetworkInformation.KeepAliveTime ?? default, 
                                                                                        _globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         SetNetworkInformationGlowState = Effects.GlowBehavior.GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetNetworkInformation: Successful", StatusClass.EnumType.Info));
@@ -1399,11 +1399,11 @@ namespace RTLSStart.ViewModels
         private async Task GetSNTPServerTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetSNTPServerTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -1453,11 +1453,11 @@ namespace RTLSStart.ViewModels
             // parse.
             var _ksrRequestResultClass = await RTLSFunctions.SetSNTPServerTask(_sntpServer.GetAddressBytes(),
                                                                                _globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         SetSNTPServerGlowState = Effects.GlowBehavior.GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetSNTPServer: Successful", StatusClass.EnumType.Info));
@@ -1498,11 +1498,11 @@ namespace RTLSStart.ViewModels
         private async Task GetTimeTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetTimeTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -1549,11 +1549,11 @@ namespace RTLSStart.ViewModels
             // Sends the raw seconds value held in _time, the same value TimeAsString shows from
             // 1970.
             var _ksrRequestResultClass = await RTLSFunctions.SetTimeTask(_time, _globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         SetTimeGlowState = Effects.GlowBehavior.GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetTime: Successful", StatusClass.EnumType.Info));
@@ -1596,11 +1596,11 @@ namespace RTLSStart.ViewModels
         private async Task GetEthernetMACTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetNetworkInformationTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -1652,11 +1652,11 @@ namespace RTLSStart.ViewModels
         private async Task GetDW1000AInformationTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetDW1000AMACTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -1689,11 +1689,11 @@ namespace RTLSStart.ViewModels
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000AMAC: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
             }
             var _ksrRequestResultClass2 = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_A, _globalRelay.Relay);
-            if (_ksrRequestResultClass2.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass2.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass2.Timeout)
                 {
-                    if (_ksrRequestResultClass2.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass2.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass2.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass2.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass2.Result.Relay == null)))
@@ -1742,11 +1742,11 @@ namespace RTLSStart.ViewModels
         private async Task GetDW1000BInformationTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetDW1000BMACTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -1777,11 +1777,11 @@ namespace RTLSStart.ViewModels
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BMAC: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
             }
             var _ksrRequestResultClass2 = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_B, _globalRelay.Relay);
-            if (_ksrRequestResultClass2.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass2.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass2.Timeout)
                 {
-                    if (_ksrRequestResultClass2.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass2.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass2.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass2.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass2.Result.Relay == null)))
@@ -1825,11 +1825,11 @@ namespace RTLSStart.ViewModels
         private async Task GetAT86MACTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetAT86MACTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -1875,11 +1875,11 @@ namespace RTLSStart.ViewModels
         private async Task GetInfoTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetInfoTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -1925,11 +1925,11 @@ namespace RTLSStart.ViewModels
         private async Task GetSerialNumberTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetSerialNumberTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -1977,11 +1977,11 @@ namespace RTLSStart.ViewModels
         private async Task GetTypeNumberTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetTypeNumberTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
@@ -2027,11 +2027,11 @@ namespace RTLSStart.ViewModels
         private async Task GetHardwareIDTask()
         {
             var _ksrRequestResultClass = await RTLSFunctions.GetHardwareIDTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSRERR_RESULT_OK)
+            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!_ksrRequestResultClass.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.KSRRESULT_SUCCESS)
+                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
                             ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))

@@ -397,7 +397,7 @@ namespace RTLSStart.ViewModels
 
             (var kSRErrorCode, var win32ErrorCode)= await RTLSFunctions.ConnectNodeEx(communicationConfig);
             
-            if(kSRErrorCode == tKSRErrorCode.KSR_OK)
+            if(kSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (communicationConfig.enConnectionType == tConnectionType.ENC_Ethernet)
                 {
@@ -453,7 +453,7 @@ namespace RTLSStart.ViewModels
         /// </summary>
         async Task DisconnectTask()
         {
-            if(await RTLSFunctions.DisconnectNode() == tKSRErrorCode.KSR_OK)
+            if(await RTLSFunctions.DisconnectNode() == tKSRErrorCode.KSREC_NoError)
             {
                 // Set before Disconnected is published; HandleAsync sets it false again, which
                 // raises no notification because the value is unchanged.
@@ -503,11 +503,11 @@ namespace RTLSStart.ViewModels
             // Passing null sends this query straight to the connected node even when a relay is
             // selected, so the host name always belongs to the directly attached node.
             var response = await RTLSFunctions.GetNetworkInformationTask(null);
-            if(response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if(response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if(!response.Timeout)
                 {
-                    if(response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if(response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         hostname = response.Result.Hostname;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetNetworkInformation: Successful", StatusClass.EnumType.Info));
@@ -537,11 +537,11 @@ namespace RTLSStart.ViewModels
             VersionClass firmwareVersion = null;
 
             var response = await RTLSFunctions.GetInfoTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         // A reply is accepted only if it matches the current route: when relaying,
                         // it must carry a relay header whose source MAC equals the relay
@@ -578,11 +578,11 @@ namespace RTLSStart.ViewModels
             string rangingRoleDW1000A = null;
 
             var response = await RTLSFunctions.GetRangingRoleDW1000ATask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -614,11 +614,11 @@ namespace RTLSStart.ViewModels
             string responderNumberDW1000A = null;
 
             var response = await RTLSFunctions.GetResponderNumberDW1000ATask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -655,11 +655,11 @@ namespace RTLSStart.ViewModels
             string rangingChannelModeDW1000A = null;
 
             var response = await RTLSFunctions.GetRangeConfigurationDW1000ATask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -691,15 +691,15 @@ namespace RTLSStart.ViewModels
             string rangingRoleDW1000B = null;
 
             var response = await RTLSFunctions.GetRangingRoleDW1000BTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
                     // Node B availability is derived from the result flag of this query alone. A
                     // timeout or transport error leaves the previous value of IsDW1000BAvailable
                     // in place.
-                    GlobalNode.IsDW1000BAvailable = response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK;
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    GlobalNode.IsDW1000BAvailable = response.Result.KSRResultFlag == tKSRResultFlag.NoError;
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -738,11 +738,11 @@ namespace RTLSStart.ViewModels
             string responderNumberDW1000B = null;
 
             var response = await RTLSFunctions.GetResponderNumberDW1000BTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -781,11 +781,11 @@ namespace RTLSStart.ViewModels
             string rangingChannelModeDW1000B = null;
 
             var response = await RTLSFunctions.GetRangeConfigurationDW1000BTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -821,11 +821,11 @@ namespace RTLSStart.ViewModels
             string backboneRole = null;
 
             var response = await RTLSFunctions.AT86GetRoleTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -855,11 +855,11 @@ namespace RTLSStart.ViewModels
         async Task GetBackboneConfigurationTask()
         {
             var response = await RTLSFunctions.GetBackboneConfigurationTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -888,11 +888,11 @@ namespace RTLSStart.ViewModels
         async Task GetMACDW1000ATask()
         {
             var response = await RTLSFunctions.GetDW1000AMACTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -923,11 +923,11 @@ namespace RTLSStart.ViewModels
         async Task GetMACDW1000BTask()
         {
             var response = await RTLSFunctions.GetDW1000BMACTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -955,11 +955,11 @@ namespace RTLSStart.ViewModels
         async Task GetMACAT86Task()
         {
             var response = await RTLSFunctions.GetAT86MACTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -987,11 +987,11 @@ namespace RTLSStart.ViewModels
         async Task GetSerialNumberTask()
         {
             var response = await RTLSFunctions.GetSerialNumberTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -1019,11 +1019,11 @@ namespace RTLSStart.ViewModels
         async Task GetTypeNumberTask()
         {
             var response = await RTLSFunctions.GetTypeNumberTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))
@@ -1051,11 +1051,11 @@ namespace RTLSStart.ViewModels
         async Task GetHardwareIDTask()
         {
             var response = await RTLSFunctions.GetHardwareIDTask(_globalRelay.Relay);
-            if (response.KSRErrorCode == tKSRErrorCode.KSR_OK)
+            if (response.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!response.Timeout)
                 {
-                    if (response.Result.KSRResultFlag == tKSRResultFlag.KSR_R_OK)
+                    if (response.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && response.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(response.Result.Relay.stSourceAddress.rgubMAC64) ||
                             (!_globalRelay.IsRelay && response.Result.Relay == null))

@@ -50,8 +50,8 @@ namespace RTLSStart.ViewModels
             _globalRelay = globalRelay;
             GlobalNode = globalNode;
 
-            RangeConfigurationDW1000A = new RangeConfigurationClass(eventAggregator, globalRelay, RTLSLib.tDW1000Number.eDW1000_0);
-            RangeConfigurationDW1000B = new RangeConfigurationClass(eventAggregator, globalRelay, RTLSLib.tDW1000Number.eDW1000_1);
+            RangeConfigurationDW1000A = new RangeConfigurationClass(eventAggregator, globalRelay, RTLSLib.tDW1000Number.DW1000A);
+            RangeConfigurationDW1000B = new RangeConfigurationClass(eventAggregator, globalRelay, RTLSLib.tDW1000Number.DW1000B);
         }
 
         public async Task OnActivateTask()

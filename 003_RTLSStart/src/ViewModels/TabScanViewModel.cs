@@ -470,7 +470,7 @@ namespace RTLSStart.ViewModels
         private async Task GetInformationTask(ScanClass scanResult)
         {
             tRelay relay = null;
-            var ksrErrorCode = tKSRErrorCode.Success;
+            var ksrErrorCode = tKSRErrorCode.KSREC_NoError;
             
             // IsBusy stays true until the end. ScanTask polls IsBusy to decide when the whole scan
             // has finished, so every exit path must reach the reset below.
@@ -498,13 +498,13 @@ namespace RTLSStart.ViewModels
                 scanResult.RTLSLib.SetResultHandlerGetRangeConfigurationDW1000A(ResultHandlerGetRangeConfigurationDW1000A);
                 scanResult.RTLSLib.SetResultHandlerGetRangeConfigurationDW1000B(ResultHandlerGetRangeConfigurationDW1000B);
 
-                ksrErrorCode = await Task.Run(() => scanResult.RTLSLib.ConnectNode(new tCommunicationConfig { enConnectionType = tConnectionType.Ethernet, stEthernet = new tEthernet { sIPAddress = scanResult.IPAddressAsString } }));
-                scanResult.IsOnline = ksrErrorCode == tKSRErrorCode.Success;
+                ksrErrorCode = await Task.Run(() => scanResult.RTLSLib.ConnectNode(new tCommunicationConfig { enConnectionType = tConnectionType.ENC_Ethernet, stEthernet = new tEthernet { sIPAddress = scanResult.IPAddressAsString } }));
+                scanResult.IsOnline = ksrErrorCode == tKSRErrorCode.KSREC_NoError;
             }
             else if(scanResult.Parent != null) relay = new tRelay(null, scanResult.Parent.MAC64AT86, scanResult.MAC64AT86);
-            else ksrErrorCode = tKSRErrorCode.Failure;
+            else ksrErrorCode = tKSRErrorCode.KSREC_NotInitialized;
 
-            if (ksrErrorCode == tKSRErrorCode.Success)
+            if (ksrErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 // Every query in slow mode takes the shared slot for up to 10 s. If the slot
                 // cannot be taken in that time, the query is skipped rather than sent
@@ -647,7 +647,7 @@ namespace RTLSStart.ViewModels
         {
             bool error = false;
             tRelay relay = null;
-            var ksrErrorCode = tKSRErrorCode.Success;
+            var ksrErrorCode = tKSRErrorCode.KSREC_NoError;
 
             // Progress starts at 0 of 1 so that the bar shows empty until the prepare answer
             // supplies the real length.
@@ -666,18 +666,18 @@ namespace RTLSStart.ViewModels
 
                 ksrErrorCode = await Task.Run(() => scanResult.RTLSLib.ConnectNode(new tCommunicationConfig
                 {
-                    enConnectionType = tConnectionType.Ethernet,
+                    enConnectionType = tConnectionType.ENC_Ethernet,
                     stEthernet = new tEthernet { sIPAddress = scanResult.IPAddressAsString }
                 }));
-                scanResult.IsOnline = ksrErrorCode == tKSRErrorCode.Success;
+                scanResult.IsOnline = ksrErrorCode == tKSRErrorCode.KSREC_NoError;
             }
             else if (scanResult.Parent != null) relay = new tRelay(null, scanResult.Parent.MAC64AT86, scanResult.MAC64AT86);
-            else ksrErrorCode = tKSRErrorCode.Failure;
+            else ksrErrorCode = tKSRErrorCode.KSREC_NotInitialized;
 
             // When no connection could be made, or a relayed node has no parent, the method
             // returns with error still false. A failed connect is therefore not reported as an
             // update error.
-            if (ksrErrorCode != tKSRErrorCode.Success)
+            if (ksrErrorCode != tKSRErrorCode.KSREC_NoError)
             {
                 scanResult.IsBusy = false;
                 scanResult.UpdateIsRunning = false;
@@ -718,7 +718,7 @@ namespace RTLSStart.ViewModels
                         // prepare step within 5 s, the answer was Success, and the file holds at
                         // least UpdateLength bytes from the offset the node asked for. If any of
                         // these fails, nothing is transmitted.
-                        if (await scanResult.Semaphores[EnumChecks.UpdatePrepare].WaitAsync(5000) && scanResult.UpdateResultFlag == tKSRResultFlag.Success && updateFile.Length - scanResult.UpdateOffset >= scanResult.UpdateLength)
+                        if (await scanResult.Semaphores[EnumChecks.UpdatePrepare].WaitAsync(5000) && scanResult.UpdateResultFlag == tKSRResultFlag.NoError && updateFile.Length - scanResult.UpdateOffset >= scanResult.UpdateLength)
                         {
                             var byteOffset = scanResult.UpdateOffset;
                             var bytesLeft = scanResult.UpdateLength;
@@ -743,7 +743,7 @@ namespace RTLSStart.ViewModels
                                 // error, so the flash and reboot steps are skipped.
                                 if (await scanResult.Semaphores[EnumChecks.UpdateTransmitData].WaitAsync(5000))
                                 {
-                                    if (scanResult.UpdateResultFlag == tKSRResultFlag.Success)
+                                    if (scanResult.UpdateResultFlag == tKSRResultFlag.NoError)
                                     {
                                         byteOffset += bytesToSendLength;
                                         bytesLeft -= bytesToSendLength;
@@ -770,7 +770,7 @@ namespace RTLSStart.ViewModels
 
                                 if (await scanResult.Semaphores[EnumChecks.UpdateFlash].WaitAsync(5000))
                                 {
-                                    if (scanResult.UpdateResultFlag == tKSRResultFlag.Success)
+                                    if (scanResult.UpdateResultFlag == tKSRResultFlag.NoError)
                                     {
                                         await Task.Run(() => scanResult.RTLSLib.Reboot(relay));
 
@@ -811,7 +811,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     // With a relay, the answer belongs to the child whose AT86 MAC equals the
                     // relay source address, formatted with '-' separators. Without a relay it
@@ -830,7 +830,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null) target.MAC64DW1000A = new tMAC64(mac);
@@ -844,7 +844,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null) target.MAC64DW1000B = new tMAC64(mac);
@@ -858,7 +858,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null)
@@ -882,7 +882,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     // The role is stored as the matching BackboneRoleClass entry. A role missing
@@ -898,7 +898,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     foreach (var mac64 in mac64List)
                     {
@@ -921,7 +921,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     foreach (var node in backboneNodeList)
                     {
@@ -944,7 +944,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null)
@@ -963,7 +963,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null) target.SerialNumber = serialNumber;
@@ -977,7 +977,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null) target.FirmwareVersion = new VersionClass(firmwareVersionHighLowSub, firmwareVersionBuild);
@@ -991,7 +991,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null)
@@ -1012,7 +1012,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null)
@@ -1031,7 +1031,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null) target.RangingRoleDW1000A = rangingRole;
@@ -1045,7 +1045,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null) target.RangingRoleDW1000B = rangingRole;
@@ -1059,7 +1059,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null)
@@ -1088,7 +1088,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null)
@@ -1117,7 +1117,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null)
@@ -1140,7 +1140,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     // Only a Success answer overwrites the flag. UpdateTask checks the flag after
@@ -1156,7 +1156,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null) target.UpdateResultFlag = ksrResultFlag;
@@ -1170,7 +1170,7 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.Success)
+                if (ksrResultFlag == tKSRResultFlag.NoError)
                 {
                     var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
                     if (target != null) target.UpdateResultFlag = ksrResultFlag;

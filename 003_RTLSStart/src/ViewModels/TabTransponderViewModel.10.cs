@@ -79,7 +79,7 @@ namespace RTLSStart.ViewModels
             // and a zero result flag. Otherwise rangingRole stays null and the role is never
             // restored later.
             ResultClass<RTLSFunctions.StructGetRangingRole> statusGetRangingRole = await RTLSFunctions.GetRangingRoleDW1000ATask();
-            if (statusGetRangingRole.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusGetRangingRole.Timeout == false && statusGetRangingRole.Result.KSRResultFlag == 0)
+            if (statusGetRangingRole.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusGetRangingRole.Timeout == false && statusGetRangingRole.Result.KSRResultFlag == 0)
                 rangingRole = statusGetRangingRole.Result.RangingRole;
 
             // Clears out stale answers from an earlier run so that only transponders answering
@@ -90,13 +90,13 @@ namespace RTLSStart.ViewModels
             // Opens the data channel on DW1 for _transponderMAC with no relay. The code below
             // compares _transponderMAC with BroadcastMAC: if they match, every transponder that
             // answers is served, and if not, the loop stops after the first one.
-            ResultClass<RTLSFunctions.StructOpenTransponderDataChannelSync> resultOpenTransponderDataChannelSync = await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.KSR_DW1, this._transponderMAC, null);
+            ResultClass<RTLSFunctions.StructOpenTransponderDataChannelSync> resultOpenTransponderDataChannelSync = await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, this._transponderMAC, null);
             // Every call in this method is checked the same way, in four outcomes. Success needs
             // KSR_SUCCESS, no timeout and a zero result flag. A non-zero result flag is reported
             // but does not set error, so later steps still run. A timeout or a failed error code
             // sets error (where it is tracked) and stops further DW1000 or colour and pattern
             // entries.
-            if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && resultOpenTransponderDataChannelSync.Timeout == false && resultOpenTransponderDataChannelSync.Result.KSRResultFlag == 0)
+            if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSREC_NoError && resultOpenTransponderDataChannelSync.Timeout == false && resultOpenTransponderDataChannelSync.Result.KSRResultFlag == 0)
             {
                 this.LoadConfigurationFromFileStatus = "Started";
                 this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.on;
@@ -137,27 +137,27 @@ namespace RTLSStart.ViewModels
                                         // file gives one for this channel mode.
                                         if (calibrationTxPowerKSR1.HasValue)
                                         {
-                                            ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> statusDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.KSR_DW1, (tChannelMode)channelMode, calibrationTxPowerKSR1.Value, transponderRelay);
-                                            if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusDW1000SetCalibrationTxPower.Timeout == false && statusDW1000SetCalibrationTxPower.Result.KSRResultFlag == 0)
+                                            ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> statusDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000A, (tChannelMode)channelMode, calibrationTxPowerKSR1.Value, transponderRelay);
+                                            if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusDW1000SetCalibrationTxPower.Timeout == false && statusDW1000SetCalibrationTxPower.Result.KSRResultFlag == 0)
                                             {
-                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.KSR_DW1 + ", " + (tChannelMode)channelMode + ") ... successful";
+                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000A + ", " + (tChannelMode)channelMode + ") ... successful";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                             }
-                                            else if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusDW1000SetCalibrationTxPower.Timeout == false)
+                                            else if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusDW1000SetCalibrationTxPower.Timeout == false)
                                             {
-                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.KSR_DW1 + ", " + (tChannelMode)channelMode + ") ... error (" + statusDW1000SetCalibrationTxPower.Result.KSRResultFlag + ")";
+                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000A + ", " + (tChannelMode)channelMode + ") ... error (" + statusDW1000SetCalibrationTxPower.Result.KSRResultFlag + ")";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                             }
-                                            else if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                            else if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 error = true;
-                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.KSR_DW1 + ", " + (tChannelMode)channelMode + ") ... timeout";
+                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000A + ", " + (tChannelMode)channelMode + ") ... timeout";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                             }
                                             else
                                             {
                                                 error = true;
-                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.KSR_DW1 + ", " + (tChannelMode)channelMode + ") ... error (" + statusDW1000SetCalibrationTxPower.KSRErrorCode + ")";
+                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000A + ", " + (tChannelMode)channelMode + ") ... error (" + statusDW1000SetCalibrationTxPower.KSRErrorCode + ")";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                             }
                                         }
@@ -167,27 +167,27 @@ namespace RTLSStart.ViewModels
                                         // first iteration.
                                         if (calibrationTxPowerKSR2.HasValue)
                                         {
-                                            ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> statusDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.KSR_DW2, (tChannelMode)channelMode, calibrationTxPowerKSR2.Value, transponderRelay);
-                                            if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusDW1000SetCalibrationTxPower.Timeout == false && statusDW1000SetCalibrationTxPower.Result.KSRResultFlag == 0)
+                                            ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> statusDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000B, (tChannelMode)channelMode, calibrationTxPowerKSR2.Value, transponderRelay);
+                                            if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusDW1000SetCalibrationTxPower.Timeout == false && statusDW1000SetCalibrationTxPower.Result.KSRResultFlag == 0)
                                             {
-                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.KSR_DW2 + ", " + (tChannelMode)channelMode + ") ... successful";
+                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000B + ", " + (tChannelMode)channelMode + ") ... successful";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                             }
-                                            else if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusDW1000SetCalibrationTxPower.Timeout == false)
+                                            else if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusDW1000SetCalibrationTxPower.Timeout == false)
                                             {
-                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.KSR_DW2 + ", " + (tChannelMode)channelMode + ") ... error (" + statusDW1000SetCalibrationTxPower.Result.KSRResultFlag + ")";
+                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000B + ", " + (tChannelMode)channelMode + ") ... error (" + statusDW1000SetCalibrationTxPower.Result.KSRResultFlag + ")";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                             }
-                                            else if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                            else if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 error = true;
-                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.KSR_DW2 + ", " + (tChannelMode)channelMode + ") ... timeout";
+                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000B + ", " + (tChannelMode)channelMode + ") ... timeout";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                             }
                                             else
                                             {
                                                 error = true;
-                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.KSR_DW2 + ", " + (tChannelMode)channelMode + ") ... error (" + statusDW1000SetCalibrationTxPower.KSRErrorCode + ")";
+                                                this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000B + ", " + (tChannelMode)channelMode + ") ... error (" + statusDW1000SetCalibrationTxPower.KSRErrorCode + ")";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                             }
                                         }
@@ -196,17 +196,17 @@ namespace RTLSStart.ViewModels
                                         // always sent, even if one of the calibration writes
                                         // before it failed.
                                         ResultClass<RTLSFunctions.StructSetDW1000Configuration> statusSetDW1000Configuration = await RTLSFunctions.SetDW1000ConfigurationTask((tChannelMode)channelMode, pLLockWarningCounter, gpioSystemSetting, gpioUserSetting, powerManageSetting, preambleOverlap, preambleLength, preambleCodeId, dataRate, pHRMode, sFDCountLimit, transponderRelay);
-                                        if (statusSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetDW1000Configuration.Timeout == false && statusSetDW1000Configuration.Result.KSRResultFlag == 0)
+                                        if (statusSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetDW1000Configuration.Timeout == false && statusSetDW1000Configuration.Result.KSRResultFlag == 0)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetDW1000Configuration(" + (tChannelMode)channelMode + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                         }
-                                        else if (statusSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetDW1000Configuration.Timeout == false)
+                                        else if (statusSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetDW1000Configuration.Timeout == false)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetDW1000Configuration(" + (tChannelMode)channelMode + ") ... error (" + statusSetDW1000Configuration.Result.KSRResultFlag + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
-                                        else if (statusSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                        else if (statusSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             error = true;
                                             this.LoadConfigurationFromFileStatus = "SetDW1000Configuration(" + (tChannelMode)channelMode + ") ... timeout";
@@ -234,17 +234,17 @@ namespace RTLSStart.ViewModels
                                     var (rangeChannelMode, rangeCalibrationPercent, rangeTimeoutUs, rangeMeasurePeriodUs, rangeRequestAmount, fusionCode, rangingCounterDiv, (lCRCDelay, ruleCodeWithout, ruleCodeWith, frameSeqNumber, relayFilter, calibrationValue)) = transponderInfo.RangeConfiguration.Value;
                                     ResultClass<RTLSFunctions.StructSetRangeConfiguration> statusSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)rangeChannelMode, rangeCalibrationPercent, rangeTimeoutUs, rangeMeasurePeriodUs, rangeRequestAmount, fusionCode, rangingCounterDiv, lCRCDelay, ruleCodeWithout, ruleCodeWith, frameSeqNumber, relayFilter, calibrationValue, transponderRelay);
 
-                                    if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetRangeConfiguration.Timeout == false && statusSetRangeConfiguration.Result.KSRResultFlag == 0)
+                                    if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetRangeConfiguration.Timeout == false && statusSetRangeConfiguration.Result.KSRResultFlag == 0)
                                     {
                                         this.LoadConfigurationFromFileStatus = "SetRangeConfiguration ... successful";
                                         await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                     }
-                                    else if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetRangeConfiguration.Timeout == false)
+                                    else if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetRangeConfiguration.Timeout == false)
                                     {
                                         this.LoadConfigurationFromFileStatus = "SetRangeConfiguration ... error (" + statusSetRangeConfiguration.Result.KSRResultFlag + ")";
                                         await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                     }
-                                    else if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                    else if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                     {
                                         error = true;
                                         this.LoadConfigurationFromFileStatus = "SetRangeConfiguration ... timeout";
@@ -268,17 +268,17 @@ namespace RTLSStart.ViewModels
                                     foreach (var (color, colorRed, colorGreen, colorBlue) in transponderInfo.Colors.TakeWhile(item => !skipThis && !this.LoadConfigurationFromFileIsCanceled))
                                     {
                                         ResultClass<RTLSFunctions.StructSetColor> statusSetColor = await RTLSFunctions.SetColorTask(color, colorRed, colorGreen, colorBlue, transponderRelay);
-                                        if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetColor.Timeout == false && statusSetColor.Result.KSRResultFlag == 0)
+                                        if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetColor.Timeout == false && statusSetColor.Result.KSRResultFlag == 0)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetColor(" + color + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                         }
-                                        else if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetColor.Timeout == false)
+                                        else if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetColor.Timeout == false)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetColor(" + color + ") ... error (" + statusSetColor.Result.KSRResultFlag + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
-                                        else if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                        else if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             skipThis = true;
                                             error = true;
@@ -305,17 +305,17 @@ namespace RTLSStart.ViewModels
                                     foreach (var (pattern, bit01, bit02, bit03, bit04, bit05, bit06) in transponderInfo.Patterns.TakeWhile(item => !skipThis && !this.LoadConfigurationFromFileIsCanceled))
                                     {
                                         ResultClass<RTLSFunctions.StructSetPattern> statusSetPattern = await RTLSFunctions.SetPatternTask(pattern, bit01, bit02, bit03, bit04, bit05, bit06, transponderRelay);
-                                        if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetPattern.Timeout == false && statusSetPattern.Result.KSRResultFlag == 0)
+                                        if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetPattern.Timeout == false && statusSetPattern.Result.KSRResultFlag == 0)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetPattern(" + pattern + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                         }
-                                        else if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetPattern.Timeout == false)
+                                        else if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetPattern.Timeout == false)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetPattern(" + pattern + ") ... error (" + statusSetPattern.Result.KSRResultFlag + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
-                                        else if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                        else if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             skipThis = true;
                                             error = true;
@@ -338,17 +338,17 @@ namespace RTLSStart.ViewModels
                                     // SetTransponderConfiguration
                                     var (connectionReason, assignationMethod, frameSetup, eventPayload, txInterval, pollInterval, assignedNetworkId) = transponderInfo.TransponderConfiguration.Value;
                                     ResultClass<RTLSFunctions.StructSetTransponderConfiguration> statusSetTransponderConfiguration = await RTLSFunctions.SetTransponderConfigurationTask(connectionReason, assignationMethod, frameSetup, eventPayload, txInterval, pollInterval, assignedNetworkId, transponderRelay);
-                                    if (statusSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetTransponderConfiguration.Timeout == false && statusSetTransponderConfiguration.Result.KSRResultFlag == 0)
+                                    if (statusSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetTransponderConfiguration.Timeout == false && statusSetTransponderConfiguration.Result.KSRResultFlag == 0)
                                     {
                                         this.LoadConfigurationFromFileStatus = "SetTransponderConfiguration ... successful";
                                         await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                     }
-                                    else if (statusSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetTransponderConfiguration.Timeout == false)
+                                    else if (statusSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetTransponderConfiguration.Timeout == false)
                                     {
                                         this.LoadConfigurationFromFileStatus = "SetTransponderConfiguration ... error (" + statusSetTransponderConfiguration.Result.KSRResultFlag + ")";
                                         await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                     }
-                                    else if (statusSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                    else if (statusSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                     {
                                         error = true;
                                         this.LoadConfigurationFromFileStatus = "SetTransponderConfiguration ... timeout";
@@ -372,17 +372,17 @@ namespace RTLSStart.ViewModels
                                     if (transponderInfo.VoltageLevelValueEmpty.HasValue)
                                     {
                                         ResultClass<RTLSFunctions.StructSetVoltageLevel> statusSetVoltageLevel = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY, transponderInfo.VoltageLevelValueEmpty.Value, transponderRelay);
-                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
+                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                         }
-                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetVoltageLevel.Timeout == false)
+                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY + ") ... error (" + statusSetVoltageLevel.Result.KSRResultFlag + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
-                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             error = true;
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY + ") ... timeout";
@@ -398,17 +398,17 @@ namespace RTLSStart.ViewModels
                                     if (this.LoadConfigurationFromFileIsCanceled == false && transponderInfo.VoltageLevelValueWarning.HasValue)
                                     {
                                         ResultClass<RTLSFunctions.StructSetVoltageLevel> statusSetVoltageLevel = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, transponderInfo.VoltageLevelValueWarning.Value, transponderRelay);
-                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
+                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                         }
-                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetVoltageLevel.Timeout == false)
+                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING + ") ... error (" + statusSetVoltageLevel.Result.KSRResultFlag + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
-                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             error = true;
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING + ") ... timeout";
@@ -424,17 +424,17 @@ namespace RTLSStart.ViewModels
                                     if (this.LoadConfigurationFromFileIsCanceled == false && transponderInfo.VoltageLevelValueFull.HasValue)
                                     {
                                         ResultClass<RTLSFunctions.StructSetVoltageLevel> statusSetVoltageLevel = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL, transponderInfo.VoltageLevelValueFull.Value, transponderRelay);
-                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
+                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                         }
-                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && statusSetVoltageLevel.Timeout == false)
+                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL + ") ... error (" + statusSetVoltageLevel.Result.KSRResultFlag + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
-                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                        else if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             error = true;
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL + ") ... timeout";
@@ -452,7 +452,7 @@ namespace RTLSStart.ViewModels
                                 // Sends DisableMAC through the relay to this transponder. The
                                 // result is not checked, so the run goes on whether or not this
                                 // succeeds.
-                                await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.KSR_DW1, DisableMAC, transponderRelay);
+                                await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC, transponderRelay);
                                 if (error == false)
                                 {
                                     this.LoadConfigurationFromFileStatus = "LoadConfigurationFromFile ... for " + resultOpenTransponderDataChannelASync.Transponder.stDestinationAddress.ToString(" ") + " via " + resultOpenTransponderDataChannelASync.Transponder.stRelayAddress.ToString(" ") + " ... done";
@@ -491,16 +491,16 @@ namespace RTLSStart.ViewModels
 
                 // Turns off the channel on the reader itself, with no relay, once polling ends.
                 // This runs only when the initial open succeeded.
-                await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.KSR_DW1, DisableMAC, null);
+                await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC, null);
                 this.LoadConfigurationFromFileStatus = "Stopped";
                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
             }
-            else if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS && resultOpenTransponderDataChannelSync.Timeout == false)
+            else if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSREC_NoError && resultOpenTransponderDataChannelSync.Timeout == false)
             {
                 this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.off;
                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... error (" + resultOpenTransponderDataChannelSync.Result.KSRResultFlag + ")", StatusClass.EnumType.Error));
             }
-            else if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+            else if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.off;
                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... timeout", StatusClass.EnumType.Error));

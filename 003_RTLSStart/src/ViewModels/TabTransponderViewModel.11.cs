@@ -32,7 +32,7 @@ namespace RTLSStart.ViewModels
             // A null relay addresses the directly connected device, not a transponder. The role is
             // read only so it can be restored later; if the read fails, nothing is restored.
             var answerRangingRoleDW1000 = await RTLSFunctions.GetRangingRoleDW1000ATask( null );
-            if ( answerRangingRoleDW1000.KSRErrorCode == tKSRErrorCode.NoError && !answerRangingRoleDW1000.Timeout && answerRangingRoleDW1000.Result.KSRResultFlag == tKSRResultFlag.NoError )
+            if ( answerRangingRoleDW1000.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !answerRangingRoleDW1000.Timeout && answerRangingRoleDW1000.Result.KSRResultFlag == tKSRResultFlag.NoError )
             {
                 rangingRoleDW1000 = answerRangingRoleDW1000.Result.RangingRole;
             }
@@ -46,9 +46,9 @@ namespace RTLSStart.ViewModels
             // With the broadcast MAC, every transponder in reach may answer, and each answer
             // arrives later through ResultsOpenTransponderDataChannelASync. With a single MAC, at
             // most that one transponder answers.
-            var answerOpenTransponderDataChannel = await RTLSFunctions.OpenTransponderDataChannelTask( tDW1000Number.left, this._transponderMAC, null );
+            var answerOpenTransponderDataChannel = await RTLSFunctions.OpenTransponderDataChannelTask( tDW1000Number.DW1000A, this._transponderMAC, null );
 
-            if ( answerOpenTransponderDataChannel.KSRErrorCode != tKSRErrorCode.NoError )
+            if ( answerOpenTransponderDataChannel.KSRErrorCode != tKSRErrorCode.KSREC_NoError )
             {
                 this.StartSaveConfigurationToFileGlowState = GlowBehavior.GlowState.Error;
                 await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( $"OpenTransponderDataChannel ... error ({answerOpenTransponderDataChannel.KSRErrorCode})", Classes.StatusClass.EnumType.Error ) );
@@ -104,7 +104,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetInfo = await RTLSFunctions.GetInfoTask( relay );
 
-                        if ( answerGetInfo.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetInfo.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetInfo.Timeout )
                             {
@@ -153,7 +153,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetRangingRole = await RTLSFunctions.GetRangingRoleDW1000ATask( relay );
 
-                        if ( answerGetRangingRole.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetRangingRole.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetRangingRole.Timeout )
                             {
@@ -189,7 +189,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetSerialNumber = await RTLSFunctions.GetSerialNumberTask( relay );
 
-                        if ( answerGetSerialNumber.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetSerialNumber.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetSerialNumber.Timeout )
                             {
@@ -225,7 +225,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetTypeNumber = await RTLSFunctions.GetTypeNumberTask( relay );
 
-                        if ( answerGetTypeNumber.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetTypeNumber.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetTypeNumber.Timeout )
                             {
@@ -273,75 +273,75 @@ namespace RTLSStart.ViewModels
                             // right one's as partner power. The two reads and the configuration
                             // read all run for each channel mode, even if an earlier read in the
                             // same mode set error.
-                            var answerTxPowerLocalisation = await RTLSFunctions.DW1000GetCalibrationTxPowerTask( tDW1000Number.left, channelModeEnumerable, relay );
+                            var answerTxPowerLocalisation = await RTLSFunctions.DW1000GetCalibrationTxPowerTask( tDW1000Number.DW1000A, channelModeEnumerable, relay );
 
-                            if ( answerTxPowerLocalisation.KSRErrorCode == tKSRErrorCode.NoError )
+                            if ( answerTxPowerLocalisation.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                             {
                                 if ( !answerTxPowerLocalisation.Timeout )
                                 {
                                     if ( answerTxPowerLocalisation.Result.KSRResultFlag == tKSRResultFlag.NoError )
                                     {
                                         txPowerLocalisation = answerTxPowerLocalisation.Result.TxPower;
-                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.left}, {channelModeEnumerable}) ... successful";
+                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelModeEnumerable}) ... successful";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Info ) );
                                     }
                                     else
                                     {
                                         error = answerTxPowerLocalisation.Result.KSRResultFlag != tKSRResultFlag.ReceiverOff;
-                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.left}, {channelModeEnumerable}) ... error ({answerTxPowerLocalisation.Result.KSRResultFlag})";
+                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelModeEnumerable}) ... error ({answerTxPowerLocalisation.Result.KSRResultFlag})";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                     }
                                 }
                                 else
                                 {
                                     error = true;
-                                    this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.left}, {channelModeEnumerable}) ... timeout";
+                                    this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelModeEnumerable}) ... timeout";
                                     await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                 }
                             }
                             else
                             {
                                 error = true;
-                                this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.left}, {channelModeEnumerable}) ... error ({answerTxPowerLocalisation.KSRErrorCode})";
+                                this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelModeEnumerable}) ... error ({answerTxPowerLocalisation.KSRErrorCode})";
                                 await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                             }
 
-                            var answerTxPowerPartner = await RTLSFunctions.DW1000GetCalibrationTxPowerTask( tDW1000Number.right, channelModeEnumerable, relay );
+                            var answerTxPowerPartner = await RTLSFunctions.DW1000GetCalibrationTxPowerTask( tDW1000Number.DW1000B, channelModeEnumerable, relay );
 
-                            if ( answerTxPowerPartner.KSRErrorCode == tKSRErrorCode.NoError )
+                            if ( answerTxPowerPartner.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                             {
                                 if ( !answerTxPowerPartner.Timeout )
                                 {
                                     if ( answerTxPowerPartner.Result.KSRResultFlag == tKSRResultFlag.NoError )
                                     {
                                         txPowerPartner = answerTxPowerPartner.Result.TxPower;
-                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.right}, {channelModeEnumerable}) ... successful";
+                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelModeEnumerable}) ... successful";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Info ) );
                                     }
                                     else
                                     {
                                         error = answerTxPowerPartner.Result.KSRResultFlag != tKSRResultFlag.ReceiverOff;
-                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.right}, {channelModeEnumerable}) ... error ({answerTxPowerPartner.Result.KSRResultFlag})";
+                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelModeEnumerable}) ... error ({answerTxPowerPartner.Result.KSRResultFlag})";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                     }
                                 }
                                 else
                                 {
                                     error = true;
-                                    this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.right}, {channelModeEnumerable}) ... timeout";
+                                    this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelModeEnumerable}) ... timeout";
                                     await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                 }
                             }
                             else
                             {
                                 error = true;
-                                this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.right}, {channelModeEnumerable}) ... error ({answerTxPowerPartner.KSRErrorCode})";
+                                this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelModeEnumerable}) ... error ({answerTxPowerPartner.KSRErrorCode})";
                                 await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                             }
 
                             var answerGetDW1000Configuration = await RTLSFunctions.GetDW1000ConfigurationTask( channelModeEnumerable, relay );
 
-                            if ( answerGetDW1000Configuration.KSRErrorCode == tKSRErrorCode.NoError )
+                            if ( answerGetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                             {
                                 if ( !answerGetDW1000Configuration.Timeout )
                                 {
@@ -393,7 +393,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetRangeConfiguration = await RTLSFunctions.GetRangeConfigurationDW1000ATask( relay );
 
-                        if ( answerGetRangeConfiguration.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetRangeConfiguration.Timeout )
                             {
@@ -446,7 +446,7 @@ namespace RTLSStart.ViewModels
                         {
                             var answerGetColor = await RTLSFunctions.GetColorTask( ledIndex, relay );
 
-                            if ( answerGetColor.KSRErrorCode == tKSRErrorCode.NoError )
+                            if ( answerGetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                             {
                                 if ( !answerGetColor.Timeout )
                                 {
@@ -487,7 +487,7 @@ namespace RTLSStart.ViewModels
                         {
                             var answerGetPattern = await RTLSFunctions.GetPatternTask( ledIndex, relay );
 
-                            if ( answerGetPattern.KSRErrorCode == tKSRErrorCode.NoError )
+                            if ( answerGetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                             {
                                 if ( !answerGetPattern.Timeout )
                                 {
@@ -530,7 +530,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetTransponderConfiguration = await RTLSFunctions.GetTransponderConfigurationTask( relay );
 
-                        if ( answerGetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetTransponderConfiguration.Timeout )
                             {
@@ -572,7 +572,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetHardwareID = await RTLSFunctions.GetHardwareIDTask( relay );
 
-                        if ( answerGetHardwareID.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetHardwareID.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetHardwareID.Timeout )
                             {
@@ -608,7 +608,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetVoltage = await RTLSFunctions.GetVoltageTask( relay );
 
-                        if ( answerGetVoltage.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetVoltage.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetVoltage.Timeout )
                             {
@@ -644,7 +644,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetLocalisationCounter = await RTLSFunctions.GetLocalisationCounterTask( relay );
 
-                        if ( answerGetLocalisationCounter.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetLocalisationCounter.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetLocalisationCounter.Timeout )
                             {
@@ -680,7 +680,7 @@ namespace RTLSStart.ViewModels
                     {
                         var answerGetRangingCounter = await RTLSFunctions.GetRangingCounterTask( relay );
 
-                        if ( answerGetRangingCounter.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetRangingCounter.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetRangingCounter.Timeout )
                             {
@@ -716,9 +716,9 @@ namespace RTLSStart.ViewModels
                     {
                         // Reads the stored thresholds for the Empty, Warning and Full levels. The
                         // three blocks differ only in the level asked for and the field filled.
-                        var answerGetVoltageLevel = await RTLSFunctions.GetVoltageLevelTask( tVoltageLevel.Empty, relay );
+                        var answerGetVoltageLevel = await RTLSFunctions.GetVoltageLevelTask( tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY, relay );
 
-                        if ( answerGetVoltageLevel.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetVoltageLevel.Timeout )
                             {
@@ -752,9 +752,9 @@ namespace RTLSStart.ViewModels
 
                     if ( !error )
                     {
-                        var answerGetVoltageLevel = await RTLSFunctions.GetVoltageLevelTask( tVoltageLevel.Warning, relay );
+                        var answerGetVoltageLevel = await RTLSFunctions.GetVoltageLevelTask( tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, relay );
 
-                        if ( answerGetVoltageLevel.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetVoltageLevel.Timeout )
                             {
@@ -788,9 +788,9 @@ namespace RTLSStart.ViewModels
 
                     if ( !error )
                     {
-                        var answerGetVoltageLevel = await RTLSFunctions.GetVoltageLevelTask( tVoltageLevel.Full, relay );
+                        var answerGetVoltageLevel = await RTLSFunctions.GetVoltageLevelTask( tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL, relay );
 
-                        if ( answerGetVoltageLevel.KSRErrorCode == tKSRErrorCode.NoError )
+                        if ( answerGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                         {
                             if ( !answerGetVoltageLevel.Timeout )
                             {
@@ -824,7 +824,7 @@ namespace RTLSStart.ViewModels
 
                     // Closes this transponder's data channel before the file is written, whether
                     // or not the queries succeeded. The result is ignored.
-                    await RTLSFunctions.OpenTransponderDataChannelTask( tDW1000Number.left, DisableMAC, relay );
+                    await RTLSFunctions.OpenTransponderDataChannelTask( tDW1000Number.DW1000A, DisableMAC, relay );
 
                     if ( !error )
                     {
@@ -867,7 +867,7 @@ namespace RTLSStart.ViewModels
                                     if ( dw1000Configuration.Item2.HasValue )
                                     {
                                         await xmlWriter.WriteStartElementAsync( null, GlobalStrings.CalibrationTxPower, null );
-                                        await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.UWBTransceiver, null, ( (byte)tDW1000Number.left ).ToString() );
+                                        await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.UWBTransceiver, null, ( (byte)tDW1000Number.DW1000A ).ToString() );
                                         await xmlWriter.WriteStringAsync( dw1000Configuration.Item2.Value.ToString() );
                                         await xmlWriter.WriteEndElementAsync();
                                     }
@@ -875,7 +875,7 @@ namespace RTLSStart.ViewModels
                                     if ( dw1000Configuration.Item3.HasValue )
                                     {
                                         await xmlWriter.WriteStartElementAsync( null, GlobalStrings.CalibrationTxPower, null );
-                                        await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.UWBTransceiver, null, ( (byte)tDW1000Number.right ).ToString() );
+                                        await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.UWBTransceiver, null, ( (byte)tDW1000Number.DW1000B ).ToString() );
                                         await xmlWriter.WriteStringAsync( dw1000Configuration.Item3.Value.ToString() );
                                         await xmlWriter.WriteEndElementAsync();
                                     }
@@ -987,7 +987,7 @@ namespace RTLSStart.ViewModels
                             if ( transponderInfo.VoltageLevelValueEmpty.HasValue )
                             {
                                 await xmlWriter.WriteStartElementAsync( null, GlobalStrings.VoltageLevelValue, null );
-                                await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.VoltageLevel, null, $"{(byte)tVoltageLevel.Empty}" );
+                                await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.VoltageLevel, null, $"{(byte)tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY}" );
                                 // ToString on the nullable gives the plain value here, because
                                 // HasValue was checked.
                                 await xmlWriter.WriteStringAsync( transponderInfo.VoltageLevelValueEmpty.ToString() );
@@ -997,7 +997,7 @@ namespace RTLSStart.ViewModels
                             if ( transponderInfo.VoltageLevelValueWarning.HasValue )
                             {
                                 await xmlWriter.WriteStartElementAsync( null, GlobalStrings.VoltageLevelValue, null );
-                                await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.VoltageLevel, null, $"{(byte)tVoltageLevel.Warning}" );
+                                await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.VoltageLevel, null, $"{(byte)tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING}" );
                                 await xmlWriter.WriteStringAsync( transponderInfo.VoltageLevelValueWarning.ToString() );
                                 await xmlWriter.WriteEndElementAsync();
                             }
@@ -1005,7 +1005,7 @@ namespace RTLSStart.ViewModels
                             if ( transponderInfo.VoltageLevelValueFull.HasValue )
                             {
                                 await xmlWriter.WriteStartElementAsync( null, GlobalStrings.VoltageLevelValue, null );
-                                await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.VoltageLevel, null, $"{(byte)tVoltageLevel.Full}" );
+                                await xmlWriter.WriteAttributeStringAsync( null, GlobalStrings.VoltageLevel, null, $"{(byte)tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL}" );
                                 await xmlWriter.WriteStringAsync( transponderInfo.VoltageLevelValueFull.ToString() );
                                 await xmlWriter.WriteEndElementAsync();
                             }
@@ -1054,7 +1054,7 @@ namespace RTLSStart.ViewModels
                     var answerSetRangingRole = await RTLSFunctions.SetRangingRoleDW1000ATask( rangingRoleDW1000.Value, null );
                     // A failed restore is only reported. The loop goes on, and the local device
                     // may keep a different role.
-                    if ( answerSetRangingRole.KSRErrorCode != tKSRErrorCode.NoError || answerSetRangingRole.Timeout || answerSetRangingRole.Result.KSRResultFlag != tKSRResultFlag.NoError )
+                    if ( answerSetRangingRole.KSRErrorCode != tKSRErrorCode.KSREC_NoError || answerSetRangingRole.Timeout || answerSetRangingRole.Result.KSRResultFlag != tKSRResultFlag.NoError )
                     {
                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( $"SetRangingRole({rangingRoleDW1000}) ... failed", Classes.StatusClass.EnumType.Error ) );
                     }
@@ -1063,7 +1063,7 @@ namespace RTLSStart.ViewModels
 
             // Closes the data channel on the directly connected device when the loop ends. The
             // result is ignored.
-            await RTLSFunctions.OpenTransponderDataChannelTask( tDW1000Number.left, DisableMAC, null );
+            await RTLSFunctions.OpenTransponderDataChannelTask( tDW1000Number.DW1000A, DisableMAC, null );
             this.SaveConfigurationToFileStatus = "Stopped";
             await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Info ) );
         }

@@ -25,7 +25,7 @@ namespace RTLSStart.ViewModels
             // and no restore is attempted.
             tRangingRole? keepRangingRole = null;
             RTLSFunctions.ResultClass<RTLSFunctions.StructGetRangingRole> resultGetRangingRoleDW1000A = await RTLSFunctions.GetRangingRoleDW1000ATask(null); 
-            if (resultGetRangingRoleDW1000A.KSRErrorCode == tKSRErrorCode.SUCCESS && !resultGetRangingRoleDW1000A.Timeout && resultGetRangingRoleDW1000A.Result.KSRResultFlag == tKSRResultFlag.SUCCESS)
+            if (resultGetRangingRoleDW1000A.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !resultGetRangingRoleDW1000A.Timeout && resultGetRangingRoleDW1000A.Result.KSRResultFlag == tKSRResultFlag.NoError)
             {
                 keepRangingRole = resultGetRangingRoleDW1000A.Result.RangingRole;
             }
@@ -38,11 +38,11 @@ namespace RTLSStart.ViewModels
                 RTLSFunctions.ResultsOpenTransponderDataChannelASync.TryDequeue(out structOpenTransponderDataChannelASync);
             }
             RTLSFunctions.ResultClass<RTLSFunctions.StructOpenTransponderDataChannelSync> resultOpenTransponderDataChannelDW1000A = await RTLSFunctions.OpenTransponderDataChannelTask(0, _transponderMAC, null);
-            if (resultOpenTransponderDataChannelDW1000A.KSRErrorCode == tKSRErrorCode.SUCCESS)
+            if (resultOpenTransponderDataChannelDW1000A.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!resultOpenTransponderDataChannelDW1000A.Timeout)
                 {
-                    if (resultOpenTransponderDataChannelDW1000A.Result.KSRResultFlag == tKSRResultFlag.SUCCESS)
+                    if (resultOpenTransponderDataChannelDW1000A.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         GetSetConfigurationStatus = "Started";
                         StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.GlowingOk;
@@ -63,17 +63,17 @@ namespace RTLSStart.ViewModels
                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetConfigurationStatus, StatusClass.EnumType.Info));
                                     // A transponder that reported a failed channel open is only
                                     // logged; no configuration request is sent to it.
-                                    if (item.KSRResultFlag == tKSRResultFlag.SUCCESS)
+                                    if (item.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         // Address the request to the reporting transponder through
                                         // the relay it answered from.
                                         tRelay relay = new tRelay(null, item.Transponder.stRelayAddress, item.Transponder.stDestinationAddress);
                                         RTLSFunctions.ResultClass<RTLSFunctions.StructGetTransponderConfiguration> resultGetTransponderConfiguration = await RTLSFunctions.GetTransponderConfigurationTask(relay); 
-                                        if (resultGetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.SUCCESS)
+                                        if (resultGetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (!resultGetTransponderConfiguration.Timeout)
                                             {
-                                                if (resultGetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.SUCCESS)
+                                                if (resultGetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                 {
                                                     TransponderMACAsString = item.Transponder.stDestinationAddress.ToString();
                                                     // Bit 0 of RangingTrigger is the timer trigger and
@@ -127,7 +127,7 @@ namespace RTLSStart.ViewModels
                                 {
                                     GetSetConfigurationStatus = "SetConfiguration ... for " + item.Transponder.stDestinationAddress.ToString(" ") + " via " + item.Transponder.stRelayAddress.ToString(" ");
                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetConfigurationStatus, StatusClass.EnumType.Info));
-                                    if (item.KSRResultFlag == tKSRResultFlag.SUCCESS)
+                                    if (item.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         // Build the trigger byte with the same bit layout that the
                                         // get branch decodes: timer is bit 0 (0x01) and
@@ -151,11 +151,11 @@ namespace RTLSStart.ViewModels
                                         }
                                         tRelay relay = new tRelay(null, item.Transponder.stRelayAddress, item.Transponder.stDestinationAddress);
                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetTransponderConfiguration> resultSetTransponderConfiguration = await RTLSFunctions.SetTransponderConfigurationTask(_zoneNumber, rangingTrigger, sensitivity, _accelerationMinimumMovementEvents, _accelerationMinimumNoMovementDuration, _timerValue, _heartbeatEnabled, relay);
-                                        if (resultSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.SUCCESS)
+                                        if (resultSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (!resultSetTransponderConfiguration.Timeout)
                                             {
-                                                if (resultSetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.SUCCESS)
+                                                if (resultSetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                 {
                                                     GetSetConfigurationStatus = "SetConfiguration ... successful";
                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetConfigurationStatus, StatusClass.EnumType.Info));

@@ -30,7 +30,7 @@ namespace RTLSStart.ViewModels
             RTLSFunctions.ResultClass<RTLSFunctions.StructGetRangingRole> GetRangingRoleResult = await RTLSFunctions.GetRangingRoleDW1000ATask();
             // The role is kept only when there is no error code, no timeout and no error flag. The
             // non-short-circuit '&' evaluates all three operands every time.
-            if (GetRangingRoleResult.KSRErrorCode == tKSRErrorCode.NoError & !GetRangingRoleResult.Timeout & GetRangingRoleResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
+            if (GetRangingRoleResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError & !GetRangingRoleResult.Timeout & GetRangingRoleResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
             {
                 RangingRole = GetRangingRoleResult.Result.RangingRole;
             }
@@ -44,7 +44,7 @@ namespace RTLSStart.ViewModels
             // Opening the channel is checked in three stages: the error code, then the timeout,
             // then the result flag. Each failure sets the glow to Error and publishes its own
             // message, and the receive loop below never starts.
-            if (OpenRoleResult.KSRErrorCode == tKSRErrorCode.NoError)
+            if (OpenRoleResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (OpenRoleResult.Timeout == false)
                 {
@@ -91,7 +91,7 @@ namespace RTLSStart.ViewModels
                                         // GetInfo and GetHardwareID always run, whatever happened
                                         // before them. Only the steps from GetVoltage on are
                                         // skipped once Error is set.
-                                        if (GetInfoResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                        if (GetInfoResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (GetInfoResult.Timeout == false)
                                             {
@@ -135,7 +135,7 @@ namespace RTLSStart.ViewModels
                                         var GetHardwareIDResult = await RTLSFunctions.GetHardwareIDTask(Relay);
                                         // This step runs even when GetInfo failed. Its own result
                                         // can only set Error, never clear it.
-                                        if (GetHardwareIDResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                        if (GetHardwareIDResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (GetHardwareIDResult.Timeout == false)
                                             {
@@ -172,7 +172,7 @@ namespace RTLSStart.ViewModels
                                             // From here on, each step runs only while no earlier
                                             // step has set Error.
                                             var GetVoltageResult = await RTLSFunctions.GetVoltageTask(Relay);
-                                            if (GetVoltageResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                            if (GetVoltageResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (GetVoltageResult.Timeout == false)
                                                 {
@@ -213,7 +213,7 @@ namespace RTLSStart.ViewModels
                                             // voltage step succeeded or was answered with
                                             // ERRR_UNKNOWN_DCMD.
                                             var GetLocalisationCounterResult = await RTLSFunctions.GetLocalisationCounterTask(Relay);
-                                            if (GetLocalisationCounterResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                            if (GetLocalisationCounterResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (GetLocalisationCounterResult.Timeout == false)
                                                 {
@@ -251,7 +251,7 @@ namespace RTLSStart.ViewModels
                                             // The ranging counter follows the same gating as the
                                             // earlier steps.
                                             var GetRangingCounterResult = await RTLSFunctions.GetRangingCounterTask(Relay);
-                                            if (GetRangingCounterResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                            if (GetRangingCounterResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (GetRangingCounterResult.Timeout == false)
                                                 {
@@ -289,8 +289,8 @@ namespace RTLSStart.ViewModels
                                             // This call reads the temperature of the UWB module,
                                             // although its result variable is named for the
                                             // ranging counter.
-                                            var GetRangingCounterResult = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.UwbModule, Relay);
-                                            if (GetRangingCounterResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                            var GetRangingCounterResult = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_A, Relay);
+                                            if (GetRangingCounterResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (GetRangingCounterResult.Timeout == false)
                                                 {
@@ -362,7 +362,7 @@ namespace RTLSStart.ViewModels
                                         var SetHardwareIDResult = await RTLSFunctions.SetHardwareIDTask(_hardwareID, Relay);
                                         // The hardware ID taken from _hardwareID is written first.
                                         // A fatal failure here skips both counter writes.
-                                        if (SetHardwareIDResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                        if (SetHardwareIDResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (SetHardwareIDResult.Timeout == false)
                                             {
@@ -398,7 +398,7 @@ namespace RTLSStart.ViewModels
                                             // The localisation counter is written only if writing
                                             // the hardware ID was not fatal.
                                             var SetLocalisationCounterResult = await RTLSFunctions.SetLocalisationCounterTask(_localisationCounter, Relay);
-                                            if (SetLocalisationCounterResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                            if (SetLocalisationCounterResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (SetLocalisationCounterResult.Timeout == false)
                                                 {
@@ -435,7 +435,7 @@ namespace RTLSStart.ViewModels
                                             // The ranging counter is written last, under the same
                                             // gating.
                                             var SetRangingCounterResult = await RTLSFunctions.SetRangingCounterTask(_rangingCounter, Relay);
-                                            if (SetRangingCounterResult.KSRErrorCode == tKSRErrorCode.NoError)
+                                            if (SetRangingCounterResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (SetRangingCounterResult.Timeout == false)
                                                 {

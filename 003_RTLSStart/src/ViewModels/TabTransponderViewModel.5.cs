@@ -33,7 +33,7 @@ namespace RTLSStart.ViewModels
             // The role is read before the data channel is opened, so the value saved here is the
             // one in place before any transponder exchange.
             ResultClass<StructGetRangingRole> resultGetRangingRole = await GetRangingRoleDW1000ATask();
-            if ((resultGetRangingRole.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS) && (!resultGetRangingRole.Timeout) && (resultGetRangingRole.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS))
+            if ((resultGetRangingRole.KSRErrorCode == tKSRErrorCode.KSREC_NoError) && (!resultGetRangingRole.Timeout) && (resultGetRangingRole.Result.KSRResultFlag == tKSRResultFlag.NoError))
             {
                 rangingRole = resultGetRangingRole.Result.RangingRole;
             }
@@ -42,12 +42,12 @@ namespace RTLSStart.ViewModels
             // Opens the data channel for _transponderMAC on the first DW1000. The answers then
             // arrive one by one in ResultsOpenTransponderDataChannelASync and are handled by the
             // loop below.
-            ResultClass<StructOpenTransponderDataChannelSync> resultOpenTransponderDataChannel = await OpenTransponderDataChannelTask(tDW1000Number.DW1000_NUMBER_0, _transponderMAC);
-            if (resultOpenTransponderDataChannel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+            ResultClass<StructOpenTransponderDataChannelSync> resultOpenTransponderDataChannel = await OpenTransponderDataChannelTask(tDW1000Number.DW1000A, _transponderMAC);
+            if (resultOpenTransponderDataChannel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!resultOpenTransponderDataChannel.Timeout)
                 {
-                    if (resultOpenTransponderDataChannel.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                    if (resultOpenTransponderDataChannel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         GetSetVoltageLevelStatus = "Started";
                         StartGetSetVoltageLevelGlowState = GlowBehavior.GlowState.Start;
@@ -66,7 +66,7 @@ namespace RTLSStart.ViewModels
                                 {
                                     GetSetVoltageLevelStatus = "GetVoltageLevel ... for " + resultOpenTransponderDataChannelASync.Transponder.stDestinationAddress.ToString(" ") + " via " + resultOpenTransponderDataChannelASync.Transponder.stRelayAddress.ToString(" ");
                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));
-                                    if (resultOpenTransponderDataChannelASync.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                                    if (resultOpenTransponderDataChannelASync.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         // error is set to true only for timeouts, transport errors
                                         // or result flags other than KSR_REJECTED. A rejected
@@ -81,12 +81,12 @@ namespace RTLSStart.ViewModels
                                         // The thresholds are read in the fixed order Empty,
                                         // Warning, Full. Each later read only happens if the
                                         // earlier ones set no error.
-                                        ResultClass<StructGetVoltageLevel> resultGetVoltageLevel = await GetVoltageLevelTask(tVoltageLevel.ST_VOLTAGELEVEL_EMPTY, relay);
-                                        if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                        ResultClass<StructGetVoltageLevel> resultGetVoltageLevel = await GetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY, relay);
+                                        if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (!resultGetVoltageLevel.Timeout)
                                             {
-                                                if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                                                if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                 {
                                                     VoltageLevelValueEmpty = resultGetVoltageLevel.Result.VoltageLevelValue;
                                                     GetSetVoltageLevelStatus = "GetVoltageLevel(Empty) ... successful";
@@ -116,12 +116,12 @@ namespace RTLSStart.ViewModels
                                         }
                                         if (!error)
                                         {
-                                            resultGetVoltageLevel = await GetVoltageLevelTask(tVoltageLevel.ST_VOLTAGELEVEL_WARNING, relay);
-                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                            resultGetVoltageLevel = await GetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, relay);
+                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (!resultGetVoltageLevel.Timeout)
                                                 {
-                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                     {
                                                         VoltageLevelValueWarning = resultGetVoltageLevel.Result.VoltageLevelValue;
                                                         GetSetVoltageLevelStatus = "GetVoltageLevel(Warning) ... successful";
@@ -150,12 +150,12 @@ namespace RTLSStart.ViewModels
                                         }
                                         if (!error)
                                         {
-                                            resultGetVoltageLevel = await GetVoltageLevelTask(tVoltageLevel.ST_VOLTAGELEVEL_FULL, relay);
-                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                            resultGetVoltageLevel = await GetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL, relay);
+                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (!resultGetVoltageLevel.Timeout)
                                                 {
-                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                     {
                                                         VoltageLevelValueFull = resultGetVoltageLevel.Result.VoltageLevelValue;
                                                         GetSetVoltageLevelStatus = "GetVoltageLevel(Full) ... successful";
@@ -186,7 +186,7 @@ namespace RTLSStart.ViewModels
                                         // Closes the data channel to this transponder through the
                                         // same relay, whether or not the reads worked, before the
                                         // loop moves on.
-                                        await OpenTransponderDataChannelTask(tDW1000Number.DW1000_NUMBER_0, DisableMAC, relay);
+                                        await OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC, relay);
 
                                         // In read mode, one transponder read without error ends
                                         // the whole run. After an error the loop keeps waiting for
@@ -205,7 +205,7 @@ namespace RTLSStart.ViewModels
                                 {
                                     GetSetVoltageLevelStatus = "SetVoltageLevel ... for " + resultOpenTransponderDataChannelASync.Transponder.stDestinationAddress.ToString(" ") + " via " + resultOpenTransponderDataChannelASync.Transponder.stRelayAddress.ToString(" ");
                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));
-                                    if (resultOpenTransponderDataChannelASync.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                                    if (resultOpenTransponderDataChannelASync.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         bool error = false;
                                         // Same routing as in read mode: the requests go to the
@@ -214,12 +214,12 @@ namespace RTLSStart.ViewModels
 
                                         // Writes the values held in the fields. The variable keeps
                                         // the "Get" name but holds the result of a set request.
-                                        ResultClass<StructSetVoltageLevel> resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.ST_VOLTAGELEVEL_EMPTY, _voltageLevelValueEmpty, relay);
-                                        if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                        ResultClass<StructSetVoltageLevel> resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY, _voltageLevelValueEmpty, relay);
+                                        if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (!resultGetVoltageLevel.Timeout)
                                             {
-                                                if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                                                if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                 {
                                                     GetSetVoltageLevelStatus = "SetVoltageLevel(Empty) ... successful";
                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));
@@ -249,12 +249,12 @@ namespace RTLSStart.ViewModels
                                         // first failure stops the rest.
                                         if (!error)
                                         {
-                                            resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.ST_VOLTAGELEVEL_WARNING, _voltageLevelValueWarning, relay);
-                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                            resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, _voltageLevelValueWarning, relay);
+                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (!resultGetVoltageLevel.Timeout)
                                                 {
-                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                     {
                                                         GetSetVoltageLevelStatus = "SetVoltageLevel(Warning) ... successful";
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));
@@ -282,12 +282,12 @@ namespace RTLSStart.ViewModels
                                         }
                                         if (!error)
                                         {
-                                            resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.ST_VOLTAGELEVEL_FULL, _voltageLevelValueFull, relay);
-                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSR_SUCCESS)
+                                            resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL, _voltageLevelValueFull, relay);
+                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (!resultGetVoltageLevel.Timeout)
                                                 {
-                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.KSR_SUCCESS)
+                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                     {
                                                         GetSetVoltageLevelStatus = "SetVoltageLevel(Full) ... successful";
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));
@@ -316,7 +316,7 @@ namespace RTLSStart.ViewModels
 
                                         // Closes the data channel to this transponder through its
                                         // relay before the result is judged.
-                                        await OpenTransponderDataChannelTask(tDW1000Number.DW1000_NUMBER_0, DisableMAC, relay);
+                                        await OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC, relay);
 
                                         // Any write error ends the whole run, so later
                                         // transponders do not get the values.
@@ -349,7 +349,7 @@ namespace RTLSStart.ViewModels
 
                         // Closes the data channel for all transponders once the loop has ended,
                         // whether by cancel, by error or after completion.
-                        await OpenTransponderDataChannelTask(tDW1000Number.DW1000_NUMBER_0, DisableMAC);
+                        await OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC);
 
                         GetSetVoltageLevelStatus = "Stopped";
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));

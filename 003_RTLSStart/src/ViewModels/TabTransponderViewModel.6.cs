@@ -27,9 +27,9 @@ namespace RTLSStart.ViewModels
             // Stays null when the read fails or returns a flag other than OK. In that case the
             // role is never written back after an answer.
             tRangingRole? rangingRole = null;
-            if ((resultGetRangingRoleTask.KSRErrorCode == tKSRErrorCode.OK) && !resultGetRangingRoleTask.Timeout)
+            if ((resultGetRangingRoleTask.KSRErrorCode == tKSRErrorCode.KSREC_NoError) && !resultGetRangingRoleTask.Timeout)
             {
-                if (resultGetRangingRoleTask.Result.KSRResultFlag == tKSRResultFlag.OK)
+                if (resultGetRangingRoleTask.Result.KSRResultFlag == tKSRResultFlag.NoError)
                 {
                     rangingRole = resultGetRangingRoleTask.Result.RangingRole;
                 }
@@ -42,9 +42,9 @@ namespace RTLSStart.ViewModels
             RTLSFunctions.ResultClass<RTLSFunctions.StructOpenTransponderDataChannelSync> resultOpenTransponderDataChannelTask = await RTLSFunctions.OpenTransponderDataChannelTask(0, _transponderMAC);
             // The channel is opened only when the call itself succeeded and did not time out. Only
             // then is the flag in Result checked.
-            if ((resultOpenTransponderDataChannelTask.KSRErrorCode == tKSRErrorCode.OK) && !resultOpenTransponderDataChannelTask.Timeout)
+            if ((resultOpenTransponderDataChannelTask.KSRErrorCode == tKSRErrorCode.KSREC_NoError) && !resultOpenTransponderDataChannelTask.Timeout)
             {
-                if (resultOpenTransponderDataChannelTask.Result.KSRResultFlag == tKSRResultFlag.OK)
+                if (resultOpenTransponderDataChannelTask.Result.KSRResultFlag == tKSRResultFlag.NoError)
                 {
                     // The glow starts only after the channel is really open. Both failure branches
                     // below set it to Stop instead.
@@ -70,7 +70,7 @@ namespace RTLSStart.ViewModels
 
                             // Answers without an OK flag skip all steps and the per-relay disable,
                             // but the ranging role is still restored.
-                            if (structOpenTransponderDataChannelASync.KSRResultFlag == tKSRResultFlag.OK)
+                            if (structOpenTransponderDataChannelASync.KSRResultFlag == tKSRResultFlag.NoError)
                             {
                                 bool error = false;
 
@@ -82,9 +82,9 @@ namespace RTLSStart.ViewModels
                                 if (_accelerationGetMaxValues)
                                 {
                                     RTLSFunctions.ResultClass<RTLSFunctions.StructGetAccelerationMaxHold> resultGetAccelerationMaxHoldTask = await RTLSFunctions.GetAccelerationMaxHoldTask(relay);
-                                    if ((resultGetAccelerationMaxHoldTask.KSRErrorCode == tKSRErrorCode.OK) && !resultGetAccelerationMaxHoldTask.Timeout)
+                                    if ((resultGetAccelerationMaxHoldTask.KSRErrorCode == tKSRErrorCode.KSREC_NoError) && !resultGetAccelerationMaxHoldTask.Timeout)
                                     {
-                                        if (resultGetAccelerationMaxHoldTask.Result.KSRResultFlag == tKSRResultFlag.OK)
+                                        if (resultGetAccelerationMaxHoldTask.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
                                             AccelerationMaximumX = resultGetAccelerationMaxHoldTask.Result.X.ToString();
                                             AccelerationMaximumY = resultGetAccelerationMaxHoldTask.Result.Y.ToString();
@@ -117,7 +117,7 @@ namespace RTLSStart.ViewModels
                                         // skips the later steps for this answer, and the loop
                                         // keeps waiting for the next queued answer.
                                         error = true;
-                                        if (resultGetAccelerationMaxHoldTask.KSRErrorCode != tKSRErrorCode.OK)
+                                        if (resultGetAccelerationMaxHoldTask.KSRErrorCode != tKSRErrorCode.KSREC_NoError)
                                         {
                                             GetSetAccelerationStatus = $"GetAccelerationMaxHold ... error ({resultGetAccelerationMaxHoldTask.KSRErrorCode})";
                                         }
@@ -137,9 +137,9 @@ namespace RTLSStart.ViewModels
                                 if (!error && _accelerationGetLastValues)
                                 {
                                     RTLSFunctions.ResultClass<RTLSFunctions.StructACCStartAutoTest> resultACCStartAutoTestTask = await RTLSFunctions.ACCStartAutoTestTask(relay);
-                                    if ((resultACCStartAutoTestTask.KSRErrorCode == tKSRErrorCode.OK) && !resultACCStartAutoTestTask.Timeout)
+                                    if ((resultACCStartAutoTestTask.KSRErrorCode == tKSRErrorCode.KSREC_NoError) && !resultACCStartAutoTestTask.Timeout)
                                     {
-                                        if (resultACCStartAutoTestTask.Result.KSRResultFlag == tKSRResultFlag.OK)
+                                        if (resultACCStartAutoTestTask.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
                                             AccelerationLastX = resultACCStartAutoTestTask.Result.X.ToString();
                                             AccelerationLastY = resultACCStartAutoTestTask.Result.Y.ToString();
@@ -167,7 +167,7 @@ namespace RTLSStart.ViewModels
                                     else
                                     {
                                         error = true;
-                                        if (resultACCStartAutoTestTask.KSRErrorCode != tKSRErrorCode.OK)
+                                        if (resultACCStartAutoTestTask.KSRErrorCode != tKSRErrorCode.KSREC_NoError)
                                         {
                                             GetSetAccelerationStatus = $"ACCStartAutoTest ... error ({resultACCStartAutoTestTask.KSRErrorCode})";
                                         }
@@ -186,9 +186,9 @@ namespace RTLSStart.ViewModels
                                 if (!error && _accelerationResetMaxValues)
                                 {
                                     RTLSFunctions.ResultClass<RTLSFunctions.StructResetAccelerationMaxHold> resultResetAccelerationMaxHoldTask = await RTLSFunctions.ResetAccelerationMaxHoldTask(relay);
-                                    if ((resultResetAccelerationMaxHoldTask.KSRErrorCode == tKSRErrorCode.OK) && !resultResetAccelerationMaxHoldTask.Timeout)
+                                    if ((resultResetAccelerationMaxHoldTask.KSRErrorCode == tKSRErrorCode.KSREC_NoError) && !resultResetAccelerationMaxHoldTask.Timeout)
                                     {
-                                        if (resultResetAccelerationMaxHoldTask.Result.KSRResultFlag == tKSRResultFlag.OK)
+                                        if (resultResetAccelerationMaxHoldTask.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
                                             GetSetAccelerationStatus = "ResetAccelerationMaxHold ... successful";
 
@@ -213,7 +213,7 @@ namespace RTLSStart.ViewModels
                                     else
                                     {
                                         error = true;
-                                        if (resultResetAccelerationMaxHoldTask.KSRErrorCode != tKSRErrorCode.OK)
+                                        if (resultResetAccelerationMaxHoldTask.KSRErrorCode != tKSRErrorCode.KSREC_NoError)
                                         {
                                             GetSetAccelerationStatus = $"ResetAccelerationMaxHold ... error ({resultResetAccelerationMaxHoldTask.KSRErrorCode})";
                                         }
@@ -284,7 +284,7 @@ namespace RTLSStart.ViewModels
 
                 // The error code is reported first. The timeout text is used only when the code is
                 // OK and the call timed out.
-                if (resultOpenTransponderDataChannelTask.KSRErrorCode != tKSRErrorCode.OK)
+                if (resultOpenTransponderDataChannelTask.KSRErrorCode != tKSRErrorCode.KSREC_NoError)
                 {
                     // Error
                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"OpenTransponderDataChannel ... error ({resultOpenTransponderDataChannelTask.KSRErrorCode})", StatusClass.EnumType.Error));

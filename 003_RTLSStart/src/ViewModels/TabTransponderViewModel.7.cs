@@ -86,11 +86,11 @@ namespace RTLSStart.ViewModels {
                   foreach (XmlNode calibrationTxPowerNode in calibrationTxPowerNodes.OfType<XmlNode>())
                     if (Enum.TryParse(calibrationTxPowerNode.Attributes?[GlobalStrings.UWBTransceiver]?.InnerText, out tDW1000Number uwbTransceiver) && uint.TryParse(calibrationTxPowerNode.InnerText, out var calibrationTxPower))
                       switch (uwbTransceiver) {
-                      case tDW1000Number.UWBTrans0:
+                      case tDW1000Number.DW1000A:
                         // When the same transceiver appears twice, the last value wins.
                         calibrationTxPower_PCG0 = calibrationTxPower;
                         break;
-                      case tDW1000Number.UWBTrans1:
+                      case tDW1000Number.DW1000B:
                         calibrationTxPower_PCG1 = calibrationTxPower;
                         break;
                       }
@@ -414,13 +414,13 @@ namespace RTLSStart.ViewModels {
                 if (Enum.TryParse(voltageLevelValue.Attributes?[GlobalStrings.VoltageLevel]?.InnerText, out tVoltageLevel voltageLevel))
                   if (ushort.TryParse(voltageLevelValue.InnerText, out var value))
                     switch (voltageLevel) {
-                    case tVoltageLevel.Empty:
+                    case tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY:
                       transponderInfo.VoltageLevelValueEmpty = value;
                       break;
-                    case tVoltageLevel.Warning:
+                    case tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING:
                       transponderInfo.VoltageLevelValueWarning = value;
                       break;
-                    case tVoltageLevel.Ok:
+                    case tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL:
                       // Ok maps to the Full property.
                       transponderInfo.VoltageLevelValueFull = value;
                       break;

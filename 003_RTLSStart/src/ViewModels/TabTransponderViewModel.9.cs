@@ -128,7 +128,7 @@ namespace RTLSStart.ViewModels
                 // If this query fails, the role is neither read nor restored, and the run still
                 // goes on.
                 RTLSFunctions.ResultClass<RTLSFunctions.StructGetRangingRole> result = await RTLSFunctions.GetRangingRoleDW1000ATask();
-                if ((result.KSRErrorCode == tKSRErrorCode.KE_OK) && (result.Timeout == false) && (result.Result.KSRResultFlag == tKSRResultFlag.KR_OK))
+                if ((result.KSRErrorCode == tKSRErrorCode.KSREC_NoError) && (result.Timeout == false) && (result.Result.KSRResultFlag == tKSRResultFlag.NoError))
                 {
                     rangingRoleValue = result.Result.RangingRole;
                 }
@@ -145,12 +145,12 @@ namespace RTLSStart.ViewModels
                 }
                 // A single request opens the data channel for _transponderMAC. Transponders that
                 // answer arrive later, one by one, through the asynchronous result queue.
-                RTLSFunctions.ResultClass<RTLSFunctions.StructOpenTransponderDataChannelSync> resultSync = await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000_0, _transponderMAC);
-                if (resultSync.KSRErrorCode == tKSRErrorCode.KE_OK)
+                RTLSFunctions.ResultClass<RTLSFunctions.StructOpenTransponderDataChannelSync> resultSync = await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, _transponderMAC);
+                if (resultSync.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                 {
                     if (resultSync.Timeout == false)
                     {
-                        if (resultSync.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                        if (resultSync.Result.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             FirmwareUpdateStatus = "Started";
                             StartFirmwareUpdateGlowState = GlowBehavior.GlowState.HighLight;
@@ -167,7 +167,7 @@ namespace RTLSStart.ViewModels
                                 error = false;
                                 if (RTLSFunctions.ResultsOpenTransponderDataChannelASync.TryDequeue(out RTLSFunctions.StructOpenTransponderDataChannelASync openTransponderDataChannelResult))
                                 {
-                                    if (openTransponderDataChannelResult.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                    if (openTransponderDataChannelResult.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         // Every later command is addressed through this relay, so
                                         // each one reaches the transponder that answered, through
@@ -191,69 +191,69 @@ namespace RTLSStart.ViewModels
                                                         // DW1000_0 and txPower2 goes to DW1000_1.
                                                         if (txPower1.HasValue)
                                                         {
-                                                            RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000_0, (tChannelMode)channelMode, txPower1.Value, relay);
-                                                            if (resultDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                            RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000A, (tChannelMode)channelMode, txPower1.Value, relay);
+                                                            if (resultDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                             {
                                                                 if (resultDW1000SetCalibrationTxPower.Timeout == false)
                                                                 {
                                                                     // A negative result flag from the device is only
                                                                     // reported. Only transport errors and timeouts set
                                                                     // error.
-                                                                    if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                    if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_0}, {(tChannelMode)channelMode}) ... successful";
+                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... successful";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                     }
                                                                     else
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_0}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
+                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     error = true;
-                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_0}, {(tChannelMode)channelMode}) ... timeout";
+                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... timeout";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_0}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
+                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
 
                                                         if (txPower2.HasValue)
                                                         {
-                                                            RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000_1, (tChannelMode)channelMode, txPower2.Value, relay);
-                                                            if (resultDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                            RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000B, (tChannelMode)channelMode, txPower2.Value, relay);
+                                                            if (resultDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                             {
                                                                 if (resultDW1000SetCalibrationTxPower.Timeout == false)
                                                                 {
-                                                                    if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                    if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_1}, {(tChannelMode)channelMode}) ... successful";
+                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... successful";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                     }
                                                                     else
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_1}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
+                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     error = true;
-                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_1}, {(tChannelMode)channelMode}) ... timeout";
+                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... timeout";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_1}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
+                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -275,11 +275,11 @@ namespace RTLSStart.ViewModels
                                                             preambleLength,
                                                             relay
                                                         );
-                                                        if (resultSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetDW1000Configuration.Timeout == false)
                                                             {
-                                                                if (resultSetDW1000Configuration.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetDW1000Configuration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetDW1000Configuration({(tChannelMode)channelMode}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -326,11 +326,11 @@ namespace RTLSStart.ViewModels
                                                         byte filterTimeout = transponderInfo.RangeConfiguration.Value.Rest.Item4;
                                                         ushort maxResponseAge = transponderInfo.RangeConfiguration.Value.Rest.Item5;
                                                         var resultSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)channelMode, preambleLength, rangingTimeout, rangingInterval, smartPower, maxRangingTries, calibrationRawDistance, calibrationDistance, confidenceThreshold, filterThreshold, filterTimeout, maxResponseAge, transponderInfo.RangeConfiguration.Value.Rest.Item6, relay);
-                                                        if (resultSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetRangeConfiguration.Timeout == false)
                                                             {
-                                                                if (resultSetRangeConfiguration.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetRangeConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetRangeConfiguration ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -364,11 +364,11 @@ namespace RTLSStart.ViewModels
                                                     foreach (var (red, green, blue, period1) in transponderInfo.Colors.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetColor> resultSetColor = await RTLSFunctions.SetColorTask(red, green, blue, period1, relay);
-                                                        if (resultSetColor.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetColor.Timeout == false)
                                                             {
-                                                                if (resultSetColor.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetColor.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetColor({red}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -402,11 +402,11 @@ namespace RTLSStart.ViewModels
                                                     foreach (var (red, green, blue, period1, duration1, period2, duration2) in transponderInfo.Patterns.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetPattern> resultSetPattern = await RTLSFunctions.SetPatternTask(red, green, blue, period1, duration1, period2, duration2, relay);
-                                                        if (resultSetPattern.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetPattern.Timeout == false)
                                                             {
-                                                                if (resultSetPattern.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetPattern.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetPattern({red}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -457,11 +457,11 @@ namespace RTLSStart.ViewModels
                                                             transponderInfo.TransponderConfiguration.Value.Item7,
                                                             relay
                                                         );
-                                                        if (resultSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetTransponderConfiguration.Timeout == false)
                                                             {
-                                                                if (resultSetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetTransponderConfiguration ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -495,13 +495,13 @@ namespace RTLSStart.ViewModels
                                                     // present is sent as a separate command.
                                                     if (transponderInfo.VoltageLevelValueEmpty.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel0 = tVoltageLevel.VL_Empty;
+                                                        RTLSLib.tVoltageLevel tVoltageLevel0 = tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY;
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel0, transponderInfo.VoltageLevelValueEmpty.Value, relay);
-                                                        if (result.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
-                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel0}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -515,7 +515,7 @@ namespace RTLSStart.ViewModels
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.VL_Empty}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -532,13 +532,13 @@ namespace RTLSStart.ViewModels
                                                 {
                                                     if (transponderInfo.VoltageLevelValueWarning.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel1 = tVoltageLevel.VL_Warning;
+                                                        RTLSLib.tVoltageLevel tVoltageLevel1 = tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING;
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel1, transponderInfo.VoltageLevelValueWarning.Value, relay);
-                                                        if (result.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
-                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel1}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -552,7 +552,7 @@ namespace RTLSStart.ViewModels
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.VL_Warning}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -569,13 +569,13 @@ namespace RTLSStart.ViewModels
                                                 {
                                                     if (transponderInfo.VoltageLevelValueFull.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel2 = tVoltageLevel.VL_Full;
+                                                        RTLSLib.tVoltageLevel tVoltageLevel2 = tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL;
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel2, transponderInfo.VoltageLevelValueFull.Value, relay);
-                                                        if (result.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
-                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel2}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -589,7 +589,7 @@ namespace RTLSStart.ViewModels
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.VL_Full}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -677,11 +677,11 @@ namespace RTLSStart.ViewModels
                                                                 if (_forceFirmwareUpdate == false)
                                                                 {
                                                                     RTLSFunctions.ResultClass<RTLSFunctions.StructGetInfo> resultGetInfo = await RTLSFunctions.GetInfoTask(relay);
-                                                                    if (resultGetInfo.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                                    if (resultGetInfo.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                                     {
                                                                         if (resultGetInfo.Timeout == false)
                                                                         {
-                                                                            if (resultGetInfo.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                            if (resultGetInfo.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                             {
                                                                                 // The device reports its version in the same packed
                                                                                 // layout as firmwareVersionFile, which makes the
@@ -723,11 +723,11 @@ namespace RTLSStart.ViewModels
                                                                     // the file offset to start from, and the largest
                                                                     // block it accepts.
                                                                     RTLSFunctions.ResultClass<RTLSFunctions.StructFirmwareUpdatePrepare> resultFirmwareUpdatePrepare = await RTLSFunctions.FirmwareUpdatePrepareTask(hdrData, relay);
-                                                                    if (resultFirmwareUpdatePrepare.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                                    if (resultFirmwareUpdatePrepare.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                                     {
                                                                         if (resultFirmwareUpdatePrepare.Timeout == false)
                                                                         {
-                                                                            if (resultFirmwareUpdatePrepare.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                            if (resultFirmwareUpdatePrepare.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                             {
                                                                                 FirmwareUpdateStatus = $"FirmwareUpdatePrepare ... successful";
                                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -772,11 +772,11 @@ namespace RTLSStart.ViewModels
                                                                                             firmwareLength -= blockSize;
 
                                                                                             RTLSFunctions.ResultClass<RTLSFunctions.StructFirmwareUpdateTransmitData> resultFirmwareUpdateTransmitData = await RTLSFunctions.FirmwareUpdateTransmitDataTask(writeData, relay);
-                                                                                            if (resultFirmwareUpdateTransmitData.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                                                            if (resultFirmwareUpdateTransmitData.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                                                             {
                                                                                                 if (resultFirmwareUpdateTransmitData.Timeout == false)
                                                                                                 {
-                                                                                                    if (resultFirmwareUpdateTransmitData.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                                                    if (resultFirmwareUpdateTransmitData.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                                                     {
                                                                                                         FirmwareUpdateProgressValue = length;
                                                                                                         FirmwareUpdateStatus = $"FirmwareUpdateTransmitData ... {length} of {fileLength} bytes";
@@ -887,11 +887,11 @@ namespace RTLSStart.ViewModels
                                                 // milliseconds.
                                                 TimeSpan timeout = TimeSpan.FromSeconds(5 * 1000);
                                                 RTLSFunctions.ResultClass<RTLSFunctions.StructFirmwareUpdateFlash> resultFirmwareUpdateFlash = await RTLSFunctions.FirmwareUpdateFlashTask((int)timeout.TotalMilliseconds, relay);
-                                                if (resultFirmwareUpdateFlash.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                if (resultFirmwareUpdateFlash.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                 {
                                                     if (resultFirmwareUpdateFlash.Timeout == false)
                                                     {
-                                                        if (resultFirmwareUpdateFlash.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                        if (resultFirmwareUpdateFlash.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                         {
                                                             FirmwareUpdateStatus = $"FirmwareUpdateFlash ... successful";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -941,66 +941,66 @@ namespace RTLSStart.ViewModels
                                                     {
                                                         if (txPower1.HasValue)
                                                         {
-                                                            RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000_0, (tChannelMode)channelMode, txPower1.Value, relay);
-                                                            if (resultDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                            RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000A, (tChannelMode)channelMode, txPower1.Value, relay);
+                                                            if (resultDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                             {
                                                                 if (resultDW1000SetCalibrationTxPower.Timeout == false)
                                                                 {
-                                                                    if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                    if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_0}, {(tChannelMode)channelMode}) ... successful";
+                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... successful";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                     }
                                                                     else
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_0}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
+                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     error = true;
-                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_0}, {(tChannelMode)channelMode}) ... timeout";
+                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... timeout";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_0}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
+                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
 
                                                         if (txPower2.HasValue)
                                                         {
-                                                            RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000_1, (tChannelMode)channelMode, txPower2.Value, relay);
-                                                            if (resultDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                            RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000B, (tChannelMode)channelMode, txPower2.Value, relay);
+                                                            if (resultDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                             {
                                                                 if (resultDW1000SetCalibrationTxPower.Timeout == false)
                                                                 {
-                                                                    if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                    if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_1}, {(tChannelMode)channelMode}) ... successful";
+                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... successful";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                     }
                                                                     else
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_1}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
+                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     error = true;
-                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_1}, {(tChannelMode)channelMode}) ... timeout";
+                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... timeout";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000_1}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
+                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -1020,11 +1020,11 @@ namespace RTLSStart.ViewModels
                                                             preambleLength,
                                                             relay
                                                         );
-                                                        if (resultSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetDW1000Configuration.Timeout == false)
                                                             {
-                                                                if (resultSetDW1000Configuration.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetDW1000Configuration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetDW1000Configuration({(tChannelMode)channelMode}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1068,11 +1068,11 @@ namespace RTLSStart.ViewModels
                                                         byte filterTimeout = transponderInfo2.RangeConfiguration.Value.Rest.Item4;
                                                         ushort maxResponseAge = transponderInfo2.RangeConfiguration.Value.Rest.Item5;
                                                         var resultSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)channelMode, preambleLength, rangingTimeout, rangingInterval, smartPower, maxRangingTries, calibrationRawDistance, calibrationDistance, confidenceThreshold, filterThreshold, filterTimeout, maxResponseAge, transponderInfo2.RangeConfiguration.Value.Rest.Item6, relay);
-                                                        if (resultSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetRangeConfiguration.Timeout == false)
                                                             {
-                                                                if (resultSetRangeConfiguration.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetRangeConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetRangeConfiguration ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1106,11 +1106,11 @@ namespace RTLSStart.ViewModels
                                                     foreach (var (red, green, blue, period1) in transponderInfo2.Colors.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetColor> resultSetColor = await RTLSFunctions.SetColorTask(red, green, blue, period1, relay);
-                                                        if (resultSetColor.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetColor.Timeout == false)
                                                             {
-                                                                if (resultSetColor.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetColor.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetColor({red}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1142,11 +1142,11 @@ namespace RTLSStart.ViewModels
                                                     foreach (var (red, green, blue, period1, duration1, period2, duration2) in transponderInfo2.Patterns.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetPattern> resultSetPattern = await RTLSFunctions.SetPatternTask(red, green, blue, period1, duration1, period2, duration2, relay);
-                                                        if (resultSetPattern.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetPattern.Timeout == false)
                                                             {
-                                                                if (resultSetPattern.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetPattern.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetPattern({red}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1194,11 +1194,11 @@ namespace RTLSStart.ViewModels
                                                             transponderInfo2.TransponderConfiguration.Value.Item7,
                                                             relay
                                                         );
-                                                        if (resultSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (resultSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetTransponderConfiguration.Timeout == false)
                                                             {
-                                                                if (resultSetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (resultSetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetTransponderConfiguration ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1229,13 +1229,13 @@ namespace RTLSStart.ViewModels
                                                 {
                                                     if (transponderInfo2.VoltageLevelValueEmpty.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel0 = tVoltageLevel.VL_Empty;
+                                                        RTLSLib.tVoltageLevel tVoltageLevel0 = tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY;
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel0, transponderInfo2.VoltageLevelValueEmpty.Value, relay);
-                                                        if (result.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
-                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel0}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1249,7 +1249,7 @@ namespace RTLSStart.ViewModels
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.VL_Empty}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -1266,13 +1266,13 @@ namespace RTLSStart.ViewModels
                                                 {
                                                     if (transponderInfo2.VoltageLevelValueWarning.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel1 = tVoltageLevel.VL_Warning;
+                                                        RTLSLib.tVoltageLevel tVoltageLevel1 = tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING;
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel1, transponderInfo2.VoltageLevelValueWarning.Value, relay);
-                                                        if (result.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
-                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel1}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1286,7 +1286,7 @@ namespace RTLSStart.ViewModels
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.VL_Warning}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -1303,13 +1303,13 @@ namespace RTLSStart.ViewModels
                                                 {
                                                     if (transponderInfo2.VoltageLevelValueFull.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel2 = tVoltageLevel.VL_Full;
+                                                        RTLSLib.tVoltageLevel tVoltageLevel2 = tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL;
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel2, transponderInfo2.VoltageLevelValueFull.Value, relay);
-                                                        if (result.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                                        if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
-                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                                if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
                                                                     FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel2}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1323,7 +1323,7 @@ namespace RTLSStart.ViewModels
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.VL_Full}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -1356,11 +1356,11 @@ namespace RTLSStart.ViewModels
                                         {
                                             RTLSFunctions.ResultClass<RTLSFunctions.StructReboot> resultReboot = await RTLSFunctions.RebootTask(relay);
 
-                                            if (resultReboot.KSRErrorCode == tKSRErrorCode.KE_OK)
+                                            if (resultReboot.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (resultReboot.Timeout == false)
                                                 {
-                                                    if (resultReboot.Result.KSRResultFlag == tKSRResultFlag.KR_OK)
+                                                    if (resultReboot.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                     {
                                                         FirmwareUpdateStatus = $"Reboot ... successful";
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
@@ -1387,7 +1387,7 @@ namespace RTLSStart.ViewModels
                                         // This closes the data channel to this transponder through
                                         // its relay, using DisableMAC, so that it no longer
                                         // answers the open request.
-                                        await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000_0, DisableMAC, relay);
+                                        await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC, relay);
 
                                         if (_firmwareUpdateIsCanceled == true)
                                         {
@@ -1416,7 +1416,7 @@ namespace RTLSStart.ViewModels
 
                             // Closes the open request itself, this time without a relay, once the
                             // loop has ended.
-                            await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000_0, DisableMAC);
+                            await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC);
 
                             FirmwareUpdateStatus = $"Stopped";
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));

@@ -370,16 +370,16 @@ namespace RTLSStart.ViewModels
 
             //Get MAC address of relay
             RTLSFunctions.ResultClass<RTLSFunctions.StructGetAT86MAC> resultATMAC = await RTLSFunctions.GetAT86MACTask(null);
-            if (resultATMAC.KSRErrorCode == tKSRErrorCode.NONE && !resultATMAC.Timeout && resultATMAC.Result.KSRResultFlag == tKSRResultFlag.RESULT_SUCCESS)
+            if (resultATMAC.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !resultATMAC.Timeout && resultATMAC.Result.KSRResultFlag == tKSRResultFlag.NoError)
             {
                 sourceMACs.Add(new RelayClass("AT86", resultATMAC.Result.MAC));
             }
 
             //Get active backbone nodes
             RTLSFunctions.ResultClass<RTLSFunctions.StructGetBackboneNodeStates> resultBackbone = await RTLSFunctions.GetBackboneNodeStatesTask(null);
-            if (resultBackbone.KSRErrorCode == tKSRErrorCode.NONE && !resultBackbone.Timeout && resultBackbone.Result.KSRResultFlag == tKSRResultFlag.RESULT_SUCCESS)
+            if (resultBackbone.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !resultBackbone.Timeout && resultBackbone.Result.KSRResultFlag == tKSRResultFlag.NoError)
             {
-                foreach (tBackboneNodes tagList in resultBackbone.Result.BackboneNodes.Where(c => c.enBackboneNodeState == tBackboneNodeState.ACTIVE))
+                foreach (tBackboneNodes tagList in resultBackbone.Result.BackboneNodes.Where(c => c.enBackboneNodeState == tBackboneNodeState.Active))
                 {
                     // The node's MAC is formatted with "-" separators to form its display name,
                     // with the raw MAC bytes kept alongside it.
@@ -403,11 +403,11 @@ namespace RTLSStart.ViewModels
         {
             RTLSFunctions.ResultClass<RTLSFunctions.StructSetFactoryDefault> result = await RTLSFunctions.SetFactoryDefaultTask(GlobalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.NONE)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RESULT_SUCCESS)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(@"SetFactoryDefault: Successful", StatusClass.EnumType.Info));
                     }
@@ -431,11 +431,11 @@ namespace RTLSStart.ViewModels
         {
             RTLSFunctions.ResultClass<RTLSFunctions.StructReboot> result = await RTLSFunctions.RebootTask(GlobalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.NONE)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RESULT_SUCCESS)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(@"Reboot: Successful", StatusClass.EnumType.Info));
                     }
