@@ -143,7 +143,7 @@ namespace TDOALib
         static TDOALibDotNet()
         {
             // The resource name must match the manifest name of the embedded library exactly,
-            // including its namespace prefix.
+            // with no namespace prefix: the csproj sets this LogicalName.
             LoadUnmanagedLibraryFromResource(Assembly.GetExecutingAssembly(), @"TDOALib.dll");
         }
 
