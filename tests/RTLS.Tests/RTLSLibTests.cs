@@ -200,7 +200,7 @@ namespace RTLS.Tests
             TaskCompletionSource<tRelay> transponder = new TaskCompletionSource<tRelay>(TaskCreationOptions.RunContinuationsAsynchronously);
             tKSRResultFlag enSync = Ask<tKSRResultFlag>(h => _rtls.SetResultHandlerOpenTransponderDataChannel((l, r, f, n) => h(f), (l, r, f, t) => transponder.SetResult(t)), () => _rtls.OpenTransponderDataChannel(tDW1000Number.DW1000A, TransponderDW1000A));
             Assert.Equal(tKSRResultFlag.NoError, enSync);
-            Assert.True(transponder.Task.Wait(5000));
+            Assert.True(SpinWait.SpinUntil(() => transponder.Task.IsCompleted, 5000));
             Assert.Equal("KS-T001", Ask<string>(h => _rtls.SetResultHandlerGetSerialNumber((l, r, f, s) => h(s)), () => _rtls.GetSerialNumber(transponder.Task.Result)));
         }
 
