@@ -379,7 +379,7 @@ namespace RTLSStart.ViewModels
                                                                                     if (result.Result
                                                                                         .KSRResultFlag !=
                                                                                         tKSRResultFlag
-                                                                                            .RESULT_OK)
+                                                                                            .NoError)
                                                                                     {
                                                                                         ErrorList.Add(
                                                                                             $"SetDW1000Configuration({channelMode}): {result.Result.KSRResultFlag}");
@@ -776,7 +776,7 @@ namespace RTLSStart.ViewModels
                                                                                                     if (result.Result
                                                                                                             .KSRResultFlag !=
                                                                                                         tKSRResultFlag
-                                                                                                            .RESULT_OK)
+                                                                                                            .NoError)
                                                                                                     {
                                                                                                         ErrorList
                                                                                                             .Add(
