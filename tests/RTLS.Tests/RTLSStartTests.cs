@@ -1,0 +1,190 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using RTLSLib;
+using RTLSStart.Classes;
+using RTLSStart.Globals;
+using RTLSStart.ViewModels;
+using Xunit;
+using GlowState = Effects.GlowBehavior.GlowState;
+
+// The simulated nodes of stubs/KSRLIB keep their state for the whole run and RTLSFunctions holds
+// one connection, so no two tests run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RTLS.Tests
+{
+    // The jobs of 003_RTLSStart that touch no WPF type, run through its view models as the program
+    // joins them (RTLSFunctions, GlobalRelay, GlobalNode) against the RTLSLib stand-in.
+    public class RTLSStartTests : IAsyncLifetime
+    {
+        private readonly EventAggregator _eventAggregator = new EventAggregator();
+        private readonly GlobalRelay _globalRelay;
+        private readonly GlobalNode _globalNode;
+
+        public RTLSStartTests()
+        {
+            _globalRelay = new GlobalRelay(_eventAggregator);
+            _globalNode = new GlobalNode(_eventAggregator);
+        }
+
+        public Task InitializeAsync() => Task.CompletedTask;
+
+        // Every test leaves the node as the data file has it.
+        public async Task DisposeAsync()
+        {
+            _globalRelay.IsRelay = false;
+            await RTLSFunctions.SetFactoryDefaultTask();
+            await RTLSFunctions.DisconnectNode();
+        }
+
+        // The connect tab's path: ConnectNodeEx, then Connected to every tab.
+        private async Task ConnectAsync(string ipAddress, IHandle<MessageClass> tab)
+        {
+            var (ksrErrorCode, _) = await RTLSFunctions.ConnectNodeExAsync(new tCommunicationConfig { enConnectionType = tConnectionType.ENC_Ethernet, stEthernet = new tEthernet { sIPAddress = ipAddress } });
+            Assert.Equal(tKSRErrorCode.KSREC_NoError, ksrErrorCode);
+            await RTLSFunctions.SetFactoryDefaultTask();
+            await tab.HandleAsync(new MessageClass(MessageClass.EnumMessageType.Connected, ipAddress), default);
+        }
+
+        // The actions are async void, as the view calls them; this waits until their busy flag drops.
+        private static async Task Until(Func<bool> done, int milliseconds = 10000)
+        {
+            for (var waited = 0; !done(); waited += 50)
+            {
+                Assert.True(waited < milliseconds, "timed out");
+                await Task.Delay(50);
+            }
+        }
+
+        [Fact]
+        public async Task ConfigurationTabReadsTheNodeAndWritesItsNetworkSettings()
+        {
+            var tab = new TabConfigurationViewModel(_eventAggregator, _globalNode, _globalRelay);
+            await ConnectAsync("127.0.0.3", tab);
+            await tab.OnActivateTask();
+            Assert.Equal(("anchor-2", "127.0.0.3", "KS-0002", "KS-0002"), (tab.NetworkInformation.HostnameAsString, tab.NetworkInformation.IPAddressAsString, tab.SerialNumber, _globalNode.SerialNumber));
+
+            tab.NetworkInformation.HostnameAsString = "anchor-2b";
+            tab.SetNetworkInformation();
+            await Until(() => !tab.GetSetNetworkInformationIsBusy);
+            Assert.Equal(GlowState.Success, tab.SetNetworkInformationGlowState);
+            Assert.Equal("anchor-2b", (await RTLSFunctions.GetNetworkInformationTask()).Result.Hostname);
+        }
+
+        [Fact]
+        public async Task RelayModeSendsToTheDestinationNodeAndTakesOnlyItsAnswer()
+        {
+            var tab = new TabConfigurationViewModel(_eventAggregator, _globalNode, _globalRelay);
+            await ConnectAsync("127.0.0.2", tab);
+            _globalRelay.SourceMAC = new RelayClass("AT86", new byte[] { 0, 0, 0, 0, 0, 0, 0xA0, 0x01 });
+            _globalRelay.DestinationMACAsString = "00-00-00-00-00-00-A0-02";
+            _globalRelay.IsRelay = true;
+            await RTLSFunctions.SetFactoryDefaultTask(_globalRelay.Relay);
+
+            tab.GetSerialNumber();
+            await Until(() => !tab.GetSetSerialNumberIsBusy);
+            Assert.Equal("KS-0002", tab.SerialNumber);
+
+            _globalRelay.IsRelay = false;
+            tab.GetSerialNumber();
+            await Until(() => !tab.GetSetSerialNumberIsBusy);
+            Assert.Equal("KS-0001", tab.SerialNumber);
+        }
+
+        [Fact]
+        public async Task BackboneTabWritesItsConfigurationAndNodeTable()
+        {
+            var tab = new TabBackboneViewModel(_eventAggregator, _globalRelay, null);
+            await ConnectAsync("127.0.0.3", tab);
+            await tab.OnActivateTask();
+
+            tab.Enabled = true;
+            tab.ChannelNumber = 11;
+            tab.TimeoutToPoll = 500;
+            tab.SetBackboneConfiguration();
+            await Until(() => !tab.GetSetBackboneConfigurationIsBusy);
+            Assert.Equal((GlowState.Success, true, (ushort?)11, (ushort?)500), (tab.SetBackboneConfigurationGlowState, tab.Enabled, tab.ChannelNumber, tab.TimeoutToPoll));
+
+            var node = new BackboneNodeClass(null);
+            Assert.True(node.SetValue("00-00-00-00-00-00-A0-01"));
+            tab.BackboneNodes.Add(node);
+            tab.SetBackboneNodeTable();
+            await Until(() => !tab.GetSetBackboneNodeTableIsBusy);
+            Assert.Equal(GlowState.Success, tab.SetBackboneNodeTableGlowState);
+            Assert.Equal(new tBackboneNodeState?[] { tBackboneNodeState.Active }, tab.BackboneNodes.Select(n => n.BackboneNodeState));
+        }
+
+        [Fact]
+        public async Task RangeConfigurationTabWritesResponderNumberAndGroupInOneWord()
+        {
+            var tab = new TabRangeConfigurationViewModel(_eventAggregator, _globalRelay, _globalNode);
+            await ConnectAsync("127.0.0.3", tab);
+            var dw1000A = tab.RangeConfigurationDW1000A;
+            dw1000A.ResponderNumber = 5;
+            dw1000A.ResponderGroupID = 3;
+            dw1000A.SetResponderNumber();
+            await Until(() => !dw1000A.GetSetResponderNumberIsBusy);
+            Assert.Equal((GlowState.Success, (ushort?)5, (ushort?)3), (dw1000A.SetResponderNumberGlowState, dw1000A.ResponderNumber, dw1000A.ResponderGroupID));
+            Assert.Equal(0x00030005u, (await RTLSFunctions.GetResponderNumberDW1000ATask()).Result.ResponderNumber);
+        }
+
+        [Fact]
+        public async Task TransponderTabReadsTheStatusOfTheTransponderThroughTheDataChannel()
+        {
+            var tab = new TabTransponderViewModel(_eventAggregator, _globalRelay);
+            await ConnectAsync("127.0.0.2", tab);
+            tab.TransponderMACAsString = "00-00-00-00-00-00-7A-01";
+            tab.StartGetSetStatus();
+            await Until(() => !tab.GetSetStatusIsRunning);
+            Assert.Equal(((uint?)8193, (uint?)3010), (tab.HardwareID, tab.Voltage));
+            Assert.Equal(new VersionClass(0x01040002, 5).ToString(), tab.FirmwareVersion.ToString());
+        }
+
+        [Fact]
+        public async Task ScanFindsTheNodesAndReadsEach()
+        {
+            var tab = new TabScanViewModel(_eventAggregator, null);
+            tab.Start();
+            await Until(() => tab.ScanIsBusy);
+            await Until(() => !tab.ScanIsBusy, 30000);
+            Assert.Equal(new[] { ("127.0.0.2", "anchor-1", "KS-0001"), ("127.0.0.3", "anchor-2", "KS-0002") },
+                         tab.ScanResults.Select(s => (s.IPAddressAsString, s.Hostname, s.SerialNumber)).OrderBy(s => s.IPAddressAsString));
+        }
+
+        [Fact]
+        public async Task AnchorDialogTakesAFoundNodeAndWritesTheEditBack()
+        {
+            var anchor = new KRTLSNodeClass { X = 100, Y = 200 };
+            var dialog = new DialogAddEditDeleteAnchorViewModel(anchor, DialogAddEditDeleteAnchorViewModel.EnumAddEditDelete.Edit);
+            Assert.False(dialog.CanApplyNode);
+            dialog.RefreshNodes();
+            await Until(() => dialog.FoundNodes.Any(n => n.IPAddressAsString == "127.0.0.3"));
+            dialog.FoundNode = dialog.FoundNodes.First(n => n.IPAddressAsString == "127.0.0.3");
+            Assert.True(dialog.CanApplyNode);
+            dialog.ApplyNode();
+            dialog.Node.X = 250;
+            dialog.Do();
+            Assert.Equal(("127.0.0.3", "anchor-2", (int?)250, (int?)200, false), (anchor.IPAddressAsString, anchor.HostnameAsString, anchor.X, anchor.Y, anchor.IsBackboneConnected));
+        }
+
+        [Fact]
+        public void AboutShowsTheLibraryVersionsAndTheLinkTime()
+        {
+            ushort major = 0, minor = 0, sub = 0;
+            uint build = 0;
+            RTLSLibDotNet.GetLibraryVersion(ref major, ref minor, ref sub, ref build);
+            Assert.Equal($"{major}.{minor}.{sub}.{build}", DialogAboutViewModel.RTLSLibVersionAsString);
+            Assert.All(new[] { DialogAboutViewModel.TOFLibVersionAsString, DialogAboutViewModel.TDOALibVersionAsString, DialogAboutViewModel.AOALibVersionAsString }, v => Assert.Matches(@"^\d+\.\d+\.\d+\.\d+$", v));
+
+            // The link time in the PE header is when the build wrote the assembly.
+            var buildDate = DateTime.Parse(DialogAboutViewModel.AssemblyBuildDateAsString, CultureInfo.CurrentCulture);
+            var written = File.GetLastWriteTime(typeof(DialogAboutViewModel).Assembly.Location);
+            Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
+            Assert.All(new[] { DialogAboutViewModel.LicenseCaliburnMicro, DialogAboutViewModel.LicenseNLog, DialogAboutViewModel.LicenseInnoSetup }, l => Assert.NotEmpty(l.Item2));
+        }
+    }
+}
