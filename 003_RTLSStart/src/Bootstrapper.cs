@@ -57,6 +57,8 @@ namespace RTLSStart {
             AttributedModelServices.AddExportedValue(batch, (IEventAggregator)new EventAggregator());
             AttributedModelServices.AddExportedValue(batch, (IWindowManager)new WindowManager());
             _compositionContainer.Compose(batch);
+            // The dialog manager cancels its dialogs on Disconnected, so it listens to the aggregator.
+            _compositionContainer.GetExportedValue<IEventAggregator>().SubscribeOnUIThread(_compositionContainer.GetExportedValue<IDialogManager>());
         }
 
         protected override object GetInstance(Type service, string key) {

@@ -12,7 +12,6 @@ using System.Xml;
 
 namespace RTLSStart.ViewModels
 {
-    [Export( typeof( TabViewModelClass ) )]
     internal partial class TabTransponderViewModel : TabViewModelClass, IHandle<MessageClass>, Interfaces.IDeactivateViewModel
     {
         #region transponder

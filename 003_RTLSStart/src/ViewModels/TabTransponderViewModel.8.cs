@@ -12,7 +12,6 @@ namespace RTLSStart.ViewModels
     /// <summary>
     /// The transponder tab view model class.
     /// </summary>
-    [Export(typeof(Classes.TabViewModelClass))]
     partial class TabTransponderViewModel : Classes.TabViewModelClass, IHandle<Classes.MessageClass>, Interfaces.IDeactivateViewModel
     {
     }
