@@ -1,0 +1,10 @@
+namespace RTLSStart.Views
+{
+    public partial class TabBackboneView
+    {
+        public TabBackboneView()
+        {
+            InitializeComponent();
+        }
+    }
+}

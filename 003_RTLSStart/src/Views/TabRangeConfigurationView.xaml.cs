@@ -1,0 +1,10 @@
+namespace RTLSStart.Views
+{
+    public partial class TabRangeConfigurationView
+    {
+        public TabRangeConfigurationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

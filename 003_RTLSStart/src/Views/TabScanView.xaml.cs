@@ -1,0 +1,10 @@
+namespace RTLSStart.Views
+{
+    public partial class TabScanView
+    {
+        public TabScanView()
+        {
+            InitializeComponent();
+        }
+    }
+}
