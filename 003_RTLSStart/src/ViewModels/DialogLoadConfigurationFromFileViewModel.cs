@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml;
 using Caliburn.Micro;
-using Effects.GlowBehavior;
+using static Effects.GlowBehavior;
 using MahApps.Metro.Controls.Dialogs;
 using RTLSLib;
 using RTLSStart.Classes;
@@ -259,12 +259,12 @@ namespace RTLSStart.ViewModels
                                                     // timeout, and only then the result flag inside the
                                                     // reply. Result is read only after the first two
                                                     // checks pass.
-                                                    if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                                    if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                     {
                                                         if (!result.Timeout)
                                                         {
                                                             if (result.Result.KSRResultFlag !=
-                                                                tKSRResultFlag.RESULT_OK)
+                                                                tKSRResultFlag.NoError)
                                                             {
                                                                 ErrorList.Add(
                                                                     $@"DW1000SetCalibrationTxPower({dw1000Number}, {
@@ -372,14 +372,14 @@ namespace RTLSStart.ViewModels
                                                                                         sfdTimeout,
                                                                                         _globalRelay.Relay);
                                                                             if (result.KSRErrorCode ==
-                                                                                tKSRErrorCode.OK)
+                                                                                tKSRErrorCode.KSREC_NoError)
                                                                             {
                                                                                 if (!result.Timeout)
                                                                                 {
                                                                                     if (result.Result
                                                                                         .KSRResultFlag !=
                                                                                         tKSRResultFlag
-                                                                                            .RESULT_OK)
+                                                                                            .NoError)
                                                                                     {
                                                                                         ErrorList.Add(
                                                                                             $"SetDW1000Configuration({channelMode}): {result.Result.KSRResultFlag}");
@@ -512,11 +512,11 @@ namespace RTLSStart.ViewModels
                                         // matching command, not that a device call failed.
                                         if (result != null)
                                         {
-                                            if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (!result.Timeout)
                                                 {
-                                                    if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                                    if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                                     {
                                                         ErrorList.Add(
                                                             $@"SetResponderNumber({dw1000Number}): {
@@ -597,11 +597,11 @@ namespace RTLSStart.ViewModels
                                         };
                                         if (result != null)
                                         {
-                                            if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
                                                 if (!result.Timeout)
                                                 {
-                                                    if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                                    if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                                     {
                                                         ErrorList.Add(
                                                             $@"SetRangingRole({dw1000Number}): {
@@ -769,14 +769,14 @@ namespace RTLSStart.ViewModels
                                                                                         if (result != null)
                                                                                         {
                                                                                             if (result.KSRErrorCode ==
-                                                                                                tKSRErrorCode.OK)
+                                                                                                tKSRErrorCode.KSREC_NoError)
                                                                                             {
                                                                                                 if (!result.Timeout)
                                                                                                 {
                                                                                                     if (result.Result
                                                                                                             .KSRResultFlag !=
                                                                                                         tKSRResultFlag
-                                                                                                            .RESULT_OK)
+                                                                                                            .NoError)
                                                                                                     {
                                                                                                         ErrorList
                                                                                                             .Add(
@@ -907,11 +907,11 @@ namespace RTLSStart.ViewModels
                                 // This is a single command with no per-transceiver dispatch, so
                                 // its result is never null and is checked directly.
                                 var result = await RTLSFunctions.AT86SetRoleTask(backboneRole, _globalRelay.Relay);
-                                if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                 {
                                     if (!result.Timeout)
                                     {
-                                        if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                        if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                         {
                                             ErrorList.Add($"SetBackboneRole: {result.Result.KSRResultFlag}");
                                         }
@@ -962,11 +962,11 @@ namespace RTLSStart.ViewModels
                                     {
                                         var result = await RTLSFunctions.SetBackboneConfigurationTask(enabled, channelNumber,
                                             timeoutToPoll, _globalRelay.Relay);
-                                        if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                        if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             if (!result.Timeout)
                                             {
-                                                if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                                if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                                 {
                                                     ErrorList.Add(
                                                         $"SetBackboneConfiguration: {result.Result.KSRResultFlag}");
@@ -1046,11 +1046,11 @@ namespace RTLSStart.ViewModels
                                                 // three channels parsed.
                                                 var result = await RTLSFunctions.SetColorTask(index,
                                                     r, g, b, _globalRelay.Relay);
-                                                if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                                if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                 {
                                                     if (!result.Timeout)
                                                     {
-                                                        if (result.Result.KSRResultFlag != tKSRResultFlag.RESULT_OK)
+                                                        if (result.Result.KSRResultFlag != tKSRResultFlag.NoError)
                                                         {
                                                             ErrorList.Add(
                                                                 $"SetColor({index}): {result.Result.KSRResultFlag}");
@@ -1151,12 +1151,12 @@ namespace RTLSStart.ViewModels
                                                                     riseDuration, onHoldDuration, fallDuration,
                                                                     offDuration, luminosity, iterations,
                                                                     _globalRelay.Relay);
-                                                            if (result.KSRErrorCode == tKSRErrorCode.OK)
+                                                            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                             {
                                                                 if (!result.Timeout)
                                                                 {
                                                                     if (result.Result.KSRResultFlag !=
-                                                                        tKSRResultFlag.RESULT_OK)
+                                                                        tKSRResultFlag.NoError)
                                                                     {
                                                                         ErrorList.Add(
                                                                             $"SetPattern({index}): {result.Result.KSRResultFlag}");
@@ -1236,11 +1236,11 @@ namespace RTLSStart.ViewModels
 
                     // Green means the file was read and processed, not that every setting was
                     // accepted. Check ErrorList for individual failures.
-                    LoadGlowState = GlowState.GlowGreen;
+                    LoadGlowState = GlowState.Success;
                 }
                 else
                 {
-                    LoadGlowState = GlowState.GlowRed;
+                    LoadGlowState = GlowState.Error;
                 }
 
             }
@@ -1259,7 +1259,7 @@ namespace RTLSStart.ViewModels
                 ErrorList.Add(exception.Message);
                 await _dialogCoordinator.ShowMessageAsync(this, "Load configuration from file",
                     $"Error: {exception.Message}");
-                LoadGlowState = GlowState.GlowRed;
+                LoadGlowState = GlowState.Error;
             }
 
             // This line is outside the try, so busy is cleared on both the success and the
@@ -1277,7 +1277,7 @@ namespace RTLSStart.ViewModels
             LoadingIsCanceled = true;
             // The cancel glow is set as soon as the request is recorded, not when loading actually
             // stops.
-            CancelGlowState = GlowState.GlowGreen;
+            CancelGlowState = GlowState.Success;
         }
     }
 }

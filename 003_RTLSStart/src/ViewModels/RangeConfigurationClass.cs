@@ -506,13 +506,13 @@ namespace RTLSStart.ViewModels
 
             // When the error code is not None, Result is not read at all. Only the error code is
             // shown in the status.
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 // On a timeout no result flag is inspected, and the status says only that the
                 // request timed out.
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         // A reply only counts when it came from the expected path. In relay mode
                         // it must carry relay data whose source MAC matches the configured
@@ -524,7 +524,7 @@ namespace RTLSStart.ViewModels
                         {
                             RangingRole = dw1000Result.Result.RangingRole;
 
-                            GetRangingRoleGlowState = GlowState.OK;
+                            GetRangingRoleGlowState = GlowState.Success;
 
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetRangingRole: Successful", StatusClass.EnumType.Info));
                         }
@@ -589,13 +589,13 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
-                        SetRangingRoleGlowState = GlowState.OK;
+                        SetRangingRoleGlowState = GlowState.Success;
 
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetRangingRole: Successful", StatusClass.EnumType.Info));
                     }
@@ -655,13 +655,13 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
-                        SetRangingEventGlowState = GlowState.OK;
+                        SetRangingEventGlowState = GlowState.Success;
 
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetRangingEvent: Successful", StatusClass.EnumType.Info));
                     }
@@ -720,11 +720,11 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         // The same source check applies here. A reply from another relay, or one
                         // of the wrong mode, is dropped silently and the displayed number and
@@ -740,7 +740,7 @@ namespace RTLSStart.ViewModels
                             // The mask keeps the result within ushort range.
                             ResponderGroupID = (ushort)((dw1000Result.Result.ResponderNumber >> 16) & 0xFFFF);
 
-                            GetResponderNumberGlowState = GlowState.OK;
+                            GetResponderNumberGlowState = GlowState.Success;
 
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetResponderNumber: Successful", StatusClass.EnumType.Info));
                         }
@@ -809,13 +809,13 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
-                        SetResponderNumberGlowState = GlowState.OK;
+                        SetResponderNumberGlowState = GlowState.Success;
 
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetResponderNumber: Successful", StatusClass.EnumType.Info));
                     }
@@ -874,11 +874,11 @@ namespace RTLSStart.ViewModels
                     }
             }
 
-            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.None)
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
             {
                 if (!dw1000Result.Timeout)
                 {
-                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.Successful)
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
                     {
                         // The same source check applies here. If it fails, none of the thirteen
                         // configuration fields is updated and no status is published.
@@ -899,7 +899,7 @@ namespace RTLSStart.ViewModels
                             ActivityParameter = dw1000Result.Result.ActivityParameter;
                             AnchorCount = dw1000Result.Result.AnchorCount;
 
-                            GetRangeConfigurationGlowState = GlowState.OK;
+                            GetRangeConfigurationGlowState = GlowState.Success;
 
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetRangeConfiguration: Successful", StatusClass.EnumType.Info));
                         }

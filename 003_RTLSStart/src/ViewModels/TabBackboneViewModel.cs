@@ -59,11 +59,11 @@ namespace RTLSStart.ViewModels
         {
             var result = await RTLSFunctions.GetBackboneConfigurationTask(_globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         // A reply is only applied if it matches the current routing. In relay mode
                         // it must carry a relay header whose source MAC equals the destination
@@ -77,7 +77,7 @@ namespace RTLSStart.ViewModels
                             ChannelNumber = result.Result.ChannelNumber;
                             TimeoutToPoll = result.Result.TimeoutToPoll;
 
-                            GetBackboneConfigurationGlowState = GlowState.Good;
+                            GetBackboneConfigurationGlowState = GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetBackboneConfiguration: Successful", EnumType.Info));
                         }
                     }
@@ -117,13 +117,13 @@ namespace RTLSStart.ViewModels
             // have already replaced null with a default.
             var result = await RTLSFunctions.SetBackboneConfigurationTask(_enabled, _channelNumber, _timeoutToPoll, _globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        SetBackboneConfigurationGlowState = GlowState.Good;
+                        SetBackboneConfigurationGlowState = GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetBackboneConfiguration: Successful", EnumType.Info));
                     }
                     else
@@ -156,11 +156,11 @@ namespace RTLSStart.ViewModels
         {
             var taskResult = await RTLSFunctions.AT86GetRoleTask(_globalRelay.Relay);
 
-            if (taskResult.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (taskResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!taskResult.Timeout)
                 {
-                    if (taskResult.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (taskResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && taskResult.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(taskResult.Result.Relay.stSourceAddress.rgubMAC64) ||
                            !_globalRelay.IsRelay && taskResult.Result.Relay == null)
@@ -169,7 +169,7 @@ namespace RTLSStart.ViewModels
                             // is null. That clears the selection and disables AT86SetRole.
                             BackboneRole = BackboneRoleClass.BackboneRoles.FirstOrDefault(c => c.Value == taskResult.Result.BackboneRole);
 
-                            AT86GetRoleGlowState = GlowState.Good;
+                            AT86GetRoleGlowState = GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86GetRole: Successful", EnumType.Info));
                         }
                     }
@@ -208,13 +208,13 @@ namespace RTLSStart.ViewModels
             // command runs through the UI.
             var result = await RTLSFunctions.AT86SetRoleTask(_backboneRole.Value, _globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        AT86SetRoleGlowState = GlowState.Good;
+                        AT86SetRoleGlowState = GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86SetRole: Successful", EnumType.Info));
                     }
                     else
@@ -247,18 +247,18 @@ namespace RTLSStart.ViewModels
         {
             var result = await RTLSFunctions.AT86GetBeaconTask(_globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && result.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64) ||
                            !_globalRelay.IsRelay && result.Result.Relay == null)
                         {
                             AT86Beacon = result.Result.Beacon;
 
-                            AT86GetBeaconGlowState = GlowState.Good;
+                            AT86GetBeaconGlowState = GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86GetBeacon: Successful", EnumType.Info));
                         }
                     }
@@ -292,16 +292,16 @@ namespace RTLSStart.ViewModels
         {
             var result = await RTLSFunctions.AT86StartContinuousFrameTask(_continuousFrameDuration, _globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         if (_globalRelay.IsRelay && result.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64) ||
                            !_globalRelay.IsRelay && result.Result.Relay == null)
                         {
-                            AT86StartContinuousFrameGlowState = GlowState.Good;
+                            AT86StartContinuousFrameGlowState = GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("AT86StartContinuousFrame: Successful", EnumType.Info));
                         }
                     }
@@ -353,13 +353,13 @@ namespace RTLSStart.ViewModels
         {
             var taskResultSTM2 = await GetBackboneNodeStatesTask(_globalRelay.Relay);
 
-            if (taskResultSTM2.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (taskResultSTM2.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!taskResultSTM2.Timeout)
                 {
                     // RES_OK_WITHOUT_DATA counts as success here so that an empty state list
                     // reaches the fallback request instead of being reported as an error.
-                    if (taskResultSTM2.Result.KSRResultFlag == tKSRResultFlag.RES_OK ||
+                    if (taskResultSTM2.Result.KSRResultFlag == tKSRResultFlag.NoError ||
                         taskResultSTM2.Result.KSRResultFlag == tKSRResultFlag.RES_OK_WITHOUT_DATA)
                     {
                         // The node states request is tried first. If it returns an empty node
@@ -386,7 +386,7 @@ namespace RTLSStart.ViewModels
                                     }
                                 }
 
-                                GetBackboneNodeTableGlowState = GlowState.Good;
+                                GetBackboneNodeTableGlowState = GlowState.Success;
                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetBackboneNodeStates: Successful", EnumType.Info));
                             }
                         }
@@ -398,11 +398,11 @@ namespace RTLSStart.ViewModels
                             // GetBackboneNodeStates.
                             var taskResultSTM1 = await RTLSFunctions.GetBackboneNodeTableTask(_globalRelay.Relay);
 
-                            if (taskResultSTM1.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+                            if (taskResultSTM1.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                             {
                                 if (!taskResultSTM1.Timeout)
                                 {
-                                    if (taskResultSTM1.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                                    if (taskResultSTM1.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         if (_globalRelay.IsRelay && taskResultSTM1.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(taskResultSTM1.Result.Relay.stSourceAddress.rgubMAC64) ||
                                            !_globalRelay.IsRelay && taskResultSTM1.Result.Relay == null)
@@ -419,7 +419,7 @@ namespace RTLSStart.ViewModels
                                                 }
                                             }
 
-                                            GetBackboneNodeTableGlowState = GlowState.Good;
+                                            GetBackboneNodeTableGlowState = GlowState.Success;
                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetBackboneNodeTable: Successful", EnumType.Info));
                                         }
                                     }
@@ -483,13 +483,13 @@ namespace RTLSStart.ViewModels
 
             var result = await RTLSFunctions.SetBackboneNodeTableTask(_backboneNodesMAC64s, _globalRelay.Relay);
 
-            if (result.KSRErrorCode == tKSRErrorCode.KSR_ERR_OK)
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
                 if (!result.Timeout)
                 {
-                    if (result.Result.KSRResultFlag == tKSRResultFlag.RES_OK)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        SetBackboneNodeTableGlowState = GlowState.Good;
+                        SetBackboneNodeTableGlowState = GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetBackboneNodeTable: Successful", EnumType.Info));
                     }
                     else

@@ -86,11 +86,11 @@ namespace RTLSStart.ViewModels {
                   foreach (XmlNode calibrationTxPowerNode in calibrationTxPowerNodes.OfType<XmlNode>())
                     if (Enum.TryParse(calibrationTxPowerNode.Attributes?[GlobalStrings.UWBTransceiver]?.InnerText, out tDW1000Number uwbTransceiver) && uint.TryParse(calibrationTxPowerNode.InnerText, out var calibrationTxPower))
                       switch (uwbTransceiver) {
-                      case tDW1000Number.UWBTrans0:
+                      case tDW1000Number.DW1000A:
                         // When the same transceiver appears twice, the last value wins.
                         calibrationTxPower_PCG0 = calibrationTxPower;
                         break;
-                      case tDW1000Number.UWBTrans1:
+                      case tDW1000Number.DW1000B:
                         calibrationTxPower_PCG1 = calibrationTxPower;
                         break;
                       }
@@ -108,8 +108,6 @@ namespace RTLSStart.ViewModels {
                               if (byte.TryParse(dw1000ConfigurationNode.SelectSingleNode(GlobalStrings.DataRate)?.InnerText, out var dataRate))
                                 if (byte.TryParse(dw1000ConfigurationNode.SelectSingleNode(GlobalStrings.PHRMode)?.InnerText, out var pHRMode))
                                   if (ushort.TryParse(dw1000ConfigurationNode.SelectSingleNode(GlobalStrings.SFDTimeout)?.InnerText, out var sFDTimeout)) {
-                                    // The second group is packed into a nested tuple because a
-                                    // single tuple literal would hold more than seven elements.
                                     transponderInfo.DW1000Configurations.Add((
                                       (byte)index,
                                       calibrationTxPower_PCG0,
@@ -118,14 +116,13 @@ namespace RTLSStart.ViewModels {
                                       pulseRepetitionFrequency,
                                       txPreambleLength,
                                       preambleAcquisitionChunkSize,
-                                      (
                                         txPreambleCode,
                                         rxPreambleCode,
                                         sfd,
                                         dataRate,
                                         pHRMode,
                                         sFDTimeout
-                                    )));
+                                    ));
                                   } else {
                                     parseError = true;
                                     message = "DW1000Configuration ... parse error (" + GlobalStrings.SFDTimeout + ")";
@@ -201,14 +198,13 @@ namespace RTLSStart.ViewModels {
                                           rangeRepetitions,
                                           blinkRepetitions,
                                           pollTxToRxDelay,
-                                          (
                                             blinkTxToRxDelay,
                                             responseRxToTxDelay,
                                             antennaDelay,
                                             activityCode,
                                             activityParameter,
                                             anchorCount
-                                          ));
+                                          );
                                       } else {
                                         parseError = true;
                                         message = "RangeConfiguration ... parse error (" + GlobalStrings.AnchorCount + ")";
@@ -414,13 +410,13 @@ namespace RTLSStart.ViewModels {
                 if (Enum.TryParse(voltageLevelValue.Attributes?[GlobalStrings.VoltageLevel]?.InnerText, out tVoltageLevel voltageLevel))
                   if (ushort.TryParse(voltageLevelValue.InnerText, out var value))
                     switch (voltageLevel) {
-                    case tVoltageLevel.Empty:
+                    case tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY:
                       transponderInfo.VoltageLevelValueEmpty = value;
                       break;
-                    case tVoltageLevel.Warning:
+                    case tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING:
                       transponderInfo.VoltageLevelValueWarning = value;
                       break;
-                    case tVoltageLevel.Ok:
+                    case tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL:
                       // Ok maps to the Full property.
                       transponderInfo.VoltageLevelValueFull = value;
                       break;
