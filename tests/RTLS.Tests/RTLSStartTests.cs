@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.Composition;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -144,6 +145,14 @@ namespace RTLS.Tests
             Assert.Equal(new VersionClass(0x01040002, 5).ToString(), tab.FirmwareVersion.ToString());
         }
 
+        // The main window imports every exported tab; the transponder tab, in eleven partial files,
+        // is one export.
+        [Fact]
+        public void TransponderTabIsExportedOnce()
+        {
+            Assert.Single(typeof(TabTransponderViewModel).GetCustomAttributes(typeof(ExportAttribute), false));
+        }
+
         [Fact]
         public async Task ScanFindsTheNodesAndReadsEach()
         {
@@ -178,7 +187,7 @@ namespace RTLS.Tests
             uint build = 0;
             RTLSLibDotNet.GetLibraryVersion(ref major, ref minor, ref sub, ref build);
             Assert.Equal($"{major}.{minor}.{sub}.{build}", DialogAboutViewModel.RTLSLibVersionAsString);
-            Assert.All(new[] { DialogAboutViewModel.TOFLibVersionAsString, DialogAboutViewModel.TDOALibVersionAsString, DialogAboutViewModel.AOALibVersionAsString }, v => Assert.Matches(@"^\d+\.\d+\.\d+\.\d+$", v));
+            Assert.All(new[] { DialogAboutViewModel.TOFLibVersionAsString, DialogAboutViewModel.TDOALibVersionAsString, DialogAboutViewModel.AOALibVersionAsString }, v => Assert.Equal("1.0.0.1", v));
 
             // The link time in the PE header is when the build wrote the assembly.
             var buildDate = DateTime.Parse(DialogAboutViewModel.AssemblyBuildDateAsString, CultureInfo.CurrentCulture);
