@@ -35,7 +35,9 @@ namespace Caliburn.Micro
                 }
 
             var view = ViewLocator.LocateForModel(e.NewValue, host, null);
-            ViewModelBinder.Bind(e.NewValue, view, null);
+            // A view handed back for its view model (e.g. on returning to a tab) is bound already.
+            if (!ReferenceEquals((e.NewValue as IViewAware)?.GetView(null), view))
+                ViewModelBinder.Bind(e.NewValue, view, null);
             host.Content = view;
             }
         }

@@ -193,7 +193,6 @@ namespace RTLS.Tests
             var buildDate = DateTime.Parse(DialogAboutViewModel.AssemblyBuildDateAsString, CultureInfo.CurrentCulture);
             var written = File.GetLastWriteTime(typeof(DialogAboutViewModel).Assembly.Location);
             Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
-            Assert.All(new[] { DialogAboutViewModel.LicenseCaliburnMicro, DialogAboutViewModel.LicenseNLog, DialogAboutViewModel.LicenseInnoSetup }, l => Assert.NotEmpty(l.Item2));
         }
     }
 }

@@ -27,8 +27,6 @@ namespace Effects
             Active,
             /// <summary>Something waits for the user (changed locally, reboot needed); pulses.</summary>
             Anim,
-            /// <summary>The action could not start.</summary>
-            GlowingWarning,
             /// <summary>The user cancelled the action.</summary>
             Canceled
         }

@@ -21,7 +21,7 @@ namespace RTLSStart.Globals
             // arrives later through the handler that fills the shared field and releases the
             // semaphore.
             result.KSRErrorCode = await Task.Run(() => _rtls.FirmwareUpdateFlash(relay));
-            // On any error other than NO_ERROR nothing is awaited: Result stays unset and Timeout
+            // On any error other than KSREC_NoError nothing is awaited: Result stays unset and Timeout
             // stays false, so callers must check KSRErrorCode before Timeout or Result.
             if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {

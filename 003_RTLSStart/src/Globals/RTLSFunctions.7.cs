@@ -657,7 +657,7 @@ namespace RTLSStart.Globals
             public bool Timeout { get; set; }
             public T Result { get; set; }
             /// <summary>
-            /// This defaults to KSR_OK. Callers that only set Timeout still return an OK error
+            /// This defaults to KSREC_NoError. Callers that only set Timeout still return an OK error
             /// code.
             /// </summary>
             public tKSRErrorCode KSRErrorCode { get; set; } = tKSRErrorCode.KSREC_NoError;

@@ -92,7 +92,7 @@ namespace RTLSStart.ViewModels
             // answers is served, and if not, the loop stops after the first one.
             ResultClass<RTLSFunctions.StructOpenTransponderDataChannelSync> resultOpenTransponderDataChannelSync = await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, this._transponderMAC, null);
             // Every call in this method is checked the same way, in four outcomes. Success needs
-            // KSR_SUCCESS, no timeout and a zero result flag. A non-zero result flag is reported
+            // KSREC_NoError, no timeout and a zero result flag. A non-zero result flag is reported
             // but does not set error, so later steps still run. A timeout or a failed error code
             // sets error (where it is tracked) and stops further DW1000 or colour and pattern
             // entries.

@@ -220,19 +220,19 @@ namespace RTLSStart.ViewModels
                     }
                     else
                     {
-                        StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.GlowingWarning;
+                        StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.Error;
                         await _eventAggregator.PublishOnUIThreadAsync(new RTLSStart.Classes.StatusClass(string.Format("OpenTransponderDataChannel ... error ({0})", resultOpenTransponderDataChannelDW1000A.Result.KSRResultFlag), StatusClass.EnumType.Error));
                     }
                 }
                 else
                 {
-                    StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.GlowingWarning;
+                    StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.Error;
                     await _eventAggregator.PublishOnUIThreadAsync(new RTLSStart.Classes.StatusClass("OpenTransponderDataChannel ... timeout", StatusClass.EnumType.Error));
                 }
             }
             else
             {
-                StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.GlowingWarning;
+                StartGetSetConfigurationGlowState = Effects.GlowBehavior.GlowState.Error;
                 await _eventAggregator.PublishOnUIThreadAsync(new RTLSStart.Classes.StatusClass(string.Format("OpenTransponderDataChannel ... error ({0})", resultOpenTransponderDataChannelDW1000A.KSRErrorCode), StatusClass.EnumType.Error));
             }
         }

@@ -573,7 +573,7 @@ namespace RTLSStart.ViewModels
             // Stopping only sets the flag. The running task checks it at its next pass and
             // finishes the current steps first.
             GetSetVoltageLevelIsCanceled = true;           
-            // The stop glow shows Running until the task has actually wound down.
+            // The stop glow shows Active until the task has actually wound down.
             StopGetSetVoltageLevelGlowState = Effects.GlowBehavior.GlowState.Active;
         }
         // ---------------------------------------------------------

@@ -417,7 +417,6 @@ namespace RTLSStart.ViewModels {
                       transponderInfo.VoltageLevelValueWarning = value;
                       break;
                     case tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL:
-                      // Ok maps to the Full property.
                       transponderInfo.VoltageLevelValueFull = value;
                       break;
                   }

@@ -188,7 +188,7 @@ namespace RTLSStart.ViewModels
                                                     foreach (var (channelMode, txPower1, txPower2, antennaDelayChannel, antennaDelayPRF16, antennaDelayPRF64, xTalk, timeStampLoopCounter, ppmAccuracy, ppmAccuracyIndex, ppmLength, agcTune, preambleLength) in transponderInfo.DW1000Configurations.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
                                                         // Tx power is optional per entry. txPower1 goes to
-                                                        // DW1000_0 and txPower2 goes to DW1000_1.
+                                                        // DW1000A and txPower2 goes to DW1000B.
                                                         if (txPower1.HasValue)
                                                         {
                                                             RTLSFunctions.ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> resultDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000A, (tChannelMode)channelMode, txPower1.Value, relay);

@@ -2,6 +2,7 @@
 // its content in which metro dialogs are shown (see Dialogs/DialogManager.cs).
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 
@@ -48,7 +49,10 @@ namespace MahApps.Metro.Controls
         internal void AddDialog(FrameworkElement dialog)
             {
             var container = DialogContainer;
-            container.Children.Add(new Border { Background = Brushes.White, Padding = new Thickness(20), VerticalAlignment = VerticalAlignment.Center, Child = dialog });
+            var band = new Border { Padding = new Thickness(20), VerticalAlignment = VerticalAlignment.Center, Child = dialog };
+            // The band takes the dialog's own background (set in relay mode), else white.
+            band.SetBinding(Border.BackgroundProperty, new Binding("Background") { Source = dialog, TargetNullValue = Brushes.White });
+            container.Children.Add(band);
             container.Visibility = Visibility.Visible;
             dialog.Focus();
             }
