@@ -15,8 +15,8 @@ namespace RTLSLib
             tKSRErrorCode result;
             if (_pPort != null)
             {
-                // The default tRelay goes through the same conversion as an explicit one, so the
-                // native side always gets a relay pointer built here.
+                // The default tRelay goes through the same conversion as an explicit one; with no
+                // relay given, the request goes to the directly connected node.
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 result = RTLS.getRangingCounter(_pPort, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
                 // The native relay copy lives only for the duration of this call and is released
@@ -347,7 +347,6 @@ namespace RTLSLib
             GC.KeepAlive(this);
         }
 
-        /// <summary>
         /// <summary>
         /// Opens the data channel of one DW1000 to the transponder with this MAC; an all-zero MAC
         /// closes it. The Sync handler gets the answer of the node, the ASync handler one answer

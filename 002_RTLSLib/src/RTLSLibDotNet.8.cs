@@ -38,7 +38,6 @@ namespace RTLSLib
         #region Functions
 
         /// <summary>
-        /// <summary>
         /// Starts the node search; each node found is reported to the handler set with
         /// SetResultHandlerFoundNode. A search still running is stopped first.
         /// </summary>

@@ -41,6 +41,10 @@ internal sealed class Node
             Set("SerialNumber", Text("SerialNumber"));
             Set("TypeNumber", Text("TypeNumber"));
             Set("HardwareID", (uint)Number("HardwareID"));
+            // What the node's sensors measured: acceleration x, y, z and the receivers' diagnostics.
+            Set("AccelerationMaxHold", Numbers("AccelerationMaxHold", 3).Select(v => (object)(short)v).ToArray());
+            foreach (string sDiagnostics in new[] { "DiagnosticValuesDW1000A", "DiagnosticValuesDW1000B" })
+                Set(sDiagnostics, Numbers(sDiagnostics, 8).Select(v => (object)(ushort)v).ToArray());
         }
     }
 
@@ -52,6 +56,10 @@ internal sealed class Node
         if (s.StartsWith("0x")) return Convert.ToInt64(s.Substring(2), 16);
         return s.Length == 0 ? 0 : long.Parse(s);
     }
+
+    // A comma-separated list of iCount numbers; zeros where the data file has none.
+    private long[] Numbers(string sKey, int iCount) =>
+        Text(sKey).Length == 0 ? new long[iCount] : Text(sKey).Split(',').Select(long.Parse).ToArray();
 
     private byte[] Ip(string sKey) => _data.ContainsKey(sKey) ? IPAddress.Parse(_data[sKey]).GetAddressBytes() : new byte[4];
 

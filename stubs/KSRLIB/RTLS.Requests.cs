@@ -132,8 +132,14 @@ public static unsafe partial class RTLS
 
     public static int setFactoryDefault(CPort* p, tRelay* r) => Send(p, r, "SetFactoryDefault", n => { n.Reset(); return Flag.NoError; }, Acknowledge);
 
-    // A reboot drops a firmware update that was not flashed.
-    public static int reboot(CPort* p, tRelay* r) => Send(p, r, "Reboot", Store("FirmwareUpdate"), Acknowledge);
+    // A reboot drops a firmware update that was not flashed. The connected node itself (no relay)
+    // closes the connection when it reboots.
+    public static int reboot(CPort* p, tRelay* r)
+    {
+        int iResult = Send(p, r, "Reboot", Store("FirmwareUpdate"), Acknowledge);
+        if (iResult == 0 && r == null) CloseFromNode(p);
+        return iResult;
+    }
 
     public static int customCommand(CPort* p, byte ubCommandId, byte* rgubData, ushort uwDataLength, tRelay* r)
     {
@@ -319,8 +325,8 @@ public static unsafe partial class RTLS
     #region firmware update
 
     // The header starts with its own length (4 bytes, little-endian), then the image length
-    // (4 bytes) and the version (major, minor, sub as ushort). The node answers with the largest
-    // block it takes, the file offset of the image (after the header) and the image length.
+    // (4 bytes) and the version (major and minor as bytes, sub as ushort). The node answers with
+    // the largest block it takes, the file offset of the image (after the header) and its length.
     public static int firmwareUpdatePrepare(CPort* p, byte* pubData, uint udwDataLength, tRelay* r)
     {
         byte[] rgubHeader = Copy(pubData, (int)udwDataLength);
@@ -436,7 +442,9 @@ public static unsafe partial class RTLS
     public static int dw1000EnableDiagnostics(CPort* p, tDW1000Number en, byte ubEnable, tRelay* r) => Send(p, r, "DW1000EnableDiagnostics", On(en, Store("Diagnostics" + en, ubEnable)), (n, f, fp, t, rr) => ((AckDW)fp)(f, en, t, rr, null));
 
     public static int dw1000GetDiagnostics(CPort* p, tDW1000Number en, tRelay* r) => Send(p, r, "DW1000GetDiagnostics", On(en, n => n.Get<byte>("Diagnostics" + en) != 0 ? Flag.NoError : Flag.KSR_REJECTED), (n, f, fp, t, rr) =>
-        ((delegate* unmanaged[Cdecl]<Flag, tDW1000Number, ushort, ushort, ushort, ushort, ushort, ushort, ushort, ushort, void*, tRelay*, void*, void>)fp)(f, en, 0, 0, 0, 0, 0, 0, 0, 0, t, rr, null));
+        ((delegate* unmanaged[Cdecl]<Flag, tDW1000Number, ushort, ushort, ushort, ushort, ushort, ushort, ushort, ushort, void*, tRelay*, void*, void>)fp)(f, en, D(n, en, 0), D(n, en, 1), D(n, en, 2), D(n, en, 3), D(n, en, 4), D(n, en, 5), D(n, en, 6), D(n, en, 7), t, rr, null));
+
+    private static ushort D(Node n, tDW1000Number en, int i) => n.Get<ushort>("DiagnosticValues" + en, i);
 
     public static int uwbGetPhaseCorrection(CPort* p, tRelay* r) => Send(p, r, "UWBGetPhaseCorrection", Read, (n, f, fp, t, rr) => ((delegate* unmanaged[Cdecl]<Flag, sbyte, void*, tRelay*, void*, void>)fp)(f, n.Get<sbyte>("PhaseCorrection"), t, rr, null));
 

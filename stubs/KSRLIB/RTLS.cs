@@ -59,19 +59,35 @@ public static unsafe partial class RTLS
         return 0;
     }
 
-    // Closes the port: requests already sent are answered, then the port-closed event is raised.
+    // Closes the port for its owner (RTLSLib's DisconnectNode): requests already sent are
+    // answered, and no event is raised, as the owner knows of the close.
     public static void deleteCPort(CPort* pPort)
     {
         Port port = Target<Port>(pPort);
-        if (port.Thread == null || port.Queue.IsAddingCompleted) return;
-        IntPtr pRTLS = (IntPtr)pPort;
-        port.Queue.Add(() =>
+        if (port.Thread == null) return;
+        lock (port.Queue)
         {
-            if (port.Callbacks.TryGetValue("PortClosed", out IntPtr pCallback))
-                ((delegate* unmanaged[Cdecl]<void*, void*, void>)pCallback)((void*)pRTLS, null);
-        });
-        port.Queue.CompleteAdding();
+            if (!port.Queue.IsAddingCompleted) port.Queue.CompleteAdding();
+        }
         if (Thread.CurrentThread != port.Thread) port.Thread.Join();
+    }
+
+    // The node closes the connection (it reboots): after the requests already sent, the port
+    // raises the port-closed event and takes no more requests.
+    private static void CloseFromNode(CPort* pPort)
+    {
+        Port port = Target<Port>(pPort);
+        IntPtr pRTLS = (IntPtr)pPort;
+        lock (port.Queue)
+        {
+            if (port.Queue.IsAddingCompleted) return;
+            port.Queue.Add(() =>
+            {
+                if (port.Callbacks.TryGetValue("PortClosed", out IntPtr pCallback))
+                    ((delegate* unmanaged[Cdecl]<void*, void*, void>)pCallback)((void*)pRTLS, null);
+            });
+            port.Queue.CompleteAdding();
+        }
     }
 
     // Queues one request. The node the relay names (or the port's node) runs `work`, which stores
@@ -79,24 +95,29 @@ public static unsafe partial class RTLS
     private static int Send(CPort* pPort, tRelay* pstRelay, string sReply, Func<Node, tKSRResultFlag> work, Reply reply)
     {
         Port port = pPort != null ? Target<Port>(pPort) : null;
-        if (port?.Thread == null || port.Queue.IsAddingCompleted) return 1;
+        if (port?.Thread == null) return 1;
         // The caller frees its relay when this returns, so it is copied.
         bool bRelay = pstRelay != null;
         byte[] rgubRelay = bRelay ? new ReadOnlySpan<byte>(pstRelay, sizeof(tRelay)).ToArray() : new byte[sizeof(tRelay)];
         IntPtr pRTLS = (IntPtr)pPort;
-        port.Queue.Add(() =>
+        // Checked and queued under the lock, so that a close in between can't refuse the request.
+        lock (port.Queue)
         {
-            Node node = bRelay ? Node.Nodes.Find(n => n.HasMAC(rgubRelay[16..24])) : port.Node;
-            tKSRResultFlag enFlag = node == null ? tKSRResultFlag.ResponseTimeout : work(node);
-            // The answer travels back: it comes from the node the request went to.
-            tRelay stAnswer;
-            byte* pubAnswer = (byte*)&stAnswer;
-            rgubRelay.AsSpan(16, 8).CopyTo(new Span<byte>(pubAnswer, 8));
-            rgubRelay.AsSpan(8, 8).CopyTo(new Span<byte>(pubAnswer + 8, 8));
-            rgubRelay.AsSpan(0, 8).CopyTo(new Span<byte>(pubAnswer + 16, 8));
-            if (port.Callbacks.TryGetValue(sReply, out IntPtr pCallback))
-                reply(enFlag == tKSRResultFlag.NoError ? node : Node.None, enFlag, pCallback, (void*)pRTLS, bRelay ? &stAnswer : null);
-        });
+            if (port.Queue.IsAddingCompleted) return 1;
+            port.Queue.Add(() =>
+            {
+                Node node = bRelay ? Node.Nodes.Find(n => n.HasMAC(rgubRelay[16..24])) : port.Node;
+                tKSRResultFlag enFlag = node == null ? tKSRResultFlag.ResponseTimeout : work(node);
+                // The answer travels back: it comes from the node the request went to.
+                tRelay stAnswer;
+                byte* pubAnswer = (byte*)&stAnswer;
+                rgubRelay.AsSpan(16, 8).CopyTo(new Span<byte>(pubAnswer, 8));
+                rgubRelay.AsSpan(8, 8).CopyTo(new Span<byte>(pubAnswer + 8, 8));
+                rgubRelay.AsSpan(0, 8).CopyTo(new Span<byte>(pubAnswer + 16, 8));
+                if (port.Callbacks.TryGetValue(sReply, out IntPtr pCallback))
+                    reply(enFlag == tKSRResultFlag.NoError ? node : Node.None, enFlag, pCallback, (void*)pRTLS, bRelay ? &stAnswer : null);
+            });
+        }
         return 0;
     }
 

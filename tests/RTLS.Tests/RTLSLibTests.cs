@@ -224,13 +224,20 @@ namespace RTLS.Tests
         }
 
         [Fact]
-        public void DisconnectRaisesPortClosed()
+        public void PortClosedIsRaisedWhenTheNodeClosesTheConnectionNotOnDisconnect()
         {
             ManualResetEventSlim closed = new ManualResetEventSlim();
             _rtls.SetEventHandlerPortClosed(l => closed.Set());
-            Assert.Equal(tKSRErrorCode.KSREC_NoError, _rtls.DisconnectNode());
+            // The connected node reboots, and with that closes the connection.
+            Assert.Equal(tKSRResultFlag.NoError, Ask<tKSRResultFlag>(h => _rtls.SetResultHandlerReboot((l, r, f) => h(f)), () => _rtls.Reboot()));
             Assert.True(closed.Wait(5000));
+            Assert.Equal(tKSRErrorCode.KSREC_CommandError, _rtls.GetTime());
+
+            closed.Reset();
+            Assert.Equal(tKSRErrorCode.KSREC_NoError, _rtls.ConnectNode(Ethernet("127.0.0.2")));
+            Assert.Equal(tKSRErrorCode.KSREC_NoError, _rtls.DisconnectNode());
             Assert.Equal(tKSRErrorCode.KSREC_NotInitialized, _rtls.GetTime());
+            Assert.False(closed.Wait(500));
         }
 
         [Fact]

@@ -160,8 +160,9 @@ namespace RTLS.Tests
             tab.Start();
             await Until(() => tab.ScanIsBusy);
             await Until(() => !tab.ScanIsBusy, 30000);
-            Assert.Equal(new[] { ("127.0.0.2", "anchor-1", "KS-0001"), ("127.0.0.3", "anchor-2", "KS-0002") },
-                         tab.ScanResults.Select(s => (s.IPAddressAsString, s.Hostname, s.SerialNumber)).OrderBy(s => s.IPAddressAsString));
+            // Each node stays online after the scan has read it and disconnected.
+            Assert.Equal(new[] { ("127.0.0.2", "anchor-1", "KS-0001", (bool?)true), ("127.0.0.3", "anchor-2", "KS-0002", (bool?)true) },
+                         tab.ScanResults.Select(s => (s.IPAddressAsString, s.Hostname, s.SerialNumber, s.IsOnline)).OrderBy(s => s.IPAddressAsString));
         }
 
         [Fact]
