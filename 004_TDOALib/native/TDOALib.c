@@ -229,7 +229,8 @@ EXPORT uint64_t CALLCONV TDOA_2DPosition(const t2DPosition *pst2DPositionMaster,
 		else
 		{
 			double disc = qb * qb - 4.0 * qa * qc;
-			if (disc < 0.0 && disc > -1e-9 * qb * qb)
+			/* Inputs rounded to whole cm can push a real (tangent) solution just below zero. */
+			if (disc < 0.0 && disc > -1e-6 * qb * qb)
 			{
 				disc = 0.0;
 			}

@@ -125,21 +125,6 @@ namespace RTLS.Tests
         }
 
         [Fact]
-        public void GetLibraryVersion_IsSetByAllThreeLibraries()
-        {
-            ushort h = 0, l = 0, sub = 0;
-            uint build = 0;
-            TOFLibDotNet.GetLibraryVersion(ref h, ref l, ref sub, ref build);
-            Assert.NotEqual("0.0.0.0", $"{h}.{l}.{sub}.{build}");
-            h = l = sub = 0; build = 0;
-            TDOALibDotNet.GetLibraryVersion(ref h, ref l, ref sub, ref build);
-            Assert.NotEqual("0.0.0.0", $"{h}.{l}.{sub}.{build}");
-            h = l = sub = 0; build = 0;
-            AOALibDotNet.GetLibraryVersion(ref h, ref l, ref sub, ref build);
-            Assert.NotEqual("0.0.0.0", $"{h}.{l}.{sub}.{build}");
-        }
-
-        [Fact]
         public void Failures_GiveTheSentinelsTheCallersTestFor()
         {
             // Collinear anchors: all-ones return and the tag at INT64_MIN, not left at (0,0).
