@@ -201,26 +201,26 @@ namespace RTLSStart.ViewModels
                                                                     // error.
                                                                     if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... successful";
+                                                                        FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... successful";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                     }
                                                                     else
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
+                                                                        FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     error = true;
-                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... timeout";
+                                                                    FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... timeout";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
+                                                                FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -234,26 +234,26 @@ namespace RTLSStart.ViewModels
                                                                 {
                                                                     if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... successful";
+                                                                        FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... successful";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                     }
                                                                     else
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
+                                                                        FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     error = true;
-                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... timeout";
+                                                                    FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... timeout";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
+                                                                FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -948,26 +948,26 @@ namespace RTLSStart.ViewModels
                                                                 {
                                                                     if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... successful";
+                                                                        FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... successful";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                     }
                                                                     else
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
+                                                                        FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     error = true;
-                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... timeout";
+                                                                    FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... timeout";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
+                                                                FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000A}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
@@ -981,26 +981,26 @@ namespace RTLSStart.ViewModels
                                                                 {
                                                                     if (resultDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... successful";
+                                                                        FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... successful";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                     }
                                                                     else
                                                                     {
-                                                                        LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
+                                                                        FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.Result.KSRResultFlag})";
                                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     error = true;
-                                                                    LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... timeout";
+                                                                    FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... timeout";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                LoadConfigurationFromFileStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
+                                                                FirmwareUpdateStatus = $"DW1000SetCalibrationTxPower({tDW1000Number.DW1000B}, {(tChannelMode)channelMode}) ... error ({resultDW1000SetCalibrationTxPower.KSRErrorCode})";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
