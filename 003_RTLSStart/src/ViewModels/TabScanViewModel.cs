@@ -403,7 +403,7 @@ namespace RTLSStart.ViewModels
         private async Task ScanTask(IReadOnlyCollection<ScanClass> scanResults)
         {
             ScanIsBusy = true;
-            StartGlowState = Effects.GlowBehavior.GlowState.Active;
+            StartGlowState = Effects.GlowBehavior.GlowState.Success;
 
             await Task.Run(() =>
             {
