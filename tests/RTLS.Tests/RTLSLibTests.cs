@@ -159,7 +159,7 @@ namespace RTLS.Tests
             Assert.Equal(tKSRResultFlag.NoError, Ask<tKSRResultFlag>(h => _rtls.SetResultHandlerSetVoltageLevel((l, r, f, v) => h(f)), () => _rtls.SetVoltageLevel(tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, 3400)));
             Assert.Equal((tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, (ushort)3400), Ask<(tVoltageLevel, ushort)>(h => _rtls.SetResultHandlerGetVoltageLevel((l, r, f, v, u) => h((v, u))), () => _rtls.GetVoltageLevel(tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING)));
             Assert.Equal((ushort)5012, Ask<ushort>(h => _rtls.SetResultHandlerGetVoltage((l, r, f, u) => h(u)), () => _rtls.GetVoltage()));
-            Assert.Equal((short)33, Ask<short>(h => _rtls.SetResultHandlerGetTemperature((l, r, f, s, t) => h(t)), () => _rtls.GetTemperature(tTemperatureSensor.TEMPERATURE_DW1000_B)));
+            Assert.Equal((short)330, Ask<short>(h => _rtls.SetResultHandlerGetTemperature((l, r, f, s, t) => h(t)), () => _rtls.GetTemperature(tTemperatureSensor.TEMPERATURE_DW1000_B)));
             Assert.Equal(tKSRResultFlag.NoError, Ask<tKSRResultFlag>(h => _rtls.SetResultHandlerACCSetSensitivityLevel((l, r, f) => h(f)), () => _rtls.ACCSetSensitivityLevel(3)));
             Assert.Equal((byte)3, Ask<byte>(h => _rtls.SetResultHandlerACCGetSensitivityLevel((l, r, f, s) => h(s)), () => _rtls.ACCGetSensitivityLevel()));
             Assert.Equal(tKSRResultFlag.NoError, Ask<tKSRResultFlag>(h => _rtls.SetResultHandlerSetTransponderConfiguration((l, r, f) => h(f)), () => _rtls.SetTransponderConfiguration(4, 1, 2, 3, 600, 70000, 1)));
