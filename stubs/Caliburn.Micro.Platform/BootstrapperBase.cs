@@ -27,7 +27,7 @@ namespace Caliburn.Micro
                 return;
             _isInitialized = true;
 
-            PlatformProvider.Current = new XamlPlatformProvider();
+            PlatformProvider.Current = new WpfPlatformProvider();
 
             if (_useApplication && Application.Current != null)
                 Application.Current.Startup += OnStartup;
@@ -38,27 +38,15 @@ namespace Caliburn.Micro
             IoC.BuildUp = BuildUp;
             }
 
-        protected virtual void Configure()
-            {
-            }
+        protected abstract void Configure();
 
-        protected virtual object GetInstance(Type service, string key)
-            {
-            return Activator.CreateInstance(service);
-            }
+        protected abstract object GetInstance(Type service, string key);
 
-        protected virtual IEnumerable<object> GetAllInstances(Type service)
-            {
-            return new[] { Activator.CreateInstance(service) };
-            }
+        protected abstract IEnumerable<object> GetAllInstances(Type service);
 
-        protected virtual void BuildUp(object instance)
-            {
-            }
+        protected abstract void BuildUp(object instance);
 
-        protected virtual void OnStartup(object sender, StartupEventArgs e)
-            {
-            }
+        protected abstract void OnStartup(object sender, StartupEventArgs e);
 
         /// <summary>
         /// Shows the view of TViewModel as the application's main window; each settings entry is

@@ -1,7 +1,6 @@
 // Stand-in for Caliburn.Micro's WPF ViewLocator, which is not served here: finds the view of a
 // view model by name (Xxx.ViewModels.NameViewModel -> Xxx.Views.NameView) and creates it.
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -11,8 +10,7 @@ namespace Caliburn.Micro
         {
         /// <summary>
         /// The view type for a view model type, or null: the namespace part "ViewModels" becomes
-        /// "Views" and the ending "ViewModel" becomes "View", looked up in the view model's assembly
-        /// first and then in every loaded assembly.
+        /// "Views" and the ending "ViewModel" becomes "View", looked up in the view model's assembly.
         /// </summary>
         public static Func<Type, DependencyObject, object, Type> LocateTypeForModelType = (modelType, displayLocation, context) =>
             {
@@ -21,8 +19,7 @@ namespace Caliburn.Micro
                 return null;
 
             var viewName = name.Substring(0, name.Length - "Model".Length).Replace(".ViewModels.", ".Views.");
-            return modelType.Assembly.GetType(viewName)
-                   ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(viewName)).FirstOrDefault(t => t != null);
+            return modelType.Assembly.GetType(viewName);
             };
 
         /// <summary>
@@ -36,7 +33,7 @@ namespace Caliburn.Micro
 
             var viewType = LocateTypeForModelType(model.GetType(), displayLocation, context);
             if (viewType == null)
-                return new TextBlock { Text = $"Cannot find view for {model.GetType()}." };
+                return new TextBlock { Text = $"The view of {model.GetType()} is missing." };
 
             return (UIElement)Activator.CreateInstance(viewType);
             };

@@ -6,9 +6,7 @@
 // - an element named like a property binds to it; a name with '_' binds a path ('A_B' -> A.B):
 //   TextBox.Text (two-way, on each change), PasswordBox is left out, CheckBox/ToggleButton.IsChecked
 //   (two-way), Selector (ComboBox, ListBox, TabControl) ItemsSource plus SelectedItem (two-way) to
-//   Selected<Singular>, Active<Singular> or Current<Singular>, ItemsControl.ItemsSource,
-//   TextBlock.Text (one-way), ContentControl.Content (one-way; a property that is no string or
-//   value type is shown through View.Model, i.e. as the view of that view model).
+//   Selected<Singular>, ItemsControl.ItemsSource, TextBlock.Text (one-way).
 // An ItemsControl of view models without ItemTemplate gets one showing each item's view; a
 // TabControl also gets headers bound to DisplayName. A property already bound in XAML is left as is.
 using System;
@@ -128,19 +126,13 @@ namespace Caliburn.Micro
                     ApplyItemTemplate(selector, property);
                     var singular = Singularize(path.Split('.').Last());
                     var prefix = path.Contains('.') ? path.Substring(0, path.LastIndexOf('.') + 1) : string.Empty;
-                    var selected = new[] { "Selected", "Active", "Current" }.Select(p => prefix + p + singular).FirstOrDefault(p => GetPropertyOfPath(viewModel.GetType(), p) != null);
-                    if (selected != null)
+                    var selected = prefix + "Selected" + singular;
+                    if (GetPropertyOfPath(viewModel.GetType(), selected) != null)
                         SetBinding(element, Selector.SelectedItemProperty, selected, BindingMode.TwoWay);
                     break;
                 case ItemsControl itemsControl:
                     SetBinding(element, ItemsControl.ItemsSourceProperty, path, BindingMode.OneWay);
                     ApplyItemTemplate(itemsControl, property);
-                    break;
-                case ContentControl _:
-                    if (IsPlain(property.PropertyType))
-                        SetBinding(element, ContentControl.ContentProperty, path, BindingMode.OneWay);
-                    else
-                        SetBinding(element, View.ModelProperty, path, BindingMode.OneWay);
                     break;
                 }
             }
@@ -203,8 +195,6 @@ namespace Caliburn.Micro
 
         private static string Singularize(string name)
             {
-            if (name.EndsWith("ies", StringComparison.Ordinal))
-                return name.Substring(0, name.Length - 3) + "y";
             if (name.EndsWith("s", StringComparison.Ordinal))
                 return name.Substring(0, name.Length - 1);
             return name;

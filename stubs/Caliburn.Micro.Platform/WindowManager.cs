@@ -1,7 +1,6 @@
 // Stand-in for Caliburn.Micro's WPF IWindowManager/WindowManager, which are not served here:
-// shows the view of a view model as a window or a modal dialog.
+// shows the view of a view model as a window.
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -12,22 +11,14 @@ namespace Caliburn.Micro
     public interface IWindowManager
         {
         Task ShowWindowAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
-
-        Task<bool?> ShowDialogAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
         }
 
     public class WindowManager : IWindowManager
         {
         public async Task ShowWindowAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)
             {
-            var window = await CreateWindowAsync(rootModel, false, context, settings);
+            var window = await CreateWindowAsync(rootModel, context, settings);
             window.Show();
-            }
-
-        public async Task<bool?> ShowDialogAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)
-            {
-            var window = await CreateWindowAsync(rootModel, true, context, settings);
-            return window.ShowDialog();
             }
 
         /// <summary>
@@ -35,12 +26,10 @@ namespace Caliburn.Micro
         /// the settings set as window properties; the view model is activated now, asked before
         /// closing (IGuardClose) and deactivated when the window closes.
         /// </summary>
-        private static async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+        private static async Task<Window> CreateWindowAsync(object rootModel, object context, IDictionary<string, object> settings)
             {
             var view = ViewLocator.LocateForModel(rootModel, null, context);
             var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
-            if (isDialog && !ReferenceEquals(window, Application.Current?.MainWindow))
-                window.Owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
 
             ViewModelBinder.Bind(rootModel, view, context);
             if (!ReferenceEquals(view, window))

@@ -10,12 +10,10 @@ namespace MahApps.Metro.Controls
     {
     public class MetroWindow : Window
         {
-        private const string DialogContainerName = "PART_MetroActiveDialogContainer";
-
         public MetroWindow()
             {
             var content = new FrameworkElementFactory(typeof(ContentPresenter));
-            var dialogContainer = new FrameworkElementFactory(typeof(Grid), DialogContainerName);
+            var dialogContainer = new FrameworkElementFactory(typeof(Grid), nameof(DialogContainer));
             dialogContainer.SetValue(VisibilityProperty, Visibility.Collapsed);
             dialogContainer.SetValue(Panel.BackgroundProperty, new SolidColorBrush(Color.FromArgb(0x99, 0, 0, 0)));
 
@@ -38,7 +36,7 @@ namespace MahApps.Metro.Controls
             get
                 {
                 ApplyTemplate();
-                return (Grid)Template.FindName(DialogContainerName, this);
+                return (Grid)Template.FindName(nameof(DialogContainer), this);
                 }
             }
 

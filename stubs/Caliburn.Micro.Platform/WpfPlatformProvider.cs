@@ -11,7 +11,7 @@ using System.Windows.Threading;
 
 namespace Caliburn.Micro
     {
-    public class XamlPlatformProvider : IPlatformProvider
+    public class WpfPlatformProvider : IPlatformProvider
         {
         private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
 
@@ -76,27 +76,14 @@ namespace Caliburn.Micro
             }
 
         /// <summary>
-        /// Closes the window that shows the view model; a dialog window gets the dialog result.
+        /// Closes the window that shows the view model.
         /// </summary>
         public Func<CancellationToken, Task> GetViewCloseAction(object viewModel, ICollection<object> views, bool? dialogResult)
             {
             return cancellationToken =>
                 {
                 foreach (var window in views.OfType<DependencyObject>().Select(v => v as Window ?? Window.GetWindow(v)).Where(w => w != null).Distinct())
-                    window.Dispatcher.Invoke(() =>
-                        {
-                        // Setting DialogResult closes a window shown with ShowDialog and throws for any other.
-                        if (dialogResult != null)
-                            try
-                                {
-                                window.DialogResult = dialogResult;
-                                return;
-                                }
-                            catch (InvalidOperationException)
-                                {
-                                }
-                        window.Close();
-                        });
+                    window.Dispatcher.Invoke(window.Close);
                 return Task.CompletedTask;
                 };
             }
