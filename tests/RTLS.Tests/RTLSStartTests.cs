@@ -195,5 +195,55 @@ namespace RTLS.Tests
             var written = File.GetLastWriteTime(typeof(DialogAboutViewModel).Assembly.Location);
             Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
         }
+
+        [Fact]
+        public async Task BackboneTabSetsTheTxPowerAndReadsItBack()
+        {
+            var tab = new TabBackboneViewModel(_eventAggregator, _globalRelay, null);
+            await ConnectAsync("127.0.0.3", tab);
+            tab.BackboneTxPower = 17;
+            tab.SetBackboneTxPower();
+            await Until(() => !tab.GetSetAT86IsBusy);
+            tab.BackboneTxPower = 0;
+            tab.GetBackboneTxPower();
+            await Until(() => !tab.GetSetAT86IsBusy);
+            Assert.Equal((GlowState.Success, GlowState.Success, (byte?)17), (tab.SetBackboneTxPowerGlowState, tab.GetBackboneTxPowerGlowState, tab.BackboneTxPower));
+        }
+
+        // The thirteen fields differ from each other, so a field sent in another's place shows.
+        [Fact]
+        public async Task RangeConfigurationTabWritesTheDW1000BConfigurationAndReadsItBack()
+        {
+            var tab = new TabRangeConfigurationViewModel(_eventAggregator, _globalRelay, _globalNode);
+            await ConnectAsync("127.0.0.3", tab);
+            var dw1000B = tab.RangeConfigurationDW1000B;
+            (dw1000B.ChannelMode, dw1000B.DiscoveryTimeout, dw1000B.RangeInitToPollDelay, dw1000B.FinalToPollDelay, dw1000B.RangeRepetitions, dw1000B.BlinkRepetitions, dw1000B.PollTxToRxDelay) = (tChannelMode.ChannelMode3, 1001, 1002u, 1003u, 4, 5, 1006u);
+            (dw1000B.BlinkTxToRxDelay, dw1000B.ResponseRxToTxDelay, dw1000B.AntennaDelay, dw1000B.ActivityCode, dw1000B.ActivityParameter, dw1000B.AnchorCount) = (1007u, 1008u, 1009, 10, 1011, 12);
+            dw1000B.SetRangeConfiguration();
+            await Until(() => !dw1000B.GetSetRangeConfigurationIsBusy);
+            Assert.Equal((GlowState.Success, GlowState.Success), (dw1000B.SetRangeConfigurationGlowState, dw1000B.GetRangeConfigurationGlowState));
+            var stored = (await RTLSFunctions.GetRangeConfigurationDW1000BTask()).Result;
+            Assert.Equal((tChannelMode.ChannelMode3, (ushort)1001, 1002u, 1003u, (byte)4, (byte)5, 1006u, 1007u, 1008u, (ushort)1009, (byte)10, (ushort)1011, (byte)12),
+                         (stored.ChannelMode, stored.DiscoveryTimeout, stored.RangeInitToPollDelay, stored.FinalToPollDelay, stored.RangeRepetitions, stored.BlinkRepetitions, stored.PollTxToRxDelay, stored.BlinkTxToRxDelay, stored.ResponseRxToTxDelay, stored.AntennaDelay, stored.ActivityCode, stored.ActivityParameter, stored.AnchorCount));
+        }
+
+        [Fact]
+        public async Task TransponderTabWritesAndReadsTheLEDOutputFunctionThroughTheDataChannel()
+        {
+            var tab = new TabTransponderViewModel(_eventAggregator, _globalRelay);
+            await ConnectAsync("127.0.0.2", tab);
+            tab.TransponderMACAsString = "00-00-00-00-00-00-7A-01";
+            (tab.LEDOutputFunction, tab.LEDOutputFunctionColorIndex, tab.LEDOutputFunctionPatternIndex, tab.GetSetLEDOutputFunction) = (LEDOutputFunctionClass.LEDOutputFunctionAuto, 5, 3, true);
+            tab.StartGetSetLEDOutputFunction();
+            await Until(() => !tab.GetSetLEDOutputFunctionIsRunning);
+
+            (tab.LEDOutputFunction, tab.LEDOutputFunctionColorIndex, tab.LEDOutputFunctionPatternIndex, tab.GetSetLEDOutputFunction) = (LEDOutputFunctionClass.LEDOutputFunctionOff, 0, 0, false);
+            tab.StartGetSetLEDOutputFunction();
+            await Until(() => !tab.GetSetLEDOutputFunctionIsRunning);
+            Assert.Equal((LEDOutputFunctionClass.EnumLEDOutputFunctions.Auto, (byte)5, (byte)3), (tab.LEDOutputFunction.Value, tab.LEDOutputFunctionColorIndex, tab.LEDOutputFunctionPatternIndex));
+            // The anchor that opened the channel keeps its own.
+            Assert.Equal((byte)0, (await RTLSFunctions.GetLEDOutputFunctionTask()).Result.LEDOutputFunctionColorIndex);
+            await RTLSFunctions.SetFactoryDefaultTask(new tRelay(null, null, new tMAC64(new byte[] { 0, 0, 0, 0, 0, 0, 0x7A, 0x01 })));
+        }
     }
 }

@@ -928,6 +928,69 @@ namespace RTLSStart.ViewModels
 
         public async void SetRangeConfiguration()
         {
+            GetSetRangeConfigurationIsBusy = true;
+
+            await SetRangeConfigurationTask();
+
+            // The thirteen fields are read back after every set, as in the other groups.
+            await GetRangeConfigurationTask();
+
+            GetSetRangeConfigurationIsBusy = false;
+        }
+        /// <summary>
+        /// Sends the thirteen fields in the order of the library call.
+        /// </summary>
+        private async Task SetRangeConfigurationTask()
+        {
+            ResultClass<StructSetRangeConfiguration> dw1000Result;
+
+            switch (_dw1000Number)
+            {
+                case RTLSLib.tDW1000Number.DW1000A:
+                    {
+                        dw1000Result = await SetRangeConfigurationDW1000ATask(_channelMode, _discoveryTimeout, _rangeInitToPollDelay, _finalToPollDelay, _rangeRepetitions, _blinkRepetitions, _pollTxToRxDelay, _blinkTxToRxDelay, _responseRxToTxDelay, _antennaDelay, _activityCode, _activityParameter, _anchorCount, _globalRelay.Relay);
+
+                        break;
+                    }
+                default:
+                case RTLSLib.tDW1000Number.DW1000B:
+                    {
+                        dw1000Result = await SetRangeConfigurationDW1000BTask(_channelMode, _discoveryTimeout, _rangeInitToPollDelay, _finalToPollDelay, _rangeRepetitions, _blinkRepetitions, _pollTxToRxDelay, _blinkTxToRxDelay, _responseRxToTxDelay, _antennaDelay, _activityCode, _activityParameter, _anchorCount, _globalRelay.Relay);
+
+                        break;
+                    }
+            }
+
+            if (dw1000Result.KSRErrorCode == RTLSLib.tKSRErrorCode.KSREC_NoError)
+            {
+                if (!dw1000Result.Timeout)
+                {
+                    if (dw1000Result.Result.KSRResultFlag == RTLSLib.tKSRResultFlag.NoError)
+                    {
+                        SetRangeConfigurationGlowState = GlowState.Success;
+
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetRangeConfiguration: Successful", StatusClass.EnumType.Info));
+                    }
+                    else
+                    {
+                        SetRangeConfigurationGlowState = GlowState.Error;
+
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetRangeConfiguration: Error ({dw1000Result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                    }
+                }
+                else
+                {
+                    SetRangeConfigurationGlowState = GlowState.Error;
+
+                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetRangeConfiguration: Timeout", StatusClass.EnumType.Error));
+                }
+            }
+            else
+            {
+                SetRangeConfigurationGlowState = GlowState.Error;
+
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetRangeConfiguration: Error ({dw1000Result.KSRErrorCode})", StatusClass.EnumType.Error));
+            }
         }
 
         /// <summary>

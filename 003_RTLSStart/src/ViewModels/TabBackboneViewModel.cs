@@ -327,15 +327,87 @@ namespace RTLSStart.ViewModels
         public async void GetBackboneTxPower()
         {
             GetSetAT86IsBusy = true;
-
+            await GetBackboneTxPowerTask();
             GetSetAT86IsBusy = false;
+        }
+
+        private async Task GetBackboneTxPowerTask()
+        {
+            var result = await RTLSFunctions.GetBackboneTxPowerTask(_globalRelay.Relay);
+
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            {
+                if (!result.Timeout)
+                {
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    {
+                        if (_globalRelay.IsRelay && result.Result.Relay != null && _globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64) ||
+                           !_globalRelay.IsRelay && result.Result.Relay == null)
+                        {
+                            BackboneTxPower = result.Result.TxPower;
+
+                            GetBackboneTxPowerGlowState = GlowState.Success;
+                            await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("GetBackboneTxPower: Successful", EnumType.Info));
+                        }
+                    }
+                    else
+                    {
+                        GetBackboneTxPowerGlowState = GlowState.Error;
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetBackboneTxPower: Error ({result.Result.KSRResultFlag})", EnumType.Error));
+                    }
+                }
+                else
+                {
+                    GetBackboneTxPowerGlowState = GlowState.Error;
+                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetBackboneTxPower: Timeout", EnumType.Error));
+                }
+            }
+            else
+            {
+                GetBackboneTxPowerGlowState = GlowState.Error;
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetBackboneTxPower: Error ({result.KSRErrorCode})", EnumType.Error));
+            }
         }
 
         public async void SetBackboneTxPower()
         {
             GetSetAT86IsBusy = true;
-
+            await SetBackboneTxPowerTask();
+            // The TX power is read back after setting it, as the role is.
+            await GetBackboneTxPowerTask();
             GetSetAT86IsBusy = false;
+        }
+
+        private async Task SetBackboneTxPowerTask()
+        {
+            var result = await RTLSFunctions.SetBackboneTxPowerTask(_backboneTxPower, _globalRelay.Relay);
+
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            {
+                if (!result.Timeout)
+                {
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    {
+                        SetBackboneTxPowerGlowState = GlowState.Success;
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("SetBackboneTxPower: Successful", EnumType.Info));
+                    }
+                    else
+                    {
+                        SetBackboneTxPowerGlowState = GlowState.Error;
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetBackboneTxPower: Error ({result.Result.KSRResultFlag})", EnumType.Error));
+                    }
+                }
+                else
+                {
+                    SetBackboneTxPowerGlowState = GlowState.Error;
+                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetBackboneTxPower: Timeout", EnumType.Error));
+                }
+            }
+            else
+            {
+                SetBackboneTxPowerGlowState = GlowState.Error;
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetBackboneTxPower: Error ({result.KSRErrorCode})", EnumType.Error));
+            }
         }
 
         public async void GetBackboneNodeTable()

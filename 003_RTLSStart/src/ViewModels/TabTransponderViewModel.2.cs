@@ -1276,10 +1276,18 @@ namespace RTLSStart.ViewModels
     #region get/set LED output function methods
     public async void StartGetSetLEDOutputFunction()
     {
+      AnyIsRunning = true;
+      GetSetLEDOutputFunctionIsCanceled = false;
+      GetSetLEDOutputFunctionIsRunning = true;
+      await StartGetSetLEDOutputFunctionTask();
+      GetSetLEDOutputFunctionIsRunning = false;
+      AnyIsRunning = false;
     }
 
     public void StopGetSetLEDOutputFunction()
     {
+      GetSetLEDOutputFunctionIsCanceled = true;
+      StopGetSetLEDOutputFunctionGlowState = GlowBehavior.GlowState.Active;
     }
 
     public async void GetLEDOutputFunction()

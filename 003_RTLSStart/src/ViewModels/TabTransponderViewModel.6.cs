@@ -5,6 +5,7 @@ using RTLSStart.Classes;
 using RTLSStart.Globals;
 using RTLSStart.Interfaces;
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -294,6 +295,121 @@ namespace RTLSStart.ViewModels
                     // Error
                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... timeout", StatusClass.EnumType.Error));
                 }
+            }
+        }
+
+        /// <summary>
+        /// Reads or writes the LED output function, colour index and pattern index of every
+        /// transponder that answers on the data channel, depending on _getSetLEDOutputFunction, as
+        /// the voltage levels are. A read ends the run after the first transponder read without
+        /// error; a write ends it after one transponder for a single MAC, on an error, or on Stop.
+        /// </summary>
+        private async Task StartGetSetLEDOutputFunctionTask()
+        {
+            // Stays null when the ranging role cannot be read; the role is then not written back.
+            tRangingRole? rangingRole = null;
+            RTLSFunctions.ResultClass<RTLSFunctions.StructGetRangingRole> resultGetRangingRole = await RTLSFunctions.GetRangingRoleDW1000ATask();
+            if ((resultGetRangingRole.KSRErrorCode == tKSRErrorCode.KSREC_NoError) && !resultGetRangingRole.Timeout && (resultGetRangingRole.Result.KSRResultFlag == tKSRResultFlag.NoError))
+            {
+                rangingRole = resultGetRangingRole.Result.RangingRole;
+            }
+
+            // Clear result queue
+            while (RTLSFunctions.ResultsOpenTransponderDataChannelASync.TryDequeue(out RTLSFunctions.StructOpenTransponderDataChannelASync _)) { };
+
+            RTLSFunctions.ResultClass<RTLSFunctions.StructOpenTransponderDataChannelSync> resultOpenTransponderDataChannel = await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, _transponderMAC);
+            if (resultOpenTransponderDataChannel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            {
+                if (!resultOpenTransponderDataChannel.Timeout)
+                {
+                    if (resultOpenTransponderDataChannel.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    {
+                        GetSetLEDOutputFunctionStatus = "Started";
+                        StartGetSetLEDOutputFunctionGlowState = GlowBehavior.GlowState.Active;
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... successful", StatusClass.EnumType.Info));
+                        while (!_getSetLEDOutputFunctionIsCanceled)
+                        {
+                            if (RTLSFunctions.ResultsOpenTransponderDataChannelASync.TryDequeue(out RTLSFunctions.StructOpenTransponderDataChannelASync resultOpenTransponderDataChannelASync))
+                            {
+                                // The request named in the status texts, by the Write flag.
+                                string request = _getSetLEDOutputFunction ? "SetLEDOutputFunction" : "GetLEDOutputFunction";
+                                GetSetLEDOutputFunctionStatus = request + " ... for " + resultOpenTransponderDataChannelASync.Transponder.stDestinationAddress.ToString(" ") + " via " + resultOpenTransponderDataChannelASync.Transponder.stRelayAddress.ToString(" ");
+                                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(GetSetLEDOutputFunctionStatus, StatusClass.EnumType.Info));
+                                if (resultOpenTransponderDataChannelASync.KSRResultFlag == tKSRResultFlag.NoError)
+                                {
+                                    // The request goes to the answering transponder through its relay.
+                                    tRelay relay = new tRelay(null, resultOpenTransponderDataChannelASync.Transponder.stRelayAddress, resultOpenTransponderDataChannelASync.Transponder.stDestinationAddress);
+
+                                    tKSRErrorCode ksrErrorCode;
+                                    bool timeout;
+                                    tKSRResultFlag ksrResultFlag;
+                                    if (!_getSetLEDOutputFunction)
+                                    {
+                                        RTLSFunctions.ResultClass<RTLSFunctions.StructGetLEDOutputFunction> resultGetLEDOutputFunction = await RTLSFunctions.GetLEDOutputFunctionTask(relay);
+                                        (ksrErrorCode, timeout, ksrResultFlag) = (resultGetLEDOutputFunction.KSRErrorCode, resultGetLEDOutputFunction.Timeout, resultGetLEDOutputFunction.Result.KSRResultFlag);
+                                        if ((ksrErrorCode == tKSRErrorCode.KSREC_NoError) && !timeout && (ksrResultFlag == tKSRResultFlag.NoError))
+                                        {
+                                            // A function missing from LEDOutputFunctions gives null, which disables Start.
+                                            LEDOutputFunction = LEDOutputFunctionClass.LEDOutputFunctions.FirstOrDefault(c => c.Value == (LEDOutputFunctionClass.EnumLEDOutputFunctions)resultGetLEDOutputFunction.Result.LEDOutputFunction);
+                                            LEDOutputFunctionColorIndex = resultGetLEDOutputFunction.Result.LEDOutputFunctionColorIndex;
+                                            LEDOutputFunctionPatternIndex = resultGetLEDOutputFunction.Result.LEDOutputFunctionPatternIndex;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetLEDOutputFunction> resultSetLEDOutputFunction = await RTLSFunctions.SetLEDOutputFunctionTask((tLEDOutputFunction)_ledOutputFunction.Value, _ledOutputFunctionColorIndex, _ledOutputFunctionPatternIndex, relay);
+                                        (ksrErrorCode, timeout, ksrResultFlag) = (resultSetLEDOutputFunction.KSRErrorCode, resultSetLEDOutputFunction.Timeout, resultSetLEDOutputFunction.Result.KSRResultFlag);
+                                    }
+
+                                    bool error = (ksrErrorCode != tKSRErrorCode.KSREC_NoError) || timeout || (ksrResultFlag != tKSRResultFlag.NoError);
+                                    GetSetLEDOutputFunctionStatus = request + (ksrErrorCode != tKSRErrorCode.KSREC_NoError ? $" ... error ({ksrErrorCode})" : timeout ? " ... timeout" : ksrResultFlag != tKSRResultFlag.NoError ? $" ... error ({ksrResultFlag})" : " ... successful");
+                                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(GetSetLEDOutputFunctionStatus, error ? StatusClass.EnumType.Error : StatusClass.EnumType.Info));
+
+                                    // Closes the data channel to this transponder through its relay.
+                                    await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC, relay);
+
+                                    // A write error ends the run, so later transponders do not get the values.
+                                    if (_getSetLEDOutputFunction && error) { GetSetLEDOutputFunctionIsCanceled = true; }
+                                    if (_getSetLEDOutputFunction && _getSetLEDOutputFunctionIsCanceled)
+                                    {
+                                        GetSetLEDOutputFunctionStatus = "Canceled";
+                                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(GetSetLEDOutputFunctionStatus, StatusClass.EnumType.Warning));
+                                    }
+                                    else if (!error && (!_getSetLEDOutputFunction || !_transponderMAC.rgubMAC64.SequenceEqual(BroadcastMAC.rgubMAC64)))
+                                    {
+                                        GetSetLEDOutputFunctionIsCanceled = true;
+                                        GetSetLEDOutputFunctionStatus = "Done";
+                                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(GetSetLEDOutputFunctionStatus, StatusClass.EnumType.Info));
+                                    }
+                                }
+                                // Puts back the ranging role read at the start after each handled answer.
+                                if (rangingRole != null) await RTLSFunctions.SetRangingRoleDW1000ATask((tRangingRole)rangingRole);
+                            }
+                            else await Task.Delay(100);
+                        }
+
+                        // Closes the data channel for all transponders once the loop has ended.
+                        await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, DisableMAC);
+
+                        GetSetLEDOutputFunctionStatus = "Stopped";
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(GetSetLEDOutputFunctionStatus, StatusClass.EnumType.Info));
+                    }
+                    else
+                    {
+                        StartGetSetLEDOutputFunctionGlowState = GlowBehavior.GlowState.Stop;
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"OpenTransponderDataChannel ... error ({resultOpenTransponderDataChannel.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                    }
+                }
+                else
+                {
+                    StartGetSetLEDOutputFunctionGlowState = GlowBehavior.GlowState.Stop;
+                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("OpenTransponderDataChannel ... timeout", StatusClass.EnumType.Error));
+                }
+            }
+            else
+            {
+                StartGetSetLEDOutputFunctionGlowState = GlowBehavior.GlowState.Stop;
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"OpenTransponderDataChannel ... error ({resultOpenTransponderDataChannel.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
