@@ -195,5 +195,23 @@ namespace RTLS.Tests
             var written = File.GetLastWriteTime(typeof(DialogAboutViewModel).Assembly.Location);
             Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
         }
+
+        [Fact]
+        public async Task ConfigurationTabWritesTheSerialNumberAndTheDW1000BMAC()
+        {
+            var tab = new TabConfigurationViewModel(_eventAggregator, _globalNode, _globalRelay);
+            await ConnectAsync("127.0.0.3", tab);
+            tab.SerialNumber = "KS-0102";
+            tab.SetSerialNumber();
+            await Until(() => !tab.GetSetSerialNumberIsBusy);
+            tab.DW1000BMAC = "00:00:00:00:00:00:D1:22";
+            tab.SetDW1000BInformation();
+            await Until(() => !tab.GetSetDW1000BInformationIsBusy);
+            // The Get after each Set puts the node's values into the tab and the shared node.
+            Assert.Equal((GlowState.Success, GlowState.Success, "KS-0102", "00-00-00-00-00-00-D1-22"), (tab.SetSerialNumberGlowState, tab.SetDW1000BInformationGlowState, _globalNode.SerialNumber, tab.DW1000BMAC));
+
+            tab.DW1000BMAC = "00-00-00-00-00-00-D1";
+            Assert.False(tab.CanSetDW1000BInformation);
+        }
     }
 }

@@ -159,8 +159,11 @@ namespace RTLSStart.ViewModels
                     NotifyOfPropertyChange(() => CanGetTime);
                     NotifyOfPropertyChange(() => CanSetTime);
                     NotifyOfPropertyChange(() => CanGetEthernetMAC);
+                    NotifyOfPropertyChange(() => CanSetEthernetMAC);
                     NotifyOfPropertyChange(() => CanGetDW1000AInformation);
+                    NotifyOfPropertyChange(() => CanSetDW1000AInformation);
                     NotifyOfPropertyChange(() => CanGetDW1000BInformation);
+                    NotifyOfPropertyChange(() => CanSetDW1000BInformation);
                     NotifyOfPropertyChange(() => CanGetAT86MAC);
                     NotifyOfPropertyChange(() => CanSetAT86MAC);
                     NotifyOfPropertyChange(() => CanGetInfo);
@@ -1633,6 +1636,21 @@ namespace RTLSStart.ViewModels
         
 
         /// <summary>
+        /// Write, then read back, so the text box shows the MAC the node stores. The readback runs
+        /// even when the write failed. CanSetEthernetMAC lets only a text through that matches the
+        /// six-byte pattern.
+        /// </summary>
+        public async void SetEthernetMAC()
+        {
+            GetSetEthernetMACIsBusy = true;
+            var _ksrRequestResultClass = await RTLSFunctions.SetMACEthernetTask(MACAsBytes(_ethernetMAC, _regexMAC6Pattern), _globalRelay.Relay);
+            SetEthernetMACGlowState = await GlowStateOfSetTask("SetEthernetMAC", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            await GetEthernetMACTask();
+            GetSetEthernetMACIsBusy = false;
+        }
+
+
+        /// <summary>
         /// Caliburn action; one busy flag covers both the MAC and the temperature request of chip
         /// A.
         /// </summary>
@@ -1725,6 +1743,19 @@ namespace RTLSStart.ViewModels
 
 
         /// <summary>
+        /// Writes the MAC of chip A; the temperature is read only. The readback reads both.
+        /// </summary>
+        public async void SetDW1000AInformation()
+        {
+            GetSetDW1000AInformationIsBusy = true;
+            var _ksrRequestResultClass = await RTLSFunctions.SetDW1000AMACTask(MACAsBytes(_dw1000AMAC, _regexMAC8Pattern), _globalRelay.Relay);
+            SetDW1000AInformationGlowState = await GlowStateOfSetTask("SetDW1000AMAC", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            await GetDW1000AInformationTask();
+            GetSetDW1000AInformationIsBusy = false;
+        }
+
+
+        /// <summary>
         /// Caliburn action; one busy flag covers both the MAC and the temperature request of chip
         /// B.
         /// </summary>
@@ -1813,6 +1844,19 @@ namespace RTLSStart.ViewModels
 
 
         /// <summary>
+        /// Writes the MAC of chip B, as for chip A.
+        /// </summary>
+        public async void SetDW1000BInformation()
+        {
+            GetSetDW1000BInformationIsBusy = true;
+            var _ksrRequestResultClass = await RTLSFunctions.SetDW1000BMACTask(MACAsBytes(_dw1000BMAC, _regexMAC8Pattern), _globalRelay.Relay);
+            SetDW1000BInformationGlowState = await GlowStateOfSetTask("SetDW1000BMAC", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            await GetDW1000BInformationTask();
+            GetSetDW1000BInformationIsBusy = false;
+        }
+
+
+        /// <summary>
         /// Caliburn action; the busy flag disables both AT86 buttons until the read has finished.
         /// </summary>
         public async void GetAT86MAC()
@@ -1859,6 +1903,19 @@ namespace RTLSStart.ViewModels
                 GetAT86MACGlowState = Effects.GlowBehavior.GlowState.Error;
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetAT86MAC: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
             }
+        }
+
+
+        /// <summary>
+        /// Write, then read back the AT86 MAC.
+        /// </summary>
+        public async void SetAT86MAC()
+        {
+            GetSetAT86MACIsBusy = true;
+            var _ksrRequestResultClass = await RTLSFunctions.SetAT86MACTask(MACAsBytes(_at86MAC, _regexMAC8Pattern), _globalRelay.Relay);
+            SetAT86MACGlowState = await GlowStateOfSetTask("SetAT86MAC", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            await GetAT86MACTask();
+            GetSetAT86MACIsBusy = false;
         }
 
 
@@ -1964,6 +2021,19 @@ namespace RTLSStart.ViewModels
 
 
         /// <summary>
+        /// Write, then read back, so the text box shows the serial number the node stores.
+        /// </summary>
+        public async void SetSerialNumber()
+        {
+            GetSetSerialNumberIsBusy = true;
+            var _ksrRequestResultClass = await RTLSFunctions.SetSerialNumberTask(_serialNumber, _globalRelay.Relay);
+            SetSerialNumberGlowState = await GlowStateOfSetTask("SetSerialNumber", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            await GetSerialNumberTask();
+            GetSetSerialNumberIsBusy = false;
+        }
+
+
+        /// <summary>
         /// Caliburn action; the busy flag disables both type number buttons until the read has
         /// finished.
         /// </summary>
@@ -2014,6 +2084,19 @@ namespace RTLSStart.ViewModels
 
 
         /// <summary>
+        /// Write, then read back, as for the serial number.
+        /// </summary>
+        public async void SetTypeNumber()
+        {
+            GetSetTypeNumberIsBusy = true;
+            var _ksrRequestResultClass = await RTLSFunctions.SetTypeNumberTask(_typeNumber, _globalRelay.Relay);
+            SetTypeNumberGlowState = await GlowStateOfSetTask("SetTypeNumber", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            await GetTypeNumberTask();
+            GetSetTypeNumberIsBusy = false;
+        }
+
+
+        /// <summary>
         /// Caliburn action; the busy flag disables both hardware ID buttons until the read has
         /// finished.
         /// </summary>
@@ -2060,6 +2143,59 @@ namespace RTLSStart.ViewModels
                 GetHardwareIDGlowState = Effects.GlowBehavior.GlowState.Error;
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetHardwareID: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
             }
+        }
+
+
+        /// <summary>
+        /// Write, then read back the hardware ID.
+        /// </summary>
+        public async void SetHardwareID()
+        {
+            GetSetHardwareIDIsBusy = true;
+            var _ksrRequestResultClass = await RTLSFunctions.SetHardwareIDTask(_hardwareID, _globalRelay.Relay);
+            SetHardwareIDGlowState = await GlowStateOfSetTask("SetHardwareID", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            await GetHardwareIDTask();
+            GetSetHardwareIDIsBusy = false;
+        }
+
+
+        /// <summary>
+        /// The bytes of a MAC text that matches the pattern, one per hex pair in the order typed.
+        /// Each group holds exactly two hex digits, so the parse always fits in a byte.
+        /// </summary>
+        private static byte[] MACAsBytes(string mac, string pattern)
+        {
+            return Regex.Match(mac, pattern).Groups.Cast<Group>().Skip(1).Select(group => byte.Parse(group.Value, System.Globalization.NumberStyles.HexNumber)).ToArray();
+        }
+
+        /// <summary>
+        /// The answer to a write, checked in the order of the other Set tasks: error code, then
+        /// timeout, then result flag. Publishes the status and returns the glow state for the Set
+        /// button.
+        /// </summary>
+        private async Task<Effects.GlowBehavior.GlowState> GlowStateOfSetTask(string name, tKSRErrorCode ksrErrorCode, bool timeout, tKSRResultFlag ksrResultFlag)
+        {
+            if (ksrErrorCode == tKSRErrorCode.KSREC_NoError)
+            {
+                if (!timeout)
+                {
+                    if (ksrResultFlag == tKSRResultFlag.NoError)
+                    {
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"{name}: Successful", StatusClass.EnumType.Info));
+                        return Effects.GlowBehavior.GlowState.Success;
+                    }
+                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"{name}: Error ({ksrResultFlag})", StatusClass.EnumType.Error));
+                }
+                else
+                {
+                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"{name}: Timeout", StatusClass.EnumType.Error));
+                }
+            }
+            else
+            {
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"{name}: Error ({ksrErrorCode})", StatusClass.EnumType.Error));
+            }
+            return Effects.GlowBehavior.GlowState.Error;
         }
 
         #endregion
