@@ -169,8 +169,17 @@ public static unsafe partial class RTLS
 
     public static int setRangingRoleDW1000B(CPort* p, tRangingRole enRangingRole, tRelay* r) => SetRangingRole(p, tDW1000Number.DW1000B, enRangingRole, r);
 
-    // Counts the ranging events a DW1000 was asked for.
-    private static int SetRangingEvent(CPort* p, tDW1000Number en, tRelay* r) => Send(p, r, "SetRangingEventDW1000" + en.ToString()[6], On(en, n => Store("RangingEvents" + en, n.Get<uint>("RangingEvents" + en) + 1)(n)), Acknowledge);
+    // Counts the ranging events a DW1000 was asked for; after the answer, the node ranges the tags
+    // (see RTLS.Ranging.cs).
+    private static int SetRangingEvent(CPort* p, tDW1000Number en, tRelay* r)
+    {
+        Port port = p != null ? Target<Port>(p) : null;
+        return Send(p, r, "SetRangingEventDW1000" + en.ToString()[6], On(en, n => Store("RangingEvents" + en, n.Get<uint>("RangingEvents" + en) + 1)(n)), (n, f, fp, t, rr) =>
+        {
+            Acknowledge(n, f, fp, t, rr);
+            if (f == Flag.NoError && port.Callbacks.TryGetValue("RangingData", out IntPtr pCallback)) RangingRound(n, en, pCallback, t);
+        });
+    }
 
     public static int setRangingEventDW1000A(CPort* p, tRelay* r) => SetRangingEvent(p, tDW1000Number.DW1000A, r);
 

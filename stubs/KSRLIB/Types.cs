@@ -41,9 +41,28 @@ public unsafe struct stBackboneNodes
     public stBackboneNodes* pNext;
 }
 
-// Read by RTLSLib at fixed offsets only (0 to 68).
-[StructLayout(LayoutKind.Sequential, Size = 72)]
-public struct tRangingData { }
+// Read by RTLSLib at fixed offsets only (0 to 68); the fields sit at those offsets.
+[StructLayout(LayoutKind.Explicit, Size = 72)]
+public unsafe struct tRangingData
+{
+    [FieldOffset(0)] public uint udwMessageFormat;
+    [FieldOffset(4)] public fixed byte rgubAnchorID[8];
+    [FieldOffset(12)] public fixed byte rgubTagID[8];
+    [FieldOffset(20)] public uint udwTimeOfFlight;
+    [FieldOffset(24)] public uint udwRangingID;
+    [FieldOffset(28)] public uint udwDateTime;
+    [FieldOffset(32)] public ushort uwBatteryVoltage;
+    [FieldOffset(36)] public uint udwFirmwareVersion;
+    [FieldOffset(40)] public fixed byte rgubSynchronisedAnchorID[8];
+    [FieldOffset(48)] public ulong ulwTimeOfArrival;
+    [FieldOffset(56)] public short swReceiveSignalPower;
+    [FieldOffset(58)] public short swDW1000ADirectPathQIRatio;
+    [FieldOffset(60)] public sbyte sbDW1000ASHRPhase;
+    [FieldOffset(62)] public short swDW1000BDirectPathQIRatio;
+    [FieldOffset(64)] public sbyte sbDW1000BSHRPhase;
+    [FieldOffset(66)] public ushort uwDW1000ADW1000BDistance;
+    [FieldOffset(68)] public byte ubAntennaType;
+}
 
 public unsafe struct tSnifferDataUWB
 {

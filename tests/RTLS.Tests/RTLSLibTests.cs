@@ -246,9 +246,9 @@ namespace RTLS.Tests
             ConcurrentDictionary<string, tFoundNode> found = new ConcurrentDictionary<string, tFoundNode>();
             RTLSLibDotNet.SetResultHandlerFoundNode(n => found[string.Join(".", n.rgubIPAddress)] = n);
             Assert.Equal(tKSRErrorCode.KSREC_NoError, RTLSLibDotNet.StartSearchNode());
-            Assert.True(SpinWait.SpinUntil(() => found.Count == 2, 5000));
+            Assert.True(SpinWait.SpinUntil(() => found.Count == 3, 5000));
             RTLSLibDotNet.StopSearchNode();
-            Assert.Equal(new[] { "127.0.0.2", "127.0.0.3" }, found.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "127.0.0.2", "127.0.0.3", "127.0.0.4" }, found.Keys.OrderBy(k => k));
             Assert.Equal(("anchor-2", 0x02020000u, 9u), (found["127.0.0.3"].pcHostname, found["127.0.0.3"].udwFirmwareVersionHighLowSub, found["127.0.0.3"].udwFirmwareVersionBuild));
 
             Assert.Equal(tKSRErrorCode.KSREC_NoError, RTLSLibDotNet.BlinkNode(found["127.0.0.3"].rgubMACAddress, 5));

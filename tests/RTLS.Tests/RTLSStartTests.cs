@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Caliburn.Micro;
 using RTLSLib;
 using RTLSStart.Classes;
@@ -161,7 +162,7 @@ namespace RTLS.Tests
             await Until(() => tab.ScanIsBusy);
             await Until(() => !tab.ScanIsBusy, 30000);
             // Each node stays online after the scan has read it and disconnected.
-            Assert.Equal(new[] { ("127.0.0.2", "anchor-1", "KS-0001", (bool?)true), ("127.0.0.3", "anchor-2", "KS-0002", (bool?)true) },
+            Assert.Equal(new[] { ("127.0.0.2", "anchor-1", "KS-0001", (bool?)true), ("127.0.0.3", "anchor-2", "KS-0002", (bool?)true), ("127.0.0.4", "anchor-3", "KS-0003", (bool?)true) },
                          tab.ScanResults.Select(s => (s.IPAddressAsString, s.Hostname, s.SerialNumber, s.IsOnline)).OrderBy(s => s.IPAddressAsString));
         }
 
@@ -194,6 +195,35 @@ namespace RTLS.Tests
             var buildDate = DateTime.Parse(DialogAboutViewModel.AssemblyBuildDateAsString, CultureInfo.CurrentCulture);
             var written = File.GetLastWriteTime(typeof(DialogAboutViewModel).Assembly.Location);
             Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
+        }
+
+        // One ranging round of the stand-in ranges the tag of nodes.xml by each anchor radio; the
+        // tab's tree holds its readings, which match the geometry of nodes.xml.
+        [Fact]
+        public async Task RangingDataTabShowsTheTagRangedByEveryAnchor()
+        {
+            var visual = new TabRangingDataVisualViewModel(_eventAggregator, null);
+            var tab = new TabRangingDataViewModel(_eventAggregator, visual);
+            await ConnectAsync("127.0.0.2", tab);
+            tab.StartRanging();
+            Assert.True(visual.RangingIsRunning);
+            await Until(() => tab.RangingData.Count > 0 && tab.RangingData[0].Localizations.Count > 1);
+            tab.StopRanging();
+            await Until(() => !tab.RangingIsRunning);
+            Assert.False(visual.RangingIsRunning);
+
+            var nodes = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "nodes.xml")).Root.Elements("Node").ToList();
+            var tag = nodes.Single(n => n.Attribute("IPAddress") == null);
+            var anchors = tab.RangingData.Single(t => t.TagID == ((string)tag.Attribute("MACDW1000A")).Replace(':', '-')).Localizations[0].Anchors;
+            Assert.Equal(6, anchors.Count);
+            foreach (var node in nodes.Where(n => n.Attribute("IPAddress") != null))
+                foreach (var anchor in anchors.Where(a => a.AnchorID.Replace('-', ':') == (string)node.Attribute("MACDW1000A") || a.AnchorID.Replace('-', ':') == (string)node.Attribute("MACDW1000B")))
+                {
+                    double dx = (int)tag.Attribute("X") - (int)node.Attribute("X"), dy = (int)tag.Attribute("Y") - (int)node.Attribute("Y");
+                    Assert.InRange(anchor.RangingDataTOF.Single().Distance * 100 - Math.Sqrt(dx * dx + dy * dy), -3, 3);
+                    var bearing = (int)node.Attribute("OrientationAngle") - anchor.RangingDataAOA.Single().AngleOfArrival;
+                    Assert.InRange(Math.IEEERemainder(bearing - Math.Atan2(dy, dx) * 180 / Math.PI, 360), -3, 3);
+                }
         }
     }
 }

@@ -1,14 +1,26 @@
+using System.ComponentModel.Composition;
+using Caliburn.Micro;
+using RTLSLib;
 using RTLSStart.Classes;
+using RTLSStart.Interfaces;
 
 namespace RTLSStart.ViewModels
 {
     /// <summary>
     /// The option tab that shows the room layout with its anchors (TabRangingDataVisualView).
-    /// Its ranging job is not written yet, so it is not exported as a tab.
+    /// The ranging data tab sets RangingIsRunning and hands it each reading.
     /// </summary>
+    [Export(typeof(OptionTabViewModelClass))]
+    [Export(typeof(TabRangingDataVisualViewModel))]
     class TabRangingDataVisualViewModel : OptionTabViewModelClass
     {
         private KRTLSNodeClass _selectedNode;
+        private bool _rangingIsRunning;
+
+        [ImportingConstructor]
+        public TabRangingDataVisualViewModel(IEventAggregator eventAggregator, IDialogManager dialogManager)
+        {
+        }
 
         public override bool IsBusy { get; set; }
         public override string Abbreviation { get; set; } = "RDV";
@@ -17,7 +29,11 @@ namespace RTLSStart.ViewModels
         /// <summary>
         /// While ranging runs, the anchors cannot be picked or moved.
         /// </summary>
-        public bool RangingIsRunning { get; private set; }
+        public bool RangingIsRunning
+        {
+            get => _rangingIsRunning;
+            set => Set(ref _rangingIsRunning, value);
+        }
 
         /// <summary>
         /// The anchor picked in the layout.
@@ -26,6 +42,13 @@ namespace RTLSStart.ViewModels
         {
             get => _selectedNode;
             set => Set(ref _selectedNode, value);
+        }
+
+        /// <summary>
+        /// One reading of the ranging data tab, for the localisation.
+        /// </summary>
+        public void AddRangingData(tRangingData rangingData)
+        {
         }
     }
 }

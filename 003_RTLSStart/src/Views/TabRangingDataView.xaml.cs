@@ -1,0 +1,10 @@
+namespace RTLSStart.Views
+{
+    public partial class TabRangingDataView
+    {
+        public TabRangingDataView()
+        {
+            InitializeComponent();
+        }
+    }
+}
