@@ -281,7 +281,7 @@ namespace RTLSLib
             return ConnectNodeEx(pstCommunicationConfig, ref piSYRATOErrorCode);
         }
 
-        // establish a connection and report the extended (socket) error of a failed connect
+        // establish a connection and report the extended (socket or serial port) error of a failed connect
         public unsafe tKSRErrorCode ConnectNodeEx(tCommunicationConfig pstCommunicationConfig, ref Int32 piErrorCode)
         {
             tKSRErrorCode enSYRATOErrorCode = tKSRErrorCode.KSREC_WrongParameters;
@@ -289,7 +289,7 @@ namespace RTLSLib
             _semOpenAndClose.WaitOne();
             // One instance has one port: a port still open is closed first.
             ClosePort();
-            if (pstCommunicationConfig != null && pstCommunicationConfig.enConnectionType == tConnectionType.ENC_Ethernet && pstCommunicationConfig.stEthernet.sIPAddress != null)
+            if (pstCommunicationConfig != null && (pstCommunicationConfig.enConnectionType == tConnectionType.ENC_Ethernet && pstCommunicationConfig.stEthernet.sIPAddress != null || pstCommunicationConfig.enConnectionType == tConnectionType.ENC_Serial))
             {
                 CPort* pPort = RTLS.newCPort();
 
@@ -308,7 +308,8 @@ namespace RTLSLib
 
                 IntPtr pcIPAddress = Marshal.StringToHGlobalAnsi(pstCommunicationConfig.stEthernet.sIPAddress);
                 Int32 iErrorCode = 0;
-                if (RTLS.openEthernet(pPort, (sbyte*)pcIPAddress, &iErrorCode) == 0)
+                // The serial port is handed over by its number, as the IP address is for Ethernet.
+                if ((pstCommunicationConfig.enConnectionType == tConnectionType.ENC_Serial ? RTLS.openSerial(pPort, pstCommunicationConfig.stSerial.ubCOMPort, &iErrorCode) : RTLS.openEthernet(pPort, (sbyte*)pcIPAddress, &iErrorCode)) == 0)
                 {
                     _pPort = pPort;
                     enSYRATOErrorCode = tKSRErrorCode.KSREC_NoError;

@@ -388,6 +388,7 @@ namespace RTLSLib
     }
     public struct tSerial
     {
+        public byte ubCOMPort;
     }
     /// <summary>
     /// A struct: the array that GetBackboneNodeStates hands out is filled in place.

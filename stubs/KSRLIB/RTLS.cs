@@ -24,6 +24,9 @@ public static unsafe partial class RTLS
     // Windows socket error for a refused connection, as the extended error of a failed open.
     private const int WSAECONNREFUSED = 10061;
 
+    // Windows error for a serial port that isn't there, as the extended error of a failed open.
+    private const int ERROR_FILE_NOT_FOUND = 2;
+
     public static void* malloc(nuint size) => NativeMemory.Alloc(size);
 
     public static void free(void* p) => NativeMemory.Free(p);
@@ -46,15 +49,25 @@ public static unsafe partial class RTLS
     // Opens the port to the node with this IP address; 0 on success, else the extended error is set.
     public static int openEthernet(CPort* pPort, sbyte* pcIPAddress, int* piError)
     {
-        Port port = Target<Port>(pPort);
         string sIPAddress = new string(pcIPAddress);
-        port.Node = Node.Nodes.Find(n => n.Text("IPAddress").Length != 0 && n.IPAddressText == sIPAddress);
+        return Open(pPort, Node.Nodes.Find(n => n.Text("IPAddress").Length != 0 && n.IPAddressText == sIPAddress), sIPAddress, WSAECONNREFUSED, piError);
+    }
+
+    // Opens the serial port COM<ubCOMPort> to the node that nodes.xml lists on it (COMPort); as openEthernet.
+    public static int openSerial(CPort* pPort, byte ubCOMPort, int* piError) =>
+        Open(pPort, Node.Nodes.Find(n => n.Text("COMPort") == ubCOMPort.ToString()), "COM " + ubCOMPort, ERROR_FILE_NOT_FOUND, piError);
+
+    // The port's thread answers the node's requests; without a node, the extended error iError is set.
+    private static int Open(CPort* pPort, Node node, string sName, int iError, int* piError)
+    {
+        Port port = Target<Port>(pPort);
+        port.Node = node;
         if (port.Node == null)
         {
-            *piError = WSAECONNREFUSED;
+            *piError = iError;
             return 1;
         }
-        port.Thread = new Thread(() => { foreach (Action action in port.Queue.GetConsumingEnumerable()) action(); }) { IsBackground = true, Name = "CPort " + sIPAddress };
+        port.Thread = new Thread(() => { foreach (Action action in port.Queue.GetConsumingEnumerable()) action(); }) { IsBackground = true, Name = "CPort " + sName };
         port.Thread.Start();
         return 0;
     }

@@ -391,6 +391,15 @@ namespace RTLSStart.ViewModels
             communicationConfig.stEthernet.sIPAddress = _ipAddressAsString;
             await ConnectTask(communicationConfig);
         }
+        public async void ConnectCOM()
+        {
+            var communicationConfig = new tCommunicationConfig()
+            {
+                enConnectionType = tConnectionType.ENC_Serial
+            };
+            communicationConfig.stSerial.ubCOMPort = _comPort.Value;
+            await ConnectTask(communicationConfig);
+        }
         async Task ConnectTask(tCommunicationConfig communicationConfig)
         {
             TryToConnect = true;
@@ -433,12 +442,31 @@ namespace RTLSStart.ViewModels
 
                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Connected to " + _ipAddressAsString, StatusClass.EnumType.Info));
                 }
+                else if (communicationConfig.enConnectionType == tConnectionType.ENC_Serial)
+                {
+                    _connectionType = tConnectionType.ENC_Serial;
+
+                    // The port's name takes the place of the IP address, also in the window title.
+                    await _eventAggregator.PublishOnUIThreadAsync(new MessageClass(MessageClass.EnumMessageType.Connected, _comPort.Key));
+
+                    ApplicationSettings.COMPort = _comPort.Value;
+
+                    ConnectCOMGlowState = GlowBehavior.GlowState.Success;
+
+                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Connected to " + _comPort.Key, StatusClass.EnumType.Info));
+                }
             }
             else if(communicationConfig.enConnectionType == tConnectionType.ENC_Ethernet)
             {
                 ConnectGlowState = GlowBehavior.GlowState.Error;
 
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Can't connect to " +_ipAddressAsString + ": " + new System.ComponentModel.Win32Exception(win32ErrorCode).Message, StatusClass.EnumType.Error));
+            }
+            else if (communicationConfig.enConnectionType == tConnectionType.ENC_Serial)
+            {
+                ConnectCOMGlowState = GlowBehavior.GlowState.Error;
+
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Can't connect to " + _comPort.Key + ": " + new System.ComponentModel.Win32Exception(win32ErrorCode).Message, StatusClass.EnumType.Error));
             }
 
             // Cleared on both success and failure so the connect commands re-evaluate.
@@ -448,8 +476,13 @@ namespace RTLSStart.ViewModels
         {
             await DisconnectTask();
         }
+        public async void DisconnectCOM()
+        {
+            await DisconnectTask();
+        }
         /// <summary>
-        /// A failed disconnect leaves IsConnected true. Only Ethernet gets a glow and status text.
+        /// A failed disconnect leaves IsConnected true. The glow and status text are those of the
+        /// transport that was used to connect.
         /// </summary>
         async Task DisconnectTask()
         {
@@ -467,11 +500,22 @@ namespace RTLSStart.ViewModels
 
                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Disconnected from " + _ipAddressAsString, StatusClass.EnumType.Info));
                 }
+                else if (_connectionType == tConnectionType.ENC_Serial)
+                {
+                    DisconnectCOMGlowState = GlowBehavior.GlowState.Success;
+
+                    await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Disconnected from " + _comPort.Key, StatusClass.EnumType.Info));
+                }
             }
             else if(_connectionType == tConnectionType.ENC_Ethernet)
             {
                 DisconnectGlowState = GlowBehavior.GlowState.Error;
                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Can't disconnect from " + _ipAddressAsString, StatusClass.EnumType.Error));
+            }
+            else if (_connectionType == tConnectionType.ENC_Serial)
+            {
+                DisconnectCOMGlowState = GlowBehavior.GlowState.Error;
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Can't disconnect from " + _comPort.Key, StatusClass.EnumType.Error));
             }
         }
         /// <summary>
