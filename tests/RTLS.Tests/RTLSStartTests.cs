@@ -195,5 +195,29 @@ namespace RTLS.Tests
             var written = File.GetLastWriteTime(typeof(DialogAboutViewModel).Assembly.Location);
             Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
         }
+
+        // The serial path of the connect tab. The ApplicationSettings it takes can be made once per
+        // process (the program's MEF shares it); it saves the port in the program's settings file.
+        [Fact]
+        public async Task ConnectTabConnectsOverTheCOMPortOfTheNode()
+        {
+            var tab = new TabConnectViewModel(_eventAggregator, _globalRelay, new ApplicationSettings(), _globalNode);
+            // The stand-in's anchor-1 answers on COM 3; no COM names are listed on this machine.
+            tab.COMPort = new COMPortClass(3);
+            tab.ConnectCOM();
+            await Until(() => !tab.TryToConnect);
+            Assert.Equal((true, GlowState.Success, "KS-0001", (byte?)3), (tab.IsConnected, tab.ConnectCOMGlowState, _globalNode.SerialNumber, tab.ApplicationSettings.COMPort));
+            Assert.Equal((false, true), (tab.CanDisconnect, tab.CanDisconnectCOM));
+
+            tab.DisconnectCOM();
+            await Until(() => !tab.IsConnected);
+            Assert.Equal(GlowState.Success, tab.DisconnectCOMGlowState);
+
+            // A port that no node is on fails and leaves the tab disconnected.
+            tab.COMPort = new COMPortClass(4);
+            tab.ConnectCOM();
+            await Until(() => !tab.TryToConnect);
+            Assert.Equal((false, GlowState.Error, true), (tab.IsConnected, tab.ConnectCOMGlowState, tab.CanConnectCOM));
+        }
     }
 }
