@@ -195,5 +195,25 @@ namespace RTLS.Tests
             var written = File.GetLastWriteTime(typeof(DialogAboutViewModel).Assembly.Location);
             Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
         }
+
+        [Fact]
+        public async Task UpdateFlashesTheFileIntoEachScannedNode()
+        {
+            var tab = new TabScanViewModel(_eventAggregator, null);
+            async Task Scan() { tab.Start(); await Until(() => tab.ScanIsBusy); await Until(() => !tab.ScanIsBusy, 30000); }
+            await Scan();
+            // Header: its own length (12), the image length (1000), version 3.1.7; then the image.
+            var updateFile = new byte[1012];
+            new byte[] { 12, 0, 0, 0, 0xE8, 0x03, 0, 0, 3, 1, 7, 0 }.CopyTo(updateFile, 0);
+            await tab.UpdateTask(updateFile);
+
+            // The scan reads each node's firmware version again.
+            await Scan();
+            // The nodes go back to the data file's firmware before the checks.
+            foreach (var ipAddress in new[] { "127.0.0.2", "127.0.0.3" }) await ConnectAsync(ipAddress, tab);
+            Assert.Equal(GlowState.Success, tab.UpdateGlowState);
+            Assert.Equal(new[] { ("127.0.0.2", "3.1.7"), ("127.0.0.3", "3.1.7") },
+                         tab.ScanResults.Select(s => (s.IPAddressAsString, $"{s.FirmwareVersion.High}.{s.FirmwareVersion.Low}.{s.FirmwareVersion.Sub}")).OrderBy(s => s.Item1));
+        }
     }
 }

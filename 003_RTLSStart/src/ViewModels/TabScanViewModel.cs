@@ -236,6 +236,28 @@ namespace RTLSStart.ViewModels
         }
         #endregion
 
+        #region Update
+        public void Update()
+        {
+            var openFileDialog = new OpenFileDialog
+            {
+                Filter = @"Firmware update file|*.bin"
+            };
+            var result = openFileDialog.ShowDialog();
+
+            if (!(result.HasValue && result.Value)) return;
+            try
+            {
+                var updateFile = File.ReadAllBytes(openFileDialog.FileName);
+                Task.Run(() => UpdateTask(updateFile));
+            }
+            catch (Exception e)
+            {
+                _eventAggregator.PublishOnUIThreadAsync(new StatusClass(e.Message, StatusClass.EnumType.Error));
+            }
+        }
+        #endregion
+
         #region ExportXML
         public async void ExportXML()
         {
@@ -636,6 +658,30 @@ namespace RTLSStart.ViewModels
             }
                 
             scanResult.IsBusy = false;
+        }
+
+        /// <summary>
+        /// Updates every scanned node, each with its children, from one update file. The nodes
+        /// run side by side; in slow mode the shared slot takes them one at a time.
+        /// </summary>
+        internal async Task UpdateTask(byte[] updateFile)
+        {
+            ScanIsBusy = true;
+            UpdateGlowState = Effects.GlowBehavior.GlowState.Active;
+
+            var errors = await Task.WhenAll(ScanResults.Select(c => UpdateTask(c, updateFile, ScanResults.Count)));
+            if (errors.Any(c => c))
+            {
+                UpdateGlowState = Effects.GlowBehavior.GlowState.Error;
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Update ... error", StatusClass.EnumType.Error));
+            }
+            else
+            {
+                UpdateGlowState = Effects.GlowBehavior.GlowState.Success;
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Update ... successful", StatusClass.EnumType.Info));
+            }
+
+            ScanIsBusy = false;
         }
 
         /// <summary>
