@@ -1163,19 +1163,15 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.NoError)
+                var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
+                if (target != null)
                 {
-                    var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
-                    if (target != null)
-                    {
-                        // UpdateResultFlag is only written on Success, so a failed answer leaves
-                        // the flag from an earlier step. UpdateTask reads this flag after each
-                        // wait.
-                        target.UpdateResultFlag = ksrResultFlag;
-                        target.UpdateMaxDataSize = maxDataSize;
-                        target.UpdateOffset = offset;
-                        target.UpdateLength = length;
-                    }
+                    // Every answer writes UpdateResultFlag, which UpdateTask reads after each
+                    // wait before it takes the other values.
+                    target.UpdateResultFlag = ksrResultFlag;
+                    target.UpdateMaxDataSize = maxDataSize;
+                    target.UpdateOffset = offset;
+                    target.UpdateLength = length;
                 }
 
                 scanResult.Semaphores[EnumChecks.UpdatePrepare].Release();
@@ -1186,13 +1182,9 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.NoError)
-                {
-                    var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
-                    // Only a Success answer overwrites the flag. UpdateTask checks the flag after
-                    // each chunk.
-                    if (target != null) target.UpdateResultFlag = ksrResultFlag;
-                }
+                var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
+                // UpdateTask checks the flag after each chunk.
+                if (target != null) target.UpdateResultFlag = ksrResultFlag;
 
                 scanResult.Semaphores[EnumChecks.UpdateTransmitData].Release();
             }
@@ -1202,11 +1194,8 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.NoError)
-                {
-                    var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
-                    if (target != null) target.UpdateResultFlag = ksrResultFlag;
-                }
+                var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
+                if (target != null) target.UpdateResultFlag = ksrResultFlag;
 
                 scanResult.Semaphores[EnumChecks.UpdateFlash].Release();
             }
@@ -1216,11 +1205,8 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.NoError)
-                {
-                    var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
-                    if (target != null) target.UpdateResultFlag = ksrResultFlag;
-                }
+                var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
+                if (target != null) target.UpdateResultFlag = ksrResultFlag;
 
                 scanResult.Semaphores[EnumChecks.Reboot].Release();
             }
