@@ -236,6 +236,28 @@ namespace RTLSStart.ViewModels
         }
         #endregion
 
+        #region Update
+        public void Update()
+        {
+            var openFileDialog = new OpenFileDialog
+            {
+                Filter = @"Firmware update file|*.bin"
+            };
+            var result = openFileDialog.ShowDialog();
+
+            if (!(result.HasValue && result.Value)) return;
+            try
+            {
+                var updateFile = File.ReadAllBytes(openFileDialog.FileName);
+                Task.Run(() => UpdateTask(updateFile));
+            }
+            catch (Exception e)
+            {
+                _eventAggregator.PublishOnUIThreadAsync(new StatusClass(e.Message, StatusClass.EnumType.Error));
+            }
+        }
+        #endregion
+
         #region ExportXML
         public async void ExportXML()
         {
@@ -636,6 +658,30 @@ namespace RTLSStart.ViewModels
             }
                 
             scanResult.IsBusy = false;
+        }
+
+        /// <summary>
+        /// Updates every scanned node, each with its children, from one update file. The nodes
+        /// run side by side; in slow mode the shared slot takes them one at a time.
+        /// </summary>
+        internal async Task UpdateTask(byte[] updateFile)
+        {
+            ScanIsBusy = true;
+            UpdateGlowState = Effects.GlowBehavior.GlowState.Active;
+
+            var errors = await Task.WhenAll(ScanResults.Select(c => UpdateTask(c, updateFile, ScanResults.Count)));
+            if (errors.Any(c => c))
+            {
+                UpdateGlowState = Effects.GlowBehavior.GlowState.Error;
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Update ... error", StatusClass.EnumType.Error));
+            }
+            else
+            {
+                UpdateGlowState = Effects.GlowBehavior.GlowState.Success;
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass("Update ... successful", StatusClass.EnumType.Info));
+            }
+
+            ScanIsBusy = false;
         }
 
         /// <summary>
@@ -1117,19 +1163,15 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.NoError)
+                var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
+                if (target != null)
                 {
-                    var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
-                    if (target != null)
-                    {
-                        // UpdateResultFlag is only written on Success, so a failed answer leaves
-                        // the flag from an earlier step. UpdateTask reads this flag after each
-                        // wait.
-                        target.UpdateResultFlag = ksrResultFlag;
-                        target.UpdateMaxDataSize = maxDataSize;
-                        target.UpdateOffset = offset;
-                        target.UpdateLength = length;
-                    }
+                    // Every answer writes UpdateResultFlag, which UpdateTask reads after each
+                    // wait before it takes the other values.
+                    target.UpdateResultFlag = ksrResultFlag;
+                    target.UpdateMaxDataSize = maxDataSize;
+                    target.UpdateOffset = offset;
+                    target.UpdateLength = length;
                 }
 
                 scanResult.Semaphores[EnumChecks.UpdatePrepare].Release();
@@ -1140,13 +1182,9 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.NoError)
-                {
-                    var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
-                    // Only a Success answer overwrites the flag. UpdateTask checks the flag after
-                    // each chunk.
-                    if (target != null) target.UpdateResultFlag = ksrResultFlag;
-                }
+                var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
+                // UpdateTask checks the flag after each chunk.
+                if (target != null) target.UpdateResultFlag = ksrResultFlag;
 
                 scanResult.Semaphores[EnumChecks.UpdateTransmitData].Release();
             }
@@ -1156,11 +1194,8 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.NoError)
-                {
-                    var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
-                    if (target != null) target.UpdateResultFlag = ksrResultFlag;
-                }
+                var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
+                if (target != null) target.UpdateResultFlag = ksrResultFlag;
 
                 scanResult.Semaphores[EnumChecks.UpdateFlash].Release();
             }
@@ -1170,11 +1205,8 @@ namespace RTLSStart.ViewModels
             var scanResult = ScanResults.FirstOrDefault(c => c.RTLSLib == rtlsLib);
             if (scanResult != null)
             {
-                if (ksrResultFlag == tKSRResultFlag.NoError)
-                {
-                    var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
-                    if (target != null) target.UpdateResultFlag = ksrResultFlag;
-                }
+                var target = relay != null ? scanResult.Children.FirstOrDefault(c => c.MAC64AT86AsString == relay.stSourceAddress.ToString(@"-")) : scanResult;
+                if (target != null) target.UpdateResultFlag = ksrResultFlag;
 
                 scanResult.Semaphores[EnumChecks.Reboot].Release();
             }
