@@ -195,5 +195,44 @@ namespace RTLS.Tests
             var written = File.GetLastWriteTime(typeof(DialogAboutViewModel).Assembly.Location);
             Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
         }
+
+        // The room layout as ApplicationSettings keeps it (ApplicationSettings itself needs WPF): the
+        // tab reads a node with its position and both anchors and writes the same layout back.
+        [Fact]
+        public void RoomLayoutTabReadsAndWritesTheLayout()
+        {
+            const string layout = "<RangingVisualData><Room><X>800</X><Y>600</Y></Room><Image>plan.png</Image><Nodes><Node><Hostname>anchor-1</Hostname>"
+                + "<IPAddress>127.0.0.2</IPAddress><ETHMACAddress>02-00-00-00-00-01</ETHMACAddress><BackboneConnected>False</BackboneConnected><RelayAddress></RelayAddress>"
+                + "<X>100</X><Y>250</Y><OrientationAngle>-90</OrientationAngle><DW1000AMAC>00-00-00-00-00-00-D0-01</DW1000AMAC><DW1000BMAC>00-00-00-00-00-00-D1-01</DW1000BMAC><Anchors>"
+                + "<Anchor Index=\"0\"><GroupNumber>2</GroupNumber><ResponderNumber>0</ResponderNumber><TOFActive>True</TOFActive><TDOAActive>False</TDOAActive><AOAActive>True</AOAActive></Anchor>"
+                + "<Anchor Index=\"1\"><GroupNumber>2</GroupNumber><ResponderNumber>1</ResponderNumber><TOFActive>False</TOFActive><TDOAActive>True</TDOAActive><AOAActive>False</AOAActive></Anchor>"
+                + "</Anchors></Node></Nodes></RangingVisualData>";
+            var xmlDoc = new System.Xml.XmlDocument();
+            xmlDoc.LoadXml(layout);
+            var tab = new TabRangingDataVisualViewModel(_eventAggregator, null);
+            tab.ReadLayout(xmlDoc.DocumentElement);
+            var node = Assert.Single(tab.Nodes);
+            Assert.Equal((800, 600, "plan.png", (int?)100, (int?)250, (short?)-90), (tab.RoomX, tab.RoomY, tab.ImageFilename, node.X, node.Y, node.OrientationAngle));
+            Assert.Equal(new[] { ("00-00-00-00-00-00-D0-01", (int?)100, (uint?)2, true, false, true), ("00-00-00-00-00-00-D1-01", (int?)100, (uint?)2, false, true, false) },
+                         tab.Anchors.Select(a => (a.AnchorID, a.X, a.GroupNumber, a.TOFActive, a.TDOAActive, a.AOAActive)));
+            Assert.Equal(layout, tab.WriteLayout().OuterXml);
+        }
+
+        // J14 (a dialog manager names the WPF MetroWindow, so it cannot run here): AddAnchor's new node
+        // is the connected node with an anchor for each radio, which the anchor dialog edits.
+        [Fact]
+        public async Task RoomLayoutTabAddsTheConnectedNodeWithItsAnchors()
+        {
+            var tab = new TabRangingDataVisualViewModel(_eventAggregator, null);
+            await ConnectAsync("127.0.0.3", _globalNode);
+            var node = await tab.GetConnectedNodeTask();
+            var dialog = new DialogAddEditDeleteAnchorViewModel(node, DialogAddEditDeleteAnchorViewModel.EnumAddEditDelete.Add);
+            Assert.True(dialog.CanEditInstanceA && dialog.CanEditInstanceB);
+            dialog.Node.X = 300;
+            dialog.AnchorB.TDOAActive = true;
+            dialog.Do();
+            Assert.Equal(("127.0.0.3", (int?)300, "00-00-00-00-00-00-D0-02", "00-00-00-00-00-00-D1-02", true),
+                         (node.IPAddressAsString, node.X, node.RangingInstanceA.Anchor.AnchorID, node.RangingInstanceB.Anchor.AnchorID, node.RangingInstanceB.Anchor.TDOAActive));
+        }
     }
 }

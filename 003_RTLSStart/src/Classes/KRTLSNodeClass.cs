@@ -19,6 +19,8 @@ namespace RTLSStart.Classes
         private short? _orientationAngle;
         private tMAC64 _dw1000AMAC;
         private tMAC64 _dw1000BMAC;
+        private (tMAC64 MAC, RangingAnchorClass Anchor) _rangingInstanceA;
+        private (tMAC64 MAC, RangingAnchorClass Anchor) _rangingInstanceB;
 
         public bool IsBackboneConnected
         {
@@ -75,8 +77,16 @@ namespace RTLSStart.Classes
         /// The transceiver's MAC and the anchor it ranges as; Anchor is null while the transceiver
         /// has no ranging instance.
         /// </summary>
-        public (tMAC64 MAC, RangingAnchorClass Anchor) RangingInstanceA { get; }
+        public (tMAC64 MAC, RangingAnchorClass Anchor) RangingInstanceA
+        {
+            get => _rangingInstanceA;
+            set => Set(ref _rangingInstanceA, value);
+        }
 
-        public (tMAC64 MAC, RangingAnchorClass Anchor) RangingInstanceB { get; }
+        public (tMAC64 MAC, RangingAnchorClass Anchor) RangingInstanceB
+        {
+            get => _rangingInstanceB;
+            set => Set(ref _rangingInstanceB, value);
+        }
     }
 }

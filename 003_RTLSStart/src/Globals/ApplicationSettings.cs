@@ -26,6 +26,7 @@ namespace RTLSStart.Globals
         private byte? _comPort;
         private string _highlightNode;
         private string _highlightTransponder;
+        private XmlNode _rangingVisualData;
 
         public static bool IsDevelopment => false;
 
@@ -283,6 +284,26 @@ namespace RTLSStart.Globals
             }
         }
 
+        /// <summary>
+        /// The room layout of the ranging data visual tab (room size, image and nodes with their
+        /// anchors), read and written by that tab; like the lists, the whole element is rewritten
+        /// on every change.
+        /// </summary>
+        public XmlNode RangingVisualData
+        {
+            get => _rangingVisualData;
+            set
+            {
+                _rangingVisualData = value;
+                NotifyOfPropertyChange(nameof(RangingVisualData));
+                SaveSettings(GlobalStrings.RangingVisualData, settingElement =>
+                {
+                    foreach (XmlNode node in _rangingVisualData.ChildNodes)
+                        settingElement.AppendChild(settingElement.OwnerDocument.ImportNode(node, true));
+                });
+            }
+        }
+
         private static int _constructorCounter;
 
         public ApplicationSettings()
@@ -404,7 +425,21 @@ namespace RTLSStart.Globals
         /// rewritten on every change, so an empty array leaves an empty key element, which the
         /// loader reads back as an empty list.
         /// </summary>
-        private static void SaveSettings(string key, string subKey, string[] values)
+        private static void SaveSettings(string key, string subKey, string[] values) =>
+            SaveSettings(key, settingElement =>
+            {
+                foreach (string item in values)
+                {
+                    XmlElement subSettingElement = settingElement.OwnerDocument.CreateElement(subKey);
+                    subSettingElement.InnerText = item;
+                    settingElement.AppendChild(subSettingElement);
+                }
+            });
+
+        /// <summary>
+        /// Stores one key element whose content the caller writes, in the same way.
+        /// </summary>
+        private static void SaveSettings(string key, Action<XmlElement> write)
         {
             if (_inLoading)
                 return;
@@ -443,12 +478,7 @@ namespace RTLSStart.Globals
                 {
                     XmlNode settingNode = settingsNode.SelectSingleNode(key);
                     XmlElement settingElement = xmlDoc.CreateElement(key);
-                    foreach (string item in values)
-                    {
-                        XmlElement subSettingElement = xmlDoc.CreateElement(subKey);
-                        subSettingElement.InnerText = item;
-                        settingElement.AppendChild(subSettingElement);
-                    }
+                    write(settingElement);
 
                     if (settingNode == null)
                     {
@@ -687,6 +717,9 @@ namespace RTLSStart.Globals
                                 TransponderConfigurationFiles.Add(node.InnerText);
                         }
                     }
+
+                    _rangingVisualData = settingsNode.SelectSingleNode(GlobalStrings.RangingVisualData);
+                    NotifyOfPropertyChange(() => RangingVisualData);
 
                     settingNode = settingsNode.SelectSingleNode(nameof(HighlightNode));
                     // Unlike the other settings, a missing element sets these to null instead of

@@ -36,8 +36,9 @@ namespace RTLSStart.Views
             // Anchors cannot be picked or moved while ranging runs.
             if (!(((FrameworkElement)sender).DataContext is TabRangingDataVisualViewModel context) || context.RangingIsRunning) return;
             // The click may land on a child element of the icon, so the search walks up to the
-            // PackIconMaterial.
-            var packIconMaterial = e.Source is DependencyObject source ? TreeHelper.TryFindParent<PackIconMaterial>(source) : null;
+            // PackIconMaterial. The icon sits in the item template, so the events reach the canvas
+            // with the item's container as their Source; the element hit is the OriginalSource.
+            var packIconMaterial = e.OriginalSource is DependencyObject source ? TreeHelper.TryFindParent<PackIconMaterial>(source) : null;
             if (packIconMaterial != null)
             {
                 // Capture keeps moves reaching the icon when the cursor leaves it. The flag stays
@@ -55,7 +56,7 @@ namespace RTLSStart.Views
             if (!(((FrameworkElement)sender).DataContext is TabRangingDataVisualViewModel context) || context.RangingIsRunning) return;
             // Capture is released only when the release lands on the icon itself. A release
             // elsewhere leaves _mouseCaptured set.
-            if (e.Source is PackIconMaterial packIconMaterial)
+            if (e.OriginalSource is PackIconMaterial packIconMaterial)
             {
                 _mouseCaptured = false;
                 packIconMaterial.ReleaseMouseCapture();
@@ -69,7 +70,7 @@ namespace RTLSStart.Views
             if (!(sender is Canvas canvas)) return;
             // The move must come from a captured icon bound to a node, so dragging empty canvas
             // moves nothing.
-            if (e.Source is PackIconMaterial packIconMaterial && packIconMaterial.DataContext is KRTLSNodeClass node)
+            if (e.OriginalSource is PackIconMaterial packIconMaterial && packIconMaterial.DataContext is KRTLSNodeClass node)
             {
                 var position = e.GetPosition(canvas);
                 node.X = (int) System.Math.Ceiling(position.X);
