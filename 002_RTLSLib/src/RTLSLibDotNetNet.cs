@@ -373,7 +373,7 @@ namespace RTLSLib
     public enum tRangingRole { Anchor = 0, Tag = 1, Listener = 2, Direct = 3 }
     public enum tTemperatureSensor { TEMPERATURE_DW1000_A = 0, TEMPERATURE_DW1000_B = 1 }
     public enum tBackboneRole { CAP = 0 }
-    public enum tLEDOutputFunction { Off = 0, On = 1, Auto = 2 }
+    public enum tLEDOutputFunction { }
     public enum tConnectable { }
     public enum tFrameId { }
     public enum tDataFunction { }

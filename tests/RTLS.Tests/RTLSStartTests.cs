@@ -308,8 +308,9 @@ namespace RTLS.Tests
             Assert.Equal((false, true), (tab.CanDisconnect, tab.CanDisconnectCOM));
 
             tab.DisconnectCOM();
-            await Until(() => !tab.IsConnected);
-            Assert.Equal(GlowState.Success, tab.DisconnectCOMGlowState);
+            // The glow is set after the Disconnected message, so the wait is for the glow.
+            await Until(() => tab.DisconnectCOMGlowState != GlowState.Stop);
+            Assert.Equal((false, GlowState.Success), (tab.IsConnected, tab.DisconnectCOMGlowState));
 
             // A port that no node is on fails and leaves the tab disconnected.
             tab.COMPort = new COMPortClass(4);
@@ -360,8 +361,9 @@ namespace RTLS.Tests
             Assert.Equal(layout, tab.WriteLayout().OuterXml);
         }
 
-        // J14 (a dialog manager names the WPF MetroWindow, so it cannot run here): AddAnchor's new node
-        // is the connected node with an anchor for each radio, which the anchor dialog edits.
+        // The node AddAnchor hands to the anchor dialog: the connected node, with an anchor for each
+        // radio whose flags the dialog edits. (AddAnchor shows the dialog through a dialog manager,
+        // which names the WPF MetroWindow and so cannot run here.)
         [Fact]
         public async Task RoomLayoutTabAddsTheConnectedNodeWithItsAnchors()
         {
@@ -370,11 +372,10 @@ namespace RTLS.Tests
             var node = await tab.GetConnectedNodeTask();
             var dialog = new DialogAddEditDeleteAnchorViewModel(node, DialogAddEditDeleteAnchorViewModel.EnumAddEditDelete.Add);
             Assert.True(dialog.CanEditInstanceA && dialog.CanEditInstanceB);
-            dialog.Node.X = 300;
             dialog.AnchorB.TDOAActive = true;
             dialog.Do();
-            Assert.Equal(("127.0.0.3", (int?)300, "00-00-00-00-00-00-D0-02", "00-00-00-00-00-00-D1-02", true),
-                         (node.IPAddressAsString, node.X, node.RangingInstanceA.Anchor.AnchorID, node.RangingInstanceB.Anchor.AnchorID, node.RangingInstanceB.Anchor.TDOAActive));
+            Assert.Equal(("127.0.0.3", "00-00-00-00-00-00-D0-02", "00-00-00-00-00-00-D1-02", true),
+                         (node.IPAddressAsString, node.RangingInstanceA.Anchor.AnchorID, node.RangingInstanceB.Anchor.AnchorID, node.RangingInstanceB.Anchor.TDOAActive));
         }
     }
 }

@@ -34,7 +34,6 @@ namespace RTLSStart.ViewModels
         private string _imageFilename;
         private bool _showHistory;
         private bool _showCircles;
-        private bool _layoutIsLoaded;
         #endregion
 
         #region OptionTabViewModelClass
@@ -178,7 +177,6 @@ namespace RTLSStart.ViewModels
         public void OnImportsSatisfied()
         {
             ReadLayout(ApplicationSettings.RangingVisualData);
-            _layoutIsLoaded = true;
         }
         #endregion
 
@@ -261,6 +259,7 @@ namespace RTLSStart.ViewModels
         {
             Nodes.Add(node);
             RangingDataVisuals.Add(node);
+            PlaceAnchors(node);
             node.PropertyChanged += NodeOnPropertyChanged;
             RefreshAnchors();
         }
@@ -279,28 +278,30 @@ namespace RTLSStart.ViewModels
         {
             if (sender is KRTLSNodeClass node && e.PropertyName is nameof(KRTLSNodeClass.X) or nameof(KRTLSNodeClass.Y))
             {
-                foreach (var anchor in new[] { node.RangingInstanceA.Anchor, node.RangingInstanceB.Anchor }.Where(c => c != null))
-                {
-                    anchor.X = node.X;
-                    anchor.Y = node.Y;
-                }
+                PlaceAnchors(node);
                 SaveLayout();
+            }
+        }
+
+        /// <summary>
+        /// The node's anchors take its position; a new node's anchors were made before the dialog
+        /// set it.
+        /// </summary>
+        private static void PlaceAnchors(KRTLSNodeClass node)
+        {
+            foreach (var anchor in new[] { node.RangingInstanceA.Anchor, node.RangingInstanceB.Anchor }.Where(c => c != null))
+            {
+                anchor.X = node.X;
+                anchor.Y = node.Y;
             }
         }
         #endregion
 
         #region Layout in ApplicationSettings
         /// <summary>
-        /// Each change rewrites the layout in ApplicationSettings, once it has been read from there.
-        /// A tab built without MEF has no settings and keeps its layout in memory.
+        /// Each change rewrites the layout in ApplicationSettings.
         /// </summary>
-        private void SaveLayout()
-        {
-            if (_layoutIsLoaded)
-                SaveLayoutToApplicationSettings();
-        }
-
-        private void SaveLayoutToApplicationSettings() => ApplicationSettings.RangingVisualData = WriteLayout();
+        private void SaveLayout() => ApplicationSettings.RangingVisualData = WriteLayout();
 
         internal XmlElement WriteLayout()
         {
@@ -444,7 +445,7 @@ namespace RTLSStart.ViewModels
             var repetition = localization.RangingRepetitions.LastOrDefault();
             if (repetition == null || repetition.TOF.Concat(repetition.TDOA).Concat(repetition.AOA).Contains(anchor))
             {
-                repetition = new RangingRepetitionClass(Anchors, messageFormat, (uint)localization.RangingRepetitions.Count, _roomX, _roomY, Draw, Hide, true, tag.Color, _showCircles);
+                repetition = new RangingRepetitionClass(Anchors, messageFormat, (uint)localization.RangingRepetitions.Count, _roomX, _roomY, Draw, Hide, true, tag.Color, false);
                 localization.RangingRepetitions.Add(repetition);
             }
 
@@ -488,7 +489,8 @@ namespace RTLSStart.ViewModels
 
         /// <summary>
         /// The latest located localisation of each tag and message format stays visible, with its
-        /// repetitions; the earlier ones only while ShowHistory is on.
+        /// repetitions; the earlier ones only while ShowHistory is on. A repetition is made with its
+        /// circles off and drawn here, once its round's readings are in.
         /// </summary>
         private Task ReevaluateHistory() => Execute.OnUIThreadAsync(() =>
         {
@@ -498,7 +500,11 @@ namespace RTLSStart.ViewModels
                 foreach (var localization in localizations)
                 {
                     localization.ShowHistory = _showHistory || localization == latest;
-                    localization.RangingRepetitions.Apply(c => c.ShowHistory = localization.ShowHistory);
+                    localization.RangingRepetitions.Apply(c =>
+                    {
+                        c.ShowHistory = localization.ShowHistory;
+                        c.ShowCircles = _showCircles;
+                    });
                 }
             }
             return Task.CompletedTask;

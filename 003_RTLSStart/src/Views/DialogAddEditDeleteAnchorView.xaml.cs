@@ -1,3 +1,6 @@
+using System.Windows.Input;
+using RTLSStart.ViewModels;
+
 namespace RTLSStart.Views
 {
     public partial class DialogAddEditDeleteAnchorView
@@ -6,5 +9,10 @@ namespace RTLSStart.Views
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// A double-click on a found node applies it; its first click has selected it.
+        /// </summary>
+        private void FoundNodeOnMouseDoubleClick(object sender, MouseButtonEventArgs e) => (DataContext as DialogAddEditDeleteAnchorViewModel)?.ApplyNodeDoubleClick();
     }
 }
