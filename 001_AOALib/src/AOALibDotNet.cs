@@ -15,8 +15,7 @@ namespace AOALib
 		private static extern IntPtr GetProcAddress(IntPtr hModule, string procName);
 
 		/// <summary>
-		/// These static fields hold the bound delegates for the life of the process. A null field
-		/// means that export was never bound.
+		/// These static fields hold the bound delegates for the life of the process.
 		/// </summary>
 		private static DllDelegateGetLibraryVersion _dllDelegateGetLibraryVersion;
 		private static DllDelegateAOA_2DPosition _dllDelegateAOA_2DPosition;
@@ -49,7 +48,7 @@ namespace AOALib
 
 		/// <summary>
 		/// The static constructor runs once, before the first call to any wrapper, so every method
-		/// below sees the delegates already bound or left null.
+		/// below sees the delegates already bound; a failed load makes the class unusable.
 		/// </summary>
 		static AOALibDotNet()
 		{
@@ -58,8 +57,8 @@ namespace AOALib
 
 		/// <summary>
 		/// Copies the embedded native library to a temporary file, loads it, and binds each export
-		/// to a delegate. Each export is looked up in order, and the first missing one stops the
-		/// binding, so the exports after it stay null.
+		/// to a delegate. Each export is looked up in order, and the first missing one fails the
+		/// load.
 		/// </summary>
 		private static void LoadUnmanagedLibraryFromResource(Assembly assembly, string libraryResourceName)
 		{
@@ -141,20 +140,16 @@ namespace AOALib
 			}
 			catch (Exception)
 			{
-				// Every failure ends here without rethrowing. The class still initialises, unbound
-				// delegates stay null, and the wrappers fall back to their defaults. A break
-				// happens only when a debugger is attached.
+				// Every failure ends here and is rethrown, so the class fails to initialise rather
+				// than leaving delegates null. A break happens only when a debugger is attached.
 				if (Debugger.IsAttached)
 				{
 					Debugger.Break();
 				}
+				throw;
 			}
 		}
 
-		/// <summary>
-		/// If the library did not bind, the four ref values come back unchanged, so callers should
-		/// set them to a known value first.
-		/// </summary>
 		public static void GetLibraryVersion([In, Out] ref ushort uwHVer, [In, Out] ref ushort uwLVer, [In, Out] ref ushort uwSubVer, [In, Out] ref uint udwBuild)
 		{
 			_dllDelegateGetLibraryVersion?.Invoke(ref uwHVer, ref uwLVer, ref uwSubVer, ref udwBuild);
@@ -162,8 +157,6 @@ namespace AOALib
 
 		public static uint AOA_2DPosition([In] ref t2DPosition pst2DPositionAnchor0, short swOrientationAnchor0, short swAoAAnchor0, [In] ref t2DPosition pst2DPositionAnchor1, short swOrientationAnchor1, short swAoAAnchor1, [In] ref t2DPosition pst2DPositionAnchor2, short swOrientationAnchor2, short swAoAAnchor2, [In, Out] ref t2DPosition pst2DPositionTag)
 		{
-			// Returns 0 when the export is not bound, so a 0 result cannot tell an unbound library
-			// apart from a native 0 result.
 			return (uint)((_dllDelegateAOA_2DPosition != null) ? _dllDelegateAOA_2DPosition(ref pst2DPositionAnchor0, swOrientationAnchor0, swAoAAnchor0, ref pst2DPositionAnchor1, swOrientationAnchor1, swAoAAnchor1, ref pst2DPositionAnchor2, swOrientationAnchor2, swAoAAnchor2, ref pst2DPositionTag) : 0u);
 		}
 
@@ -174,20 +167,16 @@ namespace AOALib
 
 		public static short AOA_AngleOfArrival(short swPDoA, ushort uwWaveNormDistanceAB)
 		{
-			// Returns 0 when unbound, which is indistinguishable from a computed angle of 0.
 			return (short)((_dllDelegateAOA_AngleOfArrival == null) ? 0 : _dllDelegateAOA_AngleOfArrival(swPDoA, uwWaveNormDistanceAB));
 		}
 
 		public static short AOA_PhaseDifferenceOfArrival([In] ref tReceiverInfo pstRxInfoReceiverA, [In] ref tReceiverInfo pstRxInfoReceiverB, byte ubAntennaType)
 		{
-			// Returns 0 when unbound, which is indistinguishable from a computed phase difference
-			// of 0.
 			return (short)((_dllDelegateAOA_PhaseDifferenceOfArrival == null) ? 0 : _dllDelegateAOA_PhaseDifferenceOfArrival(ref pstRxInfoReceiverA, ref pstRxInfoReceiverB, ubAntennaType));
 		}
 
 		public static void AOA_Test()
 		{
-			// Does nothing when the export is not bound.
 			_dllDelegateAOA_Test?.Invoke();
 		}
 
