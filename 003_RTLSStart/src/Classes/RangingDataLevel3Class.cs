@@ -45,24 +45,23 @@ namespace RTLSStart.Classes
             // otherwise the plain mean of all.
             AverageDistance = RangingDataTOF.Count > 3 && extremwertfreieBereich.Length > 2
                 ? extremwertfreieBereich.Average(c => c.Distance)
-                : RangingDataTOF.Average(c => c.Distance);
+                : RangingDataTOF.Select(c => c.Distance).DefaultIfEmpty().Average();
         }
 
         void RangingDataTDOA_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Average throws on an empty collection, so a Reset or a removal of the last item
-            // throws here.
-            AverageReceivePowerTDOA = RangingDataTDOA.Average(c => c.ReceivePower);
+            // An empty collection (after a Reset or a removal of the last item) gives 0.
+            AverageReceivePowerTDOA = RangingDataTDOA.Select(c => c.ReceivePower).DefaultIfEmpty().Average();
         }
 
         void RangingDataAOA_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            AverageReceivePowerAOA = RangingDataAOA.Average(c => c.ReceivePower);
+            AverageReceivePowerAOA = RangingDataAOA.Select(c => c.ReceivePower).DefaultIfEmpty().Average();
             // -360 is left out of the angle mean; if every entry is -360 the plain mean is used.
             var extremwertfreieBereich = RangingDataAOA.Where(c => c.AngleOfArrival != -360).ToArray();
             AverageAngleOfArrival = extremwertfreieBereich.Length != 0
                 ? extremwertfreieBereich.Average(c => c.AngleOfArrival)
-                : RangingDataAOA.Average(c => c.AngleOfArrival);
+                : RangingDataAOA.Select(c => c.AngleOfArrival).DefaultIfEmpty().Average(c => c);
         }
 
         /// <summary>
