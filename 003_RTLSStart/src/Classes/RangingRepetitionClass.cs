@@ -522,7 +522,7 @@ namespace RTLSStart.Classes
                         {
                             // The collection is created once and reused until ShowCircles is
                             // switched off, which sets it back to null.
-                            TDOA_AOA_Polylines ??= new BindableCollection<PointCollection>();
+                            var polylines = TDOA_AOA_Polylines ??= new BindableCollection<PointCollection>();
                             
                             // A curve is drawn only when the two anchors have different MAC
                             // address strings.
@@ -538,7 +538,7 @@ namespace RTLSStart.Classes
                                 polyLine.AddRange(buffers21.Take(100).Where(c => c.slwX >= RoomMinX && c.slwX <= RoomMaxX && c.slwY >= RoomMinY && c.slwY <= RoomMaxY).Select(c => new Point(c.slwX, c.slwY)));
                                 // The bound collection is changed on the UI thread. Each branch
                                 // captures its own polyLine list.
-                                OnUIThread(() => { TDOA_AOA_Polylines.Add(new PointCollection(polyLine)); });
+                                OnUIThread(() => { polylines.Add(new PointCollection(polyLine)); });
                             }
                             if (!anchor1.KRTLSNode.MACAddressAsString.Equals(anchor3.KRTLSNode.MACAddressAsString))
                             {
@@ -546,7 +546,7 @@ namespace RTLSStart.Classes
                                 var polyLine = new List<Point>();
                                 polyLine.AddRange(buffers31.Skip(100).Take(100).Where(c => c.slwX >= RoomMinX && c.slwX <= RoomMaxX && c.slwY >= RoomMinY && c.slwY <= RoomMaxY).Select(c => new Point(c.slwX, c.slwY)));
                                 polyLine.AddRange(buffers31.Take(100).Where(c => c.slwX >= RoomMinX && c.slwX <= RoomMaxX && c.slwY >= RoomMinY && c.slwY <= RoomMaxY).Select(c => new Point(c.slwX, c.slwY)));
-                                OnUIThread(() => { TDOA_AOA_Polylines.Add(new PointCollection(polyLine)); });
+                                OnUIThread(() => { polylines.Add(new PointCollection(polyLine)); });
                             }
                         }
                     }
@@ -567,7 +567,7 @@ namespace RTLSStart.Classes
 
         private void DrawAOALines()
         {
-            TDOA_AOA_Polylines ??= new BindableCollection<PointCollection>();
+            var polylines = TDOA_AOA_Polylines ??= new BindableCollection<PointCollection>();
 
             foreach (var anchor in AOA.Where(c => c != null && c.X is not null && c.Y is not null && !(c.AngleOfArrival == -360)))
             {
@@ -588,7 +588,7 @@ namespace RTLSStart.Classes
 
                 List<Point> polyLine = new List<Point>() {new Point(x1, y1), new Point(x2, y2)};
 
-                OnUIThread(() => { TDOA_AOA_Polylines.Add(new PointCollection(polyLine)); });
+                OnUIThread(() => { polylines.Add(new PointCollection(polyLine)); });
             }
             
             _draw?.Invoke(this);
