@@ -295,16 +295,20 @@ namespace RTLS.Tests
         }
 
         // The serial path of the connect tab. The ApplicationSettings it takes can be made once per
-        // process (the program's MEF shares it); it saves the port in the program's settings file.
+        // process (the program's MEF shares it); it saves the port in the program's settings file,
+        // which here starts cut off mid-write, longer than the empty root that replaces it.
         [Fact]
         public async Task ConnectTabConnectsOverTheCOMPortOfTheNode()
         {
+            Directory.CreateDirectory(GlobalStrings.GlobalPath);
+            File.WriteAllText(GlobalStrings.PathApplicationSettings, "<ApplicationSettings><Hostname>anchor-1</Hostname><IPAddress>127.0.0.3</IPAddress><COMPort>");
             var tab = new TabConnectViewModel(_eventAggregator, _globalRelay, new ApplicationSettings(), _globalNode);
             // The stand-in's anchor-1 answers on COM 3; no COM names are listed on this machine.
             tab.COMPort = new COMPortClass(3);
             tab.ConnectCOM();
             await Until(() => !tab.TryToConnect);
             Assert.Equal((true, GlowState.Success, "KS-0001", (byte?)3), (tab.IsConnected, tab.ConnectCOMGlowState, _globalNode.SerialNumber, tab.ApplicationSettings.COMPort));
+            Assert.Equal("3", (string)XDocument.Load(GlobalStrings.PathApplicationSettings).Root.Element("COMPort"));
             Assert.Equal((false, true), (tab.CanDisconnect, tab.CanDisconnectCOM));
 
             tab.DisconnectCOM();

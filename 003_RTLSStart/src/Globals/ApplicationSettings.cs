@@ -381,7 +381,7 @@ namespace RTLSStart.Globals
                 {
                     // A file that cannot be parsed is overwritten with an empty root element, so
                     // every previously stored setting is lost at this point.
-                    using (FileStream writer = file.OpenWrite())
+                    using (FileStream writer = file.Create())
                     using (XmlWriter xtwUserLogin = XmlWriter.Create(writer, App.XmlWriterSettings))
                     {
                         xtwUserLogin.WriteStartElement(GlobalStrings.ApplicationSettings);
@@ -463,7 +463,7 @@ namespace RTLSStart.Globals
                 }
                 catch
                 {
-                    using (FileStream writer = file.OpenWrite())
+                    using (FileStream writer = file.Create())
                     using (XmlWriter xtwUserLogin = XmlWriter.Create(writer, App.XmlWriterSettings))
                     {
                         xtwUserLogin.WriteStartElement(GlobalStrings.ApplicationSettings);
@@ -525,7 +525,7 @@ namespace RTLSStart.Globals
                 }
                 catch
                 {
-                    using (FileStream writer = file.OpenWrite())
+                    using (FileStream writer = file.Create())
                     using (XmlWriter xtwUserLogin = XmlWriter.Create(writer, App.XmlWriterSettings))
                     {
                         xtwUserLogin.WriteStartElement(GlobalStrings.ApplicationSettings);
