@@ -833,13 +833,13 @@ namespace RTLSStart.Globals
         /// has given up, cannot satisfy the next wait on the same semaphore. Each Wait here takes
         /// one permit, so a count of 3 needs three passes to reach 0. CurrentCount is only checked
         /// before each pass. If another thread takes the last permit between the check and the
-        /// Wait, that Wait blocks until the next Release.
+        /// Wait, that Wait returns at once without taking a permit.
         /// </summary>
         private static void ClearSemaphore(SemaphoreSlim semaphoreSlim)
         {
             while (semaphoreSlim.CurrentCount > 0)
             {
-                semaphoreSlim.Wait();
+                semaphoreSlim.Wait(0);
             }
         }
 
