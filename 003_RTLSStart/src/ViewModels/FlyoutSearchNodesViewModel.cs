@@ -193,20 +193,20 @@ namespace RTLSStart.ViewModels
             SearchGlowState = RTLSLibDotNet.StartSearchNode() == tKSRErrorCode.KSREC_NoError ? GlowBehavior.GlowState.Success : GlowBehavior.GlowState.Error;
         }
 
-        private void HighlightNode()
+        private void HighlightNode(SearchNodeClass node)
         {
-            _applicationSettings.HighlightNode = _node.MACAddressAsString;
+            _applicationSettings.HighlightNode = node.MACAddressAsString;
             // Only one node is highlighted at a time: every entry is compared by MAC string, and
-            // the selected one is moved to the top.
-            Nodes.Apply(c => c.IsHighlighted = c.MACAddressAsString == _node.MACAddressAsString);
-            Nodes.Move(Nodes.IndexOf(_node),
+            // the highlighted one is moved to the top.
+            Nodes.Apply(c => c.IsHighlighted = c.MACAddressAsString == node.MACAddressAsString);
+            Nodes.Move(Nodes.IndexOf(node),
                        0);
         }
 
-        private void UnhighlightNode()
+        private void UnhighlightNode(SearchNodeClass node)
         {
             _applicationSettings.HighlightNode = null;
-            _node.IsHighlighted = false;
+            node.IsHighlighted = false;
         }
 
         private void CloseViewModel(SearchNodeClass node)
@@ -233,7 +233,8 @@ namespace RTLSStart.ViewModels
         {
             // The MAC bytes are cloned so the node does not share the array passed in the callback
             // result.
-            SearchNodeClass newNode = new SearchNodeClass(HighlightNode, UnhighlightNode)
+            SearchNodeClass newNode = null;
+            newNode = new SearchNodeClass(() => HighlightNode(newNode), () => UnhighlightNode(newNode))
                                       {
                                           HostnameAsString = foundNode.pcHostname,
                                           IPAddressAsString = new System.Net.IPAddress(foundNode.rgubIPAddress).ToString(),
