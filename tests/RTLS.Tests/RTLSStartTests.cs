@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Globalization;
 using System.IO;
@@ -197,11 +198,15 @@ namespace RTLS.Tests
             Assert.InRange(buildDate, written.AddHours(-1), written.AddMinutes(1));
         }
 
+        // Connecting re-evaluates the guards of the tx power buttons, so the view enables them.
         [Fact]
         public async Task BackboneTabSetsTheTxPowerAndReadsItBack()
         {
             var tab = new TabBackboneViewModel(_eventAggregator, _globalRelay, null);
+            var changed = new List<string>();
+            tab.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
             await ConnectAsync("127.0.0.3", tab);
+            Assert.Contains(nameof(tab.CanSetBackboneTxPower), changed);
             tab.BackboneTxPower = 17;
             tab.SetBackboneTxPower();
             await Until(() => !tab.GetSetAT86IsBusy);

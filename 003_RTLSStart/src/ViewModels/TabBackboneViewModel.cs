@@ -871,6 +871,10 @@ namespace RTLSStart.ViewModels
                     NotifyOfPropertyChange(() => CanSetBackboneConfiguration);
                     NotifyOfPropertyChange(() => CanAT86GetRole);
                     NotifyOfPropertyChange(() => CanAT86SetRole);
+                    NotifyOfPropertyChange(() => CanAT86GetBeacon);
+                    NotifyOfPropertyChange(() => CanAT86StartContinuousFrame);
+                    NotifyOfPropertyChange(() => CanGetBackboneTxPower);
+                    NotifyOfPropertyChange(() => CanSetBackboneTxPower);
                     NotifyOfPropertyChange(() => CanGetBackboneNodeTable);
                     NotifyOfPropertyChange(() => CanSetBackboneNodeTable);
                     NotifyOfPropertyChange(() => CanAddBackboneNode);
