@@ -93,7 +93,11 @@ namespace RTLSStart.ViewModels
                 if (_isConnected)
                 {
                     await RangeConfigurationDW1000A.RefreshTask();
-                    await RangeConfigurationDW1000B.RefreshTask();
+
+                    if (GlobalNode.IsDW1000BAvailable)
+                    {
+                        await RangeConfigurationDW1000B.RefreshTask();
+                    }
                 }
             }
         }
