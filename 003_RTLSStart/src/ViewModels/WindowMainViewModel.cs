@@ -549,8 +549,8 @@ namespace RTLSStart.ViewModels
         }
         /// <summary>
         /// Only one flyout of each concrete type is ever held. If an existing one has KeepAlive
-        /// set, it is kept and the new instance is never added. In that case the incoming instance
-        /// still gets IsOpen = true, but it is not in the collection.
+        /// set, it is kept and the new instance is never added. In that case the kept flyout
+        /// gets IsOpen = true instead.
         /// </summary>
         public Task HandleAsync(FlyoutBaseViewModel flyoutViewModel, CancellationToken cancellationToken)
         {
@@ -565,6 +565,10 @@ namespace RTLSStart.ViewModels
                     flyoutBaseViewModel.IsOpen = false;
                     FlyoutViewModels.Remove(flyoutBaseViewModel);
                     FlyoutViewModels.Add(flyoutViewModel);
+                }
+                else
+                {
+                    flyoutViewModel = flyoutBaseViewModel;
                 }
             }
             else
