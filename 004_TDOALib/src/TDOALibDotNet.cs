@@ -236,9 +236,10 @@ namespace TDOALib
 
         public static void GetLibraryVersion(ref UInt16 uwHVer, ref UInt16 uwLVer, ref UInt16 uwSubVer, ref UInt32 udwBuild)
         {
-            // When the library did not load, nothing is invoked and the four ref values keep
-            // whatever the caller passed in.
-            _dllDelegateGetLibraryVersion?.Invoke(ref uwHVer, ref uwLVer, ref uwSubVer, ref udwBuild);
+            // When the library did not load, nothing is invoked and an exception is thrown
+            // instead of leaving the four ref values as the caller passed them.
+            if (_dllDelegateGetLibraryVersion == null) throw new InvalidOperationException("GetLibraryVersion is not loaded.");
+            _dllDelegateGetLibraryVersion.Invoke(ref uwHVer, ref uwLVer, ref uwSubVer, ref udwBuild);
         }
 
         /// <summary>
@@ -261,8 +262,8 @@ namespace TDOALib
                                               [In, Out] TDOALibDotNet.t2DPosition[] prgstHyperbolaResultsA0ToA1,
                                               [In, Out] TDOALibDotNet.t2DPosition[] prgstHyperbolaResultsA0ToA2)
         {
-            // When the library failed to load, the delegate is null and this returns 0 without
-            // calling anything, so a 0 result cannot be told apart from a native result of 0.
+            // When the library failed to load, the delegate is null and this throws without
+            // calling anything, so a 0 result always comes from the native code.
             return _dllDelegateTDOA_2DPosition?.Invoke(ref pst2DPositionMaster, 
                                                         ref pst2DPositionAnchor0, 
                                                         ulwTimeOfArrivalAnchor0, 
@@ -276,7 +277,7 @@ namespace TDOALib
                                                         uwResolution, 
                                                         uwBuffersize, 
                                                         prgstHyperbolaResultsA0ToA1, 
-                                                        prgstHyperbolaResultsA0ToA2) ?? 0;
+                                                        prgstHyperbolaResultsA0ToA2) ?? throw new InvalidOperationException("TDOA_2DPosition is not loaded.");
         }
 
         public static Int64 TDOA_GetDistanceOfArrivalDifference([In] ref t2DPosition pst2DPositionMaster,
@@ -285,9 +286,9 @@ namespace TDOALib
                                                                  [In] ref t2DPosition pst2DPositionAnchor1,
                                                                  UInt64 ulwTimeOfArrivalAnchor1)
         {
-            // Returns 0 when the library did not load, the same value a real zero distance
-            // difference would give.
-            return _dllDelegateTDOA_GetDistanceOfArrivalDifference?.Invoke(ref pst2DPositionMaster, ref pst2DPositionAnchor0, ulwTimeOfArrivalAnchor0, ref pst2DPositionAnchor1, ulwTimeOfArrivalAnchor1) ?? 0;
+            // Throws when the library did not load, so a result of 0 is always a real zero
+            // distance difference.
+            return _dllDelegateTDOA_GetDistanceOfArrivalDifference?.Invoke(ref pst2DPositionMaster, ref pst2DPositionAnchor0, ulwTimeOfArrivalAnchor0, ref pst2DPositionAnchor1, ulwTimeOfArrivalAnchor1) ?? throw new InvalidOperationException("TDOA_GetDistanceOfArrivalDifference is not loaded.");
         }
 
         #endregion
