@@ -98,6 +98,7 @@ namespace TOFLib {
             catch (Exception)
             {
                 if (Debugger.IsAttached) Debugger.Break();
+                throw;
             }
         }
 
@@ -106,21 +107,18 @@ namespace TOFLib {
 
         static TOFLibDotNet()
         {
-            // Runs once, on first use of any static member; a failed load leaves both delegates
-            // null instead of throwing.
+            // Runs once, on first use of any static member; a failed load throws, so the type
+            // cannot be used.
             LoadUnmanagedLibraryFromResource(Assembly.GetExecutingAssembly(), "TOFLib.dll");
         }
 
         public static void GetLibraryVersion(ref UInt16 uwHVer, ref UInt16 uwLVer, ref UInt16 uwSubVer, ref UInt32 udwBuild)
         {
-            // If the native entry point was not bound, the ref arguments come back unchanged.
             _dllDelegateGetLibraryVersion?.Invoke(ref uwHVer, ref uwLVer, ref uwSubVer, ref udwBuild);
         }
 
         public static UInt32 TOF_2DPosition([In] ref t2DPosition pst2DPositionAnchor0, UInt32 udwTimeOfFlightAnchor0, [In] ref t2DPosition pst2DPositionAnchor1, UInt32 udwTimeOfFlightAnchor1, [In] ref t2DPosition pst2DPositionAnchor2, UInt32 udwTimeOfFlightAnchor2, [In, Out] ref t2DPosition pst2DPositionTag)
         {
-            // If the native entry point was not bound, the call is skipped and 0 is returned, so 0
-            // alone does not show that a position was computed.
             return _dllDelegateTOF_2DPosition?.Invoke(ref pst2DPositionAnchor0, udwTimeOfFlightAnchor0, ref pst2DPositionAnchor1, udwTimeOfFlightAnchor1, ref pst2DPositionAnchor2, udwTimeOfFlightAnchor2, ref pst2DPositionTag) ?? 0u;
         }
     }
