@@ -536,18 +536,18 @@ namespace RTLSLib
             {
                 // An array of exactly ubCount entries is built. A count of 0 hands the handler an
                 // empty array rather than null.
-                tMAC64[] sgstMAC64 = new tMAC64[ubCount];
+                tMAC64[] rgstMAC64Managed = new tMAC64[ubCount];
                 for (byte ubIndex = 0; ubIndex < ubCount; ++ubIndex)
                 {
-                    sgstMAC64[ubIndex] = new tMAC64();
+                    rgstMAC64Managed[ubIndex] = new tMAC64();
                     // Entries in the native table are 8 bytes apart, so entry ubIndex starts at
                     // ubIndex * 8. For example, entry 3 starts at byte 24. Each entry is copied
                     // into managed memory, so the handler never touches the native buffer.
-                    Marshal.Copy((IntPtr)((ubIndex * 8) + (byte*)rgstMAC64), sgstMAC64[ubIndex].rgubMAC64, 0, (int)tMAC64.MAC64LENGTH);
+                    Marshal.Copy((IntPtr)((ubIndex * 8) + (byte*)rgstMAC64), rgstMAC64Managed[ubIndex].rgubMAC64, 0, (int)tMAC64.MAC64LENGTH);
                 }
                 // The handler receives the relay that carried the answer, so replies routed
                 // through different relays can be told apart.
-                _pResultHandlerGetBackboneNodeTable(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, sgstMAC64);
+                _pResultHandlerGetBackboneNodeTable(this, NativeRelayToManagedRelay(pRelay), (tKSRResultFlag)enKSRResultFlag, rgstMAC64Managed);
             }
             GC.KeepAlive(this);
         }
@@ -573,7 +573,7 @@ namespace RTLSLib
                     // The count travels to the native call as a byte, so more than 255 entries
                     // cannot be expressed. Such input is rejected with KSREC_WrongParameters and
                     // nothing is sent.
-                    if (255 >= (Int32)idwSize)
+                    if (byte.MaxValue >= idwSize)
                     {
                         ubCount = (byte)idwSize;
                     }

@@ -229,10 +229,9 @@ namespace RTLSLib
                     pubDataNative = (byte*)RTLS.malloc((uint)pubDataNativeLength);
                     if (pubDataNative != null)
                     {
-                        var pubDataNativeIntPtr = (IntPtr)pubDataNative;
                         // Copies exactly Length bytes. For example, a 512-byte array gives a
                         // 512-byte native buffer.
-                        System.Runtime.InteropServices.Marshal.Copy(pubData, 0, pubDataNativeIntPtr, pubDataNativeLength);
+                        System.Runtime.InteropServices.Marshal.Copy(pubData, 0, (IntPtr)pubDataNative, pubDataNativeLength);
                     }
                     else
                         return tKSRErrorCode.KSREC_NoMemory;
@@ -289,8 +288,7 @@ namespace RTLSLib
                     pubDataNative = (byte*)RTLS.malloc((uint)pubDataNativeLength);
                     if (pubDataNative != null)
                     {
-                        var pubDataNativeIntPtr = (IntPtr)pubDataNative;
-                        System.Runtime.InteropServices.Marshal.Copy(pubData, 0, pubDataNativeIntPtr, pubDataNativeLength);
+                        System.Runtime.InteropServices.Marshal.Copy(pubData, 0, (IntPtr)pubDataNative, pubDataNativeLength);
                     }
                     else
                         return tKSRErrorCode.KSREC_NoMemory;
@@ -557,8 +555,7 @@ namespace RTLSLib
                     rgubDataNative = (byte*)RTLS.malloc(rgubDataNativeLength);
                     if (rgubDataNative != null)
                     {
-                        var rgubDataNativeIntPtr = (IntPtr)rgubDataNative;
-                        System.Runtime.InteropServices.Marshal.Copy(rgubData, 0, rgubDataNativeIntPtr, rgubDataNativeLength);
+                        System.Runtime.InteropServices.Marshal.Copy(rgubData, 0, (IntPtr)rgubDataNative, rgubDataNativeLength);
                     }
                     else
                         return tKSRErrorCode.KSREC_NoMemory;
@@ -734,17 +731,15 @@ namespace RTLSLib
                 if (sSerialNumber != null)
                 {
                     sbyte* sSerialNumberNativeSbyte;
-                    IntPtr sSerialNumberNativePointer;
                     // Converts to a zero-terminated ANSI copy in unmanaged memory. Characters
                     // outside the code page do not survive unchanged.
                     var sSerialNumberNativeIntPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(sSerialNumber);
                     sSerialNumberNativeSbyte = (sbyte*)sSerialNumberNativeIntPtr.ToPointer();
                     var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                     result = RTLS.setSerialNumber(_pPort, sSerialNumberNativeSbyte, pstRelayNative) == 0 ? tKSRErrorCode.KSREC_NoError : tKSRErrorCode.KSREC_CommandError;
-                    sSerialNumberNativePointer = new IntPtr(sSerialNumberNativeSbyte);
                     // This memory came from StringToHGlobalAnsi, so it must be released with
                     // FreeHGlobal and not with RTLS.free.
-                    System.Runtime.InteropServices.Marshal.FreeHGlobal(sSerialNumberNativePointer);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(new IntPtr(sSerialNumberNativeSbyte));
                     RTLS.free(pstRelayNative);
                 }
                 else

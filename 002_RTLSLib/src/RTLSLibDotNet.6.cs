@@ -39,7 +39,7 @@ namespace RTLSLib {
                 // A nonzero native return maps to KSREC_CommandError. This code only reports
                 // whether the command was issued; the device's result comes later through the
                 // registered result handler. The channel mode goes to native code as the native enum.
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000SetCalibrationTxPower(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, udwTxPower, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000SetCalibrationTxPower(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, udwTxPower, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 // The native relay copy is built for this call only and is released right after
                 // it, so it is never reused across commands.
                 RTLS.free(pstRelayNative);
@@ -80,7 +80,7 @@ namespace RTLSLib {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // The meaning of ubControl's values is left to the firmware; the byte is passed
                 // through unchanged.
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.sleepControl(_pPort, ubControl, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.sleepControl(_pPort, ubControl, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -114,7 +114,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.setHardwareID(_pPort, udwHardwareID, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.setHardwareID(_pPort, udwHardwareID, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -148,7 +148,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.setBackboneTxPower(_pPort, ubTxPower, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.setBackboneTxPower(_pPort, ubTxPower, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -189,7 +189,7 @@ namespace RTLSLib {
                     // unchanged.
                     var pTypeNumberNative = Marshal.StringToHGlobalAnsi(sTypeNumber);
                     var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                    enSYRATOErrorCode = (tKSRErrorCode)(RTLS.setTypeNumber(_pPort, (sbyte*)pTypeNumberNative.ToPointer(), pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                    enSYRATOErrorCode = RTLS.setTypeNumber(_pPort, (sbyte*)pTypeNumberNative.ToPointer(), pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                     // The string buffer is needed only for the length of the native call and is
                     // freed straight after it.
                     Marshal.FreeHGlobal(pTypeNumberNative);
@@ -230,7 +230,7 @@ namespace RTLSLib {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // Offset and length are 16-bit values and are passed through unchecked; the
                 // register bytes arrive later through the result handler.
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000ReadRegister(_pPort, (global::tDW1000Number)enDW1000Number, ubAddress, uwOffset, uwLength, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000ReadRegister(_pPort, (global::tDW1000Number)enDW1000Number, ubAddress, uwOffset, uwLength, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -278,7 +278,7 @@ namespace RTLSLib {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // uwTimeoutMilliseconds is 16-bit, so the longest timeout that can be requested is
                 // 65535 ms.
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartContinuousWave(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000StartContinuousWave(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -312,7 +312,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartContinuousFrame(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000StartContinuousFrame(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -346,7 +346,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartRx(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000StartRx(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, uwTimeoutMilliseconds, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -396,7 +396,7 @@ namespace RTLSLib {
                 // 65535 bytes are accepted and 65536 are refused.
                 if (rgubData != null) {
                     int dwDataLength = rgubData.Length;
-                    if (0xFFFF >= dwDataLength)
+                    if (ushort.MaxValue >= dwDataLength)
                         uwDataLength = (ushort)dwDataLength;
                     else
                         enSYRATOErrorCode = tKSRErrorCode.KSREC_WrongParameters;
@@ -416,7 +416,7 @@ namespace RTLSLib {
                 // relay memory is allocated.
                 if (enSYRATOErrorCode == tKSRErrorCode.KSREC_NoError) {
                     var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                    enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartTx(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pubData, uwDataLength, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                    enSYRATOErrorCode = RTLS.dw1000StartTx(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pubData, uwDataLength, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                     RTLS.free(pstRelayNative);
                 }
                 // Runs on every path after the port check, so the frame buffer is released whether
@@ -439,7 +439,7 @@ namespace RTLSLib {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // Unlike DW1000StartTx, no payload is passed; the blink frame content is built on
                 // the native side.
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000StartTxBlink(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000StartTxBlink(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -473,7 +473,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000GetCalibrationFrequency(_pPort, (global::tDW1000Number)enDW1000Number, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000GetCalibrationFrequency(_pPort, (global::tDW1000Number)enDW1000Number, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -508,7 +508,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000GetCalibrationTxPower(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000GetCalibrationTxPower(_pPort, (global::tDW1000Number)enDW1000Number, (global::tChannelMode)enChannelMode, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -544,7 +544,7 @@ namespace RTLSLib {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // ubEnable is passed through as a raw byte; no mapping to true or false is done
                 // here.
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000EnableDiagnostics(_pPort, (global::tDW1000Number)enDW1000Number, ubEnable, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000EnableDiagnostics(_pPort, (global::tDW1000Number)enDW1000Number, ubEnable, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -578,7 +578,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.dw1000GetDiagnostics(_pPort, (global::tDW1000Number)enDW1000Number, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.dw1000GetDiagnostics(_pPort, (global::tDW1000Number)enDW1000Number, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -613,7 +613,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.accStartAutoTest(_pPort, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.accStartAutoTest(_pPort, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -648,7 +648,7 @@ namespace RTLSLib {
             tKSRErrorCode enSYRATOErrorCode;
             if (_pPort != null) {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.accGetSensitivityLevel(_pPort, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.accGetSensitivityLevel(_pPort, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;
@@ -684,7 +684,7 @@ namespace RTLSLib {
                 var pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
                 // The sensitivity level is not range-checked here; invalid values are left to the
                 // device, which reports on them through the result callback.
-                enSYRATOErrorCode = (tKSRErrorCode)(RTLS.accSetSensitivityLevel(_pPort, ubSensitivityLevel, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+                enSYRATOErrorCode = RTLS.accSetSensitivityLevel(_pPort, ubSensitivityLevel, pstRelayNative)!=0 ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError;
                 RTLS.free(pstRelayNative);
             } else
                 enSYRATOErrorCode = tKSRErrorCode.KSREC_NotInitialized;

@@ -31,11 +31,11 @@ namespace RTLSLib
         {
             // Without a port, no native call or allocation takes place.
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86GetRole(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86GetRole(this._pPort, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
             // The native copy of the relay belongs to this method. It is released right after the
             // call, so native code must not keep the pointer beyond the call.
-            RTLS.free(pstManagedRelayToNativeRelay);
+            RTLS.free(pstRelayNative);
             // Keeps this instance alive across the native call that uses _pPort.
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
@@ -61,9 +61,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode AT86SetRole(tBackboneRole enBackboneRole, tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86SetRole(this._pPort, (global::tBackboneRole)enBackboneRole, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86SetRole(this._pPort, (global::tBackboneRole)enBackboneRole, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -80,9 +80,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode AT86GetBeacon(tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86GetBeacon(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86GetBeacon(this._pPort, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -99,9 +99,9 @@ namespace RTLSLib
         {
             // Copies the data into a managed array, so the client may keep it after the native
             // buffer is gone.
-            byte[] array = new byte[udwBeaconLength];
-            if (pubBeacon != null && udwBeaconLength != 0) Marshal.Copy((IntPtr)(void*)pubBeacon, array, 0, (int)udwBeaconLength);
-            if (_pResultHandlerAT86GetBeacon != null) _pResultHandlerAT86GetBeacon(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, array);
+            byte[] rgubBeacon = new byte[udwBeaconLength];
+            if (pubBeacon != null && udwBeaconLength != 0) Marshal.Copy((IntPtr)(void*)pubBeacon, rgubBeacon, 0, (int)udwBeaconLength);
+            if (_pResultHandlerAT86GetBeacon != null) _pResultHandlerAT86GetBeacon(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, rgubBeacon);
             GC.KeepAlive(this);
         }
 
@@ -112,9 +112,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode AT86StartContinuousFrame(ushort uwDuration, tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86StartContinuousFrame(this._pPort, uwDuration, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.at86StartContinuousFrame(this._pPort, uwDuration, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -131,9 +131,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode GetBackboneNodeStates(tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getBackboneNodeStates(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getBackboneNodeStates(this._pPort, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -149,39 +149,39 @@ namespace RTLSLib
         private unsafe void ResultHandlerGetBackboneNodeStatesNative(global::tKSRResultFlag enSYRATOResultFlag, stBackboneNodes* pstBackboneNodes, void* pRTLS, global::tRelay* pstRelay, void* pTag)
         {
             // The node count is held in a byte, and the copy loop uses a byte index to match it.
-            byte b = 0;
-            stBackboneNodes* ptr = pstBackboneNodes;
+            byte ubNodeCount = 0;
+            stBackboneNodes* pstNode = pstBackboneNodes;
             if (pstBackboneNodes != null)
             {
                 do
                 {
-                    b = (byte)(b + 1);
-                    ptr = ptr->pNext;
+                    ubNodeCount = (byte)(ubNodeCount + 1);
+                    pstNode = pstNode->pNext;
                 }
-                while (ptr != null);
+                while (pstNode != null);
             }
             // tBackboneNodes is used as a value-type array, so each element is written in place
-            // through array[b2].
-            tBackboneNodes[] array = new tBackboneNodes[b];
-            for (byte b2 = 0; b2 < b; b2++)
+            // through rgstBackboneNodes[ubIndex].
+            tBackboneNodes[] rgstBackboneNodes = new tBackboneNodes[ubNodeCount];
+            for (byte ubIndex = 0; ubIndex < ubNodeCount; ubIndex++)
             {
-                array[b2].enBackboneNodeState = (tBackboneNodeState)pstBackboneNodes->enBackboneNodeState;
-                array[b2].stMAC64 = new tMAC64();
-                Marshal.Copy((IntPtr)(void*)pstBackboneNodes, array[b2].stMAC64.rgubMAC64, 0, (int)tMAC64.MAC64LENGTH);
+                rgstBackboneNodes[ubIndex].enBackboneNodeState = (tBackboneNodeState)pstBackboneNodes->enBackboneNodeState;
+                rgstBackboneNodes[ubIndex].stMAC64 = new tMAC64();
+                Marshal.Copy((IntPtr)(void*)pstBackboneNodes, rgstBackboneNodes[ubIndex].stMAC64.rgubMAC64, 0, (int)tMAC64.MAC64LENGTH);
                 // Advances the head parameter itself. After the loop it no longer points to the
                 // first node.
                 pstBackboneNodes = pstBackboneNodes->pNext;
             }
-            if (_pResultHandlerGetBackboneNodeStates != null) _pResultHandlerGetBackboneNodeStates(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, array);
+            if (_pResultHandlerGetBackboneNodeStates != null) _pResultHandlerGetBackboneNodeStates(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, rgstBackboneNodes);
             GC.KeepAlive(this);
         }
 
         public unsafe tKSRErrorCode GetBackboneTxPower(tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getBackboneTxPower(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getBackboneTxPower(this._pPort, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -198,9 +198,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode GetTemperature(tTemperatureSensor enTemperatureSensor, tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getTemperature(this._pPort, (global::tTemperatureSensor)enTemperatureSensor, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.getTemperature(this._pPort, (global::tTemperatureSensor)enTemperatureSensor, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -217,9 +217,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode RFIDReadMemory(byte ubMemoryBank, ushort uwMemoryAddress, ushort uwMemoryLength, tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.rfidReadMemory(this._pPort, ubMemoryBank, uwMemoryAddress, uwMemoryLength, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.rfidReadMemory(this._pPort, ubMemoryBank, uwMemoryAddress, uwMemoryLength, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -235,12 +235,12 @@ namespace RTLSLib
         {
             if (_pResultHandlerRFIDReadMemory != null)
             {
-                ushort[] array = new ushort[udwDataLength];
+                ushort[] rguwData = new ushort[udwDataLength];
                 // The CLR lets a ushort[] be viewed as a short[] through an object cast. This
                 // allows the short overload of Marshal.Copy to fill the ushort array bit for bit.
                 // udwDataLength counts 16-bit words, not bytes. For example, 4 words copy 8 bytes.
-                if (puwData != null && udwDataLength != 0) Marshal.Copy((IntPtr)(void*)puwData, (short[])(object)array, 0, (int)udwDataLength);
-                _pResultHandlerRFIDReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, array);
+                if (puwData != null && udwDataLength != 0) Marshal.Copy((IntPtr)(void*)puwData, (short[])(object)rguwData, 0, (int)udwDataLength);
+                _pResultHandlerRFIDReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, rguwData);
             }
             GC.KeepAlive(this);
         }
@@ -252,9 +252,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode NFCReadMemory(ushort uwBlockAddress, ushort uwBlockLength, tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.nfcReadMemory(this._pPort, uwBlockAddress, uwBlockLength, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.nfcReadMemory(this._pPort, uwBlockAddress, uwBlockLength, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -269,9 +269,9 @@ namespace RTLSLib
         {
             if (_pResultHandlerNFCReadMemory != null)
             {
-                byte[] array = new byte[udwDataLength];
-                if (pubData != null && udwDataLength != 0) Marshal.Copy((IntPtr)(void*)pubData, array, 0, (int)udwDataLength);
-                _pResultHandlerNFCReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, array);
+                byte[] rgubData = new byte[udwDataLength];
+                if (pubData != null && udwDataLength != 0) Marshal.Copy((IntPtr)(void*)pubData, rgubData, 0, (int)udwDataLength);
+                _pResultHandlerNFCReadMemory(this, NativeRelayToManagedRelay(pstRelay), (tKSRResultFlag)enSYRATOResultFlag, rgubData);
             }
             GC.KeepAlive(this);
         }
@@ -279,9 +279,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode UWBGetPhaseCorrection(tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.uwbGetPhaseCorrection(this._pPort, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.uwbGetPhaseCorrection(this._pPort, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -305,9 +305,9 @@ namespace RTLSLib
         public unsafe tKSRErrorCode UWBSetPhaseCorrection(sbyte sbPhaseCorrection, tRelay pstRelay = null)
         {
             if (_pPort == null) return tKSRErrorCode.KSREC_NotInitialized;
-            global::tRelay* pstManagedRelayToNativeRelay = ManagedRelayToNativeRelay(pstRelay);
-            tKSRErrorCode enSYRATOErrorCode = ((RTLS.uwbSetPhaseCorrection(this._pPort, sbPhaseCorrection, pstManagedRelayToNativeRelay) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
-            RTLS.free(pstManagedRelayToNativeRelay);
+            global::tRelay* pstRelayNative = ManagedRelayToNativeRelay(pstRelay);
+            tKSRErrorCode enSYRATOErrorCode = ((RTLS.uwbSetPhaseCorrection(this._pPort, sbPhaseCorrection, pstRelayNative) != 0) ? tKSRErrorCode.KSREC_CommandError : tKSRErrorCode.KSREC_NoError);
+            RTLS.free(pstRelayNative);
             GC.KeepAlive(this);
             return enSYRATOErrorCode;
         }
@@ -352,39 +352,39 @@ namespace RTLSLib
             {
                 if (pstRangingData != null)
                 {
-                    tRangingData tRangingData = new tRangingData();
+                    tRangingData stRangingData = new tRangingData();
                     // Offset 0 holds the message format (4 bytes). It is followed by the 8-byte
                     // anchor ID at 4 to 11 and the 8-byte tag ID at 12 to 19.
-                    tRangingData.udwMessageFormat = *(uint*)pstRangingData;
-                    tRangingData.rgubAnchorID = new byte[8];
-                    tRangingData.rgubTagID = new byte[8];
-                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 4), tRangingData.rgubAnchorID, 0, tRangingData.rgubAnchorID.Length);
-                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 12), tRangingData.rgubTagID, 0, tRangingData.rgubTagID.Length);
+                    stRangingData.udwMessageFormat = *(uint*)pstRangingData;
+                    stRangingData.rgubAnchorID = new byte[8];
+                    stRangingData.rgubTagID = new byte[8];
+                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 4), stRangingData.rgubAnchorID, 0, stRangingData.rgubAnchorID.Length);
+                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 12), stRangingData.rgubTagID, 0, stRangingData.rgubTagID.Length);
                     // The time of flight is at 20, the ranging ID at 24 and the date/time at 28,
                     // each 4 bytes.
-                    tRangingData.udwTimeOfFlight = *(uint*)((byte*)pstRangingData + 20);
-                    tRangingData.udwRangingID = *(uint*)((byte*)pstRangingData + 24);
-                    tRangingData.udwDateTime = *(uint*)((byte*)pstRangingData + 28);
+                    stRangingData.udwTimeOfFlight = *(uint*)((byte*)pstRangingData + 20);
+                    stRangingData.udwRangingID = *(uint*)((byte*)pstRangingData + 24);
+                    stRangingData.udwDateTime = *(uint*)((byte*)pstRangingData + 28);
                     // The battery voltage takes bytes 32 and 33. Bytes 34 and 35 are not read, and
                     // the firmware version starts at 36, on a 4-byte boundary.
-                    tRangingData.uwBatteryVoltage = *(ushort*)((byte*)pstRangingData + 32);
-                    tRangingData.udwFirmwareVersion = *(uint*)((byte*)pstRangingData + 36);
-                    tRangingData.rgubSynchronisedAnchorID = new byte[8];
-                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 40), tRangingData.rgubSynchronisedAnchorID, 0, tRangingData.rgubSynchronisedAnchorID.Length);
+                    stRangingData.uwBatteryVoltage = *(ushort*)((byte*)pstRangingData + 32);
+                    stRangingData.udwFirmwareVersion = *(uint*)((byte*)pstRangingData + 36);
+                    stRangingData.rgubSynchronisedAnchorID = new byte[8];
+                    Marshal.Copy((IntPtr)(void*)((byte*)pstRangingData + 40), stRangingData.rgubSynchronisedAnchorID, 0, stRangingData.rgubSynchronisedAnchorID.Length);
                     // The time of arrival is an 8-byte value at 48, directly after the 8-byte
                     // synchronised anchor ID at 40 to 47.
-                    tRangingData.ulwTimeOfArrival = *(ulong*)((byte*)pstRangingData + 48);
-                    tRangingData.swReceiveSignalPower = *(short*)((byte*)pstRangingData + 56);
-                    tRangingData.swDW1000ADirectPathQIRatio = *(short*)((byte*)pstRangingData + 58);
+                    stRangingData.ulwTimeOfArrival = *(ulong*)((byte*)pstRangingData + 48);
+                    stRangingData.swReceiveSignalPower = *(short*)((byte*)pstRangingData + 56);
+                    stRangingData.swDW1000ADirectPathQIRatio = *(short*)((byte*)pstRangingData + 58);
                     // The single-byte fields at 60 and 64 are each followed by one unread byte, so
                     // the next 2-byte field starts on an even offset (62, 66). The last field read
                     // is at 68.
-                    tRangingData.sbDW1000ASHRPhase = *((sbyte*)pstRangingData + 60);
-                    tRangingData.swDW1000BDirectPathQIRatio = *(short*)((byte*)pstRangingData + 62);
-                    tRangingData.sbDW1000BSHRPhase = *((sbyte*)pstRangingData + 64);
-                    tRangingData.uwDW1000ADW1000BDistance = *(ushort*)((byte*)pstRangingData + 66);
-                    tRangingData.ubAntennaType = *((byte*)pstRangingData + 68);
-                    _pEventHandlerRangingData(this, tRangingData);
+                    stRangingData.sbDW1000ASHRPhase = *((sbyte*)pstRangingData + 60);
+                    stRangingData.swDW1000BDirectPathQIRatio = *(short*)((byte*)pstRangingData + 62);
+                    stRangingData.sbDW1000BSHRPhase = *((sbyte*)pstRangingData + 64);
+                    stRangingData.uwDW1000ADW1000BDistance = *(ushort*)((byte*)pstRangingData + 66);
+                    stRangingData.ubAntennaType = *((byte*)pstRangingData + 68);
+                    _pEventHandlerRangingData(this, stRangingData);
                 }
                 else if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
             }
@@ -407,86 +407,86 @@ namespace RTLSLib
         {
             if (_pEventHandlerSnifferDataUWB != null)
             {
-                tSnifferDataUWB tSnifferDataUWB = new tSnifferDataUWB();
-                byte[] array = new byte[udwDataLength];
+                tSnifferDataUWB stSnifferDataUWB = new tSnifferDataUWB();
+                byte[] rgubSnifferDataUWB = new byte[udwDataLength];
                 if (pubSnifferDataUWB != null && udwDataLength != 0)
                 {
-                    Marshal.Copy((IntPtr)(void*)pubSnifferDataUWB, array, 0, (int)udwDataLength);
+                    Marshal.Copy((IntPtr)(void*)pubSnifferDataUWB, rgubSnifferDataUWB, 0, (int)udwDataLength);
                     // The IEEE frame is copied only inside the raw-data branch, and only when its
                     // length is nonzero. Otherwise rgubIEEEFrame stays unset.
                     ushort uwIEEEFrameLength = pstSnifferDataUWB != null ? pstSnifferDataUWB->uwIEEEFrameLength : (ushort)0;
                     if (uwIEEEFrameLength != 0)
                     {
-                        tSnifferDataUWB.rgubIEEEFrame = new byte[uwIEEEFrameLength];
-                        Marshal.Copy((IntPtr)pstSnifferDataUWB->pubIEEEFrame, tSnifferDataUWB.rgubIEEEFrame, 0, pstSnifferDataUWB->uwIEEEFrameLength);
+                        stSnifferDataUWB.rgubIEEEFrame = new byte[uwIEEEFrameLength];
+                        Marshal.Copy((IntPtr)pstSnifferDataUWB->pubIEEEFrame, stSnifferDataUWB.rgubIEEEFrame, 0, pstSnifferDataUWB->uwIEEEFrameLength);
                     }
                 }
 
                 if (pstSnifferDataUWB != null)
                 {
-                    tSnifferDataUWB.enFrameId = (tFrameId)pstSnifferDataUWB->enFrameId;
-                    tSnifferDataUWB.ubSequenceNumber = pstSnifferDataUWB->ubSequenceNumber;
-                    tSnifferDataUWB.uwSourcePanID = pstSnifferDataUWB->uwSourcePanID;
-                    tSnifferDataUWB.uwDestinationPanID = pstSnifferDataUWB->uwDestinationPanID;
-                    tSnifferDataUWB.ulwDateTime = pstSnifferDataUWB->ulwDateTime;
-                    tSnifferDataUWB.swReceiveSignalPower = pstSnifferDataUWB->swReceiveSignalPower;
-                    tSnifferDataUWB.ulwDestinationAddress = pstSnifferDataUWB->ulwDestinationAddress;
-                    tSnifferDataUWB.ulwSourceAddress = pstSnifferDataUWB->ulwSourceAddress;
-                    tSnifferDataUWB.enDataFunction = (tDataFunction)pstSnifferDataUWB->enDataFunction;
+                    stSnifferDataUWB.enFrameId = (tFrameId)pstSnifferDataUWB->enFrameId;
+                    stSnifferDataUWB.ubSequenceNumber = pstSnifferDataUWB->ubSequenceNumber;
+                    stSnifferDataUWB.uwSourcePanID = pstSnifferDataUWB->uwSourcePanID;
+                    stSnifferDataUWB.uwDestinationPanID = pstSnifferDataUWB->uwDestinationPanID;
+                    stSnifferDataUWB.ulwDateTime = pstSnifferDataUWB->ulwDateTime;
+                    stSnifferDataUWB.swReceiveSignalPower = pstSnifferDataUWB->swReceiveSignalPower;
+                    stSnifferDataUWB.ulwDestinationAddress = pstSnifferDataUWB->ulwDestinationAddress;
+                    stSnifferDataUWB.ulwSourceAddress = pstSnifferDataUWB->ulwSourceAddress;
+                    stSnifferDataUWB.enDataFunction = (tDataFunction)pstSnifferDataUWB->enDataFunction;
                     // Every variant of the range-init, poll, response and final sub-structures is
                     // copied, whatever enDataFunction says. The client decides which variant
                     // applies.
-                    tSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.uwPollDelay = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.uwPollDelay;
-                    tSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubBlinkRepetitions = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubBlinkRepetitions;
-                    tSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubRangeRepetitions = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubRangeRepetitions;
-                    tSnifferDataUWB.stPoll.stBRILAVEL_PollWithDataChannelMode.ubChannelModeIndex = pstSnifferDataUWB->stPoll.stBRILAVEL_PollWithDataChannelMode.ubChannelModeIndex;
-                    tSnifferDataUWB.stResponse.stBRILAVEL_SimpleResponse.ubActivityID = pstSnifferDataUWB->stResponse.stBRILAVEL_SimpleResponse.ubActivityID;
-                    tSnifferDataUWB.stResponse.stBRILAVEL_SimpleResponse.uwActivityParameter = pstSnifferDataUWB->stResponse.stBRILAVEL_SimpleResponse.uwActivityParameter;
-                    tSnifferDataUWB.stResponse.stBRILAVEL_StartDataLink.ubChannelModeIndex = pstSnifferDataUWB->stResponse.stBRILAVEL_StartDataLink.ubChannelModeIndex;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwLocalisationCounter = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwLocalisationCounter;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwPollTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwPollTxTimestamp;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwFinalTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwFinalTxTimestamp;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount;
+                    stSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.uwPollDelay = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.uwPollDelay;
+                    stSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubBlinkRepetitions = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubBlinkRepetitions;
+                    stSnifferDataUWB.stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubRangeRepetitions = pstSnifferDataUWB->stRangeInit.stBRILAVEL_SimpleRangingInitiation.ubRangeRepetitions;
+                    stSnifferDataUWB.stPoll.stBRILAVEL_PollWithDataChannelMode.ubChannelModeIndex = pstSnifferDataUWB->stPoll.stBRILAVEL_PollWithDataChannelMode.ubChannelModeIndex;
+                    stSnifferDataUWB.stResponse.stBRILAVEL_SimpleResponse.ubActivityID = pstSnifferDataUWB->stResponse.stBRILAVEL_SimpleResponse.ubActivityID;
+                    stSnifferDataUWB.stResponse.stBRILAVEL_SimpleResponse.uwActivityParameter = pstSnifferDataUWB->stResponse.stBRILAVEL_SimpleResponse.uwActivityParameter;
+                    stSnifferDataUWB.stResponse.stBRILAVEL_StartDataLink.ubChannelModeIndex = pstSnifferDataUWB->stResponse.stBRILAVEL_StartDataLink.ubChannelModeIndex;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwLocalisationCounter = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwLocalisationCounter;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwPollTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwPollTxTimestamp;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwFinalTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.udwFinalTxTimestamp;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount;
                     // The timestamp array is sized from the native anchor count, and the loop
                     // reads exactly that many entries. For example, an anchor count of 3 gives a
                     // 3-element array filled from native indexes 0 to 2.
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp = new uint[pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount];
-                    for (byte b = 0; b < tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount; b++)
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp = new uint[pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount];
+                    for (byte ubIndex = 0; ubIndex < stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubAnchorCount; ubIndex++)
                     {
-                        tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp[b] = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp[b];
+                        stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp[ubIndex] = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.rgudwResponseRxAnchorTimestamp[ubIndex];
                     }
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubChannelModeIndex = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubChannelModeIndex;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwLocalisationCounter = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwLocalisationCounter;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwPollTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwPollTxTimestamp;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwFinalTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwFinalTxTimestamp;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount;
-                    tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp = new uint[pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount];
-                    for (byte b2 = 0; b2 < tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount; b2++)
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubChannelModeIndex = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinalUpdateChannel.ubChannelModeIndex;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwLocalisationCounter = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwLocalisationCounter;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwPollTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwPollTxTimestamp;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.udwFinalTxTimestamp = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.udwFinalTxTimestamp;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount;
+                    stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp = new uint[pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount];
+                    for (byte ubIndex = 0; ubIndex < stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.ubAnchorCount; ubIndex++)
                     {
-                        tSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp[b2] = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp[b2];
+                        stSnifferDataUWB.stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp[ubIndex] = pstSnifferDataUWB->stFinal.stBRILAVEL_SimpleFinal.rgudwResponseRxAnchorTimestamp[ubIndex];
                     }
-                    tSnifferDataUWB.stBlink.uwBatteryIdleVoltageTag = pstSnifferDataUWB->stBlink.uwBatteryIdleVoltageTag;
-                    tSnifferDataUWB.stBlink.uwBatteryLoadVoltageTag = pstSnifferDataUWB->stBlink.uwBatteryLoadVoltageTag;
-                    tSnifferDataUWB.stBlink.ubBatteryCapacityTag = pstSnifferDataUWB->stBlink.ubBatteryCapacityTag;
-                    tSnifferDataUWB.stBlink.udwFirmwareVersionTag = pstSnifferDataUWB->stBlink.udwFirmwareVersionTag;
-                    tSnifferDataUWB.stBlink.ubBuildnumberLOW = pstSnifferDataUWB->stBlink.ubBuildnumberLOW;
-                    tSnifferDataUWB.stBlink.udwLocalisationCounter = pstSnifferDataUWB->stBlink.udwLocalisationCounter;
-                    tSnifferDataUWB.stBlink.ubRepetitionCounter = pstSnifferDataUWB->stBlink.ubRepetitionCounter;
-                    tSnifferDataUWB.stBlink.swAccelerationSensorX = pstSnifferDataUWB->stBlink.swAccelerationSensorX;
-                    tSnifferDataUWB.stBlink.swAccelerationSensorY = pstSnifferDataUWB->stBlink.swAccelerationSensorY;
-                    tSnifferDataUWB.stBlink.swAccelerationSensorZ = pstSnifferDataUWB->stBlink.swAccelerationSensorZ;
+                    stSnifferDataUWB.stBlink.uwBatteryIdleVoltageTag = pstSnifferDataUWB->stBlink.uwBatteryIdleVoltageTag;
+                    stSnifferDataUWB.stBlink.uwBatteryLoadVoltageTag = pstSnifferDataUWB->stBlink.uwBatteryLoadVoltageTag;
+                    stSnifferDataUWB.stBlink.ubBatteryCapacityTag = pstSnifferDataUWB->stBlink.ubBatteryCapacityTag;
+                    stSnifferDataUWB.stBlink.udwFirmwareVersionTag = pstSnifferDataUWB->stBlink.udwFirmwareVersionTag;
+                    stSnifferDataUWB.stBlink.ubBuildnumberLOW = pstSnifferDataUWB->stBlink.ubBuildnumberLOW;
+                    stSnifferDataUWB.stBlink.udwLocalisationCounter = pstSnifferDataUWB->stBlink.udwLocalisationCounter;
+                    stSnifferDataUWB.stBlink.ubRepetitionCounter = pstSnifferDataUWB->stBlink.ubRepetitionCounter;
+                    stSnifferDataUWB.stBlink.swAccelerationSensorX = pstSnifferDataUWB->stBlink.swAccelerationSensorX;
+                    stSnifferDataUWB.stBlink.swAccelerationSensorY = pstSnifferDataUWB->stBlink.swAccelerationSensorY;
+                    stSnifferDataUWB.stBlink.swAccelerationSensorZ = pstSnifferDataUWB->stBlink.swAccelerationSensorZ;
                     // Additional data is copied only when its length is nonzero. With a length of
                     // 0, rgubAdditionalData is left unset rather than empty.
                     uint uwAdditionalDataLength = (uint)pstSnifferDataUWB->uwAdditionalDataLength;
                     if (uwAdditionalDataLength != 0)
                     {
-                        tSnifferDataUWB.rgubAdditionalData = new byte[uwAdditionalDataLength];
-                        Marshal.Copy((IntPtr)pstSnifferDataUWB->pubAdditionalData, tSnifferDataUWB.rgubAdditionalData, 0, (int)pstSnifferDataUWB->uwAdditionalDataLength);
+                        stSnifferDataUWB.rgubAdditionalData = new byte[uwAdditionalDataLength];
+                        Marshal.Copy((IntPtr)pstSnifferDataUWB->pubAdditionalData, stSnifferDataUWB.rgubAdditionalData, 0, (int)pstSnifferDataUWB->uwAdditionalDataLength);
                     }
                 }
                 // Unlike the other native handlers, this one does not call GC.KeepAlive after the
                 // client delegate returns.
-                _pEventHandlerSnifferDataUWB(this, (tKSRResultFlag)enSYRATOResultFlag, array, tSnifferDataUWB);
+                _pEventHandlerSnifferDataUWB(this, (tKSRResultFlag)enSYRATOResultFlag, rgubSnifferDataUWB, stSnifferDataUWB);
             }
         }
 

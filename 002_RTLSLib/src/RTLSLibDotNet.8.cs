@@ -176,7 +176,7 @@ namespace RTLSLib
                 // new string(sbyte*) reads up to the first zero byte and decodes it with the
                 // system default code page. The native host name must therefore be
                 // zero-terminated.
-                stFoundNode.pcHostname = new string((sbyte*)pstFoundNode->pcHostname);
+                stFoundNode.pcHostname = new string(pstFoundNode->pcHostname);
                 stFoundNode.bDHCP = pstFoundNode->bDHCP;
                 stFoundNode.udwFirmwareVersionHighLowSub = pstFoundNode->udwFirmwareVersionHighLowSub;
                 stFoundNode.udwFirmwareVersionBuild = pstFoundNode->udwFirmwareVersionBuild;
