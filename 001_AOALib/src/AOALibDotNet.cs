@@ -64,7 +64,7 @@ namespace AOALib
 		{
 			try
 			{
-				string text;
+				string tempFilePath;
 				using (Stream manifestResourceStream = assembly.GetManifestResourceStream(libraryResourceName))
 				{
 					// The resource length is cast to int, so the whole library is read in one
@@ -72,13 +72,13 @@ namespace AOALib
 					byte[] data = new BinaryReader(manifestResourceStream ?? throw new ArgumentNullException("assembly.GetManifestResourceStream(libraryResourceName)")).ReadBytes((int)manifestResourceStream.Length);
 					// LoadLibrary needs a path on disk, which is why the bytes are written to a
 					// temporary file rather than loaded from memory.
-					text = Path.GetTempFileName();
-					File.WriteAllBytes(text, data);
+					tempFilePath = Path.GetTempFileName();
+					File.WriteAllBytes(tempFilePath, data);
 				}
-				IntPtr intPtr = LoadLibrary(text);
-				if (intPtr != IntPtr.Zero)
+				IntPtr moduleHandle = LoadLibrary(tempFilePath);
+				if (moduleHandle != IntPtr.Zero)
 				{
-					IntPtr procAddress = GetProcAddress(intPtr, "GetLibraryVersion");
+					IntPtr procAddress = GetProcAddress(moduleHandle, "GetLibraryVersion");
 					if (procAddress != IntPtr.Zero)
 					{
 						_dllDelegateGetLibraryVersion = (DllDelegateGetLibraryVersion)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(DllDelegateGetLibraryVersion));
@@ -87,7 +87,7 @@ namespace AOALib
 					{
 						throw new TypeLoadException("GetLibraryVersion");
 					}
-					procAddress = GetProcAddress(intPtr, "AOA_2DPosition");
+					procAddress = GetProcAddress(moduleHandle, "AOA_2DPosition");
 					if (procAddress != IntPtr.Zero)
 					{
 						_dllDelegateAOA_2DPosition = (DllDelegateAOA_2DPosition)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(DllDelegateAOA_2DPosition));
@@ -96,7 +96,7 @@ namespace AOALib
 					{
 						throw new TypeLoadException("AOA_2DPosition");
 					}
-					procAddress = GetProcAddress(intPtr, "AOA_TOF_2DPosition");
+					procAddress = GetProcAddress(moduleHandle, "AOA_TOF_2DPosition");
 					if (procAddress != IntPtr.Zero)
 					{
 						_dllDelegateAOA_TOF_2DPosition = (DllDelegateAOA_TOF_2DPosition)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(DllDelegateAOA_TOF_2DPosition));
@@ -105,7 +105,7 @@ namespace AOALib
 					{
 						throw new TypeLoadException("AOA_TOF_2DPosition");
 					}
-					procAddress = GetProcAddress(intPtr, "AOA_AngleOfArrival");
+					procAddress = GetProcAddress(moduleHandle, "AOA_AngleOfArrival");
 					if (procAddress != IntPtr.Zero)
 					{
 						_dllDelegateAOA_AngleOfArrival = (DllDelegateAOA_AngleOfArrival)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(DllDelegateAOA_AngleOfArrival));
@@ -114,7 +114,7 @@ namespace AOALib
 					{
 						throw new TypeLoadException("AOA_AngleOfArrival");
 					}
-					procAddress = GetProcAddress(intPtr, "AOA_PhaseDifferenceOfArrival");
+					procAddress = GetProcAddress(moduleHandle, "AOA_PhaseDifferenceOfArrival");
 					if (procAddress != IntPtr.Zero)
 					{
 						_dllDelegateAOA_PhaseDifferenceOfArrival = (DllDelegateAOA_PhaseDifferenceOfArrival)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(DllDelegateAOA_PhaseDifferenceOfArrival));
@@ -123,7 +123,7 @@ namespace AOALib
 					{
 						throw new TypeLoadException("AOA_PhaseDifferenceOfArrival");
 					}
-					procAddress = GetProcAddress(intPtr, "AOA_Test");
+					procAddress = GetProcAddress(moduleHandle, "AOA_Test");
 					if (procAddress != IntPtr.Zero)
 					{
 						_dllDelegateAOA_Test = (DllDelegateAOA_Test)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(DllDelegateAOA_Test));
@@ -136,7 +136,7 @@ namespace AOALib
 					// LoadLibrary returned a null handle.
 					return;
 				}
-				throw new FileLoadException(text);
+				throw new FileLoadException(tempFilePath);
 			}
 			catch (Exception)
 			{
@@ -157,12 +157,12 @@ namespace AOALib
 
 		public static uint AOA_2DPosition([In] ref t2DPosition pst2DPositionAnchor0, short swOrientationAnchor0, short swAoAAnchor0, [In] ref t2DPosition pst2DPositionAnchor1, short swOrientationAnchor1, short swAoAAnchor1, [In] ref t2DPosition pst2DPositionAnchor2, short swOrientationAnchor2, short swAoAAnchor2, [In, Out] ref t2DPosition pst2DPositionTag)
 		{
-			return (uint)((_dllDelegateAOA_2DPosition != null) ? _dllDelegateAOA_2DPosition(ref pst2DPositionAnchor0, swOrientationAnchor0, swAoAAnchor0, ref pst2DPositionAnchor1, swOrientationAnchor1, swAoAAnchor1, ref pst2DPositionAnchor2, swOrientationAnchor2, swAoAAnchor2, ref pst2DPositionTag) : 0u);
+			return (_dllDelegateAOA_2DPosition != null) ? _dllDelegateAOA_2DPosition(ref pst2DPositionAnchor0, swOrientationAnchor0, swAoAAnchor0, ref pst2DPositionAnchor1, swOrientationAnchor1, swAoAAnchor1, ref pst2DPositionAnchor2, swOrientationAnchor2, swAoAAnchor2, ref pst2DPositionTag) : 0u;
 		}
 
 		public static uint AOA_TOF_2DPosition([In] ref t2DPosition pst2DPositionAnchor, short swOrientationAnchor, short swAoAAnchor, uint udwTOFAnchor, [In, Out] ref t2DPosition pst2DPositionTag)
 		{
-			return (uint)((_dllDelegateAOA_TOF_2DPosition != null) ? _dllDelegateAOA_TOF_2DPosition(ref pst2DPositionAnchor, swOrientationAnchor, swAoAAnchor, udwTOFAnchor, ref pst2DPositionTag) : 0u);
+			return (_dllDelegateAOA_TOF_2DPosition != null) ? _dllDelegateAOA_TOF_2DPosition(ref pst2DPositionAnchor, swOrientationAnchor, swAoAAnchor, udwTOFAnchor, ref pst2DPositionTag) : 0u;
 		}
 
 		public static short AOA_AngleOfArrival(short swPDoA, ushort uwWaveNormDistanceAB)
@@ -204,10 +204,10 @@ namespace AOALib
 				{
 					return false;
 				}
-				t2DPosition t2DPosition = (t2DPosition)other;
-				if (slwX == t2DPosition.slwX)
+				t2DPosition otherPosition = (t2DPosition)other;
+				if (slwX == otherPosition.slwX)
 				{
-					return slwY == t2DPosition.slwY;
+					return slwY == otherPosition.slwY;
 				}
 				return false;
 			}
@@ -250,10 +250,10 @@ namespace AOALib
 				{
 					return false;
 				}
-				tReceiverInfo tReceiverInfo = (tReceiverInfo)other;
-				if (swQIRatio == tReceiverInfo.swQIRatio)
+				tReceiverInfo otherInfo = (tReceiverInfo)other;
+				if (swQIRatio == otherInfo.swQIRatio)
 				{
-					return sbCarrierPhase == tReceiverInfo.sbCarrierPhase;
+					return sbCarrierPhase == otherInfo.sbCarrierPhase;
 				}
 				return false;
 			}

@@ -45,9 +45,9 @@ namespace RTLSStart {
         #region [rgn] protected methods (9)
 
         protected override void Configure() {
-            var c = new AggregateCatalog(new AssemblyCatalog(System.Reflection.Assembly.GetExecutingAssembly()));
+            var catalog = new AggregateCatalog(new AssemblyCatalog(System.Reflection.Assembly.GetExecutingAssembly()));
 
-            _compositionContainer = new CompositionContainer(c);
+            _compositionContainer = new CompositionContainer(catalog);
             var batch = new CompositionBatch();
 
             // Registered by interface type so imports of these interfaces resolve to these single

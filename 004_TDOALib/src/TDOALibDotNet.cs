@@ -42,8 +42,8 @@ namespace TDOALib
             {
                 if (other is t2DPosition)
                 {
-                    var o = (t2DPosition)other;
-                    return this.slwX == o.slwX && this.slwY == o.slwY;
+                    var otherPosition = (t2DPosition)other;
+                    return this.slwX == otherPosition.slwX && this.slwY == otherPosition.slwY;
                 }
                 return false;
             }

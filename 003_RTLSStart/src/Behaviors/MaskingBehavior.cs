@@ -113,8 +113,8 @@ namespace RTLSStart.Behaviors
             // A paste without string data is always refused.
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
-                string text = e.DataObject.GetData(typeof(string)) as string;
-                string proposedText = GetProposedText(textBox, text);
+                string pastedText = e.DataObject.GetData(typeof(string)) as string;
+                string proposedText = GetProposedText(textBox, pastedText);
 
                 if (!System.Text.RegularExpressions.Regex.IsMatch(proposedText, mask))
                    e.CancelCommand();
@@ -126,16 +126,16 @@ namespace RTLSStart.Behaviors
         // This methods gets the proposed text based on where it is in the textbox
         private static string GetProposedText(TextBox textBox, string newText)
         {
-            string text = textBox.Text;
+            string proposedText = textBox.Text;
 
             if (textBox.SelectionStart != -1)
-                text = text.Remove(textBox.SelectionStart, textBox.SelectionLength);
+                proposedText = proposedText.Remove(textBox.SelectionStart, textBox.SelectionLength);
 
             // Any selection is removed before inserting. With text "12", caret at 1 and no
             // selection, typing "x" proposes "1x2".
-            text = text.Insert(textBox.CaretIndex, newText);
+            proposedText = proposedText.Insert(textBox.CaretIndex, newText);
 
-            return text;
+            return proposedText;
         }
     }
 }

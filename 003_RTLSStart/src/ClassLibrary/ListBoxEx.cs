@@ -85,7 +85,7 @@ namespace ClassLibrary
 
             // Only a true value subscribes; OnMouseDoubleClick then decides which double-clicks
             // reach the command.
-            if (e.NewValue is bool newItem && newItem)
+            if (e.NewValue is bool newValue && newValue)
             {
                 // in case DependencyProperty were declared as non-static or multiple items in the same list subscript multiple times
                 // duplicated subscription would cause MouseDoubleClick to be executed multiple times

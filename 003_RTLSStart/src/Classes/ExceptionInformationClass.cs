@@ -62,10 +62,10 @@ namespace RTLSStart.Classes
                 string result;
                 try
                     {
-                    var st = GetFirstStackFrame(_exception);
-                    if (st != null)
+                    var frame = GetFirstStackFrame(_exception);
+                    if (frame != null)
                         {
-                        MethodBase method = st.GetMethod();
+                        MethodBase method = frame.GetMethod();
                         var parameters = method.GetParameters()
                                                .Aggregate(string.Empty, (current, paramInfo) => current + ", " + paramInfo.ParameterType.Name + " " + paramInfo.Name);
 
@@ -106,10 +106,10 @@ namespace RTLSStart.Classes
                 string result = null;
                 try
                     {
-                    var st = GetFirstStackFrame(_exception);
-                    if (st != null)
+                    var frame = GetFirstStackFrame(_exception);
+                    if (frame != null)
                         {
-                        MethodBase method = st.GetMethod();
+                        MethodBase method = frame.GetMethod();
                         if (method.DeclaringType != null)
                             result = method.DeclaringType.ToString();
                         }
@@ -147,12 +147,12 @@ namespace RTLSStart.Classes
                 string result;
                 try
                     {
-                    var st = GetFirstStackFrame(_exception);
-                    if (st != null)
+                    var frame = GetFirstStackFrame(_exception);
+                    if (frame != null)
                         {
                         // File information exists only where debug symbols are available;
                         // otherwise the name is null.
-                        result = Path.GetFileName(st.GetFileName());
+                        result = Path.GetFileName(frame.GetFileName());
                         }
                     else
                         {
@@ -250,8 +250,8 @@ namespace RTLSStart.Classes
             {
             try
                 {
-                var st = GetFirstStackFrame(ex);
-                return st?.GetFileColumnNumber() ?? 0;
+                var frame = GetFirstStackFrame(ex);
+                return frame?.GetFileColumnNumber() ?? 0;
                 }
             catch
                 {
@@ -263,10 +263,10 @@ namespace RTLSStart.Classes
             {
             try
                 {
-                var st = GetFirstStackFrame(ex);
+                var frame = GetFirstStackFrame(ex);
                 // Without a frame, the line is parsed from the stack trace text. An empty match
                 // makes Convert.ToInt32 throw, and the catch returns 0.
-                return st?.GetFileLineNumber() ?? Convert.ToInt32(GetLineNumberFromStack(ex.StackTrace));
+                return frame?.GetFileLineNumber() ?? Convert.ToInt32(GetLineNumberFromStack(ex.StackTrace));
                 }
             catch
                 {
@@ -278,8 +278,8 @@ namespace RTLSStart.Classes
             {
             try
                 {
-                var st = GetFirstStackFrame(ex);
-                return st?.GetILOffset() ?? 0;
+                var frame = GetFirstStackFrame(ex);
+                return frame?.GetILOffset() ?? 0;
                 }
             catch
                 {
@@ -291,8 +291,8 @@ namespace RTLSStart.Classes
             {
             try
                 {
-                var st = GetFirstStackFrame(ex);
-                return st?.GetNativeOffset() ?? 0;
+                var frame = GetFirstStackFrame(ex);
+                return frame?.GetNativeOffset() ?? 0;
                 }
             catch
                 {
@@ -320,8 +320,8 @@ namespace RTLSStart.Classes
                 {
                 // true requests file, line and column information. Frame 0 is where the exception
                 // was thrown, and it is null when the trace has no frames.
-                var st = new StackTrace(ex, true);
-                return st.GetFrame(0);
+                var stackTrace = new StackTrace(ex, true);
+                return stackTrace.GetFrame(0);
                 }
             catch
                 {

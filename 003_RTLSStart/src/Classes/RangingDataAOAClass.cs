@@ -28,9 +28,9 @@ namespace RTLSStart.Classes
             var receiverB = new tReceiverInfo(DW1000BDirectPathQIRatio, DW1000BSHRPhase);
             // The phase difference is computed first because the angle is derived from it and the
             // receiver spacing.
-            short relation = AOA_PhaseDifferenceOfArrival(ref receiverA, ref receiverB, antennaType);
-            PhaseDifferenceOfArrival = relation;
-            AngleOfArrival = AOA_AngleOfArrival(relation, DW1000ADW1000BDistance);
+            short phaseDifference = AOA_PhaseDifferenceOfArrival(ref receiverA, ref receiverB, antennaType);
+            PhaseDifferenceOfArrival = phaseDifference;
+            AngleOfArrival = AOA_AngleOfArrival(phaseDifference, DW1000ADW1000BDistance);
         }
 
         public short DW1000ADirectPathQIRatio { get; }

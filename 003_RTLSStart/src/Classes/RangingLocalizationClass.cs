@@ -150,14 +150,14 @@ namespace RTLSStart.Classes
 					var position2 = anchor2.TOFPosition;
 					// uint.MaxValue marks a missing range; the average is truncated to uint, e.g.
 					// 1234.6 becomes 1234.
-					var valuess0 = ( uint )( ranges.FirstOrDefault( d => d.Anchor.AnchorID == anchor0.AnchorID ) ?.TimeOfFlight ?? uint.MaxValue );
-					var valuess1 = ( uint )( ranges.FirstOrDefault( d => d.Anchor.AnchorID == anchor1.AnchorID ) ?.TimeOfFlight ?? uint.MaxValue );
-					var valuess2 = ( uint )( ranges.FirstOrDefault( d => d.Anchor.AnchorID == anchor2.AnchorID ) ?.TimeOfFlight ?? uint.MaxValue );
+					var timeOfFlight0 = ( uint )( ranges.FirstOrDefault( d => d.Anchor.AnchorID == anchor0.AnchorID ) ?.TimeOfFlight ?? uint.MaxValue );
+					var timeOfFlight1 = ( uint )( ranges.FirstOrDefault( d => d.Anchor.AnchorID == anchor1.AnchorID ) ?.TimeOfFlight ?? uint.MaxValue );
+					var timeOfFlight2 = ( uint )( ranges.FirstOrDefault( d => d.Anchor.AnchorID == anchor2.AnchorID ) ?.TimeOfFlight ?? uint.MaxValue );
 					var position = new TOFLibDotNet.t2DPosition();
 					// A triple counts only if all three ranges exist and the library returns
 					// neither uint.MaxValue nor long.MinValue coordinates. Unlike TDOA and AOA,
 					// TOF results are not checked against the room bounds.
-					if ( valuess0 != uint.MaxValue && valuess1 != uint.MaxValue && valuess2 != uint.MaxValue && TOFLibDotNet.TOF_2DPosition( ref position0, valuess0, ref position1, valuess1, ref position2, valuess2, ref position ) != uint.MaxValue && position.slwX != long.MinValue && position.slwY != long.MinValue )
+					if ( timeOfFlight0 != uint.MaxValue && timeOfFlight1 != uint.MaxValue && timeOfFlight2 != uint.MaxValue && TOFLibDotNet.TOF_2DPosition( ref position0, timeOfFlight0, ref position1, timeOfFlight1, ref position2, timeOfFlight2, ref position ) != uint.MaxValue && position.slwX != long.MinValue && position.slwY != long.MinValue )
 					{
 						xs.Add( position.slwX );
 						ys.Add( position.slwY );

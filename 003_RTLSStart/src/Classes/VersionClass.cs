@@ -162,7 +162,7 @@ namespace RTLSStart.Classes
         {
             // Prefixes compare case-insensitively and every numeric part must match exactly; a
             // null Build equals only another null Build.
-            return obj is VersionClass a && High == a.High && Low == a.Low && Sub == a.Sub && Build == a.Build && string.Equals(PrefixHigh, a.PrefixHigh, StringComparison.InvariantCultureIgnoreCase) && string.Equals(PrefixBuild, a.PrefixBuild, StringComparison.InvariantCultureIgnoreCase);
+            return obj is VersionClass other && High == other.High && Low == other.Low && Sub == other.Sub && Build == other.Build && string.Equals(PrefixHigh, other.PrefixHigh, StringComparison.InvariantCultureIgnoreCase) && string.Equals(PrefixBuild, other.PrefixBuild, StringComparison.InvariantCultureIgnoreCase);
         }
 
         public override int GetHashCode()

@@ -105,10 +105,10 @@ namespace RTLSStart.Globals
             }
         }
 
-        private double _width = 1000;
-        private double _height = 600;
-        private double _left = 50;
-        private double _top = 50;
+        private double _width = Defaults.Width;
+        private double _height = Defaults.Height;
+        private double _left = Defaults.Left;
+        private double _top = Defaults.Top;
 
         public string IPAddress
         {
@@ -183,7 +183,7 @@ namespace RTLSStart.Globals
         private bool _showStatusInfo = true;
         private bool _showStatusError = true;
         private bool _showStatusWarning = true;
-        private double _statusHeightValue = 100;
+        private double _statusHeightValue = Defaults.StatusHeight;
 
         public bool ShowStatusInfo
         {
@@ -382,10 +382,10 @@ namespace RTLSStart.Globals
                     // A file that cannot be parsed is overwritten with an empty root element, so
                     // every previously stored setting is lost at this point.
                     using (FileStream writer = file.Create())
-                    using (XmlWriter xtwUserLogin = XmlWriter.Create(writer, App.XmlWriterSettings))
+                    using (XmlWriter xmlWriter = XmlWriter.Create(writer, App.XmlWriterSettings))
                     {
-                        xtwUserLogin.WriteStartElement(GlobalStrings.ApplicationSettings);
-                        xtwUserLogin.WriteEndElement();
+                        xmlWriter.WriteStartElement(GlobalStrings.ApplicationSettings);
+                        xmlWriter.WriteEndElement();
                     }
                     xmlDoc.Load(pathApplicationSettings);
                 }
@@ -464,10 +464,10 @@ namespace RTLSStart.Globals
                 catch
                 {
                     using (FileStream writer = file.Create())
-                    using (XmlWriter xtwUserLogin = XmlWriter.Create(writer, App.XmlWriterSettings))
+                    using (XmlWriter xmlWriter = XmlWriter.Create(writer, App.XmlWriterSettings))
                     {
-                        xtwUserLogin.WriteStartElement(GlobalStrings.ApplicationSettings);
-                        xtwUserLogin.WriteEndElement();
+                        xmlWriter.WriteStartElement(GlobalStrings.ApplicationSettings);
+                        xmlWriter.WriteEndElement();
                     }
                     xmlDoc.Load(pathApplicationSettings);
                 }
@@ -526,10 +526,10 @@ namespace RTLSStart.Globals
                 catch
                 {
                     using (FileStream writer = file.Create())
-                    using (XmlWriter xtwUserLogin = XmlWriter.Create(writer, App.XmlWriterSettings))
+                    using (XmlWriter xmlWriter = XmlWriter.Create(writer, App.XmlWriterSettings))
                     {
-                        xtwUserLogin.WriteStartElement(GlobalStrings.ApplicationSettings);
-                        xtwUserLogin.WriteEndElement();
+                        xmlWriter.WriteStartElement(GlobalStrings.ApplicationSettings);
+                        xmlWriter.WriteEndElement();
                     }
                 }
                 // Loaded again after the fallback write; if this still fails, the outer catch ends
@@ -602,8 +602,8 @@ namespace RTLSStart.Globals
                     {
                         // An unparsable port keeps the current value, which is null unless set
                         // earlier.
-                        if (byte.TryParse(settingNode.InnerText, out byte b))
-                            _comPort = b;
+                        if (byte.TryParse(settingNode.InnerText, out byte comPort))
+                            _comPort = comPort;
 
                         NotifyOfPropertyChange(() => COMPort);
                     }
