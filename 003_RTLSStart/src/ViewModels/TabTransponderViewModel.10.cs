@@ -79,7 +79,7 @@ namespace RTLSStart.ViewModels
             // and a zero result flag. Otherwise rangingRole stays null and the role is never
             // restored later.
             ResultClass<RTLSFunctions.StructGetRangingRole> statusGetRangingRole = await RTLSFunctions.GetRangingRoleDW1000ATask();
-            if (statusGetRangingRole.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusGetRangingRole.Timeout == false && statusGetRangingRole.Result.KSRResultFlag == 0)
+            if (statusGetRangingRole.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusGetRangingRole.Timeout == false && statusGetRangingRole.Result.KSRResultFlag == tKSRResultFlag.NoError)
                 rangingRole = statusGetRangingRole.Result.RangingRole;
 
             // Clears out stale answers from an earlier run so that only transponders answering
@@ -96,7 +96,7 @@ namespace RTLSStart.ViewModels
             // but does not set error, so later steps still run. A timeout or a failed error code
             // sets error (where it is tracked) and stops further DW1000 or colour and pattern
             // entries.
-            if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSREC_NoError && resultOpenTransponderDataChannelSync.Timeout == false && resultOpenTransponderDataChannelSync.Result.KSRResultFlag == 0)
+            if (resultOpenTransponderDataChannelSync.KSRErrorCode == tKSRErrorCode.KSREC_NoError && resultOpenTransponderDataChannelSync.Timeout == false && resultOpenTransponderDataChannelSync.Result.KSRResultFlag == tKSRResultFlag.NoError)
             {
                 this.LoadConfigurationFromFileStatus = "Started";
                 this.StartLoadConfigurationFromFileGlowState = GlowBehavior.GlowState.Active;
@@ -115,7 +115,7 @@ namespace RTLSStart.ViewModels
                         // Answers with a non-zero result flag are skipped without configuring
                         // anything. The ranging role is still restored below, and the loop keeps
                         // polling.
-                        if (resultOpenTransponderDataChannelASync.KSRResultFlag == 0)
+                        if (resultOpenTransponderDataChannelASync.KSRResultFlag == tKSRResultFlag.NoError)
                         {
                             // Set only by timeouts, transport errors and failures on the device
                             // side. The closing "done" message is shown only if it stays false.
@@ -131,14 +131,14 @@ namespace RTLSStart.ViewModels
                                 if (!this.LoadConfigurationFromFileIsCanceled)
                                 {
                                     // SetDW1000Configuration
-                                    foreach (var (channelMode, calibrationTxPowerKSR1, calibrationTxPowerKSR2, pLLockWarningCounter, gpioSystemSetting, gpioUserSetting, powerManageSetting, preambleOverlap, preambleLength, preambleCodeId, dataRate, pHRMode, sFDCountLimit) in transponderInfo.DW1000Configurations.TakeWhile(item => !this.LoadConfigurationFromFileIsCanceled && !error))
+                                    foreach (var (channelMode, calibrationTxPowerKSR1, calibrationTxPowerKSR2, channelNumber, pulseRepetitionFrequency, txPreambleLength, preambleAcquisitionChunkSize, txPreambleCode, rxPreambleCode, sfd, dataRate, pHRMode, sfdTimeout) in transponderInfo.DW1000Configurations.TakeWhile(item => !this.LoadConfigurationFromFileIsCanceled && !error))
                                     {
                                         // The calibration power for DW1 is written only when the
                                         // file gives one for this channel mode.
                                         if (calibrationTxPowerKSR1.HasValue)
                                         {
                                             ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> statusDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000A, (tChannelMode)channelMode, calibrationTxPowerKSR1.Value, transponderRelay);
-                                            if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusDW1000SetCalibrationTxPower.Timeout == false && statusDW1000SetCalibrationTxPower.Result.KSRResultFlag == 0)
+                                            if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusDW1000SetCalibrationTxPower.Timeout == false && statusDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                             {
                                                 this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000A + ", " + (tChannelMode)channelMode + ") ... successful";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
@@ -167,7 +167,7 @@ namespace RTLSStart.ViewModels
                                         if (calibrationTxPowerKSR2.HasValue)
                                         {
                                             ResultClass<RTLSFunctions.StructDW1000SetCalibrationTxPower> statusDW1000SetCalibrationTxPower = await RTLSFunctions.DW1000SetCalibrationTxPowerTask(tDW1000Number.DW1000B, (tChannelMode)channelMode, calibrationTxPowerKSR2.Value, transponderRelay);
-                                            if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusDW1000SetCalibrationTxPower.Timeout == false && statusDW1000SetCalibrationTxPower.Result.KSRResultFlag == 0)
+                                            if (statusDW1000SetCalibrationTxPower.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusDW1000SetCalibrationTxPower.Timeout == false && statusDW1000SetCalibrationTxPower.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                             {
                                                 this.LoadConfigurationFromFileStatus = "DW1000SetCalibrationTxPower(" + tDW1000Number.DW1000B + ", " + (tChannelMode)channelMode + ") ... successful";
                                                 await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
@@ -194,8 +194,8 @@ namespace RTLSStart.ViewModels
                                         // The main DW1000 settings for this channel mode are
                                         // always sent, even if one of the calibration writes
                                         // before it failed.
-                                        ResultClass<RTLSFunctions.StructSetDW1000Configuration> statusSetDW1000Configuration = await RTLSFunctions.SetDW1000ConfigurationTask((tChannelMode)channelMode, pLLockWarningCounter, gpioSystemSetting, gpioUserSetting, powerManageSetting, preambleOverlap, preambleLength, preambleCodeId, dataRate, pHRMode, sFDCountLimit, transponderRelay);
-                                        if (statusSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetDW1000Configuration.Timeout == false && statusSetDW1000Configuration.Result.KSRResultFlag == 0)
+                                        ResultClass<RTLSFunctions.StructSetDW1000Configuration> statusSetDW1000Configuration = await RTLSFunctions.SetDW1000ConfigurationTask((tChannelMode)channelMode, channelNumber, pulseRepetitionFrequency, txPreambleLength, preambleAcquisitionChunkSize, txPreambleCode, rxPreambleCode, sfd, dataRate, pHRMode, sfdTimeout, transponderRelay);
+                                        if (statusSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetDW1000Configuration.Timeout == false && statusSetDW1000Configuration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetDW1000Configuration(" + (tChannelMode)channelMode + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
@@ -227,10 +227,10 @@ namespace RTLSStart.ViewModels
                                 if (!this.LoadConfigurationFromFileIsCanceled && transponderInfo.RangeConfiguration.HasValue)
                                 {
                                     // SetRangeConfiguration
-                                    var (rangeChannelMode, rangeCalibrationPercent, rangeTimeoutUs, rangeMeasurePeriodUs, rangeRequestAmount, fusionCode, rangingCounterDiv, lCRCDelay, ruleCodeWithout, ruleCodeWith, frameSeqNumber, relayFilter, calibrationValue) = transponderInfo.RangeConfiguration.Value;
-                                    ResultClass<RTLSFunctions.StructSetRangeConfiguration> statusSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)rangeChannelMode, rangeCalibrationPercent, rangeTimeoutUs, rangeMeasurePeriodUs, rangeRequestAmount, fusionCode, rangingCounterDiv, lCRCDelay, ruleCodeWithout, ruleCodeWith, frameSeqNumber, relayFilter, calibrationValue, transponderRelay);
+                                    var (rangeChannelMode, discoveryTimeout, rangeInitToPollDelay, finalToPollDelay, rangeRepetitions, blinkRepetitions, pollTxToRxDelay, blinkTxToRxDelay, responseRxToTxDelay, antennaDelay, activityCode, activityParameter, anchorCount) = transponderInfo.RangeConfiguration.Value;
+                                    ResultClass<RTLSFunctions.StructSetRangeConfiguration> statusSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)rangeChannelMode, discoveryTimeout, rangeInitToPollDelay, finalToPollDelay, rangeRepetitions, blinkRepetitions, pollTxToRxDelay, blinkTxToRxDelay, responseRxToTxDelay, antennaDelay, activityCode, activityParameter, anchorCount, transponderRelay);
 
-                                    if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetRangeConfiguration.Timeout == false && statusSetRangeConfiguration.Result.KSRResultFlag == 0)
+                                    if (statusSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetRangeConfiguration.Timeout == false && statusSetRangeConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         this.LoadConfigurationFromFileStatus = "SetRangeConfiguration ... successful";
                                         await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
@@ -261,31 +261,31 @@ namespace RTLSStart.ViewModels
                                     // skipThis stops the remaining colours after a timeout or
                                     // transport error. A non-zero result flag moves on to the next
                                     // colour.
-                                    foreach (var (color, colorRed, colorGreen, colorBlue) in transponderInfo.Colors.TakeWhile(item => !skipThis && !this.LoadConfigurationFromFileIsCanceled))
+                                    foreach (var (colorIndex, colorRed, colorGreen, colorBlue) in transponderInfo.Colors.TakeWhile(item => !skipThis && !this.LoadConfigurationFromFileIsCanceled))
                                     {
-                                        ResultClass<RTLSFunctions.StructSetColor> statusSetColor = await RTLSFunctions.SetColorTask(color, colorRed, colorGreen, colorBlue, transponderRelay);
-                                        if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetColor.Timeout == false && statusSetColor.Result.KSRResultFlag == 0)
+                                        ResultClass<RTLSFunctions.StructSetColor> statusSetColor = await RTLSFunctions.SetColorTask(colorIndex, colorRed, colorGreen, colorBlue, transponderRelay);
+                                        if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetColor.Timeout == false && statusSetColor.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
-                                            this.LoadConfigurationFromFileStatus = "SetColor(" + color + ") ... successful";
+                                            this.LoadConfigurationFromFileStatus = "SetColor(" + colorIndex + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                         }
                                         else if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetColor.Timeout == false)
                                         {
-                                            this.LoadConfigurationFromFileStatus = "SetColor(" + color + ") ... error (" + statusSetColor.Result.KSRResultFlag + ")";
+                                            this.LoadConfigurationFromFileStatus = "SetColor(" + colorIndex + ") ... error (" + statusSetColor.Result.KSRResultFlag + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
                                         else if (statusSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             skipThis = true;
                                             error = true;
-                                            this.LoadConfigurationFromFileStatus = "SetColor(" + color + ") ... timeout";
+                                            this.LoadConfigurationFromFileStatus = "SetColor(" + colorIndex + ") ... timeout";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
                                         else
                                         {
                                             skipThis = true;
                                             error = true;
-                                            this.LoadConfigurationFromFileStatus = "SetColor(" + color + ") ... error (" + statusSetColor.KSRErrorCode + ")";
+                                            this.LoadConfigurationFromFileStatus = "SetColor(" + colorIndex + ") ... error (" + statusSetColor.KSRErrorCode + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
                                     }
@@ -298,31 +298,31 @@ namespace RTLSStart.ViewModels
                                     // Works the same way as the colour loop: a hard failure stops
                                     // the remaining patterns, while a non-zero result flag does
                                     // not.
-                                    foreach (var (pattern, bit01, bit02, bit03, bit04, bit05, bit06) in transponderInfo.Patterns.TakeWhile(item => !skipThis && !this.LoadConfigurationFromFileIsCanceled))
+                                    foreach (var (patternIndex, riseDuration, onHoldDuration, fallDuration, offDuration, luminosity, iterations) in transponderInfo.Patterns.TakeWhile(item => !skipThis && !this.LoadConfigurationFromFileIsCanceled))
                                     {
-                                        ResultClass<RTLSFunctions.StructSetPattern> statusSetPattern = await RTLSFunctions.SetPatternTask(pattern, bit01, bit02, bit03, bit04, bit05, bit06, transponderRelay);
-                                        if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetPattern.Timeout == false && statusSetPattern.Result.KSRResultFlag == 0)
+                                        ResultClass<RTLSFunctions.StructSetPattern> statusSetPattern = await RTLSFunctions.SetPatternTask(patternIndex, riseDuration, onHoldDuration, fallDuration, offDuration, luminosity, iterations, transponderRelay);
+                                        if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetPattern.Timeout == false && statusSetPattern.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
-                                            this.LoadConfigurationFromFileStatus = "SetPattern(" + pattern + ") ... successful";
+                                            this.LoadConfigurationFromFileStatus = "SetPattern(" + patternIndex + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
                                         }
                                         else if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetPattern.Timeout == false)
                                         {
-                                            this.LoadConfigurationFromFileStatus = "SetPattern(" + pattern + ") ... error (" + statusSetPattern.Result.KSRResultFlag + ")";
+                                            this.LoadConfigurationFromFileStatus = "SetPattern(" + patternIndex + ") ... error (" + statusSetPattern.Result.KSRResultFlag + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
                                         else if (statusSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
                                             skipThis = true;
                                             error = true;
-                                            this.LoadConfigurationFromFileStatus = "SetPattern(" + pattern + ") ... timeout";
+                                            this.LoadConfigurationFromFileStatus = "SetPattern(" + patternIndex + ") ... timeout";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
                                         else
                                         {
                                             skipThis = true;
                                             error = true;
-                                            this.LoadConfigurationFromFileStatus = "SetPattern(" + pattern + ") ... error (" + statusSetPattern.KSRErrorCode + ")";
+                                            this.LoadConfigurationFromFileStatus = "SetPattern(" + patternIndex + ") ... error (" + statusSetPattern.KSRErrorCode + ")";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Error));
                                         }
                                     }
@@ -332,9 +332,9 @@ namespace RTLSStart.ViewModels
                                 if (!this.LoadConfigurationFromFileIsCanceled && transponderInfo.TransponderConfiguration.HasValue)
                                 {
                                     // SetTransponderConfiguration
-                                    var (connectionReason, assignationMethod, frameSetup, eventPayload, txInterval, pollInterval, assignedNetworkId) = transponderInfo.TransponderConfiguration.Value;
-                                    ResultClass<RTLSFunctions.StructSetTransponderConfiguration> statusSetTransponderConfiguration = await RTLSFunctions.SetTransponderConfigurationTask(connectionReason, assignationMethod, frameSetup, eventPayload, txInterval, pollInterval, assignedNetworkId, transponderRelay);
-                                    if (statusSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetTransponderConfiguration.Timeout == false && statusSetTransponderConfiguration.Result.KSRResultFlag == 0)
+                                    var (zoneNumber, rangingTrigger, sensitivity, accelerationMinimumMovementEvents, accelerationMinimumNoMovementDuration, timerValue, heartbeatEnabled) = transponderInfo.TransponderConfiguration.Value;
+                                    ResultClass<RTLSFunctions.StructSetTransponderConfiguration> statusSetTransponderConfiguration = await RTLSFunctions.SetTransponderConfigurationTask(zoneNumber, rangingTrigger, sensitivity, accelerationMinimumMovementEvents, accelerationMinimumNoMovementDuration, timerValue, heartbeatEnabled, transponderRelay);
+                                    if (statusSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetTransponderConfiguration.Timeout == false && statusSetTransponderConfiguration.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                     {
                                         this.LoadConfigurationFromFileStatus = "SetTransponderConfiguration ... successful";
                                         await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
@@ -368,7 +368,7 @@ namespace RTLSStart.ViewModels
                                     if (transponderInfo.VoltageLevelValueEmpty.HasValue)
                                     {
                                         ResultClass<RTLSFunctions.StructSetVoltageLevel> statusSetVoltageLevel = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY, transponderInfo.VoltageLevelValueEmpty.Value, transponderRelay);
-                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
+                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
@@ -394,7 +394,7 @@ namespace RTLSStart.ViewModels
                                     if (this.LoadConfigurationFromFileIsCanceled == false && transponderInfo.VoltageLevelValueWarning.HasValue)
                                     {
                                         ResultClass<RTLSFunctions.StructSetVoltageLevel> statusSetVoltageLevel = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, transponderInfo.VoltageLevelValueWarning.Value, transponderRelay);
-                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
+                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));
@@ -420,7 +420,7 @@ namespace RTLSStart.ViewModels
                                     if (this.LoadConfigurationFromFileIsCanceled == false && transponderInfo.VoltageLevelValueFull.HasValue)
                                     {
                                         ResultClass<RTLSFunctions.StructSetVoltageLevel> statusSetVoltageLevel = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL, transponderInfo.VoltageLevelValueFull.Value, transponderRelay);
-                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == 0)
+                                        if (statusSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError && statusSetVoltageLevel.Timeout == false && statusSetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                         {
                                             this.LoadConfigurationFromFileStatus = "SetVoltageLevel(" + tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL + ") ... successful";
                                             await this._eventAggregator.PublishOnUIThreadAsync(new StatusClass(this._loadConfigurationFromFileStatus, StatusClass.EnumType.Info));

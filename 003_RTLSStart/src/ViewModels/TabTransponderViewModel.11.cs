@@ -260,7 +260,7 @@ namespace RTLSStart.ViewModels
                     {
                         // for all channel modes
                         var channelModesEnumerable = Enum.GetValues( typeof( tChannelMode ) ).Cast<tChannelMode>().TakeWhile( channelMode => channelMode != tChannelMode.undefined && !error );
-                        foreach ( var channelModeEnumerable in channelModesEnumerable )
+                        foreach ( var channelMode in channelModesEnumerable )
                         {
                             // These stay null when the read fails or the transponder reports
                             // ReceiverOff. The matching CalibrationTxPower element is then left
@@ -272,7 +272,7 @@ namespace RTLSStart.ViewModels
                             // right one's as partner power. The two reads and the configuration
                             // read all run for each channel mode, even if an earlier read in the
                             // same mode set error.
-                            var answerTxPowerLocalisation = await RTLSFunctions.DW1000GetCalibrationTxPowerTask( tDW1000Number.DW1000A, channelModeEnumerable, relay );
+                            var answerTxPowerLocalisation = await RTLSFunctions.DW1000GetCalibrationTxPowerTask( tDW1000Number.DW1000A, channelMode, relay );
 
                             if ( answerTxPowerLocalisation.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                             {
@@ -281,31 +281,31 @@ namespace RTLSStart.ViewModels
                                     if ( answerTxPowerLocalisation.Result.KSRResultFlag == tKSRResultFlag.NoError )
                                     {
                                         txPowerLocalisation = answerTxPowerLocalisation.Result.TxPower;
-                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelModeEnumerable}) ... successful";
+                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelMode}) ... successful";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Info ) );
                                     }
                                     else
                                     {
                                         error = answerTxPowerLocalisation.Result.KSRResultFlag != tKSRResultFlag.ReceiverOff;
-                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelModeEnumerable}) ... error ({answerTxPowerLocalisation.Result.KSRResultFlag})";
+                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelMode}) ... error ({answerTxPowerLocalisation.Result.KSRResultFlag})";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                     }
                                 }
                                 else
                                 {
                                     error = true;
-                                    this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelModeEnumerable}) ... timeout";
+                                    this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelMode}) ... timeout";
                                     await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                 }
                             }
                             else
                             {
                                 error = true;
-                                this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelModeEnumerable}) ... error ({answerTxPowerLocalisation.KSRErrorCode})";
+                                this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000A}, {channelMode}) ... error ({answerTxPowerLocalisation.KSRErrorCode})";
                                 await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                             }
 
-                            var answerTxPowerPartner = await RTLSFunctions.DW1000GetCalibrationTxPowerTask( tDW1000Number.DW1000B, channelModeEnumerable, relay );
+                            var answerTxPowerPartner = await RTLSFunctions.DW1000GetCalibrationTxPowerTask( tDW1000Number.DW1000B, channelMode, relay );
 
                             if ( answerTxPowerPartner.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                             {
@@ -314,31 +314,31 @@ namespace RTLSStart.ViewModels
                                     if ( answerTxPowerPartner.Result.KSRResultFlag == tKSRResultFlag.NoError )
                                     {
                                         txPowerPartner = answerTxPowerPartner.Result.TxPower;
-                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelModeEnumerable}) ... successful";
+                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelMode}) ... successful";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Info ) );
                                     }
                                     else
                                     {
                                         error = answerTxPowerPartner.Result.KSRResultFlag != tKSRResultFlag.ReceiverOff;
-                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelModeEnumerable}) ... error ({answerTxPowerPartner.Result.KSRResultFlag})";
+                                        this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelMode}) ... error ({answerTxPowerPartner.Result.KSRResultFlag})";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                     }
                                 }
                                 else
                                 {
                                     error = true;
-                                    this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelModeEnumerable}) ... timeout";
+                                    this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelMode}) ... timeout";
                                     await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                 }
                             }
                             else
                             {
                                 error = true;
-                                this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelModeEnumerable}) ... error ({answerTxPowerPartner.KSRErrorCode})";
+                                this.SaveConfigurationToFileStatus = $"DW1000GetCalibrationTxPower({tDW1000Number.DW1000B}, {channelMode}) ... error ({answerTxPowerPartner.KSRErrorCode})";
                                 await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                             }
 
-                            var answerGetDW1000Configuration = await RTLSFunctions.GetDW1000ConfigurationTask( channelModeEnumerable, relay );
+                            var answerGetDW1000Configuration = await RTLSFunctions.GetDW1000ConfigurationTask( channelMode, relay );
 
                             if ( answerGetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError )
                             {
@@ -349,7 +349,7 @@ namespace RTLSStart.ViewModels
                                         // The channel mode is stored as a byte. The file's Index
                                         // attribute is the list position, so a skipped mode shifts
                                         // the indices of the modes after it.
-                                        transponderInfo.DW1000Configurations.Add( ( (byte)channelModeEnumerable,
+                                        transponderInfo.DW1000Configurations.Add( ( (byte)channelMode,
                                                                                     txPowerLocalisation,
                                                                                     txPowerPartner,
                                                                                     answerGetDW1000Configuration.Result.ChannelNumber,
@@ -362,27 +362,27 @@ namespace RTLSStart.ViewModels
                                                                                     answerGetDW1000Configuration.Result.DataRate,
                                                                                     answerGetDW1000Configuration.Result.PHRMode,
                                                                                     answerGetDW1000Configuration.Result.SFDTimeout ) );
-                                        this.SaveConfigurationToFileStatus = $"GetDW1000Configuration({channelModeEnumerable}) ... successful";
+                                        this.SaveConfigurationToFileStatus = $"GetDW1000Configuration({channelMode}) ... successful";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Info ) );
                                     }
                                     else
                                     {
                                         error = answerGetDW1000Configuration.Result.KSRResultFlag != tKSRResultFlag.ReceiverOff;
-                                        this.SaveConfigurationToFileStatus = $"GetDW1000Configuration({channelModeEnumerable}) ... error ({answerGetDW1000Configuration.Result.KSRResultFlag})";
+                                        this.SaveConfigurationToFileStatus = $"GetDW1000Configuration({channelMode}) ... error ({answerGetDW1000Configuration.Result.KSRResultFlag})";
                                         await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                     }
                                 }
                                 else
                                 {
                                     error = true;
-                                    this.SaveConfigurationToFileStatus = $"GetDW1000Configuration({channelModeEnumerable}) ... timeout";
+                                    this.SaveConfigurationToFileStatus = $"GetDW1000Configuration({channelMode}) ... timeout";
                                     await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                                 }
                             }
                             else
                             {
                                 error = true;
-                                this.SaveConfigurationToFileStatus = $"GetDW1000Configuration({channelModeEnumerable}) ... error ({answerGetDW1000Configuration.KSRErrorCode})";
+                                this.SaveConfigurationToFileStatus = $"GetDW1000Configuration({channelMode}) ... error ({answerGetDW1000Configuration.KSRErrorCode})";
                                 await Caliburn.Micro.EventAggregatorExtensions.PublishOnUIThreadAsync( this._eventAggregator, new Classes.StatusClass( this._saveConfigurationToFileStatus, Classes.StatusClass.EnumType.Error ) );
                             }
                         }

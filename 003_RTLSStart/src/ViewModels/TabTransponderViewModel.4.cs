@@ -40,15 +40,15 @@ namespace RTLSStart.ViewModels
             // The queue of data channel notifications is emptied just before this call. Entries
             // left over from an earlier run therefore cannot be taken for a transponder answering
             // this request.
-            var OpenRoleResult = await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, _transponderMAC);
+            var OpenDataChannelResult = await RTLSFunctions.OpenTransponderDataChannelTask(tDW1000Number.DW1000A, _transponderMAC);
             // Opening the channel is checked in three stages: the error code, then the timeout,
             // then the result flag. Each failure sets the glow to Error and publishes its own
             // message, and the receive loop below never starts.
-            if (OpenRoleResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            if (OpenDataChannelResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (OpenRoleResult.Timeout == false)
+                if (OpenDataChannelResult.Timeout == false)
                 {
-                    if (OpenRoleResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (OpenDataChannelResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         // The loop only begins after the channel has opened without error code,
                         // timeout or error flag.
@@ -286,28 +286,26 @@ namespace RTLSStart.ViewModels
                                         // 0xDF31 DCMD_GET_TEMPERATURE
                                         if (Error == false)
                                         {
-                                            // This call reads the temperature of the UWB module,
-                                            // although its result variable is named for the
-                                            // ranging counter.
-                                            var GetRangingCounterResult = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_A, Relay);
-                                            if (GetRangingCounterResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+                                            // This call reads the temperature of the UWB module.
+                                            var GetTemperatureResult = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_A, Relay);
+                                            if (GetTemperatureResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
-                                                if (GetRangingCounterResult.Timeout == false)
+                                                if (GetTemperatureResult.Timeout == false)
                                                 {
-                                                    if (GetRangingCounterResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                                                    if (GetTemperatureResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                     {
                                                         // The transponder reports tenths of a degree. The
                                                         // cast to double comes before the division so the
                                                         // fraction is not lost to integer division, for
                                                         // example 235 becomes 23.5.
-                                                        Temperature = (double)GetRangingCounterResult.Result.Temperature / 10;
+                                                        Temperature = (double)GetTemperatureResult.Result.Temperature / 10;
                                                         GetSetStatusStatus = $"GetTemperature ... successful";
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetStatusStatus, StatusClass.EnumType.Info));
                                                     }
                                                     else
                                                     {
-                                                        Error = GetRangingCounterResult.Result.KSRResultFlag == tKSRResultFlag.ERRR_UNKNOWN_DCMD ? false : true;
-                                                        GetSetStatusStatus = $"GetTemperature ... error ({GetRangingCounterResult.Result.KSRResultFlag})";
+                                                        Error = GetTemperatureResult.Result.KSRResultFlag == tKSRResultFlag.ERRR_UNKNOWN_DCMD ? false : true;
+                                                        GetSetStatusStatus = $"GetTemperature ... error ({GetTemperatureResult.Result.KSRResultFlag})";
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetStatusStatus, StatusClass.EnumType.Error));
                                                     }
                                                 }
@@ -321,7 +319,7 @@ namespace RTLSStart.ViewModels
                                             else
                                             {
                                                 Error = true;
-                                                GetSetStatusStatus = $"GetTemperature ... error ({GetRangingCounterResult.KSRErrorCode})";
+                                                GetSetStatusStatus = $"GetTemperature ... error ({GetTemperatureResult.KSRErrorCode})";
                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetStatusStatus, StatusClass.EnumType.Error));
                                             }
                                         }
@@ -530,7 +528,7 @@ namespace RTLSStart.ViewModels
                     {
                         // The channel answered, but with an error flag.
                         StartGetSetStatusGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"OpenTransponderDataChannel ... error ({OpenRoleResult.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"OpenTransponderDataChannel ... error ({OpenDataChannelResult.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -544,7 +542,7 @@ namespace RTLSStart.ViewModels
             {
                 // The channel request failed before any answer was received.
                 StartGetSetStatusGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"OpenTransponderDataChannel ... error ({OpenRoleResult.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"OpenTransponderDataChannel ... error ({OpenDataChannelResult.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
         // --------------------------------------

@@ -211,22 +211,21 @@ namespace RTLSStart.ViewModels
                                         // answering transponder through its relay.
                                         tRelay relay = new tRelay(null, resultOpenTransponderDataChannelASync.Transponder.stRelayAddress, resultOpenTransponderDataChannelASync.Transponder.stDestinationAddress);
 
-                                        // Writes the values held in the fields. The variable keeps
-                                        // the "Get" name but holds the result of a set request.
-                                        ResultClass<StructSetVoltageLevel> resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY, _voltageLevelValueEmpty, relay);
-                                        if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+                                        // Writes the values held in the fields.
+                                        ResultClass<StructSetVoltageLevel> resultSetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY, _voltageLevelValueEmpty, relay);
+                                        if (resultSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                         {
-                                            if (!resultGetVoltageLevel.Timeout)
+                                            if (!resultSetVoltageLevel.Timeout)
                                             {
-                                                if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                                                if (resultSetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                 {
                                                     GetSetVoltageLevelStatus = "SetVoltageLevel(Empty) ... successful";
                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));
                                                 }
                                                 else
                                                 {
-                                                    error = resultGetVoltageLevel.Result.KSRResultFlag != tKSRResultFlag.KSR_REJECTED;
-                                                    GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Empty) ... error ({0})", resultGetVoltageLevel.Result.KSRResultFlag);
+                                                    error = resultSetVoltageLevel.Result.KSRResultFlag != tKSRResultFlag.KSR_REJECTED;
+                                                    GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Empty) ... error ({0})", resultSetVoltageLevel.Result.KSRResultFlag);
                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Error));
                                                 }
                                             }
@@ -240,7 +239,7 @@ namespace RTLSStart.ViewModels
                                         else
                                         {
                                             error = true;
-                                            GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Empty) ... error ({0})", resultGetVoltageLevel.KSRErrorCode);
+                                            GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Empty) ... error ({0})", resultSetVoltageLevel.KSRErrorCode);
                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Error));
                                         }
                                         // The Warning value is only written if writing Empty set
@@ -248,20 +247,20 @@ namespace RTLSStart.ViewModels
                                         // first failure stops the rest.
                                         if (!error)
                                         {
-                                            resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, _voltageLevelValueWarning, relay);
-                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+                                            resultSetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING, _voltageLevelValueWarning, relay);
+                                            if (resultSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
-                                                if (!resultGetVoltageLevel.Timeout)
+                                                if (!resultSetVoltageLevel.Timeout)
                                                 {
-                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                                                    if (resultSetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                     {
                                                         GetSetVoltageLevelStatus = "SetVoltageLevel(Warning) ... successful";
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));
                                                     }
                                                     else
                                                     {
-                                                        error = resultGetVoltageLevel.Result.KSRResultFlag != tKSRResultFlag.KSR_REJECTED;
-                                                        GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Warning) ... error ({0})", resultGetVoltageLevel.Result.KSRResultFlag);
+                                                        error = resultSetVoltageLevel.Result.KSRResultFlag != tKSRResultFlag.KSR_REJECTED;
+                                                        GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Warning) ... error ({0})", resultSetVoltageLevel.Result.KSRResultFlag);
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Error));
                                                     }
                                                 }
@@ -275,26 +274,26 @@ namespace RTLSStart.ViewModels
                                             else
                                             {
                                                 error = true;
-                                                GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Warning) ... error ({0})", resultGetVoltageLevel.KSRErrorCode);
+                                                GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Warning) ... error ({0})", resultSetVoltageLevel.KSRErrorCode);
                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Error));
                                             }
                                         }
                                         if (!error)
                                         {
-                                            resultGetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL, _voltageLevelValueFull, relay);
-                                            if (resultGetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+                                            resultSetVoltageLevel = await SetVoltageLevelTask(tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL, _voltageLevelValueFull, relay);
+                                            if (resultSetVoltageLevel.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                             {
-                                                if (!resultGetVoltageLevel.Timeout)
+                                                if (!resultSetVoltageLevel.Timeout)
                                                 {
-                                                    if (resultGetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                                                    if (resultSetVoltageLevel.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                     {
                                                         GetSetVoltageLevelStatus = "SetVoltageLevel(Full) ... successful";
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Info));
                                                     }
                                                     else
                                                     {
-                                                        error = resultGetVoltageLevel.Result.KSRResultFlag != tKSRResultFlag.KSR_REJECTED;
-                                                        GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Full) ... error ({0})", resultGetVoltageLevel.Result.KSRResultFlag);
+                                                        error = resultSetVoltageLevel.Result.KSRResultFlag != tKSRResultFlag.KSR_REJECTED;
+                                                        GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Full) ... error ({0})", resultSetVoltageLevel.Result.KSRResultFlag);
                                                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Error));
                                                     }
                                                 }
@@ -308,7 +307,7 @@ namespace RTLSStart.ViewModels
                                             else
                                             {
                                                 error = true;
-                                                GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Full) ... error ({0})", resultGetVoltageLevel.KSRErrorCode);
+                                                GetSetVoltageLevelStatus = string.Format("SetVoltageLevel(Full) ... error ({0})", resultSetVoltageLevel.KSRErrorCode);
                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_getSetVoltageLevelStatus, StatusClass.EnumType.Error));
                                             }
                                         }

@@ -44,11 +44,11 @@ namespace RTLSStart.ViewModels {
           // The length must cover offset 11 before bytes 8..11 are read. Otherwise the result
           // stays null.
           if (length > 11) {
-            var cfh = (byte)buffer[8];
-            var ptslh = (byte)buffer[9];
+            var versionMajor = buffer[8];
+            var versionMinor = buffer[9];
             // Little-endian ushort, e.g. bytes 10 = 0x34 and 11 = 0x12 give 0x1234 = 4660.
-            var nextfwv = (ushort)(buffer[10] | (buffer[11] << 8));
-            firmwareVersion = (cfh, ptslh, nextfwv);
+            var versionRevision = (ushort)(buffer[10] | (buffer[11] << 8));
+            firmwareVersion = (versionMajor, versionMinor, versionRevision);
           }
         }
       }

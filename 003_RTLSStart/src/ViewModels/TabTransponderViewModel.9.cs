@@ -38,8 +38,8 @@ namespace RTLSStart.ViewModels
 
             // Stays null when no valid "before" file is selected, and null skips the whole
             // pre-update configuration block.
-            TransponderInfoClass transponderInfo = null;
-            TransponderInfoClass transponderInfo2 = null;
+            TransponderInfoClass transponderInfoBefore = null;
+            TransponderInfoClass transponderInfoAfter = null;
 
             // A maximum of 1 rather than 0 keeps the progress bar in a valid range while nothing
             // is being transferred.
@@ -66,10 +66,10 @@ namespace RTLSStart.ViewModels
                 {
                     Execute.OnUIThread(() => { ApplicationSettings.TransponderFirmwareUpdateConfigurationFilesBefore.Move(index, 0); });
                 }
-                transponderInfo = new TransponderInfoClass();
+                transponderInfoBefore = new TransponderInfoClass();
                 // Item1 true means parsing failed, and Item2 then holds the message to show. A
                 // failed parse stops the run before any radio traffic.
-                var result = ParseConfigurationFile(_firmwareUpdateConfigurationFileBefore, transponderInfo);
+                var result = ParseConfigurationFile(_firmwareUpdateConfigurationFileBefore, transponderInfoBefore);
                 if (result.Item1 == true)
                 {
                     FirmwareUpdateStatus = result.Item2;
@@ -111,8 +111,8 @@ namespace RTLSStart.ViewModels
                 {
                     Execute.OnUIThread(() => { ApplicationSettings.TransponderFirmwareUpdateConfigurationFilesAfter.Move(index, 0); });
                 }
-                transponderInfo2 = new TransponderInfoClass();
-                var result = ParseConfigurationFile(_firmwareUpdateConfigurationFileAfter, transponderInfo2);
+                transponderInfoAfter = new TransponderInfoClass();
+                var result = ParseConfigurationFile(_firmwareUpdateConfigurationFileAfter, transponderInfoAfter);
                 if (result.Item1 == true)
                 {
                     FirmwareUpdateStatus = result.Item2;
@@ -174,7 +174,7 @@ namespace RTLSStart.ViewModels
                                         // its relay station.
                                         tRelay relay = new tRelay(null, openTransponderDataChannelResult.Transponder.stRelayAddress, openTransponderDataChannelResult.Transponder.stDestinationAddress);
 
-                                        if (transponderInfo != null)
+                                        if (transponderInfoBefore != null)
                                         {
                                             try
                                             {
@@ -185,7 +185,7 @@ namespace RTLSStart.ViewModels
                                                     // instead of after it. Within one entry, a timeout
                                                     // or transport error sets error but does not skip
                                                     // the remaining commands of that entry.
-                                                    foreach (var (channelMode, txPower1, txPower2, antennaDelayChannel, antennaDelayPRF16, antennaDelayPRF64, xTalk, timeStampLoopCounter, ppmAccuracy, ppmAccuracyIndex, ppmLength, agcTune, preambleLength) in transponderInfo.DW1000Configurations.TakeWhile(x => _firmwareUpdateIsCanceled == false))
+                                                    foreach (var (channelMode, txPower1, txPower2, channelNumber, pulseRepetitionFrequency, txPreambleLength, preambleAcquisitionChunkSize, txPreambleCode, rxPreambleCode, sfd, dataRate, phrMode, sfdTimeout) in transponderInfoBefore.DW1000Configurations.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
                                                         // Tx power is optional per entry. txPower1 goes to
                                                         // DW1000A and txPower2 goes to DW1000B.
@@ -263,16 +263,16 @@ namespace RTLSStart.ViewModels
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetDW1000Configuration> resultSetDW1000Configuration = await RTLSFunctions.SetDW1000ConfigurationTask
                                                         (
                                                             (tChannelMode)channelMode,
-                                                            antennaDelayChannel,
-                                                            antennaDelayPRF16,
-                                                            antennaDelayPRF64,
-                                                            xTalk,
-                                                            timeStampLoopCounter,
-                                                            ppmAccuracy,
-                                                            ppmAccuracyIndex,
-                                                            ppmLength,
-                                                            agcTune,
-                                                            preambleLength,
+                                                            channelNumber,
+                                                            pulseRepetitionFrequency,
+                                                            txPreambleLength,
+                                                            preambleAcquisitionChunkSize,
+                                                            txPreambleCode,
+                                                            rxPreambleCode,
+                                                            sfd,
+                                                            dataRate,
+                                                            phrMode,
+                                                            sfdTimeout,
                                                             relay
                                                         );
                                                         if (resultSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
@@ -308,24 +308,24 @@ namespace RTLSStart.ViewModels
 
                                                 if (_firmwareUpdateIsCanceled == false)
                                                 {
-                                                    if (transponderInfo.RangeConfiguration.HasValue)
+                                                    if (transponderInfoBefore.RangeConfiguration.HasValue)
                                                     {
                                                         // The range configuration is a nested tuple.
                                                         // Item1..Item7 come first, and the remaining values
                                                         // sit in Rest.Item1..Rest.Item6.
-                                                        byte channelMode = transponderInfo.RangeConfiguration.Value.Item1;
-                                                        ushort preambleLength = transponderInfo.RangeConfiguration.Value.Item2;
-                                                        uint rangingTimeout = transponderInfo.RangeConfiguration.Value.Item3;
-                                                        uint rangingInterval = transponderInfo.RangeConfiguration.Value.Item4;
-                                                        byte smartPower = transponderInfo.RangeConfiguration.Value.Item5;
-                                                        byte maxRangingTries = transponderInfo.RangeConfiguration.Value.Item6;
-                                                        uint calibrationRawDistance = transponderInfo.RangeConfiguration.Value.Item7;
-                                                        uint calibrationDistance = transponderInfo.RangeConfiguration.Value.Rest.Item1;
-                                                        uint confidenceThreshold = transponderInfo.RangeConfiguration.Value.Rest.Item2;
-                                                        ushort filterThreshold = transponderInfo.RangeConfiguration.Value.Rest.Item3;
-                                                        byte filterTimeout = transponderInfo.RangeConfiguration.Value.Rest.Item4;
-                                                        ushort maxResponseAge = transponderInfo.RangeConfiguration.Value.Rest.Item5;
-                                                        var resultSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)channelMode, preambleLength, rangingTimeout, rangingInterval, smartPower, maxRangingTries, calibrationRawDistance, calibrationDistance, confidenceThreshold, filterThreshold, filterTimeout, maxResponseAge, transponderInfo.RangeConfiguration.Value.Rest.Item6, relay);
+                                                        byte channelMode = transponderInfoBefore.RangeConfiguration.Value.Item1;
+                                                        ushort discoveryTimeout = transponderInfoBefore.RangeConfiguration.Value.Item2;
+                                                        uint rangeInitToPollDelay = transponderInfoBefore.RangeConfiguration.Value.Item3;
+                                                        uint finalToPollDelay = transponderInfoBefore.RangeConfiguration.Value.Item4;
+                                                        byte rangeRepetitions = transponderInfoBefore.RangeConfiguration.Value.Item5;
+                                                        byte blinkRepetitions = transponderInfoBefore.RangeConfiguration.Value.Item6;
+                                                        uint pollTxToRxDelay = transponderInfoBefore.RangeConfiguration.Value.Item7;
+                                                        uint blinkTxToRxDelay = transponderInfoBefore.RangeConfiguration.Value.Rest.Item1;
+                                                        uint responseRxToTxDelay = transponderInfoBefore.RangeConfiguration.Value.Rest.Item2;
+                                                        ushort antennaDelay = transponderInfoBefore.RangeConfiguration.Value.Rest.Item3;
+                                                        byte activityCode = transponderInfoBefore.RangeConfiguration.Value.Rest.Item4;
+                                                        ushort activityParameter = transponderInfoBefore.RangeConfiguration.Value.Rest.Item5;
+                                                        var resultSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)channelMode, discoveryTimeout, rangeInitToPollDelay, finalToPollDelay, rangeRepetitions, blinkRepetitions, pollTxToRxDelay, blinkTxToRxDelay, responseRxToTxDelay, antennaDelay, activityCode, activityParameter, transponderInfoBefore.RangeConfiguration.Value.Rest.Item6, relay);
                                                         if (resultSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetRangeConfiguration.Timeout == false)
@@ -360,36 +360,36 @@ namespace RTLSStart.ViewModels
                                                 if (_firmwareUpdateIsCanceled == false)
                                                 {
                                                     // Each colour entry is sent as a separate command,
-                                                    // and only red appears in the status text.
-                                                    foreach (var (red, green, blue, period1) in transponderInfo.Colors.TakeWhile(x => _firmwareUpdateIsCanceled == false))
+                                                    // and only the colour index appears in the status text.
+                                                    foreach (var (colorIndex, colorR, colorG, colorB) in transponderInfoBefore.Colors.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetColor> resultSetColor = await RTLSFunctions.SetColorTask(red, green, blue, period1, relay);
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetColor> resultSetColor = await RTLSFunctions.SetColorTask(colorIndex, colorR, colorG, colorB, relay);
                                                         if (resultSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetColor.Timeout == false)
                                                             {
                                                                 if (resultSetColor.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetColor({red}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetColor({colorIndex}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetColor({red}) ... error ({resultSetColor.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetColor({colorIndex}) ... error ({resultSetColor.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetColor({red}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetColor({colorIndex}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetColor({red}) ... error ({resultSetColor.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetColor({colorIndex}) ... error ({resultSetColor.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -399,35 +399,35 @@ namespace RTLSStart.ViewModels
                                                 {
                                                     // Pattern entries are sent one command each, in file
                                                     // order.
-                                                    foreach (var (red, green, blue, period1, duration1, period2, duration2) in transponderInfo.Patterns.TakeWhile(x => _firmwareUpdateIsCanceled == false))
+                                                    foreach (var (patternIndex, riseDuration, onHoldDuration, fallDuration, offDuration, luminosity, iterations) in transponderInfoBefore.Patterns.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetPattern> resultSetPattern = await RTLSFunctions.SetPatternTask(red, green, blue, period1, duration1, period2, duration2, relay);
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetPattern> resultSetPattern = await RTLSFunctions.SetPatternTask(patternIndex, riseDuration, onHoldDuration, fallDuration, offDuration, luminosity, iterations, relay);
                                                         if (resultSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetPattern.Timeout == false)
                                                             {
                                                                 if (resultSetPattern.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetPattern({red}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetPattern({patternIndex}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetPattern({red}) ... error ({resultSetPattern.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetPattern({patternIndex}) ... error ({resultSetPattern.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetPattern({red}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetPattern({patternIndex}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetPattern({red}) ... error ({resultSetPattern.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetPattern({patternIndex}) ... error ({resultSetPattern.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -435,26 +435,26 @@ namespace RTLSStart.ViewModels
 
                                                 if (_firmwareUpdateIsCanceled == false)
                                                 {
-                                                    if (transponderInfo.TransponderConfiguration.HasValue)
+                                                    if (transponderInfoBefore.TransponderConfiguration.HasValue)
                                                     {
                                                         // The seven transponder-configuration values are
                                                         // sent as one command, and Item7 is passed through
                                                         // unchanged.
-                                                        byte powerUpMode = transponderInfo.TransponderConfiguration.Value.Item1;
-                                                        byte normalMode = transponderInfo.TransponderConfiguration.Value.Item2;
-                                                        byte rangingMode = transponderInfo.TransponderConfiguration.Value.Item3;
-                                                        byte forceRTLSMode = transponderInfo.TransponderConfiguration.Value.Item4;
-                                                        ushort nextDevice = transponderInfo.TransponderConfiguration.Value.Item5;
-                                                        uint nextDeviceTimeout = transponderInfo.TransponderConfiguration.Value.Item6;
+                                                        byte zoneNumber = transponderInfoBefore.TransponderConfiguration.Value.Item1;
+                                                        byte rangingTrigger = transponderInfoBefore.TransponderConfiguration.Value.Item2;
+                                                        byte sensitivity = transponderInfoBefore.TransponderConfiguration.Value.Item3;
+                                                        byte accelerationMinimumMovementEvents = transponderInfoBefore.TransponderConfiguration.Value.Item4;
+                                                        ushort accelerationMinimumNoMovementDuration = transponderInfoBefore.TransponderConfiguration.Value.Item5;
+                                                        uint timerValue = transponderInfoBefore.TransponderConfiguration.Value.Item6;
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetTransponderConfiguration> resultSetTransponderConfiguration = await RTLSFunctions.SetTransponderConfigurationTask
                                                         (
-                                                            powerUpMode,
-                                                            normalMode,
-                                                            rangingMode,
-                                                            forceRTLSMode,
-                                                            nextDevice,
-                                                            nextDeviceTimeout,
-                                                            transponderInfo.TransponderConfiguration.Value.Item7,
+                                                            zoneNumber,
+                                                            rangingTrigger,
+                                                            sensitivity,
+                                                            accelerationMinimumMovementEvents,
+                                                            accelerationMinimumNoMovementDuration,
+                                                            timerValue,
+                                                            transponderInfoBefore.TransponderConfiguration.Value.Item7,
                                                             relay
                                                         );
                                                         if (resultSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
@@ -493,22 +493,22 @@ namespace RTLSStart.ViewModels
                                                     // The three voltage thresholds (empty, warning,
                                                     // full) are optional and independent. Each one
                                                     // present is sent as a separate command.
-                                                    if (transponderInfo.VoltageLevelValueEmpty.HasValue)
+                                                    if (transponderInfoBefore.VoltageLevelValueEmpty.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel0 = tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY;
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel0, transponderInfo.VoltageLevelValueEmpty.Value, relay);
+                                                        RTLSLib.tVoltageLevel voltageLevel = tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY;
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(voltageLevel, transponderInfoBefore.VoltageLevelValueEmpty.Value, relay);
                                                         if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
                                                                 if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel0}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel0}) ... error ({result.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
@@ -522,7 +522,7 @@ namespace RTLSStart.ViewModels
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel0}) ... error ({result.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -530,22 +530,22 @@ namespace RTLSStart.ViewModels
 
                                                 if (_firmwareUpdateIsCanceled == false)
                                                 {
-                                                    if (transponderInfo.VoltageLevelValueWarning.HasValue)
+                                                    if (transponderInfoBefore.VoltageLevelValueWarning.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel1 = tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING;
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel1, transponderInfo.VoltageLevelValueWarning.Value, relay);
+                                                        RTLSLib.tVoltageLevel voltageLevel = tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING;
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(voltageLevel, transponderInfoBefore.VoltageLevelValueWarning.Value, relay);
                                                         if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
                                                                 if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel1}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel1}) ... error ({result.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
@@ -559,7 +559,7 @@ namespace RTLSStart.ViewModels
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel1}) ... error ({result.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -567,22 +567,22 @@ namespace RTLSStart.ViewModels
 
                                                 if (_firmwareUpdateIsCanceled == false)
                                                 {
-                                                    if (transponderInfo.VoltageLevelValueFull.HasValue)
+                                                    if (transponderInfoBefore.VoltageLevelValueFull.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel2 = tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL;
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel2, transponderInfo.VoltageLevelValueFull.Value, relay);
+                                                        RTLSLib.tVoltageLevel voltageLevel = tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL;
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(voltageLevel, transponderInfoBefore.VoltageLevelValueFull.Value, relay);
                                                         if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
                                                                 if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel2}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel2}) ... error ({result.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
@@ -596,7 +596,7 @@ namespace RTLSStart.ViewModels
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel2}) ... error ({result.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -634,25 +634,25 @@ namespace RTLSStart.ViewModels
                                                 // The file must be longer than 4 bytes to hold any
                                                 // header.
                                                 byte[] hdrData = new byte[4];
-                                                if ((uint)fileLength > hdrData.Length)
+                                                if (fileLength > hdrData.Length)
                                                 {
                                                     fileStream.Position = 0;
-                                                    int num = hdrData.Length;
-                                                    if (num == await fileStream.ReadAsync(hdrData, 0, hdrData.Length))
+                                                    int headerLength = hdrData.Length;
+                                                    if (headerLength == await fileStream.ReadAsync(hdrData, 0, hdrData.Length))
                                                     {
                                                         // The little-endian length is assembled. For
-                                                        // example, bytes 40 00 00 00 give num = 64.
-                                                        num = hdrData[0];
-                                                        num |= hdrData[1] << 8;
-                                                        num |= hdrData[2] << 16;
-                                                        num |= hdrData[3] << 24;
+                                                        // example, bytes 40 00 00 00 give headerLength = 64.
+                                                        headerLength = hdrData[0];
+                                                        headerLength |= hdrData[1] << 8;
+                                                        headerLength |= hdrData[2] << 16;
+                                                        headerLength |= hdrData[3] << 24;
                                                         // The header must fit inside the file before the
                                                         // whole header is read from offset 0.
-                                                        if ((uint)fileLength >= num)
+                                                        if (fileLength >= headerLength)
                                                         {
-                                                            hdrData = new byte[num];
+                                                            hdrData = new byte[headerLength];
                                                             fileStream.Position = 0;
-                                                            if (num == await fileStream.ReadAsync(hdrData, 0, num))
+                                                            if (headerLength == await fileStream.ReadAsync(hdrData, 0, headerLength))
                                                             {
                                                                 uint firmwareVersionFile = 0;
                                                                 uint firmwareVersionInfo = 0;
@@ -660,7 +660,7 @@ namespace RTLSStart.ViewModels
                                                                 // The version is taken only from headers of at least
                                                                 // 12 bytes: major at byte 8, minor at byte 9, sub as
                                                                 // a little-endian ushort at bytes 10..11.
-                                                                if (num > 11)
+                                                                if (headerLength > 11)
                                                                 {
                                                                     byte majorVersion = hdrData[8];
                                                                     byte minorVersion = hdrData[9];
@@ -926,7 +926,7 @@ namespace RTLSStart.ViewModels
                                         }
 
                                         // InfoAfterConfiguration
-                                        if (transponderInfo2 != null)
+                                        if (transponderInfoAfter != null)
                                         {
                                             // The "after" configuration is written only when the
                                             // update path so far left error unset. Each block
@@ -937,7 +937,7 @@ namespace RTLSStart.ViewModels
                                                 {
                                                     // This list stops on error, not on cancel, which
                                                     // differs from the "before" block.
-                                                    foreach (var (channelMode, txPower1, txPower2, antennaDelayChannel, antennaDelayPRF16, antennaDelayPRF64, xTalk, timeStampLoopCounter, ppmAccuracy, ppmAccuracyIndex, ppmLength, agcTune, preambleLength) in transponderInfo2.DW1000Configurations.TakeWhile(x => error == false))
+                                                    foreach (var (channelMode, txPower1, txPower2, channelNumber, pulseRepetitionFrequency, txPreambleLength, preambleAcquisitionChunkSize, txPreambleCode, rxPreambleCode, sfd, dataRate, phrMode, sfdTimeout) in transponderInfoAfter.DW1000Configurations.TakeWhile(x => error == false))
                                                     {
                                                         if (txPower1.HasValue)
                                                         {
@@ -1008,16 +1008,16 @@ namespace RTLSStart.ViewModels
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetDW1000Configuration> resultSetDW1000Configuration = await RTLSFunctions.SetDW1000ConfigurationTask
                                                         (
                                                             (tChannelMode)channelMode,
-                                                            antennaDelayChannel,
-                                                            antennaDelayPRF16,
-                                                            antennaDelayPRF64,
-                                                            xTalk,
-                                                            timeStampLoopCounter,
-                                                            ppmAccuracy,
-                                                            ppmAccuracyIndex,
-                                                            ppmLength,
-                                                            agcTune,
-                                                            preambleLength,
+                                                            channelNumber,
+                                                            pulseRepetitionFrequency,
+                                                            txPreambleLength,
+                                                            preambleAcquisitionChunkSize,
+                                                            txPreambleCode,
+                                                            rxPreambleCode,
+                                                            sfd,
+                                                            dataRate,
+                                                            phrMode,
+                                                            sfdTimeout,
                                                             relay
                                                         );
                                                         if (resultSetDW1000Configuration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
@@ -1053,21 +1053,21 @@ namespace RTLSStart.ViewModels
 
                                                 if (error == false)
                                                 {
-                                                    if (transponderInfo2.RangeConfiguration.HasValue)
+                                                    if (transponderInfoAfter.RangeConfiguration.HasValue)
                                                     {
-                                                        byte channelMode = transponderInfo2.RangeConfiguration.Value.Item1;
-                                                        ushort preambleLength = transponderInfo2.RangeConfiguration.Value.Item2;
-                                                        uint rangingTimeout = transponderInfo2.RangeConfiguration.Value.Item3;
-                                                        uint rangingInterval = transponderInfo2.RangeConfiguration.Value.Item4;
-                                                        byte smartPower = transponderInfo2.RangeConfiguration.Value.Item5;
-                                                        byte maxRangingTries = transponderInfo2.RangeConfiguration.Value.Item6;
-                                                        uint calibrationRawDistance = transponderInfo2.RangeConfiguration.Value.Item7;
-                                                        uint calibrationDistance = transponderInfo2.RangeConfiguration.Value.Rest.Item1;
-                                                        uint confidenceThreshold = transponderInfo2.RangeConfiguration.Value.Rest.Item2;
-                                                        ushort filterThreshold = transponderInfo2.RangeConfiguration.Value.Rest.Item3;
-                                                        byte filterTimeout = transponderInfo2.RangeConfiguration.Value.Rest.Item4;
-                                                        ushort maxResponseAge = transponderInfo2.RangeConfiguration.Value.Rest.Item5;
-                                                        var resultSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)channelMode, preambleLength, rangingTimeout, rangingInterval, smartPower, maxRangingTries, calibrationRawDistance, calibrationDistance, confidenceThreshold, filterThreshold, filterTimeout, maxResponseAge, transponderInfo2.RangeConfiguration.Value.Rest.Item6, relay);
+                                                        byte channelMode = transponderInfoAfter.RangeConfiguration.Value.Item1;
+                                                        ushort discoveryTimeout = transponderInfoAfter.RangeConfiguration.Value.Item2;
+                                                        uint rangeInitToPollDelay = transponderInfoAfter.RangeConfiguration.Value.Item3;
+                                                        uint finalToPollDelay = transponderInfoAfter.RangeConfiguration.Value.Item4;
+                                                        byte rangeRepetitions = transponderInfoAfter.RangeConfiguration.Value.Item5;
+                                                        byte blinkRepetitions = transponderInfoAfter.RangeConfiguration.Value.Item6;
+                                                        uint pollTxToRxDelay = transponderInfoAfter.RangeConfiguration.Value.Item7;
+                                                        uint blinkTxToRxDelay = transponderInfoAfter.RangeConfiguration.Value.Rest.Item1;
+                                                        uint responseRxToTxDelay = transponderInfoAfter.RangeConfiguration.Value.Rest.Item2;
+                                                        ushort antennaDelay = transponderInfoAfter.RangeConfiguration.Value.Rest.Item3;
+                                                        byte activityCode = transponderInfoAfter.RangeConfiguration.Value.Rest.Item4;
+                                                        ushort activityParameter = transponderInfoAfter.RangeConfiguration.Value.Rest.Item5;
+                                                        var resultSetRangeConfiguration = await RTLSFunctions.SetRangeConfigurationDW1000ATask((tChannelMode)channelMode, discoveryTimeout, rangeInitToPollDelay, finalToPollDelay, rangeRepetitions, blinkRepetitions, pollTxToRxDelay, blinkTxToRxDelay, responseRxToTxDelay, antennaDelay, activityCode, activityParameter, transponderInfoAfter.RangeConfiguration.Value.Rest.Item6, relay);
                                                         if (resultSetRangeConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetRangeConfiguration.Timeout == false)
@@ -1103,35 +1103,35 @@ namespace RTLSStart.ViewModels
                                                 {
                                                     // The colour and pattern lists here stop on cancel.
                                                     // The blocks around them stop on error.
-                                                    foreach (var (red, green, blue, period1) in transponderInfo2.Colors.TakeWhile(x => _firmwareUpdateIsCanceled == false))
+                                                    foreach (var (colorIndex, colorR, colorG, colorB) in transponderInfoAfter.Colors.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetColor> resultSetColor = await RTLSFunctions.SetColorTask(red, green, blue, period1, relay);
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetColor> resultSetColor = await RTLSFunctions.SetColorTask(colorIndex, colorR, colorG, colorB, relay);
                                                         if (resultSetColor.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetColor.Timeout == false)
                                                             {
                                                                 if (resultSetColor.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetColor({red}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetColor({colorIndex}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetColor({red}) ... error ({resultSetColor.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetColor({colorIndex}) ... error ({resultSetColor.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetColor({red}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetColor({colorIndex}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetColor({red}) ... error ({resultSetColor.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetColor({colorIndex}) ... error ({resultSetColor.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -1139,35 +1139,35 @@ namespace RTLSStart.ViewModels
 
                                                 if (error == false)
                                                 {
-                                                    foreach (var (red, green, blue, period1, duration1, period2, duration2) in transponderInfo2.Patterns.TakeWhile(x => _firmwareUpdateIsCanceled == false))
+                                                    foreach (var (patternIndex, riseDuration, onHoldDuration, fallDuration, offDuration, luminosity, iterations) in transponderInfoAfter.Patterns.TakeWhile(x => _firmwareUpdateIsCanceled == false))
                                                     {
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetPattern> resultSetPattern = await RTLSFunctions.SetPatternTask(red, green, blue, period1, duration1, period2, duration2, relay);
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetPattern> resultSetPattern = await RTLSFunctions.SetPatternTask(patternIndex, riseDuration, onHoldDuration, fallDuration, offDuration, luminosity, iterations, relay);
                                                         if (resultSetPattern.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (resultSetPattern.Timeout == false)
                                                             {
                                                                 if (resultSetPattern.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetPattern({red}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetPattern({patternIndex}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetPattern({red}) ... error ({resultSetPattern.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetPattern({patternIndex}) ... error ({resultSetPattern.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 error = true;
-                                                                FirmwareUpdateStatus = $"SetPattern({red}) ... timeout";
+                                                                FirmwareUpdateStatus = $"SetPattern({patternIndex}) ... timeout";
                                                                 await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                             }
                                                         }
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetPattern({red}) ... error ({resultSetPattern.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetPattern({patternIndex}) ... error ({resultSetPattern.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -1175,23 +1175,23 @@ namespace RTLSStart.ViewModels
 
                                                 if (error == false)
                                                 {
-                                                    if (transponderInfo2.TransponderConfiguration.HasValue)
+                                                    if (transponderInfoAfter.TransponderConfiguration.HasValue)
                                                     {
-                                                        byte powerUpMode = transponderInfo2.TransponderConfiguration.Value.Item1;
-                                                        byte normalMode = transponderInfo2.TransponderConfiguration.Value.Item2;
-                                                        byte rangingMode = transponderInfo2.TransponderConfiguration.Value.Item3;
-                                                        byte forceRTLSMode = transponderInfo2.TransponderConfiguration.Value.Item4;
-                                                        ushort nextDevice = transponderInfo2.TransponderConfiguration.Value.Item5;
-                                                        uint nextDeviceTimeout = transponderInfo2.TransponderConfiguration.Value.Item6;
+                                                        byte zoneNumber = transponderInfoAfter.TransponderConfiguration.Value.Item1;
+                                                        byte rangingTrigger = transponderInfoAfter.TransponderConfiguration.Value.Item2;
+                                                        byte sensitivity = transponderInfoAfter.TransponderConfiguration.Value.Item3;
+                                                        byte accelerationMinimumMovementEvents = transponderInfoAfter.TransponderConfiguration.Value.Item4;
+                                                        ushort accelerationMinimumNoMovementDuration = transponderInfoAfter.TransponderConfiguration.Value.Item5;
+                                                        uint timerValue = transponderInfoAfter.TransponderConfiguration.Value.Item6;
                                                         RTLSFunctions.ResultClass<RTLSFunctions.StructSetTransponderConfiguration> resultSetTransponderConfiguration = await RTLSFunctions.SetTransponderConfigurationTask
                                                         (
-                                                            powerUpMode,
-                                                            normalMode,
-                                                            rangingMode,
-                                                            forceRTLSMode,
-                                                            nextDevice,
-                                                            nextDeviceTimeout,
-                                                            transponderInfo2.TransponderConfiguration.Value.Item7,
+                                                            zoneNumber,
+                                                            rangingTrigger,
+                                                            sensitivity,
+                                                            accelerationMinimumMovementEvents,
+                                                            accelerationMinimumNoMovementDuration,
+                                                            timerValue,
+                                                            transponderInfoAfter.TransponderConfiguration.Value.Item7,
                                                             relay
                                                         );
                                                         if (resultSetTransponderConfiguration.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
@@ -1227,22 +1227,22 @@ namespace RTLSStart.ViewModels
 
                                                 if (error == false)
                                                 {
-                                                    if (transponderInfo2.VoltageLevelValueEmpty.HasValue)
+                                                    if (transponderInfoAfter.VoltageLevelValueEmpty.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel0 = tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY;
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel0, transponderInfo2.VoltageLevelValueEmpty.Value, relay);
+                                                        RTLSLib.tVoltageLevel voltageLevel = tVoltageLevel.KSR_VOLTAGE_LEVEL_EMPTY;
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(voltageLevel, transponderInfoAfter.VoltageLevelValueEmpty.Value, relay);
                                                         if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
                                                                 if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel0}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel0}) ... error ({result.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
@@ -1256,7 +1256,7 @@ namespace RTLSStart.ViewModels
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel0}) ... error ({result.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -1264,22 +1264,22 @@ namespace RTLSStart.ViewModels
 
                                                 if (error == false)
                                                 {
-                                                    if (transponderInfo2.VoltageLevelValueWarning.HasValue)
+                                                    if (transponderInfoAfter.VoltageLevelValueWarning.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel1 = tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING;
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel1, transponderInfo2.VoltageLevelValueWarning.Value, relay);
+                                                        RTLSLib.tVoltageLevel voltageLevel = tVoltageLevel.KSR_VOLTAGE_LEVEL_WARNING;
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(voltageLevel, transponderInfoAfter.VoltageLevelValueWarning.Value, relay);
                                                         if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
                                                                 if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel1}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel1}) ... error ({result.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
@@ -1293,7 +1293,7 @@ namespace RTLSStart.ViewModels
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel1}) ... error ({result.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }
@@ -1301,22 +1301,22 @@ namespace RTLSStart.ViewModels
 
                                                 if (error == false)
                                                 {
-                                                    if (transponderInfo2.VoltageLevelValueFull.HasValue)
+                                                    if (transponderInfoAfter.VoltageLevelValueFull.HasValue)
                                                     {
-                                                        RTLSLib.tVoltageLevel tVoltageLevel2 = tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL;
-                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(tVoltageLevel2, transponderInfo2.VoltageLevelValueFull.Value, relay);
+                                                        RTLSLib.tVoltageLevel voltageLevel = tVoltageLevel.KSR_VOLTAGE_LEVEL_FULL;
+                                                        RTLSFunctions.ResultClass<RTLSFunctions.StructSetVoltageLevel> result = await RTLSFunctions.SetVoltageLevelTask(voltageLevel, transponderInfoAfter.VoltageLevelValueFull.Value, relay);
                                                         if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
                                                         {
                                                             if (result.Timeout == false)
                                                             {
                                                                 if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel2}) ... successful";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... successful";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Info));
                                                                 }
                                                                 else
                                                                 {
-                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel2}) ... error ({result.Result.KSRResultFlag})";
+                                                                    FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.Result.KSRResultFlag})";
                                                                     await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                                 }
                                                             }
@@ -1330,7 +1330,7 @@ namespace RTLSStart.ViewModels
                                                         else
                                                         {
                                                             error = true;
-                                                            FirmwareUpdateStatus = $"SetVoltageLevel({tVoltageLevel2}) ... error ({result.KSRErrorCode})";
+                                                            FirmwareUpdateStatus = $"SetVoltageLevel({voltageLevel}) ... error ({result.KSRErrorCode})";
                                                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass(_firmwareUpdateStatus, StatusClass.EnumType.Error));
                                                         }
                                                     }

@@ -603,10 +603,10 @@ namespace RTLSStart.ViewModels
             {
                 // A cleared entry is stored as 0, so the getter never returns null even though the
                 // type allows it.
-                byte c = value ?? 0;
-                if (_zoneNumber == c) return;
+                byte newValue = value ?? 0;
+                if (_zoneNumber == newValue) return;
 
-                _zoneNumber = c;
+                _zoneNumber = newValue;
                 NotifyOfPropertyChange(() => ZoneNumber);
             }
         }
@@ -666,10 +666,10 @@ namespace RTLSStart.ViewModels
             {
                 // Null is stored as 0, the same as for the zone number, so a cleared field reads
                 // back as zero sensitivity.
-                byte c = value ?? 0;
-                if (_sensitivity == c) return;
+                byte newValue = value ?? 0;
+                if (_sensitivity == newValue) return;
 
-                _sensitivity = c;
+                _sensitivity = newValue;
                 NotifyOfPropertyChange(() => Sensitivity);
                 // SensitivityCalculated is derived from this value and the factor flag, so both
                 // setters raise it.
@@ -691,10 +691,10 @@ namespace RTLSStart.ViewModels
             set
             {
                 // Null becomes 0, so this getter also never returns null.
-                byte c = value ?? 0;
-                if (_accelerationMinimumMovementEvents == c) return;
+                byte newValue = value ?? 0;
+                if (_accelerationMinimumMovementEvents == newValue) return;
 
-                _accelerationMinimumMovementEvents = c;
+                _accelerationMinimumMovementEvents = newValue;
                 NotifyOfPropertyChange(() => AccelerationMinimumMovementEvents);
             }
         }
@@ -707,10 +707,10 @@ namespace RTLSStart.ViewModels
             {
                 // A cleared duration is stored as 0, with the same null rule as the other numeric
                 // fields.
-                ushort c = value ?? 0;
-                if (_accelerationMinimumNoMovementDuration == c) return;
+                ushort newValue = value ?? 0;
+                if (_accelerationMinimumNoMovementDuration == newValue) return;
 
-                _accelerationMinimumNoMovementDuration = c;
+                _accelerationMinimumNoMovementDuration = newValue;
                 NotifyOfPropertyChange(() => AccelerationMinimumNoMovementDuration);
             }
         }
@@ -723,10 +723,10 @@ namespace RTLSStart.ViewModels
             {
                 // A cleared timer value is stored as 0. The setter only raises a change when the
                 // stored number actually changes.
-                uint c = value ?? 0;
-                if (_timerValue == c) return;
+                uint newValue = value ?? 0;
+                if (_timerValue == newValue) return;
 
-                _timerValue = c;
+                _timerValue = newValue;
                 NotifyOfPropertyChange(() => TimerValue);
             }
         }
