@@ -346,7 +346,7 @@ namespace RTLSStart.ViewModels
         {
             if (foundNode.rgubIPAddress?.Length > 0)
             {
-                var sn = new SearchNodeClass(null, null)
+                var searchNode = new SearchNodeClass(null, null)
                 {
                     HostnameAsString = foundNode.pcHostname,
                     IPAddressAsString = new IPAddress(foundNode.rgubIPAddress).ToString(),
@@ -358,7 +358,7 @@ namespace RTLSStart.ViewModels
                     FirmwareVersion = new VersionClass(foundNode.udwFirmwareVersionHighLowSub, foundNode.udwFirmwareVersionBuild),
                 };
 
-                FoundNodes.Add(sn);
+                FoundNodes.Add(searchNode);
             }
         }
         #endregion

@@ -570,19 +570,19 @@ namespace RTLSStart.ViewModels
                             // Like the responder loop, this one is not cut short by Cancel. All
                             // RangingRole nodes are processed, and cancelling only skips the
                             // sections that follow.
-                            foreach (var xmlNodeDW1000Number in
+                            foreach (var xmlNodeRangingRole in
                                 from XmlNode
                                     xmlNode in xmlNodeListRangingRole
                                 select xmlNode)
                             {
                                 if (Enum.TryParse(
-                                    xmlNodeDW1000Number.Attributes?[GlobalStrings.UWBTransceiver]?.InnerText,
+                                    xmlNodeRangingRole.Attributes?[GlobalStrings.UWBTransceiver]?.InnerText,
                                     out tDW1000Number dw1000Number))
                                 {
                                     // The role text is parsed by Enum.TryParse with the same rules
                                     // as the transceiver: member names are case-sensitive and
                                     // integers are accepted.
-                                    if (Enum.TryParse(xmlNodeDW1000Number.InnerText,
+                                    if (Enum.TryParse(xmlNodeRangingRole.InnerText,
                                         out tRangingRole rangingRole))
                                     {
                                         // The same dispatch as for responder numbers applies. Only
@@ -654,19 +654,19 @@ namespace RTLSStart.ViewModels
                         {
                             // This loop is not cut short by Cancel either. Each RangeConfiguration
                             // node is sent in full, and only the later sections are skipped.
-                            foreach (var xmlNodeDW1000Number in
+                            foreach (var xmlNodeRangeConfiguration in
                                 from XmlNode
                                     xmlNode in xmlNodeListRangeConfiguration
                                 select xmlNode)
                             {
                                 if (Enum.TryParse(
-                                    xmlNodeDW1000Number.Attributes?[GlobalStrings.UWBTransceiver]?.InnerText,
+                                    xmlNodeRangeConfiguration.Attributes?[GlobalStrings.UWBTransceiver]?.InnerText,
                                     out tDW1000Number dw1000Number))
                                 {
                                     // The channel mode of a range configuration comes from a child
                                     // element, not an attribute as in DW1000Configuration.
                                     if (Enum.TryParse(
-                                        xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.ChannelMode)?.InnerText,
+                                        xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.ChannelMode)?.InnerText,
                                         out tChannelMode channelMode))
                                     {
                                         // The parse order below is also the order in which a
@@ -674,53 +674,53 @@ namespace RTLSStart.ViewModels
                                         // fields are ushort or uint, while repetitions, activity
                                         // code and anchor count must fit in a byte.
                                         if (ushort.TryParse(
-                                            xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.DiscoveryTimeout)?.InnerText,
+                                            xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.DiscoveryTimeout)?.InnerText,
                                             out ushort discoveryTimeout))
                                         {
                                             if (uint.TryParse(
-                                                xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.RangeInitToPollDelay)?.InnerText,
+                                                xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.RangeInitToPollDelay)?.InnerText,
                                                 out uint rangeInitToPollDelay))
                                             {
                                                 if (uint.TryParse(
-                                                    xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.FinalToPollDelay)?.InnerText,
+                                                    xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.FinalToPollDelay)?.InnerText,
                                                     out uint finalToPollDelay))
                                                 {
                                                     if (byte.TryParse(
-                                                        xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.RangeRepetitions)?.InnerText,
+                                                        xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.RangeRepetitions)?.InnerText,
                                                         out byte rangeRepetitions))
                                                     {
                                                         if (byte.TryParse(
-                                                            xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.BlinkRepetitions)?.InnerText,
+                                                            xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.BlinkRepetitions)?.InnerText,
                                                             out byte blinkRepetitions))
                                                         {
                                                             if (uint.TryParse(
-                                                                xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.PollTxToRxDelay)?.InnerText,
+                                                                xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.PollTxToRxDelay)?.InnerText,
                                                                 out uint pollTxToRxDelay))
                                                             {
                                                                 if (uint.TryParse(
-                                                                    xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.BlinkTxToRxDelay)?.InnerText,
+                                                                    xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.BlinkTxToRxDelay)?.InnerText,
                                                                     out uint blinkTxToRxDelay))
                                                                 {
                                                                     if (uint.TryParse(
-                                                                        xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.ResponseRxToTxDelay)?.InnerText,
+                                                                        xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.ResponseRxToTxDelay)?.InnerText,
                                                                         out uint responseRxToTxDelay))
                                                                     {
                                                                         if (ushort.TryParse(
-                                                                            xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.AntennaDelay)?.InnerText,
+                                                                            xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.AntennaDelay)?.InnerText,
                                                                             out ushort antennaDelay))
                                                                         {
                                                                             // The ActivityCode element supplies the value passed
                                                                             // as activityNumber.
                                                                             if (byte.TryParse(
-                                                                                xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.ActivityCode)?.InnerText,
+                                                                                xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.ActivityCode)?.InnerText,
                                                                                 out byte activityNumber))
                                                                             {
                                                                                 if (ushort.TryParse(
-                                                                                    xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.ActivityParameter)?.InnerText,
+                                                                                    xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.ActivityParameter)?.InnerText,
                                                                                     out ushort activityParameter))
                                                                                 {
                                                                                     if (byte.TryParse(
-                                                                                        xmlNodeDW1000Number.SelectSingleNode(GlobalStrings.AnchorCount)?.InnerText,
+                                                                                        xmlNodeRangeConfiguration.SelectSingleNode(GlobalStrings.AnchorCount)?.InnerText,
                                                                                         out byte anchorCount))
                                                                                     {
                                                                                         // Both transceiver commands take the same argument

@@ -191,13 +191,13 @@ namespace RTLSStart.ViewModels
                     if (getInfoResult != null && getInfoResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !getInfoResult.Timeout && getInfoResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         // The packed value holds the major version in bits 31 to 24, the minor in
-                        // bits 23 to 16 and the build in the low 16 bits. The byte and ushort
-                        // casts drop the higher bits.
+                        // bits 23 to 16 and the sub version in the low 16 bits. The byte and
+                        // ushort casts drop the higher bits.
                         byte SWMajor = (byte)(getInfoResult.Result.FirmwareVersionHighLowSub >> 24);
                         byte SWMinor = (byte)(getInfoResult.Result.FirmwareVersionHighLowSub >> 16);
-                        ushort SWBuild = (ushort)(getInfoResult.Result.FirmwareVersionHighLowSub);
-                        uint SWSub = getInfoResult.Result.FirmwareVersionBuild;
-                        await writer.WriteElementStringAsync(null, GlobalStrings.FirmwareVersion, null, string.Format("{0:D1}.{1:D1}.{2:D2}.{3}", SWMajor, SWMinor, SWBuild, SWSub));
+                        ushort SWSub = (ushort)(getInfoResult.Result.FirmwareVersionHighLowSub);
+                        uint SWBuild = getInfoResult.Result.FirmwareVersionBuild;
+                        await writer.WriteElementStringAsync(null, GlobalStrings.FirmwareVersion, null, string.Format("{0:D1}.{1:D1}.{2:D2}.{3}", SWMajor, SWMinor, SWSub, SWBuild));
                     }
 
                     // Once the cancel flag is seen, each later section is skipped as a whole. Its

@@ -796,14 +796,14 @@ namespace RTLSStart.ViewModels
                         // bits of one 32-bit word. For example, number 5 and group 3 give
                         // 0x00030005, which is 196613. The group is cast to uint before the shift
                         // so its bits land in the upper half.
-                        dw1000Result = await SetResponderNumberDW1000ATask((uint)(_responderNumber | ((uint)_responderGroupID << 16)), _globalRelay.Relay);
+                        dw1000Result = await SetResponderNumberDW1000ATask(_responderNumber | ((uint)_responderGroupID << 16), _globalRelay.Relay);
 
                         break;
                     }
                 default:
                 case RTLSLib.tDW1000Number.DW1000B:
                     {
-                        dw1000Result = await SetResponderNumberDW1000BTask((uint)(_responderNumber | ((uint)_responderGroupID << 16)), _globalRelay.Relay);
+                        dw1000Result = await SetResponderNumberDW1000BTask(_responderNumber | ((uint)_responderGroupID << 16), _globalRelay.Relay);
 
                         break;
                     }

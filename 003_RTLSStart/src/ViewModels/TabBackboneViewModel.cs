@@ -547,13 +547,13 @@ namespace RTLSStart.ViewModels
         {
             // The MACs are sent in the list's current order. Each one is copied into a new tMAC64
             // built from the node's MAC bytes. An empty list sends an empty array.
-            tMAC64[] _backboneNodesMAC64s = new tMAC64[BackboneNodes.Count];
+            tMAC64[] backboneNodesMAC64s = new tMAC64[BackboneNodes.Count];
             for (int i = 0; i < BackboneNodes.Count; i++)
             {
-                _backboneNodesMAC64s[i] = new tMAC64(BackboneNodes[i].Value.rgubMAC64);
+                backboneNodesMAC64s[i] = new tMAC64(BackboneNodes[i].Value.rgubMAC64);
             }
 
-            var result = await RTLSFunctions.SetBackboneNodeTableTask(_backboneNodesMAC64s, _globalRelay.Relay);
+            var result = await RTLSFunctions.SetBackboneNodeTableTask(backboneNodesMAC64s, _globalRelay.Relay);
 
             if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
@@ -971,10 +971,10 @@ namespace RTLSStart.ViewModels
             {
                 // A cleared channel field is stored as 11 and not as null, so a valid channel
                 // number is always sent.
-                ushort _channelNumberCopy = value ?? 11;
-                if (_channelNumber != _channelNumberCopy)
+                ushort newValue = value ?? 11;
+                if (_channelNumber != newValue)
                 {
-                    _channelNumber = _channelNumberCopy;
+                    _channelNumber = newValue;
                     NotifyOfPropertyChange(nameof(ChannelNumber));
                 }
             }
@@ -988,10 +988,10 @@ namespace RTLSStart.ViewModels
             set
             {
                 // A cleared timeout field is stored and sent as 0.
-                ushort valChanged = value ?? 0;
-                if (_timeoutToPoll != valChanged)
+                ushort newValue = value ?? 0;
+                if (_timeoutToPoll != newValue)
                 {
-                    _timeoutToPoll = valChanged;
+                    _timeoutToPoll = newValue;
                     NotifyOfPropertyChange(nameof(TimeoutToPoll));
                 }
             }
@@ -1041,10 +1041,10 @@ namespace RTLSStart.ViewModels
             set
             {
                 // A cleared duration field is stored and sent as 0.
-                ushort _continuousFrameDurationCopy = value ?? 0;
-                if (_continuousFrameDuration != _continuousFrameDurationCopy)
+                ushort newValue = value ?? 0;
+                if (_continuousFrameDuration != newValue)
                 {
-                    _continuousFrameDuration = _continuousFrameDurationCopy;
+                    _continuousFrameDuration = newValue;
                     NotifyOfPropertyChange(nameof(ContinuousFrameDuration));
                 }
             }
@@ -1057,10 +1057,10 @@ namespace RTLSStart.ViewModels
             get => _backboneTxPower;
             set
             {
-                byte _backboneTxPowerCopy = value ?? 0;
-                if (_backboneTxPower != _backboneTxPowerCopy)
+                byte newValue = value ?? 0;
+                if (_backboneTxPower != newValue)
                 {
-                    _backboneTxPower = _backboneTxPowerCopy;
+                    _backboneTxPower = newValue;
                     NotifyOfPropertyChange(nameof(BackboneTxPower));
                 }
             }
@@ -1073,10 +1073,10 @@ namespace RTLSStart.ViewModels
             get => _backboneCurrentReduction;
             set
             {
-                byte _backboneCurrentReductionCopy = value ?? 0;
-                if (_backboneCurrentReduction != _backboneCurrentReductionCopy)
+                byte newValue = value ?? 0;
+                if (_backboneCurrentReduction != newValue)
                 {
-                    _backboneCurrentReduction = _backboneCurrentReductionCopy;
+                    _backboneCurrentReduction = newValue;
                     NotifyOfPropertyChange(nameof(BackboneCurrentReduction));
                 }
             }

@@ -243,10 +243,10 @@ namespace RTLSStart.ViewModels
             set
             {
                 // Null becomes 0 here, so the getter never returns null.
-                uint cd = value ?? default;
-                if (_time != cd)
+                uint newValue = value ?? default;
+                if (_time != newValue)
                 {
-                    _time = cd;
+                    _time = newValue;
                     NotifyOfPropertyChange(nameof(Time));
                     // TimeAsString is derived from _time, so it has to be notified together with
                     // Time.
@@ -552,10 +552,10 @@ namespace RTLSStart.ViewModels
             }
             set
             {
-                uint cd = value ?? default;
-                if (_hardwareID != cd)
+                uint newValue = value ?? default;
+                if (_hardwareID != newValue)
                 {
-                    _hardwareID = cd;
+                    _hardwareID = newValue;
                     NotifyOfPropertyChange(nameof(HardwareID));
                 }
             }
@@ -1283,31 +1283,31 @@ namespace RTLSStart.ViewModels
         /// </summary>
         private async Task GetNetworkInformationTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetNetworkInformationTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetNetworkInformationTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         // A response is accepted only if it matches the current mode. In relay
                         // mode it must carry a relay header whose source MAC equals the
                         // destination node. In direct mode it must carry no relay header. Any
                         // other response leaves every field, the glow state and the status
                         // unchanged.
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
-                            NetworkInformation.IPAddressAsString = new IPAddress(_ksrRequestResultClass.Result.IPAddress).ToString();
-                            NetworkInformation.SubnetMaskAsString = new IPAddress(_ksrRequestResultClass.Result.SubnetMask).ToString();
-                            NetworkInformation.GatewayAsString = new IPAddress(_ksrRequestResultClass.Result.Gateway).ToString();
+                            NetworkInformation.IPAddressAsString = new IPAddress(result.Result.IPAddress).ToString();
+                            NetworkInformation.SubnetMaskAsString = new IPAddress(result.Result.SubnetMask).ToString();
+                            NetworkInformation.GatewayAsString = new IPAddress(result.Result.Gateway).ToString();
                             // Bytes are formatted as two-digit upper-case hex joined by hyphens.
                             // The trailing hyphen is trimmed. Example: {0x00, 0x1A, 0x2B} gives
                             // "00-1A-2B".
-                            NetworkInformation.MACAddressAsString = _ksrRequestResultClass.Result.MACAddress.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
-                            NetworkInformation.HostnameAsString = _ksrRequestResultClass.Result.Hostname;
-                            NetworkInformation.DHCP = _ksrRequestResultClass.Result.DHCP;
-                            NetworkInformation.KeepAliveTime = _ksrRequestResultClass.Result.KeepAliveTime;
+                            NetworkInformation.MACAddressAsString = result.Result.MACAddress.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
+                            NetworkInformation.HostnameAsString = result.Result.Hostname;
+                            NetworkInformation.DHCP = result.Result.DHCP;
+                            NetworkInformation.KeepAliveTime = result.Result.KeepAliveTime;
                             GetNetworkInformationGlowState = Effects.GlowBehavior.GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetNetworkInformation: Successful", StatusClass.EnumType.Info));
                         }
@@ -1315,7 +1315,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetNetworkInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetNetworkInformation: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetNetworkInformation: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1327,7 +1327,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetNetworkInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetNetworkInformation: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetNetworkInformation: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1348,18 +1348,18 @@ namespace RTLSStart.ViewModels
         {
             // GetAddressBytes is called on the parsed addresses. CanSetNetworkInformation only
             // allows this call when NetworkInformation reports no error.
-            var _ksrRequestResultClass = await RTLSFunctions.SetNetworkInformationTask(NetworkInformation.IPAddress.GetAddressBytes(), 
-                                                                                       NetworkInformation.SubnetMask.GetAddressBytes(), 
-                                                                                       NetworkInformation.Gateway.GetAddressBytes(),
-                                                                                       NetworkInformation.HostnameAsString, 
-                                                                                       NetworkInformation.DHCP, 
-                                                                                       NetworkInformation.KeepAliveTime ?? default, 
-                                                                                       _globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.SetNetworkInformationTask(NetworkInformation.IPAddress.GetAddressBytes(), 
+                                                                       NetworkInformation.SubnetMask.GetAddressBytes(), 
+                                                                       NetworkInformation.Gateway.GetAddressBytes(),
+                                                                       NetworkInformation.HostnameAsString, 
+                                                                       NetworkInformation.DHCP, 
+                                                                       NetworkInformation.KeepAliveTime ?? default, 
+                                                                       _globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         SetNetworkInformationGlowState = Effects.GlowBehavior.GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetNetworkInformation: Successful", StatusClass.EnumType.Info));
@@ -1367,7 +1367,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         SetNetworkInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetNetworkInformation: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetNetworkInformation: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1379,7 +1379,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 SetNetworkInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetNetworkInformation: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetNetworkInformation: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1401,19 +1401,19 @@ namespace RTLSStart.ViewModels
         /// </summary>
         private async Task GetSNTPServerTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetSNTPServerTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetSNTPServerTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
                             // The value goes through SNTPServerAsString, so the parsed address and
                             // the error flag update along with the text.
-                            SNTPServerAsString = new IPAddress(_ksrRequestResultClass.Result.SNTPServer).ToString();
+                            SNTPServerAsString = new IPAddress(result.Result.SNTPServer).ToString();
                             GetSNTPServerGlowState = Effects.GlowBehavior.GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSNTPServer: Successful", StatusClass.EnumType.Info));
                         }
@@ -1421,7 +1421,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetSNTPServerGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSNTPServer: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSNTPServer: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1433,7 +1433,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetSNTPServerGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSNTPServer: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSNTPServer: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1454,13 +1454,13 @@ namespace RTLSStart.ViewModels
         {
             // _sntpServer is non-null here only because CanSetSNTPServer requires a successful
             // parse.
-            var _ksrRequestResultClass = await RTLSFunctions.SetSNTPServerTask(_sntpServer.GetAddressBytes(),
-                                                                               _globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.SetSNTPServerTask(_sntpServer.GetAddressBytes(),
+                                                               _globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         SetSNTPServerGlowState = Effects.GlowBehavior.GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetSNTPServer: Successful", StatusClass.EnumType.Info));
@@ -1468,7 +1468,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         SetSNTPServerGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetSNTPServer: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetSNTPServer: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1480,7 +1480,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 SetSNTPServerGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetSNTPServer: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetSNTPServer: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1500,17 +1500,17 @@ namespace RTLSStart.ViewModels
         /// </summary>
         private async Task GetTimeTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetTimeTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetTimeTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
-                            Time = _ksrRequestResultClass.Result.Time;
+                            Time = result.Result.Time;
                             GetTimeGlowState = Effects.GlowBehavior.GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTime: Successful", StatusClass.EnumType.Info));
                         }
@@ -1518,7 +1518,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetTimeGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTime: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTime: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1530,7 +1530,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetTimeGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTime: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTime: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1551,12 +1551,12 @@ namespace RTLSStart.ViewModels
         {
             // Sends the raw seconds value held in _time, the same value TimeAsString shows from
             // 1970.
-            var _ksrRequestResultClass = await RTLSFunctions.SetTimeTask(_time, _globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.SetTimeTask(_time, _globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
                         SetTimeGlowState = Effects.GlowBehavior.GlowState.Success;
                         await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetTime: Successful", StatusClass.EnumType.Info));
@@ -1564,7 +1564,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         SetTimeGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetTime: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetTime: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1576,7 +1576,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 SetTimeGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetTime: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"SetTime: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1598,19 +1598,19 @@ namespace RTLSStart.ViewModels
         /// </summary>
         private async Task GetEthernetMACTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetNetworkInformationTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetNetworkInformationTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
                             // Formatted as hyphenated hex so it passes the six-byte pattern and
                             // clears EthernetMACHasError.
-                            EthernetMAC = _ksrRequestResultClass.Result.MACAddress.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
+                            EthernetMAC = result.Result.MACAddress.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
                             GetEthernetMACGlowState = Effects.GlowBehavior.GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetEthernetMAC: Successful", StatusClass.EnumType.Info));
                         }
@@ -1618,7 +1618,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetEthernetMACGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetEthernetMAC: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetEthernetMAC: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1630,7 +1630,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetEthernetMACGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetEthernetMAC: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetEthernetMAC: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
         
@@ -1643,8 +1643,8 @@ namespace RTLSStart.ViewModels
         public async void SetEthernetMAC()
         {
             GetSetEthernetMACIsBusy = true;
-            var _ksrRequestResultClass = await RTLSFunctions.SetMACEthernetTask(MACAsBytes(_ethernetMAC, _regexMAC6Pattern), _globalRelay.Relay);
-            SetEthernetMACGlowState = await GlowStateOfSetTask("SetEthernetMAC", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            var result = await RTLSFunctions.SetMACEthernetTask(MACAsBytes(_ethernetMAC, _regexMAC6Pattern), _globalRelay.Relay);
+            SetEthernetMACGlowState = await GlowStateOfSetTask("SetEthernetMAC", result.KSRErrorCode, result.Timeout, result.Result.KSRResultFlag);
             await GetEthernetMACTask();
             GetSetEthernetMACIsBusy = false;
         }
@@ -1669,19 +1669,19 @@ namespace RTLSStart.ViewModels
         /// </summary>
         private async Task GetDW1000AInformationTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetDW1000AMACTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetDW1000AMACTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
                             // Hyphenated hex is produced here, so a valid eight-byte response
                             // passes the pattern check.
-                            DW1000AMAC = _ksrRequestResultClass.Result.MAC.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
+                            DW1000AMAC = result.Result.MAC.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
                             // The backing field is copied after the setter has run, so the shared
                             // node gets exactly the stored text.
                             GlobalNode.MACDW1000A = _dw1000AMAC;
@@ -1692,7 +1692,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetDW1000AInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000AMAC: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000AMAC: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1704,20 +1704,20 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetDW1000AInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000AMAC: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000AMAC: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
-            var _ksrRequestResultClass2 = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_A, _globalRelay.Relay);
-            if (_ksrRequestResultClass2.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var temperatureResult = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_A, _globalRelay.Relay);
+            if (temperatureResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass2.Timeout)
+                if (!temperatureResult.Timeout)
                 {
-                    if (_ksrRequestResultClass2.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (temperatureResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass2.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass2.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass2.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (temperatureResult.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(temperatureResult.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (temperatureResult.Result.Relay == null)))
                         {
                             // The raw value is in tenths of a degree. Example: 253 becomes 25.3.
-                            DW1000ATemperature = _ksrRequestResultClass2.Result.Temperature / 10.0;
+                            DW1000ATemperature = temperatureResult.Result.Temperature / 10.0;
                             GetDW1000AInformationGlowState = Effects.GlowBehavior.GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000ATemperature: Successful", StatusClass.EnumType.Info));
                         }
@@ -1725,7 +1725,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetDW1000AInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000ATemperature: Error ({_ksrRequestResultClass2.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000ATemperature: Error ({temperatureResult.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1737,7 +1737,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetDW1000AInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000ATemperature: Error ({_ksrRequestResultClass2.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000ATemperature: Error ({temperatureResult.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1748,8 +1748,8 @@ namespace RTLSStart.ViewModels
         public async void SetDW1000AInformation()
         {
             GetSetDW1000AInformationIsBusy = true;
-            var _ksrRequestResultClass = await RTLSFunctions.SetDW1000AMACTask(MACAsBytes(_dw1000AMAC, _regexMAC8Pattern), _globalRelay.Relay);
-            SetDW1000AInformationGlowState = await GlowStateOfSetTask("SetDW1000AMAC", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            var result = await RTLSFunctions.SetDW1000AMACTask(MACAsBytes(_dw1000AMAC, _regexMAC8Pattern), _globalRelay.Relay);
+            SetDW1000AInformationGlowState = await GlowStateOfSetTask("SetDW1000AMAC", result.KSRErrorCode, result.Timeout, result.Result.KSRResultFlag);
             await GetDW1000AInformationTask();
             GetSetDW1000AInformationIsBusy = false;
         }
@@ -1772,17 +1772,17 @@ namespace RTLSStart.ViewModels
         /// </summary>
         private async Task GetDW1000BInformationTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetDW1000BMACTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetDW1000BMACTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
-                            DW1000BMAC = _ksrRequestResultClass.Result.MAC.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
+                            DW1000BMAC = result.Result.MAC.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
                             // The backing field is copied after the setter has run, so the shared
                             // node gets exactly the stored text.
                             GlobalNode.MACDW1000B = _dw1000BMAC;
@@ -1793,7 +1793,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetDW1000BInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BMAC: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BMAC: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1805,20 +1805,20 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetDW1000BInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BMAC: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BMAC: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
-            var _ksrRequestResultClass2 = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_B, _globalRelay.Relay);
-            if (_ksrRequestResultClass2.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var temperatureResult = await RTLSFunctions.GetTemperatureTask(tTemperatureSensor.TEMPERATURE_DW1000_B, _globalRelay.Relay);
+            if (temperatureResult.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass2.Timeout)
+                if (!temperatureResult.Timeout)
                 {
-                    if (_ksrRequestResultClass2.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (temperatureResult.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass2.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass2.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass2.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (temperatureResult.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(temperatureResult.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (temperatureResult.Result.Relay == null)))
                         {
                             // Tenths of a degree to degrees. Example: 253 becomes 25.3.
-                            DW1000BTemperature = _ksrRequestResultClass2.Result.Temperature / 10.0;
+                            DW1000BTemperature = temperatureResult.Result.Temperature / 10.0;
                             GetDW1000BInformationGlowState = Effects.GlowBehavior.GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BTemperature: Successful", StatusClass.EnumType.Info));
                         }
@@ -1826,7 +1826,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetDW1000BInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BTemperature: Error ({_ksrRequestResultClass2.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BTemperature: Error ({temperatureResult.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1838,7 +1838,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetDW1000BInformationGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BTemperature: Error ({_ksrRequestResultClass2.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetDW1000BTemperature: Error ({temperatureResult.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1849,8 +1849,8 @@ namespace RTLSStart.ViewModels
         public async void SetDW1000BInformation()
         {
             GetSetDW1000BInformationIsBusy = true;
-            var _ksrRequestResultClass = await RTLSFunctions.SetDW1000BMACTask(MACAsBytes(_dw1000BMAC, _regexMAC8Pattern), _globalRelay.Relay);
-            SetDW1000BInformationGlowState = await GlowStateOfSetTask("SetDW1000BMAC", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            var result = await RTLSFunctions.SetDW1000BMACTask(MACAsBytes(_dw1000BMAC, _regexMAC8Pattern), _globalRelay.Relay);
+            SetDW1000BInformationGlowState = await GlowStateOfSetTask("SetDW1000BMAC", result.KSRErrorCode, result.Timeout, result.Result.KSRResultFlag);
             await GetDW1000BInformationTask();
             GetSetDW1000BInformationIsBusy = false;
         }
@@ -1868,17 +1868,17 @@ namespace RTLSStart.ViewModels
 
         private async Task GetAT86MACTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetAT86MACTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetAT86MACTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
-                            AT86MAC = _ksrRequestResultClass.Result.MAC.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
+                            AT86MAC = result.Result.MAC.Aggregate(string.Empty, (total, current) => $"{total}{current:X2}-").TrimEnd('-');
                             // The stored MAC text is copied to the shared node for use outside
                             // this tab.
                             GlobalNode.MACAT86 = _at86MAC;
@@ -1889,7 +1889,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetAT86MACGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetAT86MAC: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetAT86MAC: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1901,7 +1901,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetAT86MACGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetAT86MAC: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetAT86MAC: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1912,8 +1912,8 @@ namespace RTLSStart.ViewModels
         public async void SetAT86MAC()
         {
             GetSetAT86MACIsBusy = true;
-            var _ksrRequestResultClass = await RTLSFunctions.SetAT86MACTask(MACAsBytes(_at86MAC, _regexMAC8Pattern), _globalRelay.Relay);
-            SetAT86MACGlowState = await GlowStateOfSetTask("SetAT86MAC", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            var result = await RTLSFunctions.SetAT86MACTask(MACAsBytes(_at86MAC, _regexMAC8Pattern), _globalRelay.Relay);
+            SetAT86MACGlowState = await GlowStateOfSetTask("SetAT86MAC", result.KSRErrorCode, result.Timeout, result.Result.KSRResultFlag);
             await GetAT86MACTask();
             GetSetAT86MACIsBusy = false;
         }
@@ -1931,19 +1931,19 @@ namespace RTLSStart.ViewModels
 
         private async Task GetInfoTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetInfoTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetInfoTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
                             // The packed version field and the build number are passed to
                             // VersionClass unchanged.
-                            FirmwareVersion = new VersionClass(_ksrRequestResultClass.Result.FirmwareVersionHighLowSub, _ksrRequestResultClass.Result.FirmwareVersionBuild);
+                            FirmwareVersion = new VersionClass(result.Result.FirmwareVersionHighLowSub, result.Result.FirmwareVersionBuild);
                             GetInfoGlowState = Effects.GlowBehavior.GlowState.Success;
                             await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetInfo: Successful", StatusClass.EnumType.Info));
                         }
@@ -1951,7 +1951,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetInfoGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetInfo: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetInfo: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -1963,7 +1963,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetInfoGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetInfo: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetInfo: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -1981,17 +1981,17 @@ namespace RTLSStart.ViewModels
 
         private async Task GetSerialNumberTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetSerialNumberTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetSerialNumberTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
-							SerialNumber = _ksrRequestResultClass.Result.SerialNumber;
+							SerialNumber = result.Result.SerialNumber;
                             // SerialNumber skips assignment when the value is unchanged, but the
                             // field holds the current value either way, so the copy is always
                             // current.
@@ -2003,7 +2003,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetSerialNumberGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSerialNumber: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSerialNumber: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -2015,7 +2015,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetSerialNumberGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSerialNumber: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetSerialNumber: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -2026,8 +2026,8 @@ namespace RTLSStart.ViewModels
         public async void SetSerialNumber()
         {
             GetSetSerialNumberIsBusy = true;
-            var _ksrRequestResultClass = await RTLSFunctions.SetSerialNumberTask(_serialNumber, _globalRelay.Relay);
-            SetSerialNumberGlowState = await GlowStateOfSetTask("SetSerialNumber", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            var result = await RTLSFunctions.SetSerialNumberTask(_serialNumber, _globalRelay.Relay);
+            SetSerialNumberGlowState = await GlowStateOfSetTask("SetSerialNumber", result.KSRErrorCode, result.Timeout, result.Result.KSRResultFlag);
             await GetSerialNumberTask();
             GetSetSerialNumberIsBusy = false;
         }
@@ -2046,17 +2046,17 @@ namespace RTLSStart.ViewModels
 
         private async Task GetTypeNumberTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetTypeNumberTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetTypeNumberTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
-							TypeNumber = _ksrRequestResultClass.Result.TypeNumber;
+							TypeNumber = result.Result.TypeNumber;
                             // The current type number is copied to the shared node.
                             GlobalNode.TypeNumber = _typeNumber;
                             GetTypeNumberGlowState = Effects.GlowBehavior.GlowState.Success;
@@ -2066,7 +2066,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetTypeNumberGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTypeNumber: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTypeNumber: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -2078,7 +2078,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetTypeNumberGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTypeNumber: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetTypeNumber: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -2089,8 +2089,8 @@ namespace RTLSStart.ViewModels
         public async void SetTypeNumber()
         {
             GetSetTypeNumberIsBusy = true;
-            var _ksrRequestResultClass = await RTLSFunctions.SetTypeNumberTask(_typeNumber, _globalRelay.Relay);
-            SetTypeNumberGlowState = await GlowStateOfSetTask("SetTypeNumber", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            var result = await RTLSFunctions.SetTypeNumberTask(_typeNumber, _globalRelay.Relay);
+            SetTypeNumberGlowState = await GlowStateOfSetTask("SetTypeNumber", result.KSRErrorCode, result.Timeout, result.Result.KSRResultFlag);
             await GetTypeNumberTask();
             GetSetTypeNumberIsBusy = false;
         }
@@ -2109,17 +2109,17 @@ namespace RTLSStart.ViewModels
 
         private async Task GetHardwareIDTask()
         {
-            var _ksrRequestResultClass = await RTLSFunctions.GetHardwareIDTask(_globalRelay.Relay);
-            if (_ksrRequestResultClass.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
+            var result = await RTLSFunctions.GetHardwareIDTask(_globalRelay.Relay);
+            if (result.KSRErrorCode == tKSRErrorCode.KSREC_NoError)
             {
-                if (!_ksrRequestResultClass.Timeout)
+                if (!result.Timeout)
                 {
-                    if (_ksrRequestResultClass.Result.KSRResultFlag == tKSRResultFlag.NoError)
+                    if (result.Result.KSRResultFlag == tKSRResultFlag.NoError)
                     {
-                        if (((_globalRelay.IsRelay == true) && (_ksrRequestResultClass.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(_ksrRequestResultClass.Result.Relay.stSourceAddress.rgubMAC64))) ||
-                            ((_globalRelay.IsRelay == false) && (_ksrRequestResultClass.Result.Relay == null)))
+                        if (((_globalRelay.IsRelay == true) && (result.Result.Relay != null) && (_globalRelay.DestinationMAC.Value.SequenceEqual(result.Result.Relay.stSourceAddress.rgubMAC64))) ||
+                            ((_globalRelay.IsRelay == false) && (result.Result.Relay == null)))
                         {
-                            HardwareID = _ksrRequestResultClass.Result.HardwareID;
+                            HardwareID = result.Result.HardwareID;
                             // Copies the non-null backing value to the shared node.
                             GlobalNode.HardwareID = _hardwareID;
                             GetHardwareIDGlowState = Effects.GlowBehavior.GlowState.Success;
@@ -2129,7 +2129,7 @@ namespace RTLSStart.ViewModels
                     else
                     {
                         GetHardwareIDGlowState = Effects.GlowBehavior.GlowState.Error;
-                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetHardwareID: Error ({_ksrRequestResultClass.Result.KSRResultFlag})", StatusClass.EnumType.Error));
+                        await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetHardwareID: Error ({result.Result.KSRResultFlag})", StatusClass.EnumType.Error));
                     }
                 }
                 else
@@ -2141,7 +2141,7 @@ namespace RTLSStart.ViewModels
             else
             {
                 GetHardwareIDGlowState = Effects.GlowBehavior.GlowState.Error;
-                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetHardwareID: Error ({_ksrRequestResultClass.KSRErrorCode})", StatusClass.EnumType.Error));
+                await _eventAggregator.PublishOnUIThreadAsync(new StatusClass($"GetHardwareID: Error ({result.KSRErrorCode})", StatusClass.EnumType.Error));
             }
         }
 
@@ -2152,8 +2152,8 @@ namespace RTLSStart.ViewModels
         public async void SetHardwareID()
         {
             GetSetHardwareIDIsBusy = true;
-            var _ksrRequestResultClass = await RTLSFunctions.SetHardwareIDTask(_hardwareID, _globalRelay.Relay);
-            SetHardwareIDGlowState = await GlowStateOfSetTask("SetHardwareID", _ksrRequestResultClass.KSRErrorCode, _ksrRequestResultClass.Timeout, _ksrRequestResultClass.Result.KSRResultFlag);
+            var result = await RTLSFunctions.SetHardwareIDTask(_hardwareID, _globalRelay.Relay);
+            SetHardwareIDGlowState = await GlowStateOfSetTask("SetHardwareID", result.KSRErrorCode, result.Timeout, result.Result.KSRResultFlag);
             await GetHardwareIDTask();
             GetSetHardwareIDIsBusy = false;
         }

@@ -379,11 +379,11 @@ namespace RTLSStart.ViewModels
             RTLSFunctions.ResultClass<RTLSFunctions.StructGetBackboneNodeStates> resultBackbone = await RTLSFunctions.GetBackboneNodeStatesTask(null);
             if (resultBackbone.KSRErrorCode == tKSRErrorCode.KSREC_NoError && !resultBackbone.Timeout && resultBackbone.Result.KSRResultFlag == tKSRResultFlag.NoError)
             {
-                foreach (tBackboneNodes tagList in resultBackbone.Result.BackboneNodes.Where(c => c.enBackboneNodeState == tBackboneNodeState.Active))
+                foreach (tBackboneNodes backboneNode in resultBackbone.Result.BackboneNodes.Where(c => c.enBackboneNodeState == tBackboneNodeState.Active))
                 {
                     // The node's MAC is formatted with "-" separators to form its display name,
                     // with the raw MAC bytes kept alongside it.
-                    destinationMACs.Add(new RelayClass(tagList.stMAC64.ToString("-") ?? "", tagList.stMAC64.rgubMAC64));
+                    destinationMACs.Add(new RelayClass(backboneNode.stMAC64.ToString("-") ?? "", backboneNode.stMAC64.rgubMAC64));
                 }
             }
 
