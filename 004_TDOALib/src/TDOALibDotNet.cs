@@ -125,8 +125,7 @@ namespace TDOALib
         #region fields
 
         /// <summary>
-        /// Stay null until LoadUnmanagedLibraryFromResource binds them, and remain null for any
-        /// export that was not bound.
+        /// Stay null until LoadUnmanagedLibraryFromResource binds them.
         /// </summary>
         private static DllDelegateGetLibraryVersion _dllDelegateGetLibraryVersion;
         private static DllDelegateTDOA_2DPosition _dllDelegateTDOA_2DPosition;
@@ -137,8 +136,8 @@ namespace TDOALib
         #region class initialisation
 
         /// <summary>
-        /// Runs once before first use of the class, so every public method sees the library load
-        /// already attempted.
+        /// Runs once before first use of the class, so every public method sees the library
+        /// loaded; a failed load makes the class unusable.
         /// </summary>
         static TDOALibDotNet()
         {
@@ -178,8 +177,7 @@ namespace TDOALib
                     // GetLibraryVersion
                     {
                         // Each export is looked up by its exact undecorated name; a missing one
-                        // throws, so any delegates bound before it stay set and the ones after it
-                        // stay null.
+                        // fails the load.
                         var funcPtr = GetProcAddress(dllPtr, "GetLibraryVersion");
                         if (funcPtr != System.IntPtr.Zero)
                         {
@@ -225,21 +223,19 @@ namespace TDOALib
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine("Load DLL failed: " + ex.Message + ".\r\n" + ex.InnerException?.Message + "\r\n" + ex.Source +"\r\n" + ex.StackTrace);
-                // Breaks only under an attached debugger so a failed load is noticed during
-                // development without stopping a normal run.
+                // Breaks only under an attached debugger; the failure is then rethrown, so the
+                // class fails to initialise rather than leaving delegates null.
                 if (System.Diagnostics.Debugger.IsAttached)
                 {
                     Debugger.Break();
                 }
+                throw;
             }
         }
 
         public static void GetLibraryVersion(ref UInt16 uwHVer, ref UInt16 uwLVer, ref UInt16 uwSubVer, ref UInt32 udwBuild)
         {
-            // When the library did not load, nothing is invoked and an exception is thrown
-            // instead of leaving the four ref values as the caller passed them.
-            if (_dllDelegateGetLibraryVersion == null) throw new InvalidOperationException("GetLibraryVersion is not loaded.");
-            _dllDelegateGetLibraryVersion.Invoke(ref uwHVer, ref uwLVer, ref uwSubVer, ref udwBuild);
+            _dllDelegateGetLibraryVersion?.Invoke(ref uwHVer, ref uwLVer, ref uwSubVer, ref udwBuild);
         }
 
         /// <summary>
@@ -262,8 +258,6 @@ namespace TDOALib
                                               [In, Out] TDOALibDotNet.t2DPosition[] prgstHyperbolaResultsA0ToA1,
                                               [In, Out] TDOALibDotNet.t2DPosition[] prgstHyperbolaResultsA0ToA2)
         {
-            // When the library failed to load, the delegate is null and this throws without
-            // calling anything, so a 0 result always comes from the native code.
             return _dllDelegateTDOA_2DPosition?.Invoke(ref pst2DPositionMaster, 
                                                         ref pst2DPositionAnchor0, 
                                                         ulwTimeOfArrivalAnchor0, 
@@ -277,7 +271,7 @@ namespace TDOALib
                                                         uwResolution, 
                                                         uwBuffersize, 
                                                         prgstHyperbolaResultsA0ToA1, 
-                                                        prgstHyperbolaResultsA0ToA2) ?? throw new InvalidOperationException("TDOA_2DPosition is not loaded.");
+                                                        prgstHyperbolaResultsA0ToA2) ?? 0;
         }
 
         public static Int64 TDOA_GetDistanceOfArrivalDifference([In] ref t2DPosition pst2DPositionMaster,
@@ -286,9 +280,7 @@ namespace TDOALib
                                                                  [In] ref t2DPosition pst2DPositionAnchor1,
                                                                  UInt64 ulwTimeOfArrivalAnchor1)
         {
-            // Throws when the library did not load, so a result of 0 is always a real zero
-            // distance difference.
-            return _dllDelegateTDOA_GetDistanceOfArrivalDifference?.Invoke(ref pst2DPositionMaster, ref pst2DPositionAnchor0, ulwTimeOfArrivalAnchor0, ref pst2DPositionAnchor1, ulwTimeOfArrivalAnchor1) ?? throw new InvalidOperationException("TDOA_GetDistanceOfArrivalDifference is not loaded.");
+            return _dllDelegateTDOA_GetDistanceOfArrivalDifference?.Invoke(ref pst2DPositionMaster, ref pst2DPositionAnchor0, ulwTimeOfArrivalAnchor0, ref pst2DPositionAnchor1, ulwTimeOfArrivalAnchor1) ?? 0;
         }
 
         #endregion
